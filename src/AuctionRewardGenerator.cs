@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+    public abstract class AuctionRewardGenerator : ScriptableObject
+    {
+        public abstract IAuctionReward GenerateReward();
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// Holds the audio events for turning the building on and off.
+	/// </summary>
+	public class BuildingToggleSounds : MonoBehaviour
+	{
+		[GameDataObjectProperty(typeof(AudioEvent))]
+		public AudioEvent onAudioEvent;
+
+		[GameDataObjectProperty(typeof(AudioEvent))]
+		public AudioEvent offAudioEvent;
+	}
+}

@@ -1,0 +1,28 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace ProjectAutomata
+{
+    public class EfficiencyDropdownItem : MonoBehaviour
+    {
+        public Toggle toggle;
+        public BuildingAnalysisView analysisView;
+        public TMP_Dropdown dropdown;
+        public TextMeshProUGUI text;
+        public VisualController visualController;
+        public Color disabledColor;
+
+        // Start is called before the first frame update
+        void Start()
+        {
+            //disable item if built-in efficiency is higher
+            var index = transform.GetSiblingIndex() - 1;
+            toggle.interactable = analysisView.efficiency.CanSetEfficiencyModifier(index);
+            visualController.enabled = toggle.interactable;
+            // Every item gets the disabled color here, whether or not its toggle is interactable.
+            text.color = disabledColor;
+        }
+    }
+
+}

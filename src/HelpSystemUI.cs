@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace ProjectAutomata {
+	public class HelpSystemUI : MonoBehaviour {
+	}
+}

@@ -1,0 +1,10 @@
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// Removes the settlement through its death handling.
+	/// </summary>
+	public interface ISettlementDeathManager
+	{
+		void KillSettlement();
+	}
+}

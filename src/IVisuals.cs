@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// Spawned visualization GameObject.
+	/// </summary>
+	public interface IVisuals
+	{
+		GameObject visualizationInstance { get; }
+	}
+}

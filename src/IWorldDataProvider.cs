@@ -1,0 +1,10 @@
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// Supplies the WorldData.
+	/// </summary>
+	public interface IWorldDataProvider
+	{
+		WorldData world { get; }
+	}
+}

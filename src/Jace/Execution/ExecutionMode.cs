@@ -1,0 +1,11 @@
+namespace Jace.Execution
+{
+    /// <summary>
+    /// Chooses between interpreting the operation tree and building a delegate from it.
+    /// </summary>
+    public enum ExecutionMode
+    {
+        Interpreted,
+        Compiled
+    }
+}

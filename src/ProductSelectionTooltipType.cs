@@ -1,0 +1,11 @@
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// Tooltip detail level.
+	/// </summary>
+	public enum ProductSelectionTooltipType
+	{
+		SIMPLE,
+		ADVANCED
+	}
+}

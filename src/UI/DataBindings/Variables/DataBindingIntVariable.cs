@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace UI.DataBindings.Variables
+{
+    /// <summary>
+    /// Bindable holder for an int value.
+    /// </summary>
+    public class DataBindingIntVariable : DataBindingVariable<int>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Holds no logic of its own.
+    /// </summary>
+    public class WorldOptionsHeightmapPreviewUI : MonoBehaviour
+    {
+    }
+}
