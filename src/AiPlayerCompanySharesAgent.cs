@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using UnityEngine.Rendering.PostProcessing;
-using Utilities;
 using Random = UnityEngine.Random;
 
 namespace ProjectAutomata

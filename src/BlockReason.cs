@@ -27,6 +27,14 @@ namespace ProjectAutomata
         SlopeNtoS                           = (1u << 10),
         SlopeWtoE                           = (1u << 11),
         Underground                         = (1u << 12),
+        /// <summary>
+        /// Set by WorldBlock on every tile that is not water.
+        /// </summary>
+        Land                                = (1u << 13),
+
+        Road                                = GroundLayer,
+        Bridge                              = UpperLayer,
+        DepositSite                         = ResorceSite,
 
         /// <summary>
         /// Slope combines the four straight slope bits: 256 + 512 + 1024 + 2048 = 3840.
@@ -49,5 +57,11 @@ namespace ProjectAutomata
         /// </summary>
         CantBuildResourceOnWater            = ResourceNode | Building | GroundLayer | GroundLayer2,
         CantBuildOnWater                    = ResourceNode | Building | GroundLayer | GroundLayer2,
+        CantBuildResourceOnLand             = CantBuild,
+
+        /// <summary>
+        /// The terrain reasons, which WorldBlock computes from heights instead of loading them.
+        /// </summary>
+        Save                                = Water | Land | NonFlat,
     }
 }

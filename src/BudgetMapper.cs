@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Game;
-using Game.Simulation;
-using Game.Player;
-using LevelDataExtended;
-
-using Analysis = Game.Simulation.BuildingAnalysis;
+using Analysis = ProjectAutomata.BuildingAnalysis;
 
 namespace ProjectAutomata
 {
@@ -140,7 +135,7 @@ namespace ProjectAutomata
         {
             // Anything that isn't currency is shown as a percentage rounded up, so 12.1 displays
             // as "13%".
-            return _entryType == BudgetViewModelEntry.EntryType.Currency ? Game.Player.Currency.ToString((float)data, Game.Player.CurrencyFormat.AUTO) : Mathf.CeilToInt(data).ToString() + "%";
+            return _entryType == BudgetViewModelEntry.EntryType.Currency ? Currency.ToString((float)data, CurrencyFormat.AUTO) : Mathf.CeilToInt(data).ToString() + "%";
         }
     }
 
@@ -289,7 +284,7 @@ namespace ProjectAutomata
 
         public override string FormatData(float data)
         {
-            return Game.Player.Currency.ToString((float)data, Game.Player.CurrencyFormat.AUTO);
+            return Currency.ToString((float)data, CurrencyFormat.AUTO);
         }
 
         public override List<ProductInfoCollection.SaleInfo> GetRangedData(Shop shop, ProductDefinition def, GameDate fromDate, GameDate toDate, List<ProductInfoCollection.SaleInfo> preAlloc = null)
@@ -385,7 +380,7 @@ namespace ProjectAutomata
 
         public override string FormatData(float data)
         {
-            return Game.Player.Currency.ToString((float)data, Game.Player.CurrencyFormat.AUTO);
+            return Currency.ToString((float)data, CurrencyFormat.AUTO);
         }
     }
 }

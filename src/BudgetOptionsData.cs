@@ -2,11 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Game;
-using Game.Buildings;
-using Game.Player;
-using LevelDataExtended;
-
 namespace ProjectAutomata
 {
     [CreateAssetMenu(menuName = "Rise of Industry/Budget Panel Data/TotalSalesEntryInfo")]

@@ -4,8 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
 using SVGImporter;
-using WCFramework;
-using ProjectAutomata.Saving;
 
 namespace ProjectAutomata {
 	[SavegameEntityObject]

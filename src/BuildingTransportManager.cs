@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace ProjectAutomata
 {
-    using UnityUtils;
 
     [SavegameEntityComponent]
     public class BuildingTransportManager : BuildingBehaviour, ICustomLateUpdatable

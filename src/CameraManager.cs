@@ -184,7 +184,7 @@ namespace ProjectAutomata
 
             // A theme's temperature wins only when it has an override. A value near zero turns
             // colour grading off.
-            var colorTemperature = GameOptions.theme != null && GameOptions.theme.colorGradingTemperature.hasOverride ? GameOptions.theme.colorGradingTemperature : GameOptions.colorTemperature;
+            var colorTemperature = GameOptions.theme != null && GameOptions.theme.colorGradingTemperature.overrideState ? GameOptions.theme.colorGradingTemperature : GameOptions.colorTemperature;
 
             SetEffectEnabled<DepthOfField>(profile, GameOptions.depthOfField);
             SetEffectEnabled<Bloom>(profile, GameOptions.bloomSetting == OnOffSetting.ON);

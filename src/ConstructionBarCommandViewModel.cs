@@ -1,6 +1,5 @@
 using UnityEngine;
 using UI.DataBindings;
-using UI.Models;
 
 namespace ProjectAutomata {
     public class ConstructionBarCommandViewModel {

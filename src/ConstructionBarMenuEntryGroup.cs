@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UILayout = UI.Layout;
 
 namespace ProjectAutomata {
     public class ConstructionBarMenuEntryGroup {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UI.Models;
 
 namespace ProjectAutomata {
     public class ConstructionBarMenuEntryGroupViewModel {

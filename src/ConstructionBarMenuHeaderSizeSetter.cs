@@ -1,5 +1,4 @@
 using UnityEngine;
-using UILayout = UI.Layout;
 
 namespace ProjectAutomata {
     public class ConstructionBarMenuHeaderSizeSetter : MonoBehaviour {

@@ -3,9 +3,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UI.DataBindings;
-using UI.Models;
-using UI.Keyboard;
-using UILayout = UI.Layout;
 
 
 namespace ProjectAutomata {

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using UI.DataBindings;
-using UI.Models;
-using UI.Keyboard;
-using UILayout = UI.Layout;
 using UnityEngine;
 using ProjectAutomata.Events;
 

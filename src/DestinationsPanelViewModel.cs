@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using ProjectAutomata.Events;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Warehouses;
 
 namespace ProjectAutomata
 {

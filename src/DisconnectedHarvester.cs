@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using ProductionStatus = ProjectAutomata.RecipeUser.ProductionStatus;
 
 namespace ProjectAutomata
 {
@@ -20,7 +21,7 @@ namespace ProjectAutomata
 
 		protected override ProductionStatus Produce(float timeDelta)
 		{
-			ProductionStatus result = new ProductionStatus(0, fullInput: false, fullOutput: false);
+			ProductionStatus result = new ProductionStatus(0, false, false);
 			if (!this.isWorking || !this.building.IsStateFlagSet(BuildingStateFlags.CanWork))
 			{
 				return result;

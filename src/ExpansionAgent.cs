@@ -1,4 +1,3 @@
-using Behaviours;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -80,7 +80,7 @@ namespace ProjectAutomata
 
 		private ProductionStatus ProduceRoutine(float timeDelta)
 		{
-			ProductionStatus result = new ProductionStatus(0, fullInput: false, fullOutput: false);
+			ProductionStatus result = new ProductionStatus(0, false, false);
 			this.isWorking = false;
 			if (this.building.IsStateFlagSet(BuildingStateFlags.CanWork))
 			{

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Build;
-using Premix;
-using _10.Scripts;
 
 namespace ProjectAutomata
 {

@@ -1,4 +1,3 @@
-using Rotorz.Games.Collections;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Logistics;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

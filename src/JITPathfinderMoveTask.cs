@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using TrafficSim.Traffic;
 using UnityEngine;
 
 namespace ProjectAutomata

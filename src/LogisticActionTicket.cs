@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PG.Core;
-using PG.Core.Lib;
 using UnityEngine;
 
 namespace ProjectAutomata

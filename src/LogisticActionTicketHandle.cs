@@ -1,4 +1,3 @@
-using PG.Core;
 using System;
 using UnityEngine;
 

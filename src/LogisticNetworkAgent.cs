@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using PG.Core.Lib.Extensions;
-using PG.Core;
 using System;
 using UnityEngine;
 

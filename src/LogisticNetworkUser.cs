@@ -59,7 +59,7 @@ namespace ProjectAutomata
 
     private void OnDemolished(Building building, IActor demolisher, IActor owner)
     {
-      owner.logisticNetwork.DeregisterUser((ITransportManagerUser) this);
+      owner.logisticNetwork.DeregisterUser(this);
     }
 
     /// <summary>
@@ -67,8 +67,8 @@ namespace ProjectAutomata
     /// </summary>
     private void OnOwnerChanged(IActorOwned building, IActor oldOwner, IActor newOwner)
     {
-      oldOwner.logisticNetwork.DeregisterUser((ITransportManagerUser) this);
-      newOwner.logisticNetwork.RegisterUser((ITransportManagerUser) this);
+      oldOwner.logisticNetwork.DeregisterUser(this);
+      newOwner.logisticNetwork.RegisterUser(this);
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ namespace ProjectAutomata
       // Registration is skipped when the owner has no network or it is not ready yet.
       ILogisticNetworkAgent logisticNetwork = this.building.GetOwner().logisticNetwork;
       if (logisticNetwork != null && logisticNetwork.isReady)
-        logisticNetwork.RegisterUser((ITransportManagerUser) this);
+        logisticNetwork.RegisterUser(this);
     }
   }
 }

@@ -8,7 +8,7 @@ namespace ProjectAutomata;
 /// <summary>
 /// Rotates dispatching between manual destination slots so that no single slot starves the others.
 /// </summary>
-[SavegameSpecialSerialized(SavegameHandling.Serialize, typeof(ManualDestinationScheduler))]
+[SavegameSpecialSerialized]
 public class ManualDestinationScheduler
 {
 	[SavegameSerialized]
@@ -121,7 +121,7 @@ public class ManualDestinationScheduler
 		return false;
 	}
 
-	[SavegameSpecialSerialized(SavegameHandling.Serialize, typeof(ProductToIndex))]
+	[SavegameSpecialSerialized]
 	public class ProductToIndex : SavegameDictionary<ProductDefinition, int>
 	{
 		protected override void SerializeKeyValue(BinaryWriter writer, KeyValuePair<ProductDefinition, int> kvp)
@@ -130,6 +130,13 @@ public class ManualDestinationScheduler
 			// in older saves.
 			writer.Write(((UnityEngine.Object)(object)kvp.Key).name);
 			writer.Write(kvp.Value);
+		}
+
+		protected override bool DeserializeKeyValue(BinaryReader reader, out KeyValuePair<ProductDefinition, int> kvp)
+		{
+			bool found = GameData.instance.TryGetAsset(reader, out ProductDefinition product);
+			kvp = new KeyValuePair<ProductDefinition, int>(product, reader.ReadInt32());
+			return found;
 		}
 	}
 }

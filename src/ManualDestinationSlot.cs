@@ -6,7 +6,7 @@ using UnityEngine;
 namespace ProjectAutomata;
 
 [Serializable]
-[SavegameSpecialSerialized(SavegameHandling.Serialize, typeof(ManualDestinationSlot))]
+[SavegameSpecialSerialized]
 public class ManualDestinationSlot
 {
 	[SavegameSerialized]

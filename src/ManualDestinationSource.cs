@@ -6,7 +6,7 @@ namespace ProjectAutomata;
 /// Warehouse module component that supplies its own fleet, payment and queue when used as a
 /// delivery source.
 /// </summary>
-[SavegameEntityComponent(SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab, SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab)]
+[SavegameEntityComponent]
 public class ManualDestinationSource : BuildingBehaviour, IBuildingCreatedCallbackReceiver
 {
 	[SerializeField]

@@ -1,4 +1,3 @@
-using Gameplay.Connectivity;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

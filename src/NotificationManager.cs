@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata.Events;
-using ProjectAutomata.Tutorial;
 using UnityEngine;
 
 namespace ProjectAutomata

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ProjectAutomata.Tutorial;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,4 +1,3 @@
-using Logistics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using Kino;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 

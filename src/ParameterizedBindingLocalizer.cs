@@ -10,12 +10,12 @@ namespace ProjectAutomata
 	{
 		public override bool CanLocalize(object obj)
 		{
-			return obj.GetType() == typeof(UI.DataBindings.DataBindingTMProParameterizedTextLeaf);
+			return obj.GetType() == typeof(global::UI.DataBindings.DataBindingTMProParameterizedTextLeaf);
 		}
 
 		public override void Localize(object target, string key)
 		{
-			var binding = (UI.DataBindings.DataBindingTMProParameterizedTextLeaf)target;
+			var binding = (global::UI.DataBindings.DataBindingTMProParameterizedTextLeaf)target;
 			
 			// The key comes from the table entry built from the hierarchy path.
 			binding.parameterizedText = I18n.Get(key, binding.parameterizedText);
@@ -23,7 +23,7 @@ namespace ProjectAutomata
 
 		public override void InitializeTable(object target, ICollection<LocalizationTableEntry> table)
 		{
-			var component = (UI.DataBindings.DataBindingTMProParameterizedTextLeaf)target;
+			var component = (global::UI.DataBindings.DataBindingTMProParameterizedTextLeaf)target;
 			// Keys follow the object's place in the hierarchy, so moving or renaming it breaks
 			// existing translations.
 			string key = LocalizationUtility.GetKeyFromHierarchy(component.gameObject);
@@ -33,7 +33,7 @@ namespace ProjectAutomata
 		public override void Export(object target, string tableKey, ICollection<LanguageData.LanguageKey> exported)
 		{
 			exported.Add(new LanguageData.LanguageKey(tableKey,
-				LocalizationUtility.CleanUpText(((UI.DataBindings.DataBindingTMProParameterizedTextLeaf)target).parameterizedText)));
+				LocalizationUtility.CleanUpText(((global::UI.DataBindings.DataBindingTMProParameterizedTextLeaf)target).parameterizedText)));
 		}
 	}
 }

@@ -10,12 +10,12 @@ namespace ProjectAutomata
 	{
 		public override bool CanLocalize(object obj)
 		{
-			return obj.GetType() == typeof(UI.DataBindings.DataBindingTooltipLeaf);
+			return obj.GetType() == typeof(global::UI.DataBindings.DataBindingTooltipLeaf);
 		}
 
 		public override void Localize(object target, string key)
 		{
-			var tooltip = (UI.DataBindings.DataBindingTooltipLeaf)target;
+			var tooltip = (global::UI.DataBindings.DataBindingTooltipLeaf)target;
 			
 			// Uses the key given by the caller, which is the hierarchy key from InitializeTable.
 			tooltip.parameterizedText = I18n.Get(key, tooltip.parameterizedText);
@@ -23,7 +23,7 @@ namespace ProjectAutomata
 
 		public override void InitializeTable(object target, ICollection<LocalizationTableEntry> table)
 		{
-			var component = (UI.DataBindings.DataBindingTooltipLeaf)target;
+			var component = (global::UI.DataBindings.DataBindingTooltipLeaf)target;
 			// The key follows the hierarchy path, so restructuring the hierarchy changes it.
 			string key = LocalizationUtility.GetKeyFromHierarchy(component.gameObject);
 			table.Add(new LocalizationTableEntry(key, component));
@@ -32,7 +32,7 @@ namespace ProjectAutomata
 		public override void Export(object target, string tableKey, ICollection<LanguageData.LanguageKey> exported)
 		{
 			exported.Add(new LanguageData.LanguageKey(tableKey,
-				LocalizationUtility.CleanUpText(((UI.DataBindings.DataBindingTooltipLeaf)target).parameterizedText)));
+				LocalizationUtility.CleanUpText(((global::UI.DataBindings.DataBindingTooltipLeaf)target).parameterizedText)));
 		}
 	}
 }

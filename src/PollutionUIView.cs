@@ -1,5 +1,4 @@
 using System;
-using Wireframe;
 using UnityEngine;
 using UnityEngine.UI;
 using BehaviorDesigner.Runtime;
@@ -7,9 +6,7 @@ using UnityEngine.Events;
 using TMPro;
 using SVGImporter;
 using System.Linq.Expressions;
-using Nimrod;
 using System.Linq;
-using WPM;
 
 namespace ProjectAutomata
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Logger = ProjectAutomata.Logger;
 
 namespace ProjectAutomata
 {

@@ -198,8 +198,8 @@ namespace ProjectAutomata {
 			if (!prefab)
 				throw new NullReferenceException("Cannot create resource node from null prefab!");
 
-			// Water spawners check the water block and land spawners the land block.
-			if (World.Block.IsBlocked(tileIndex, prefab.generation.canSpawnOnWater ? BlockReason.Water : BlockReason.Land)) {
+			// Water spawners are blocked on land tiles and land spawners on water tiles.
+			if (World.Block.IsBlocked(tileIndex, prefab.generation.canSpawnOnWater ? BlockReason.Land : BlockReason.Water)) {
 				return null;
 			}
 

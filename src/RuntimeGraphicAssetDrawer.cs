@@ -8,9 +8,9 @@ namespace ProjectAutomata {
     /// </summary>
     public abstract class RuntimeGraphicAssetDrawer : BaseRuntimeAssetDrawer {
         [SerializeField]
-        protected UI.Graphic _graphic;
+        protected UI::Graphic _graphic;
         [SerializeField]
-        private UI.AspectRatioFitter _fitter;
+        private UI::AspectRatioFitter _fitter;
 
         public override void DrawAsset(Object obj) {
             // The fitter keeps the graphic at the asset's width to height ratio; subclasses supply

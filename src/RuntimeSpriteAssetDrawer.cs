@@ -5,7 +5,7 @@ namespace ProjectAutomata {
     public class RuntimeSpriteAssetDrawer : RuntimeGraphicAssetDrawer {
         public override RuntimeAssetDrawer.DrawerType drawerType => RuntimeAssetDrawer.DrawerType.Sprite;
 
-        protected UI.Image image => _graphic as UI.Image;
+        protected UI::Image image => _graphic as UI::Image;
 
         /// <summary>
         /// Objects that are not sprites are ignored and the drawer stays hidden.

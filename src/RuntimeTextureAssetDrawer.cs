@@ -5,7 +5,7 @@ namespace ProjectAutomata {
     public class RuntimeTextureAssetDrawer : RuntimeGraphicAssetDrawer {
            public override RuntimeAssetDrawer.DrawerType drawerType => RuntimeAssetDrawer.DrawerType.Texture;
 
-        protected UI.RawImage image => _graphic as UI.RawImage;
+        protected UI::RawImage image => _graphic as UI::RawImage;
 
         /// <summary>
         /// Objects that are not Texture2D are ignored and the drawer stays hidden.

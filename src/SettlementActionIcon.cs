@@ -1,4 +1,3 @@
-using AIMTools;
 using UI;
 
 namespace ProjectAutomata

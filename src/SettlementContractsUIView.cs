@@ -1,4 +1,3 @@
-using Wireframe;
 using UnityEngine;
 using UnityEngine.UI;
 using BehaviorDesigner.Runtime;
@@ -6,7 +5,6 @@ using UnityEngine.Events;
 using TMPro;
 using SVGImporter;
 using System.Linq.Expressions;
-using Nimrod;
 
 namespace ProjectAutomata
 {

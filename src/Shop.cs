@@ -22,6 +22,13 @@ namespace ProjectAutomata
 				writer.Write(kvp.Key.name);
 				writer.Write(kvp.Value);
 			}
+
+			protected override bool DeserializeKeyValue(BinaryReader reader, out KeyValuePair<ProductDefinition, float> kvp)
+			{
+				bool found = GameData.instance.TryGetAsset(reader, out ProductDefinition product);
+				kvp = new KeyValuePair<ProductDefinition, float>(product, reader.ReadSingle());
+				return found;
+			}
 		}
 
 		[SavegameSpecialSerialized]
@@ -38,6 +45,25 @@ namespace ProjectAutomata
 					writer.Write(productInfo.Key.name);
 					writer.Write(productInfo.Value);
 				}
+			}
+
+			/// <summary>
+			/// Products that are no longer known are dropped from the inner dictionary.
+			/// </summary>
+			protected override bool DeserializeKeyValue(BinaryReader reader, out KeyValuePair<IActor, Dictionary<ProductDefinition, int>> kvp)
+			{
+				IActor actor = ManagerBehaviour<ActorManager>.instance.GetActor(reader.ReadInt32());
+				var products = new Dictionary<ProductDefinition, int>();
+				int count = reader.ReadInt32();
+				for (int i = 0; i < count; i++)
+				{
+					bool found = GameData.instance.TryGetAsset(reader, out ProductDefinition product);
+					int amount = reader.ReadInt32();
+					if (found)
+						products[product] = amount;
+				}
+				kvp = new KeyValuePair<IActor, Dictionary<ProductDefinition, int>>(actor, products);
+				return actor != null;
 			}
 		}
 		

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using static World;
-using static Tile;
+using static ProjectAutomata.World;
+using static ProjectAutomata.Tile;
 
 namespace ProjectAutomata
 {

@@ -6,7 +6,7 @@ namespace ProjectAutomata
 		/// <summary>
 		/// The category of products that the state sells
 		/// </summary>
-		[GameDataObjectProperty(typeof(DataCategory), nameof(GameData.productCategories))]
+		[GameDataObjectProperty(typeof(DataCategory), "productCategories")]
 		public DataCategory rawResourcesCategory;
 
 		/// <summary>

@@ -453,6 +453,13 @@ namespace ProjectAutomata
             writer.Write(ProductDefinition.GetByInstanceId(kvp.Key).name);
             writer.Write(kvp.Value);
         }
+
+        protected override bool DeserializeKeyValue(System.IO.BinaryReader reader, out KeyValuePair<int, int> kvp)
+        {
+            bool found = GameData.instance.TryGetAsset(reader, out ProductDefinition product);
+            kvp = new KeyValuePair<int, int>(found ? product.instanceId : 0, reader.ReadInt32());
+            return found;
+        }
     }
 
     public class ReservationsSavegameHashset : SavegameHashSet<StorageReservationHandle>
@@ -544,6 +551,17 @@ namespace ProjectAutomata
             writer.Write(kvp.Value.data[0]);
             writer.Write(kvp.Value.data[1]);
             writer.Write(kvp.Value.data[2]);
+        }
+
+        protected override bool DeserializeKeyValue(System.IO.BinaryReader reader, out KeyValuePair<int, StorageData> kvp)
+        {
+            bool found = GameData.instance.TryGetAsset(reader, out ProductDefinition product);
+            StorageData value = new StorageData();
+            value.pulls = reader.ReadInt32();
+            value.puts = reader.ReadInt32();
+            value.storage = reader.ReadInt32();
+            kvp = new KeyValuePair<int, StorageData>(found ? product.instanceId : 0, value);
+            return found;
         }
     }
 }

@@ -357,7 +357,7 @@ namespace ProjectAutomata
 			
 			TechTreeUnlockFormulaArguments arguments = new TechTreeUnlockFormulaArguments(unlock, efficiency);
 			float modifier = (1f + speedModifier) * _agent.actor.modifiers.GetResearchSpeedModifier();
-			return unlock.researchTime.Evaluate<TechTreeUnlockFormulaArguments>(arguments) / modifier;
+			return (float)unlock.researchTime.Evaluate<TechTreeUnlockFormulaArguments>(arguments) / modifier;
 		}
 		
 		public float GetResearchDailyCost(TechTreeUnlock unlock)
@@ -367,7 +367,7 @@ namespace ProjectAutomata
 			
 			TechTreeUnlockFormulaArguments arguments = new TechTreeUnlockFormulaArguments(unlock, efficiency);
 		
-			return unlock.researchCost.Evaluate<TechTreeUnlockFormulaArguments>(arguments);
+			return (float)unlock.researchCost.Evaluate<TechTreeUnlockFormulaArguments>(arguments);
 		}
 
 		public float GetResearchCost(TechTreeUnlock unlock)
@@ -376,8 +376,8 @@ namespace ProjectAutomata
 			// research speed modifier.
 			TechTreeUnlockFormulaArguments zeroEfficiencyArgs = new TechTreeUnlockFormulaArguments(unlock, 1);
 
-			float finCost = unlock.researchCost.Evaluate<TechTreeUnlockFormulaArguments>(zeroEfficiencyArgs);
-			float finTime = unlock.researchTime.Evaluate<TechTreeUnlockFormulaArguments>(zeroEfficiencyArgs) / (1 + speedModifier);
+			float finCost = (float)unlock.researchCost.Evaluate<TechTreeUnlockFormulaArguments>(zeroEfficiencyArgs);
+			float finTime = (float)unlock.researchTime.Evaluate<TechTreeUnlockFormulaArguments>(zeroEfficiencyArgs) / (1 + speedModifier);
 			return finCost * finTime;
 		}
 

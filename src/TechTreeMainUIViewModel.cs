@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using ProjectAutomata.Events;
+using ProjectAutomata.UI;
 using UnityEngine;
 using UnityEngine.Events;
-using Utils;
 
 namespace ProjectAutomata
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Premix;
 using UnityEngine;
 
 namespace ProjectAutomata

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using _10.Scripts;
 
 namespace ProjectAutomata
 {

@@ -28,8 +28,8 @@ namespace ProjectAutomata
 
 			// A text box bound through either binding type gets no table entry, so it is never
 			// exported or localized here.
-			if (IsBound<UI.DataBindings.DataBindingTMProTextLeaf>(tmp, (binding) => binding.text) ||
-				IsBound<UI.DataBindings.DataBindingTMProParameterizedTextLeaf>(tmp, (binding) => binding.text))
+			if (IsBound<global::UI.DataBindings.DataBindingTMProTextLeaf>(tmp, (binding) => binding.text) ||
+				IsBound<global::UI.DataBindings.DataBindingTMProParameterizedTextLeaf>(tmp, (binding) => binding.text))
 			{
 				// Don't localize bound controls, the bound data is localized instead.
 				return;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace ProjectAutomata;
 
-[SavegameEntityComponent(SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab, SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab)]
+[SavegameEntityComponent]
 public abstract class TransportManagerUser : BuildingBehaviour, ITransportErrorProvider, ICustomUpdateble
 {
 	/// <summary>
@@ -134,7 +134,7 @@ public abstract class TransportManagerUser : BuildingBehaviour, ITransportErrorP
 		{
 			return;
 		}
-		if (!interval.Tick(Time.unscaledTime))
+		if (!interval.Tick(Time.unscaledDeltaTime))
 		{
 			return;
 		}

@@ -1,4 +1,3 @@
-using ProjectAutomata.Job;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;

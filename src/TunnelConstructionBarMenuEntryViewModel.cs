@@ -78,7 +78,7 @@ namespace ProjectAutomata
             
             // Only Tunnel uses the tunnel cost; every other WormholeType value is charged the
             // bridge cost.
-            double baseCost = _wormholeType == WormholeType.Tunnel
+            double baseCost = _wormholeType == WormholeType.TUNNEL
                 ? tunnelBridgeModule.tunnelTileCost
                 : tunnelBridgeModule.bridgeTileCost;
             baseCost *= Player.localPlayer.techTreeLogistics.GetWormholeCostMultiplier();

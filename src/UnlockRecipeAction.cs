@@ -1,6 +1,5 @@
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
-using GameDataEditor;
 
 namespace ProjectAutomata
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Internal;
 using System.Runtime.CompilerServices;
 
 namespace ProjectAutomata

@@ -24,7 +24,7 @@ namespace ProjectAutomata {
 			var trafficHeatmap = TrafficHeatmapManager.instance;
 			if (!trafficHeatmap.initialized)
 				return;
-			if (!updateInterval.Tick(Time.unscaledTime))
+			if (!updateInterval.Tick(Time.unscaledDeltaTime))
 				return;
 			
 			float heatNow = trafficHeatmap.GetHeatUnclamped(vehicle.mover.currentTileIndex);

@@ -1,4 +1,3 @@
-using mattmc3.dotmore.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;

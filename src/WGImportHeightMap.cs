@@ -43,8 +43,8 @@ namespace ProjectAutomata {
             
             // create heightmap array
             heightMap = new byte[World.Size, World.Size];
-			for (int i = 0; i < ccx.size; i++) {
-				for (int j = 0; j < ccx.size; j++) {
+			for (int i = 0; i < World.Size; i++) {
+				for (int j = 0; j < World.Size; j++) {
 					var color = heightmapTexture.GetPixelBilinear ((j) / (float) (World.Size), (i) / (float) (World.Size));
 					// Gray equal to waterLevel gives 12; the result is cast to byte without
 					// clamping, so values outside 0..255 wrap.

@@ -219,7 +219,7 @@ namespace ProjectAutomata
           if (!pathCut) continue;
           path.Add(a);
           path.Add(b);
-          ConnectivityNetworks.Road.realityLayer.PlacePath(path);
+          ConnectivityNetworks.Road.realityLayer.PlacePath(path, null);
           path.Clear();
         }
       }

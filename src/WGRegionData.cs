@@ -52,7 +52,7 @@ namespace ProjectAutomata {
 			borders.Clear();
 		}
 
-		public void GenerateBorders(float borderThickness) {
+		public void GenerateBorders(float borderThickness = 0.5f) {
 			// This replaces the list on every call rather than appending to it.
 			borders = new List<RegionBorder>(RegionBorderGenerator.GenerateBordersForRegion(this, borderThickness));
 		}

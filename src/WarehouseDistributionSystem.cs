@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using Watermelon;
 
 namespace ProjectAutomata
 {
@@ -37,7 +36,7 @@ namespace ProjectAutomata
         }
 
         /// <summary>
-        /// Only serialization is overridden here. Clients are written through GuidMapper.
+        /// Clients are written and read through GuidMapper.
         /// </summary>
         [SavegameSpecialSerialized]
         public class ClientTimestamps : SavegameDictionary<IWarehouseClient, ulong>
@@ -46,6 +45,13 @@ namespace ProjectAutomata
             {
                 GuidMapper.instance.Write(writer, kvp.Key);
                 writer.Write(kvp.Value);
+            }
+
+            protected override bool DeserializeKeyValue(BinaryReader reader, out KeyValuePair<IWarehouseClient, ulong> kvp)
+            {
+                bool found = GuidMapper.instance.TryRead(reader, out IWarehouseClient client);
+                kvp = new KeyValuePair<IWarehouseClient, ulong>(client, reader.ReadUInt64());
+                return found;
             }
         }
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace ProjectAutomata;
 
-[SavegameEntityComponent(SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab, SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab)]
+[SavegameEntityComponent]
 public class WarehouseManualDestinationManager : ManualDestinationManager
 {
 	[UnityEngine.SerializeField]

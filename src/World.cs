@@ -370,7 +370,7 @@ namespace ProjectAutomata
 				// If generation failed, return to main menu.
 				ManagerBehaviour<MainMenu>.instance.ReturnToMainMenuImmediately(m =>
 				{
-					m.dialog.Open(generalLocalizations.worldGen.worldGenFail, lastResult.failInfo, generalLocalizations.ui.ok, null, () => { });
+					m.dialog.Open(generalLocalizations.worldGen.worldGenFail, lastResult.failInfo, generalLocalizations.ui.ok, null, () => { }, null);
 				});
 			}
 		}

@@ -14,7 +14,7 @@ namespace ProjectAutomata
             WorldData data = ScriptableObject.CreateInstance<WorldData>();
             try
             {
-                data.name = Path.GetFileNameWithoutExtension(file);
+                data.name = System.IO.Path.GetFileNameWithoutExtension(file);
                 WorldDataSerializer.Populate(file, data);
                 loadedAssets.Add(data);
             }

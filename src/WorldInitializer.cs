@@ -59,7 +59,7 @@ namespace ProjectAutomata
                         }
 
                         var genSource = new WorldStartupParameters.WorldSourceGenerate(worldParameters,
-                            difficultyParameters, userSpec);
+                            difficultyParameters, userSpec, new List<KeyValuePair<string, int>>());
                         genSource.scenario = debugScenarioDef;
                         WorldStartupParameters.Stage(genSource);
 					}

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using UI.RoadToolbar;
 using UnityEngine;
 using UnityEngine.UI;
 

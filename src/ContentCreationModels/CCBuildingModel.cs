@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static ConnectivityNetworkUiConfig;
-using static Station;
 
 namespace ProjectAutomata.ContentCreationModels
 {

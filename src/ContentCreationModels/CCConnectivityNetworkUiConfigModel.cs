@@ -1,4 +1,3 @@
-using ProjectAutomata.Introspection;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using Unleash.Contracts;
-
 namespace ProjectAutomata.ContentCreationModels
 {
     /// <summary>

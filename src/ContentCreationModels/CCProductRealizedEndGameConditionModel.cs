@@ -1,5 +1,4 @@
 using BehaviorDesigner.Runtime.Tasks;
-using GameDataEditor;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using UnityEngine;

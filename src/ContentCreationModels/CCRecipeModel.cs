@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
 using System.Linq;
-using ProjectAutomata.Contracts;
 
 namespace ProjectAutomata.ContentCreationModels
 {

@@ -48,7 +48,7 @@ namespace ProjectAutomata.ContentCreationModels
 
             // Looks the product up through GameData directly instead of ContentCreationUtil,
             // unlike the other models.
-            obj.resourceProduct = GameDataEditor.GameData.instance.GetAsset<ProductDefinition>(product);
+            obj.resourceProduct = GameData.instance.GetAsset<ProductDefinition>(product);
         }
     }
 }

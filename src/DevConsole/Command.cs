@@ -26,6 +26,28 @@ namespace DevConsole
     }
 
     /// <summary>
+    /// One-argument command: the whole text after the name is the argument.
+    /// </summary>
+    [System.Serializable]
+    public class Command<TParam0> : CommandBase
+    {
+        public Command(string name, ConsoleMethod method) : base(name, method) { }
+        public Command(string name, ConsoleMethod method, string helpText) : base(name, method, helpText) { }
+        public Command(string name, ConsoleMethod method, HelpMethod helpMethod) : base(name, method, helpMethod) { }
+
+        public Command(ConsoleMethod method) : base(method) { }
+        public Command(ConsoleMethod method, string helpText) : base(method, helpText) { }
+        public Command(ConsoleMethod method, HelpMethod helpMethod) : base(method, helpMethod) { }
+
+        protected override object[] ParseArguments(string message)
+        {
+            return new object[] { GetValueType<TParam0>(message) };
+        }
+
+        public delegate void ConsoleMethod(TParam0 arg0);
+    }
+
+    /// <summary>
     /// Takes any number of arguments, all of type TParam0, one for each token Split returns.
     /// </summary>
     [Serializable]

@@ -9,6 +9,7 @@ using ProjectAutomata;
 using UnityEngine;
 using UI;
 
+namespace ProjectAutomata {
 /// <summary>
 /// Static helpers for reading and writing numeric members through doubles, and caches of reflection
 /// lookups keyed by type or by name. The caches are plain dictionaries, never cleared, filled on
@@ -163,13 +164,14 @@ public static class ReflectionHelper {
   #region Fast info getters
 
   /// <summary>
-  /// FlattenHierarchy only affects static members, and Static is not included, so lookups here find
-  /// instance members, public or not.
+  /// Lookups here find instance and static members, public or not; FlattenHierarchy adds the
+  /// static members of base types.
   /// </summary>
   const BindingFlags DEEP_FLAGS =
     BindingFlags.Public
     | BindingFlags.NonPublic
     | BindingFlags.Instance
+    | BindingFlags.Static
     | BindingFlags.FlattenHierarchy;
 
   static Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
@@ -252,6 +254,7 @@ public static class ReflectionHelper {
   }
 
   #endregion
+}
 }
 
 
@@ -515,7 +518,7 @@ namespace UI {
       /// </summary>
       void InitializeFieldReflection() {
         var instance = Expression.Parameter(field.DeclaringType);
-        var fieldExp = Expression.Field(instance, field);
+        var fieldExp = Expression.Field(field.IsStatic ? null : instance, field);
         _reader = Expression.Lambda<Func<TInstance, TValue>>(fieldExp, instance).Compile();
       }
 
@@ -523,7 +526,7 @@ namespace UI {
         var instance = Expression.Parameter(property.DeclaringType);
         // A property without a public getter makes GetGetMethod return null and Expression.Call
         // throw here.
-        var propertyGetterCall = Expression.Call(instance, property.GetGetMethod());
+        var propertyGetterCall = Expression.Call(property.GetGetMethod().IsStatic ? null : instance, property.GetGetMethod());
         _reader = Expression.Lambda<Func<TInstance, TValue>>(propertyGetterCall, instance).Compile();
       }
     }

@@ -1,0 +1,8 @@
+namespace ProjectAutomata
+{
+	public enum TerraformingMode
+	{
+		OFFSET,
+		FLATTEN,
+	}
+}

@@ -1,0 +1,11 @@
+namespace ProjectAutomata
+{
+	public enum TransportRequestStatus
+	{
+		INVALID,
+		NEW,
+		STARTED,
+		SUCCEEDED,
+		FAILED
+	}
+}

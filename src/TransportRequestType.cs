@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public enum TransportRequestType
+	{
+		INVALID,
+		DELIVER_TO,
+		PICKUP_FROM
+	}
+}

@@ -1,0 +1,12 @@
+namespace ProjectAutomata
+{
+	public enum UnlockEffectActionType
+	{
+		ADD,
+		SUBTRACT,
+		ADD_PERCENTAGE,
+		SUBTRACT_PERCENTAGE,
+		FORMULA,
+		INVOKE_METHOD
+	}
+}

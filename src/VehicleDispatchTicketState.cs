@@ -1,0 +1,11 @@
+namespace ProjectAutomata
+{
+	public enum VehicleDispatchTicketState
+	{
+		INVALID,
+		NEW,
+		DOING,
+		DONE,
+		CANCELED
+	}
+}

@@ -1,0 +1,12 @@
+namespace ProjectAutomata
+{
+	public enum WormholeType
+	{
+		NONE,
+		BRIDGE,
+		TUNNEL,
+		ORE,
+		COMBINED,
+		DISCONNECTED,
+	}
+}

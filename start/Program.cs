@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Start
+{
+	/// <summary>
+	/// Plays the engine's part: registers the scenes, loads the first one and runs frames,
+	/// feeding the input script's events in between.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			string script = null;
+			int frames = 600;
+			for (int i = 0; i + 1 < args.Length; i += 2)
+			{
+				if (args[i] == "--script") script = args[i + 1];
+				else if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+			}
+			Scenes.Register();
+			UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+			int run = 0;
+			foreach (string raw in script != null ? File.ReadAllLines(script) : new string[0])
+			{
+				string line = raw.Trim();
+				if (line.Length == 0 || line.StartsWith("#")) continue;
+				int space = line.IndexOf(' ');
+				string verb = space < 0 ? line : line.Substring(0, space);
+				string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+				switch (verb)
+				{
+					case "frames":
+						run = Run(run, Math.Min(int.Parse(arg), frames - run));
+						break;
+					case "key":
+						Input.PressKey(arg);
+						break;
+					case "click":
+						if (!EventSystem.SimulateClick(arg)) Debug.LogWarning("click: no active object named " + arg);
+						break;
+					case "console":
+						Scenes.Console(arg);
+						break;
+					case "quit":
+						Debug.Log("quit");
+						return 0;
+					default:
+						Debug.LogError("unknown script line: " + line);
+						return 2;
+				}
+				if (run >= frames || EngineLoop.QuitRequested) return 0;
+			}
+			Run(run, frames - run);
+			return 0;
+		}
+
+		static int Run(int run, int count)
+		{
+			for (int i = 0; i < count && !EngineLoop.QuitRequested; i++, run++) EngineLoop.RunFrame();
+			return run;
+		}
+	}
+}
