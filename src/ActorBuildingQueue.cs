@@ -131,7 +131,7 @@ namespace ProjectAutomata
             {
                 HandleSearchResult();
             }
-            else if (_placementFinder.state == PlacementFinderState.IDLE)
+            else if (_placementFinder.state == PlacementFinderState.STOPPED)
             {
                 // If there was no result and the searcher was interrupted,
                 // there most likely isn't enough space to continue here

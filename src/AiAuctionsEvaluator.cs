@@ -205,11 +205,11 @@ namespace ProjectAutomata
                         return false;
                     }
                     // A power of exactly 100 passes both checks.
-                    if (effect.powerNumbers > 100f && alreadyHasPermit)
+                    if (effect.modifier > 100f && alreadyHasPermit)
                     {
                         return false;
                     }
-                    if (effect.powerNumbers < 100f && !alreadyHasPermit)
+                    if (effect.modifier < 100f && !alreadyHasPermit)
                     {
                         return false;
                     }

@@ -97,14 +97,14 @@ public class AiPlayerBuildingQueue : ActorBuildingQueue
 		{
 			// Zone bookkeeping happens only once the building state is reached; the caller's
 			// callback still runs for every state.
-			if (args.state == ActorBuildingQueue.BuildingRequest.State.BUILDING)
+			if (args.state == BuildingQueueRequestState.SUCCEEDED)
 			{
 				List<int> list = ListPool<int>.Get();
 				// Lays a road ring around the warehouse, corners included, so later buildings can
 				// connect to it.
 				args.building.topology.GetPathAroundBuilding(list, PathHelper.MakePathOptions.INCLUDE_CORNERS);
 				_moduleOwner = args.building.moduleOwner;
-				ConnectivityUtils.PlacePath(ConnectivityNetworks.Road.realityLayer, list, 0, persist: true, actor);
+				ConnectivityUtils.PlacePath(ConnectivityNetworks.Road.realityLayer, list, 0, replaceOnlyIfBetterTier: true, actor);
 				// The pooled list goes back to the pool only after PlacePath has used it.
 				ListPool<int>.Return(list);
 				zone.AddWarehouse(args.building.GetComponent<Warehouse>());
@@ -132,7 +132,7 @@ public class AiPlayerBuildingQueue : ActorBuildingQueue
 		};
 		RequestBuilding(truckDepot, context, delegate(BuildingQueueRequestHandledDelegateArgs args)
 		{
-			if (args.state == ActorBuildingQueue.BuildingRequest.State.BUILDING)
+			if (args.state == BuildingQueueRequestState.SUCCEEDED)
 			{
 				zone.Add(args.building);
 			}
@@ -179,7 +179,7 @@ public class AiPlayerBuildingQueue : ActorBuildingQueue
 		};
 		RequestBuilding(prefab, context, delegate(BuildingQueueRequestHandledDelegateArgs args)
 		{
-			if (args.state == ActorBuildingQueue.BuildingRequest.State.BUILDING)
+			if (args.state == BuildingQueueRequestState.SUCCEEDED)
 			{
 				zone.AddGatherer(args.building.recipeUser);
 			}
@@ -224,7 +224,7 @@ public class AiPlayerBuildingQueue : ActorBuildingQueue
 		};
 		RequestBuilding(prefab, context, delegate(BuildingQueueRequestHandledDelegateArgs args)
 		{
-			if (args.state == ActorBuildingQueue.BuildingRequest.State.BUILDING)
+			if (args.state == BuildingQueueRequestState.SUCCEEDED)
 			{
 				zone.AddProducer(args.building.recipeUser);
 			}

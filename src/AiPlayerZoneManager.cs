@@ -58,7 +58,7 @@ namespace ProjectAutomata
             // thus we don't rely on ClosestProducerFinder's three-step
             // request-ack-confirm mechanism but instead rely
             // exclusively on the OnProducer* methods.
-            if (args.state == BuildingQueueRequestHandledState.BUILT)
+            if (args.state == BuildingQueueRequestState.SUCCEEDED)
             {
                 zone.productionTracker.OnBuiltInZone(args.building);
             }

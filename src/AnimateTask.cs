@@ -21,7 +21,7 @@ namespace ProjectAutomata
 			}
 			else
 			{
-				_vehicleFading.StartFadeOut();
+				_vehicleFading.StartFadeOut(false);
 			}
 		}
 

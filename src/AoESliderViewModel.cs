@@ -2,8 +2,6 @@ using UnityEngine;
 
 namespace ProjectAutomata
 {
-    using Localization;
-
     [LocalizedType]
     public class AoESliderViewModel : MonoBehaviour, IUnlockableModifierValueLabelProvider, IUnlockableModifierValueTooltipProvider
     {

@@ -33,6 +33,20 @@ namespace ProjectAutomata {
         }
 
         /// <summary>
+        /// Folders of the mods that the platform client installed; none, since no client runs.
+        /// </summary>
+        public List<string> Mods() {
+            return new List<string>();
+        }
+
+        /// <summary>
+        /// Mod folder paths are kept as they are found.
+        /// </summary>
+        public string ConvertToActualPath(string path) {
+            return path;
+        }
+
+        /// <summary>
         /// Loads every internal asset into memory.
         /// </summary>
         public void Prepare() {
@@ -42,7 +56,7 @@ namespace ProjectAutomata {
             // it is discarded.
             loadQueue.Clear();
 
-            objects.Clear();
+            this.objects.Clear();
 
             // Resources.LoadAll returns every asset under the folder; this local shadows the name
             // map, so the map below is reached through this.objects.
@@ -95,7 +109,7 @@ namespace ProjectAutomata {
 
                 // The extension without its dot selects the loader, e.g. "model.svg" gives "svg";
                 // a path with no extension gives an empty key.
-                IAssetLoader loader = AssetLoaderRegistry.GetLoaderFor(Path.GetExtension(path).Replace(".", string.Empty));
+                IAssetLoader loader = AssetLoaderRegistry.GetLoaderFor(System.IO.Path.GetExtension(path).Replace(".", string.Empty));
 
                 if(ReferenceEquals(loader, null)) {
                     Debug.LogError("No loader found for asset " + path);

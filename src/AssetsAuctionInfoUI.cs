@@ -37,7 +37,7 @@ namespace ProjectAutomata
 			_auction = auction;
 			_reward = auction.reward as AssetsAuctionReward;
 			_seller = ManagerBehaviour<PermitManager>.instance.GetPermitOwner(_reward.regions[0], ManagerBehaviour<PermitManager>.instance.fullPermit);
-			Building[] buildings = _reward.buildings;
+			ReadOnlyList<Building> buildings = _reward.buildings;
 			foreach (Building val in buildings)
 			{
 				RecipeUser component = ((Component)val).GetComponent<RecipeUser>();

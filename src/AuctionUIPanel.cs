@@ -35,7 +35,7 @@ namespace ProjectAutomata
         /// "+" for ascending auctions, "-" otherwise, so the delta reads in the direction the next
         /// bid moves.
         /// </summary>
-        private string deltaBidSign => playerAgent.currentAuction.bidController.bidType == BidType.BID ? "+" : "-";
+        private string deltaBidSign => playerAgent.currentAuction.bidController.bidType == BidController.BidType.ASCENDING ? "+" : "-";
 
         public string playerBid => playerAgent.hasBid
             ? playerAgent.currentAuction?.FormatBid(playerAgent.lastBid)

@@ -131,7 +131,7 @@ namespace ProjectAutomata
         /// <summary>
         /// It plays a path linking sound .
         /// </summary>
-        public void PrePlayConnectivityNetworkClip(ConnectivityNetwork network, List<int> path, int tier, bool oneWay) {
+        public void PrePlayConnectivityNetworkClip(ConnectivityNetwork network, List<int> path, int tier, bool oneWay = false) {
             TierModule tierMod = network.realityLayer.GetModule<TierModule>();
             OneWayTraversabilityModule oneWaySystem = network.realityLayer.GetModule<OneWayTraversabilityModule>();
 
@@ -165,7 +165,7 @@ namespace ProjectAutomata
         /// Call this after the change. For roads it compares the tiles against the snapshot to
         /// decide whether any sound plays, then clears the snapshot.
         /// </summary>
-        public void PlayConnectivityNetworkClip(ConnectivityNetwork network, List<int> path, int tier, bool oneWay) {
+        public void PlayConnectivityNetworkClip(ConnectivityNetwork network, List<int> path, int tier, bool oneWay = false) {
 
             TunnelBridgeModule tunnelBridgeModule = network.realityLayer.GetComponent<TunnelBridgeModule>();
             OneWayTraversabilityModule oneWaySystem = network.realityLayer.GetModule<OneWayTraversabilityModule>();

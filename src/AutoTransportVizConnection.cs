@@ -27,14 +27,14 @@ namespace ProjectAutomata {
       if (isWarehouse) {
         _origin = _incoming ? _client.logistics : _warehouse.logistics;
         _destination = _incoming ? _warehouse.logistics : _client.logistics;
-        _operation = _incoming ? Warehouse.Operation.INCOMING : Warehouse.Operation.OUTGOING;
+        _operation = _incoming ? Warehouse.Operation.PUSH : Warehouse.Operation.PULL;
       }
       else {
         _origin = _incoming ? _warehouse.logistics : _client.logistics;
         _destination = _incoming ? _client.logistics : _warehouse.logistics;
         // Seen from the client, goods coming in leave the warehouse, so the operation is the
         // reverse of the direction.
-        _operation = _incoming ? Warehouse.Operation.OUTGOING : Warehouse.Operation.INCOMING;
+        _operation = _incoming ? Warehouse.Operation.PULL : Warehouse.Operation.PUSH;
       }
     }
     

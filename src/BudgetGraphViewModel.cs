@@ -146,7 +146,7 @@ namespace ProjectAutomata
                                 {
                                     // DrawData returns the line id that hover events report later.
                                     // Each id must be unique, because Add throws on a repeat.
-                                    _entryMap.Add(graph.DrawData(entry.historicalData, entry.color, hover: entry.hovered), entry);
+                                    _entryMap.Add(graph.DrawData(entry.historicalData, entry.color, hovered: entry.hovered), entry);
                                 }
                             }
                         }

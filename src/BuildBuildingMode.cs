@@ -178,7 +178,7 @@ namespace ProjectAutomata
 
                 if (outline && (button == null || button.alreadyExistingUI == null))
                 {
-                    outline.ToggleHighlight(false);
+                    outline.ToggleHighlight(false, false);
                 }
             }
 
@@ -578,7 +578,7 @@ namespace ProjectAutomata
             uiWithModules.SetActive(!duplicate && isHub);
             
             var item = _affectedIndices
-                .Where(Tile.IsValid)
+                .Where(i => Tile.IsValid(i))
                 .Select(i =>
                 {
                     var pos = World.Pos(i);

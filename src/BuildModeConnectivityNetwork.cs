@@ -634,15 +634,13 @@ namespace ProjectAutomata
             int yDif = Mathf.Abs(yApproach - y);
 
             // A turn costs extra in Direct mode whenever both axes change; Diagonal mode exempts a
-            // two-by-two offset, and Isometric mode never counts a turn.
+            // two-by-two offset.
             switch (_currentAdditionalCostOptions.network.connectivityMode)
             {
                 case ConnectivityMode.Direct:
                     return xDif != 0 && yDif != 0;
                 case ConnectivityMode.Diagonal:
                     return xDif != 0 && yDif != 0 && !(Mathf.Abs(xDif) == 2 && Mathf.Abs(yDif) == 2);
-                case ConnectivityMode.Isometric:
-                    return false;
             }
 
             return false;

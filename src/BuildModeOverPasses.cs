@@ -67,14 +67,14 @@ namespace ProjectAutomata
         {
             // Audio is pre-played with the tiles before they are placed, and played again after
             // placement.
-            ManagerBehaviour<AudioManager>.instance?.PrePlayConnectivityNetworkClip(network, _tiles, tier);
+            ManagerBehaviour<AudioManager>.instance?.PrePlayConnectivityNetworkClip(network, _tiles, tier, oneWay);
             var actualCost = GetBuildCost();
             // Nothing is charged when the cost is zero or below.
             if (actualCost > 0)
                 ManagerBehaviour<MoneyManager>.instance.EasyMoneySend(Player.localPlayer.money, State.instance.money, actualCost, ManagerBehaviour<MoneyManager>.instance.buildingConstructionCategory, World.Pos(_tiles[_tiles.Count - 1]));
             ClearPreviews();
             PlacePathAndSetTraversability(this.network.realityLayer);
-            ManagerBehaviour<AudioManager>.instance?.PlayConnectivityNetworkClip(network, _tiles, tier);
+            ManagerBehaviour<AudioManager>.instance?.PlayConnectivityNetworkClip(network, _tiles, tier, oneWay);
             GameActionPerformedEvent actionPerformedEvent = new GameActionPerformedEvent(new PathPlacedGameAction(_tiles), Player.localPlayer);
             ManagerBehaviour<EventDispatcher>.instance.DispatchEvent<GameActionPerformedEvent>(actionPerformedEvent);
         }

@@ -93,19 +93,19 @@ namespace ProjectAutomata {
 			return AccumulateValue(values, itemDef.processingType);
 		}
 
-		public double GetLastYearValue(AnalysisItemDefinition itemDef) {
+		public float GetLastYearValue(AnalysisItemDefinition itemDef) {
 			// Covers the previous calendar year: in year 5 the range runs from 1 Jan of year 4 to
 			// the same date plus one year.
 			GameDate from = new GameDate(TimeManager.instance.today.Year - 1, 1, 1);
-			return GetOverallValue(itemDef, from, from + GamePeriod.year);
+			return (float)GetOverallValue(itemDef, from, from + GamePeriod.year);
 		}
 
 
-		public double GetLastMonthValue(AnalysisItemDefinition itemDef) {
+		public float GetLastMonthValue(AnalysisItemDefinition itemDef) {
 			//today should be first day of month so analysis values from today - 1day
 			//are last month data
 			GameDate dateEnd = TimeManager.instance.today - new GamePeriod(0, 1, TimeManager.instance.day - 2);
-			return GetOverallValue(itemDef, dateEnd, dateEnd + GamePeriod.month);
+			return (float)GetOverallValue(itemDef, dateEnd, dateEnd + GamePeriod.month);
 		}
 
 		public void Remove(GameDate from, GameDate to) {
@@ -162,6 +162,18 @@ namespace ProjectAutomata {
 					writer.Write(value.Value.value);
 				}
 			}
+
+			protected override bool DeserializeKeyValue(BinaryReader reader, out KeyValuePair<AnalysisItemDefinition, TimeTree<TimeValue>> kvp) {
+				bool found = GameData.instance.TryGetAsset(reader, out AnalysisItemDefinition def);
+				var tree = new TimeTree<TimeValue>();
+				int count = reader.ReadInt32();
+				for (int i = 0; i < count; i++) {
+					GameDate date = GameDate.MIN_DATE.AddDays(reader.ReadInt32() - 1);
+					tree.Add(date, new TimeValue() { date = date, value = reader.ReadDouble() });
+				}
+				kvp = new KeyValuePair<AnalysisItemDefinition, TimeTree<TimeValue>>(def, tree);
+				return found;
+			}
 		}
 
 		[SavegameSpecialSerialized]
@@ -170,6 +182,12 @@ namespace ProjectAutomata {
 				writer.Write(kvp.Key.name);
 				writer.Write(kvp.Value.entryCount);
 				writer.Write(kvp.Value.value);
+			}
+
+			protected override bool DeserializeKeyValue(BinaryReader reader, out KeyValuePair<AnalysisItemDefinition, OverallValue> kvp) {
+				bool found = GameData.instance.TryGetAsset(reader, out AnalysisItemDefinition def);
+				kvp = new KeyValuePair<AnalysisItemDefinition, OverallValue>(def, new OverallValue() { entryCount = reader.ReadInt32(), value = reader.ReadDouble() });
+				return found;
 			}
 		}
 

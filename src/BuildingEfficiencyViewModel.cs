@@ -14,7 +14,7 @@ namespace ProjectAutomata
             private Building _building = null;
 
             private BuildingEfficiency _efficiency = null;
-            private LazyComponentRef<PolluterBuilding> _polluter = null;
+            private LazyComponentRef<PolluterBuilding> _polluter;
             private PolluterBuilding polluter => _polluter.Get(_building);
 
             public Building building

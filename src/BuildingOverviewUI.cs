@@ -237,7 +237,7 @@ namespace ProjectAutomata {
                     {
                         return null;
                     }
-                    ISettlement settlement = building.settlement;
+                    SettlementBase settlement = building.settlement;
                     if (settlement == null)
                     {
                         return null;

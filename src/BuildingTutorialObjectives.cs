@@ -11,7 +11,7 @@ namespace ProjectAutomata {
         [GameDataObjectProperty(typeof(Building))]
         public Building building;
         public int tile = -1;
-        public Direction direction = Direction.S;
+        public Direction direction = Direction.South;
         public bool deactivateBuildModeOnCompleted = false;
         public bool forceAwh = false;
 

@@ -20,7 +20,7 @@ namespace ProjectAutomata
                 var model = System.Activator.CreateInstance(info.modelType);
                 MakePrototypeObject(model);
                 var json = JsonConvert.SerializeObject(model, Formatting.Indented);
-                var path = Path.Combine(exportPath, info.type.FullName + ".json");
+                var path = System.IO.Path.Combine(exportPath, info.type.FullName + ".json");
                 File.WriteAllText(path, json);
             }
 
@@ -29,7 +29,7 @@ namespace ProjectAutomata
                 var model = System.Activator.CreateInstance(info.modelType);
                 MakePrototypeObject(model);
                 var json = JsonConvert.SerializeObject(model, Formatting.Indented);
-                var path = Path.Combine(exportPath, "component_" + info.type.FullName + ".json");
+                var path = System.IO.Path.Combine(exportPath, "component_" + info.type.FullName + ".json");
                 File.WriteAllText(path, json);
             }
         }

@@ -99,7 +99,7 @@ namespace ProjectAutomata
         public static void ValidateModel(Type modelType, Type targetType, List<ValidationError> errors)
         {
             // don't even process a model that's marked to skip it
-            if(ReflectionHelper.GetAttribute(modelType, typeof(ProjectAutomata.CCMValidationSkip), throwOnMissing:false) != null)
+            if(ReflectionHelper.GetAttribute(modelType, typeof(ProjectAutomata.CCMValidationSkip), false) != null)
             {
                 return;
             }

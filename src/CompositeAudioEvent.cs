@@ -26,17 +26,24 @@ namespace ProjectAutomata
 			}
 
 			float pick = NextFloat(SeededRandom(seed)) * total;
+			AudioEvent chosen = null;
 			foreach (CompositeEntry entry in Entries)
 			{
-				pick -= entry.Weight;
-				if (pick < 0f || entry.Weight > 0f && pick <= 0f)
+				if (entry.Weight <= 0f)
 				{
-					if (entry.Event)
-					{
-						entry.Event.Play(source, seed, baseVolume);
-					}
-					return;
+					continue;
 				}
+				chosen = entry.Event;
+				pick -= entry.Weight;
+				if (pick < 0f)
+				{
+					break;
+				}
+			}
+
+			if (chosen)
+			{
+				chosen.Play(source, seed, baseVolume);
 			}
 		}
 	}

@@ -351,7 +351,7 @@ namespace ProjectAutomata
             var cleanerPrefabs = GameData.instance.GetAssets<ResourceNode>().Where(rn => rn.GetComponent<ResourcePollutionCleanerSingleTile>()).ToDictionary(k => k, v => v.GetComponent<ResourcePollutionCleanerSingleTile>());
 
             // 2. De Parallel Loop (De snelle workers)
-            Parallel.ForEach(
+            System.Threading.Tasks.Parallel.ForEach(
                 Partitioner.Create(0, World.SizeIndex, 16384),
                 tiles =>
                 {

@@ -74,7 +74,7 @@ namespace ProjectAutomata
     {
       get
       {
-        return this.connectivityMode == ConnectivityMode.DiagonalHorizontal ? 8 : 4;
+        return this.connectivityMode == ConnectivityMode.Diagonal ? 8 : 4;
       }
     }
 

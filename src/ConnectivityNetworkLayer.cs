@@ -233,23 +233,23 @@ namespace ProjectAutomata
         {
             // The edge is looked up with the same ownership rule as GetConnectivity. Tiles that
             // are not neighbours fall to the default case and read as not connected.
-            switch (Tile.GetDirection(fromX, fromY, toX, toY))
+            switch ((Direction)Tile.GetDirection(fromX, fromY, toX, toY))
             {
-                case Direction.Up:
+                case Direction.South:
                     return layerData.Get(fromX, fromY, 0);
-                case Direction.Right:
+                case Direction.East:
                     return layerData.Get(fromX + 1, fromY, 1);
-                case Direction.Down:
+                case Direction.North:
                     return layerData.Get(fromX, fromY + 1, 0);
-                case Direction.Left:
+                case Direction.West:
                     return layerData.Get(fromX, fromY, 1);
-                case Direction.UpRight:
+                case Direction.SouthEast:
                     return layerData.Get(fromX + 1, fromY - 1, 3);
-                case Direction.DownLeft:
+                case Direction.NorthWest:
                     return layerData.Get(fromX, fromY, 3);
-                case Direction.UpLeft:
+                case Direction.SouthWest:
                     return layerData.Get(fromX, fromY, 2);
-                case Direction.DownRight:
+                case Direction.NorthEast:
                     return layerData.Get(fromX + 1, fromY + 1, 2);
                 default:
                     return false;

@@ -187,14 +187,14 @@ namespace ProjectAutomata
         }
 
         /// <summary>
-        /// Commands with behaviour NONE get no delegates from this class, so they are never
-        /// registered.
+        /// Commands with CUSTOM_BEHAVIOUR get no delegates from this class; their owner registers
+        /// them through ConstructionBar.RegisterCommand.
         /// </summary>
         private void RegisterBuiltInCommands()
         {
             foreach (ConstructionBarCommand c in GameData.instance.GetAssetsRO(typeof(ConstructionBarCommand)))
             {
-                if (c.behaviour == ConstructionBarCommandBehaviour.NONE)
+                if (c.behaviour == ConstructionBarCommandBehaviour.CUSTOM_BEHAVIOUR)
                 {
                     continue;
                 }

@@ -48,7 +48,7 @@ namespace ProjectAutomata {
 			EditMode.StopEditModes();
 			// Edit modes are stopped before the build mode starts so that only one mode is active
 			// at a time.
-			BuildBuildingMode.instance.PrepareAndStart(this.building, onBuilt: _onBuiltAction);
+			BuildBuildingMode.instance.PrepareAndStart(this.building, builtCallback: _onBuiltAction);
 
 			ManagerBehaviour<EventDispatcher>.instance
 				.DispatchEvent(new Events.ConstructionBarBuildingSelectEvent(this.building));
@@ -102,4 +102,28 @@ namespace ProjectAutomata {
 			StartBuildMode();
 		}
 	}
+
+    public abstract class ConstructionBarMenuEntryViewModel : IConstructionBarMenuEntry {
+        public virtual UnityEngine.Sprite image => null;
+
+        /// <summary>
+        /// Defaults to the normal image, desaturated, unless a subclass overrides either.
+        /// </summary>
+        public virtual UnityEngine.Sprite lockedImage => image;
+
+        public virtual bool desaturateLockedImage => true;
+
+        public virtual string name => string.Empty;
+
+        public virtual string description => string.Empty;
+
+        public virtual string cost => string.Empty;
+
+        public virtual bool isActive => true;
+
+        public virtual bool isLocked => false;
+
+
+        public abstract void Invoke();
+    }
 }

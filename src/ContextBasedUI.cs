@@ -27,6 +27,30 @@ namespace ProjectAutomata {
     public void CloseWindow() {
       Destroy(gameObject);
     }
+
+    /// <summary>
+    /// Hides the window until no edit mode runs any more.
+    /// </summary>
+    public void HideTillBuildModeDisabled() {
+      gameObject.SetActive(false);
+      foreach (EditMode editMode in EditMode.editModes) {
+        editMode.modeDisabled += OnEditModeDisabled;
+      }
+    }
+
+    private void OnEditModeDisabled(EditMode disabled) {
+      if (EditMode.IsAnyEditModeCurrentlyActive()) {
+        return;
+      }
+
+      foreach (EditMode editMode in EditMode.editModes) {
+        editMode.modeDisabled -= OnEditModeDisabled;
+      }
+
+      if (this) {
+        gameObject.SetActive(true);
+      }
+    }
   }
 
   /// <summary>

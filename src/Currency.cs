@@ -54,7 +54,7 @@ namespace ProjectAutomata {
 					}
 
 					return string.Format(_formatCulture, formatStr, number);
-				case CurrencyFormat.FULL:
+				case CurrencyFormat.LONG:
 					// Truncates toward zero and groups thousands: -1234.7 gives "- $1,234".
 					return ((long) amount).ToString("$#,##0;- $#,##0", _formatCulture);
 			}

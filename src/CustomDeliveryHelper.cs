@@ -26,7 +26,7 @@ namespace ProjectAutomata
                     if (slot.destination != destination || slot.product != definition)
                         continue;
 
-                    slot.Clear(changed: false);
+                    slot.Clear(clearProduct: false);
                 }
             }
         }

@@ -19,7 +19,7 @@ namespace ProjectAutomata
         private string GetPath()
         {
             // With the default values this gives "C:" combined with "DEBUG.sav".
-            return Path.Combine(path, string.Format("{0}.sav", name));
+            return System.IO.Path.Combine(path, string.Format("{0}.sav", name));
         }
 
         private SavegameHeader GetSavegameHeader()

@@ -7,7 +7,7 @@ namespace ProjectAutomata
     {
         public bool scoreWarning;
 
-        public DifficultyOptionDescriptionModel(string headline, string description, bool scoreWarning)
+        public DifficultyOptionDescriptionModel(string headline, string description, bool scoreWarning = false)
             : base(headline, description)
         {
             this.scoreWarning = scoreWarning;

@@ -40,7 +40,7 @@ namespace ProjectAutomata
 			if (!Validate(out var error))
 			{
 				Debug.LogError($"Could not start game because: {error}");
-				dialog.Open(localizations.ui.couldNotStartGame, error, localizations.ui.ok, null, null, null);
+				dialog.Open(localizations.ui.couldNotStartGame, error, localizations.ui.ok, null, null);
 				return;
 			}
 

@@ -42,7 +42,7 @@ namespace ProjectAutomata
     public void Open(
       string headline, string message, 
       string option1Text, string option2Text,
-      System.Action option1Handler, System.Action option2Handler)
+      System.Action option1Handler, System.Action option2Handler = null)
     {
       headlineText.text = headline;
       messageText.text = message;

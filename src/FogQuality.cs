@@ -1,11 +1,11 @@
 namespace ProjectAutomata
 {
     /// <summary>
-    /// None is 0, so it is the default.
+    /// Off is 0, so it is the default.
     /// </summary>
     public enum FogQuality
     {
-        None,
+        Off,
         Low,
         High
     }

@@ -188,7 +188,7 @@ namespace ProjectAutomata
 
                 if (config.openAudioClip)
                 {
-                    SoundManager.Instance.PlayOneShot(config.openAudioClip, volume : GameOptions.soundUiVolume);
+                    SoundManager.Instance.PlayOneShot(config.openAudioClip, baseVolume : GameOptions.soundUiVolume);
                 }
             }
             else
@@ -200,7 +200,7 @@ namespace ProjectAutomata
 
                 if (config.closeAudioClip)
                 {
-                    SoundManager.Instance.PlayOneShot(config.closeAudioClip, volume : GameOptions.soundUiVolume);
+                    SoundManager.Instance.PlayOneShot(config.closeAudioClip, baseVolume : GameOptions.soundUiVolume);
                 }
             }
         }
@@ -260,7 +260,7 @@ namespace ProjectAutomata
                 }
 
                 return false;
-            }, priority: 500);
+            }, order: 500);
         }
 
         void Update()

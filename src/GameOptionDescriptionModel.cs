@@ -11,7 +11,7 @@ namespace ProjectAutomata
         public GameOptionDescriptionModel(
             string headline,
             string description,
-            bool performanceWarning,
+            bool performanceWarning = false,
             bool scaleWarning = false) : base(headline, description)
         {
             this.performanceWarning = performanceWarning;

@@ -432,14 +432,14 @@ namespace ProjectAutomata
 			{
 				// Default falls back to the current I18n language, then to "en-US" when that has
 				// no keycode.
-				string text = global::I18n.instance.currentLanguage != null ? global::I18n.instance.currentLanguage.keycode : null;
+				string text = I18n.instance.currentLanguage != null ? I18n.instance.currentLanguage.keycode : null;
 				if (string.IsNullOrEmpty(text))
 				{
 					text = "en-US";
 				}
 				string languageCode = PlayerPrefs.GetString("GameOptions_Language", text);
 				// Returns null when the stored code matches no known language.
-				return Enumerable.FirstOrDefault<Language>(global::I18n.GetLanguages(), (Language x) => x.keycode == languageCode);
+				return Enumerable.FirstOrDefault<Language>(I18n.GetLanguages(), (Language x) => x.keycode == languageCode);
 			}
 			set
 			{

@@ -1,4 +1,3 @@
-using SaveSystem;
 using UnityEngine;
 
 namespace ProjectAutomata

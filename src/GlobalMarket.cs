@@ -338,8 +338,8 @@ namespace ProjectAutomata
 				else
 				{
 					pricingInfo.trend = updatedModifier > pricingInfo.modifier
-						? PriceTrend.UP
-						: PriceTrend.DOWN;
+						? PriceTrend.GOING_UP
+						: PriceTrend.GOING_DOWN;
 
 					pricingInfo.modifier = updatedModifier;
 				}

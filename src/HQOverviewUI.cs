@@ -24,7 +24,7 @@ namespace ProjectAutomata {
             // Builds a fresh list each call, skipping the default style so it is never offered as
             // a choice.
             foreach (var entry in hq.visuals) {
-                if (entry.type == HeadquatersVisualsType.Default)
+                if (entry.type == HeadquatersVisualsType.DEFAULT)
                     continue;
                 _visualsEntries.Add(new HQOverviewVisualsEntryUIViewModel(this, entry.type, entry.tier, entry.icon));
             }

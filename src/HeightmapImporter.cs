@@ -10,7 +10,7 @@ namespace ProjectAutomata
 	public class HeightmapImporter
 	{
 		string[] extensions = new string[]{"jpg", "png"};
-		private string heightmapsPath => Path.Combine(Application.streamingAssetsPath, "Heightmaps");
+		private string heightmapsPath => System.IO.Path.Combine(Application.streamingAssetsPath, "Heightmaps");
 
 		public Task<byte[][]> LoadTextureDataAsync(string name)
 		{
@@ -21,14 +21,14 @@ namespace ProjectAutomata
 			// The path is read on the calling thread, because Application properties can only be
 			// read on the main thread.
 			string heightmapsPathCached = heightmapsPath;
-			return Task.Run(()=> {
+			return System.Threading.Tasks.Task.Run(()=> {
 				// Each slot matches the extension at the same index and stays null when that file
 				// is missing.
 				byte[][] textureData = new byte[extensions.Length][];
 
 				for (int i = 0; i < extensions.Length; i++)
 				{
-					string path = string.Format("{0}.{1}", Path.Combine(heightmapsPathCached, name), extensions[i]);
+					string path = string.Format("{0}.{1}", System.IO.Path.Combine(heightmapsPathCached, name), extensions[i]);
 					if (File.Exists(path))
 						textureData[i] = File.ReadAllBytes(path);
 				}
@@ -47,7 +47,7 @@ namespace ProjectAutomata
 
 			for (int i = 0; i < extensions.Length; i++)
 			{
-				string path = string.Format("{0}.{1}", Path.Combine(heightmapsPath, name), extensions[i]);
+				string path = string.Format("{0}.{1}", System.IO.Path.Combine(heightmapsPath, name), extensions[i]);
 				if (File.Exists(path)) {
 					return output.LoadImage(File.ReadAllBytes(path));
 				}

@@ -41,7 +41,7 @@ namespace ProjectAutomata
         
         private void Awake()
         {
-            string heightmapsPath = Path.Combine(Application.streamingAssetsPath, "Heightmaps");
+            string heightmapsPath = System.IO.Path.Combine(Application.streamingAssetsPath, "Heightmaps");
 
             // Slot 0 is a null placeholder for "no heightmap", so real files start at index 1 and
             // cycling can land on none.
@@ -52,7 +52,7 @@ namespace ProjectAutomata
             if (Directory.Exists(heightmapsPath))
                 heightmaps.AddRange(Directory.GetFiles(heightmapsPath)
                     .Where(f => f.EndsWith(".jpg") || f.EndsWith(".png"))
-                    .Select(Path.GetFileNameWithoutExtension)
+                    .Select(System.IO.Path.GetFileNameWithoutExtension)
                     .Distinct());
             
             // Pushes the starting water level to worldOptions and the shader globals before any

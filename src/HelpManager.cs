@@ -41,7 +41,7 @@ namespace ProjectAutomata {
 			// initializes.
 			GameOptions.GameOptionsApplied += OnGameOptionsApplied;
 
-			if ( GameOptions.helpType == HelpType.Off ) return;
+			if ( GameOptions.helpType == HelpType.None ) return;
 			if ( !ManagerBehaviour<GameParametersManager>.instance.difficulty.spawnHelp ) return;
 			
 			Initialize();
@@ -82,7 +82,7 @@ namespace ProjectAutomata {
 				UnsubscribeAll();
 				active.Clear();
 
-				if( GameOptions.helpType == HelpType.Off) return;
+				if( GameOptions.helpType == HelpType.None) return;
 				Initialize();
 			}
 		}

@@ -48,7 +48,7 @@ namespace ProjectAutomata
 			_isDisplayed = false;
 
 			foreach (var user in _users) {
-				user.outline?.ToggleHighlight(false);
+				user.outline?.ToggleHighlight(false, false);
 			}
 			_users.Clear ();
 
@@ -77,7 +77,7 @@ namespace ProjectAutomata
 					var otherUser = _users [i];
 					bool connected = IsConnected (otherUser);
 
-					_users[i]?.outline?.ToggleHighlight(connected);
+					_users[i]?.outline?.ToggleHighlight(connected, false);
 
 					if (connected) {
 						_lines [i].Show (this.building, otherUser.building);

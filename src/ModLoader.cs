@@ -245,8 +245,8 @@ namespace ProjectAutomata {
 			foreach (var path in PathConverter.GetOrGenerate("mods.lz4", $"{Application.unityVersion}_{Application.version}", assets.Mods)) {
 				var covertedPath = assets.ConvertToActualPath(path);
 				if (!Directory.Exists(covertedPath)) continue;
-				if(!File.Exists(Path.Combine(covertedPath, "desc.json"))) {
-					Debug.LogError($"Skipped {Path.GetFileName(covertedPath)} because Steam mod has no desc file");
+				if(!File.Exists(System.IO.Path.Combine(covertedPath, "desc.json"))) {
+					Debug.LogError($"Skipped {System.IO.Path.GetFileName(covertedPath)} because Steam mod has no desc file");
 					continue;
 				}
 
@@ -415,7 +415,7 @@ namespace ProjectAutomata {
 		}
 		
 		private bool PreLoadMod(string path, out ModPreLoadingResult result) {
-			string descFilePath = Path.Combine(path, "desc.json");
+			string descFilePath = System.IO.Path.Combine(path, "desc.json");
 			if (!File.Exists(descFilePath)) {
 				Debug.LogErrorFormat("Mod without mod description in {0}! Aborting load...", path);
 				result = ModPreLoadingResult.DESCRIPTION_JSON_NOT_FOUND;
@@ -456,9 +456,9 @@ namespace ProjectAutomata {
 		/// Order is code, then assets, then content; each part loads only if its folder exists.
 		/// </summary>
 		private void LoadMod(string path, ModInstance modInstance) {
-			var pathCode = Path.Combine(path, "code");
-			var pathAssets = Path.Combine(path, "assets");
-			var pathContent = Path.Combine(path, "content");
+			var pathCode = System.IO.Path.Combine(path, "code");
+			var pathAssets = System.IO.Path.Combine(path, "assets");
+			var pathContent = System.IO.Path.Combine(path, "content");
 			var hasCode = Directory.Exists(pathCode);
 			var hasAssets = Directory.Exists(pathAssets);
 			var hasContent = Directory.Exists(pathContent);
@@ -489,7 +489,7 @@ namespace ProjectAutomata {
 			var files = Directory.GetFiles(path);
 			foreach (var file in files) {
 				// Extension test is case-sensitive, so ".JSON" files are ignored.
-				if (Path.GetExtension(file).Equals(".json")) {
+				if (System.IO.Path.GetExtension(file).Equals(".json")) {
 					content.LoadContent(file);
 				}
 			}
@@ -500,7 +500,7 @@ namespace ProjectAutomata {
 			var types = ListPool<Type>.Get();
 			var files = Directory.GetFiles(path);
 			foreach (var file in files) {
-				if (Path.GetExtension(file).Equals(".dll")) {
+				if (System.IO.Path.GetExtension(file).Equals(".dll")) {
 					// Each DLL fills the shared types list; it is cleared after use so the next
 					// DLL starts empty.
 					code.LoadDLL(file, types);

@@ -78,7 +78,7 @@ namespace ProjectAutomata
 
 			if (moduleCount > 0) {
 				// New modules start with the rotation of the most recently added one.
-				BuildBuildingMode.instance.rotation = Tile.GetDirection (modules [moduleCount - 1].building.transform.rotation);
+				BuildBuildingMode.instance.rotation = (Direction)Tile.GetDirection (modules [moduleCount - 1].building.transform.rotation);
 			}
 
 			var outline = GetComponent<BuildingOutline> ();

@@ -17,6 +17,12 @@ namespace ProjectAutomata {
                 writer.Write(GuidMapper.instance.GetGUIDForObject(kvp.Key.actor).ToByteArray());
                 writer.Write(kvp.Value);
             }
+
+            protected override bool DeserializeKeyValue(BinaryReader reader, out KeyValuePair<IMoneyAgent, double> kvp) {
+                bool found = GuidMapper.instance.TryRead(reader, out IActor actor);
+                kvp = new KeyValuePair<IMoneyAgent, double>(found ? actor.Get<IMoneyAgent>() : null, reader.ReadDouble());
+                return found;
+            }
         }
 
         #region Fields
@@ -175,8 +181,8 @@ namespace ProjectAutomata {
 
             // Quick rejection
             if (!isSenderPlayer && !isReceiverPlayer) return;
-            if (isReceiverPlayer && GameOptions.showIncomePopups == GameOptions.PopupMode.NEVER) return;
-            if (isSenderPlayer && GameOptions.showExpensePopups == GameOptions.PopupMode.NEVER) return;
+            if (isReceiverPlayer && GameOptions.showIncomePopups == OnOffSetting.OFF) return;
+            if (isSenderPlayer && GameOptions.showExpensePopups == OnOffSetting.OFF) return;
 
             // Shows the absolute amount; the colour alone tells income from expense.
             string formattedAmount = Currency.ToString(System.Math.Abs(amount), CurrencyFormat.AUTO);

@@ -123,7 +123,7 @@ namespace ProjectAutomata
             var dataObjects = GameData.instance.GetAssetsRO(typeof(MoneyOverviewCategory));
             foreach (MoneyOverviewCategory category in dataObjects)
             {
-                var list = (category.type == MoneyOverviewCategory.Type.OneTimeBill) ? oneTimeCategories : reoccurringCategories;
+                var list = (category.type == MoneyOverviewCategory.Type.ONE_TIME) ? oneTimeCategories : reoccurringCategories;
                 list.Add(new MoneyOverviewCategoryViewModel { model = category });
             }
             SortViewModels(oneTimeCategories);

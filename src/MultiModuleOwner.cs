@@ -38,7 +38,7 @@ namespace ProjectAutomata
 				this.isEnabled = true;
 
 				if (moduleCount > 0) {
-					BuildBuildingMode.instance.rotation = Tile.GetDirection (modules [moduleCount - 1].building.transform.rotation);
+					BuildBuildingMode.instance.rotation = (Direction)Tile.GetDirection (modules [moduleCount - 1].building.transform.rotation);
 				}
 
 				var outline = GetComponent<BuildingOutline> ();

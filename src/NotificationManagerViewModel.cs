@@ -92,7 +92,7 @@ namespace ProjectAutomata
                 
                 if (timePassed)
                 {
-                    SoundManager.Instance.PlayOneShot(notificationAddedSound, volume: GameOptions.soundEffectsValue);
+                    SoundManager.Instance.PlayOneShot(notificationAddedSound, baseVolume: GameOptions.soundEffectsValue);
                     _soundPlayedTimestamp = now;
                 }
             }

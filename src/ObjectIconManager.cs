@@ -131,7 +131,7 @@ namespace ProjectAutomata
 
         private void Update()
         {
-            bool isCameraRelevant = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.FIRSTPERSON || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
+            bool isCameraRelevant = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
             if (canvas.enabled != isCameraRelevant)
                 canvas.enabled = isCameraRelevant;
 

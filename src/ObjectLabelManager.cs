@@ -220,7 +220,7 @@ namespace ProjectAutomata
             }
 
             {
-                bool isCameraRelevant = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.FIRSTPERSON ||
+                bool isCameraRelevant = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED ||
                                         ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
                 
                 GeometryUtility.CalculateFrustumPlanes(Camera.main, _planes);

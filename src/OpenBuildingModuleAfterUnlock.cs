@@ -1,3 +1,4 @@
+using System.Linq;
 using ProjectAutomata.Events;
 using UnityEngine;
 

@@ -5,8 +5,9 @@ using UnityEngine.EventSystems;
 
 namespace ProjectAutomata {
   /// <summary>
-  /// Opens a copy of the ui window about this object on a left click, or brings the open one to
-  /// the front. With onlyOneAtATime the unpinned windows of the same kind close first.
+  /// Reports each click on this object as a game action. A left click opens a copy of the ui
+  /// window about this object, or brings the open one to the front; with onlyOneAtATime the
+  /// unpinned windows of the same kind close first.
   /// </summary>
   public class OpenContextBasedUIOnClick : MonoBehaviour, IPointerClickHandler {
     private static readonly Dictionary<ContextBasedUI, ContextBasedUI> _prefabOfOpenUI =
@@ -22,6 +23,8 @@ namespace ProjectAutomata {
     [System.NonSerialized] public ContextBasedUI alreadyExistingUI;
 
     public void OnPointerClick(PointerEventData eventData) {
+      ManagerBehaviour<EventDispatcher>.instance?.DispatchEvent(new GameActionPerformedEvent(
+        new GameObjectClickedGameAction(gameObject, eventData.button), Player.localPlayer));
       if (eventData.button == PointerEventData.InputButton.Left) {
         Open();
       }

@@ -279,7 +279,7 @@ namespace ProjectAutomata
             const float fixedMinZoom = 20f;
             const float fixedMaxZoom = 1000000f;
 
-            var lockMode = ManagerBehaviour<CameraManager>.instance.GetCameraMode<LockedCameraMode>(global::CameraModeType.LOCKED);
+            var lockMode = ManagerBehaviour<CameraManager>.instance.GetCameraMode<LockedCameraMode>(CameraModeType.LOCKED);
             var zoomControllerField = lockMode.GetType().GetField("zoomController", BindingFlags.NonPublic | BindingFlags.Instance);
             if (zoomControllerField != null)
             {

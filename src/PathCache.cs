@@ -185,7 +185,7 @@ namespace ProjectAutomata
             BuildingConnectionManager destinationConnections = destination.building.connectionManager;
 
             float smallestSqrDistance = float.PositiveInfinity;
-            for (int i = 0; i < originConnections.connections.Count; i++)
+            for (int i = 0; i < originConnections.connections.Length; i++)
             {
                 Connection c1 = originConnections.connections[i];
 
@@ -200,7 +200,7 @@ namespace ProjectAutomata
 
                 int t1 = c1.GetConnectionTile();
 
-                for (int j = 0; j < destinationConnections.connections.Count; j++)
+                for (int j = 0; j < destinationConnections.connections.Length; j++)
                 {
                     Connection c2 = destinationConnections.connections[j];
 

@@ -121,7 +121,7 @@ namespace ProjectAutomata {
         private void InitializePathPreview() {
             _previewLayer = _networkInstance.layers.First(layer => layer.name == previewLayerName);
             // ToList hands the layer its own copy so the valid tile list stays unchanged.
-            _previewLayer.PlacePath(_validTiles.ToList());
+            _previewLayer.PlacePath(_validTiles.ToList(), null);
             _previewLayer.GetModule<TierModule>()?.SetTierPath(_validTiles, (byte) tier);
             
             if (oneWay) {

@@ -180,7 +180,7 @@ namespace ProjectAutomata
 				{
 					list.RemoveAt(i);
 				}
-				else if (filter != PrAndMarketingEventFilter.ALL)
+				else if (filter != PrAndMarketingEventFilter.NONE)
 				{
 					// Ownership is whether any player has taken the region's permit.
 					bool flag = ManagerBehaviour<PermitManager>.instance.IsPermitTaken(settlementBase.region, null);

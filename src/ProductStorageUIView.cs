@@ -137,7 +137,7 @@ namespace ProjectAutomata
             ManagerBehaviour<TooltipManager>.instance.CloseProductTooltip();
 
             // If they have the primary auto destination option selected (bit value is 1/0 in LogisticsUserOptions, actual enum value is flags 1/2 to allow a split on/off UI), set it to off
-            building.logistics.options &= ~LogisticsUserOptions.GOES_TO_MULTIPLE_BUILDINGS;
+            building.logistics.options &= ~LogisticsUserOptions.AUTO_WH;
             // Unpauses the slot so the product starts moving once a destination is picked.
             slot.paused = false;
             

@@ -16,6 +16,11 @@ namespace ProjectAutomata
 			_list = list;
 		}
 
+		public bool hasList
+		{
+			get { return _list != null; }
+		}
+
 		public int count
 		{
 			get { return _list == null ? 0 : _list.Count; }
@@ -38,7 +43,7 @@ namespace ProjectAutomata
 
 		public static implicit operator bool(ReadOnlyList<T> list)
 		{
-			return list._list != null;
+			return list.hasList;
 		}
 
 		public List<T>.Enumerator GetEnumerator()

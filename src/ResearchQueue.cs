@@ -56,7 +56,7 @@ namespace ProjectAutomata
 
         public void Deserialize(System.IO.BinaryReader reader)
         {
-            this._queue = Serializer.DeserializeList(reader, (System.IO.BinaryReader r) =>
+            this._queue = Serializer.DeserializeList<TechTreeUnlock>(reader, (System.IO.BinaryReader r) =>
             {
                 return GameData.instance.GetAsset<TechTreeUnlock>(r);
             });

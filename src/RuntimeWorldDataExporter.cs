@@ -266,7 +266,7 @@ namespace ProjectAutomata
             int[] relevantRoads = allRoads.Where(r => layer.GetOwner(r) == actor).ToArray();
             WorldData.ExportedRoadList exportedRoadList = new WorldData.ExportedRoadList();
             exportedRoadList.roads = relevantRoads;
-            exportedRoadList.tiers = relevantRoads.Select(road => tieredRoadModule.GetTier(road)).ToArray();
+            exportedRoadList.tiers = relevantRoads.Select(road => (int)tieredRoadModule.GetTier(road)).ToArray();
             exportedRoadList.connectivity = relevantRoads.Select(r => layer.GetConnectivity(r)).ToArray();
 
             return exportedRoadList;

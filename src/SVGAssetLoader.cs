@@ -13,7 +13,7 @@ using System.Collections.Generic;
         public void Load(string file, List<UnityEngine.Object> loadedAssets)
         {
             SVGImporter.SVGAsset svg = SVGImporter.SVGAsset.Load(File.ReadAllText(file), SVGImporter.SVGImporterSettings.Get);
-            svg.name = Path.GetFileNameWithoutExtension(file);
+            svg.name = System.IO.Path.GetFileNameWithoutExtension(file);
             loadedAssets.Add(svg);
         }
     }

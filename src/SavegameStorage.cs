@@ -47,7 +47,7 @@ namespace ProjectAutomata
                 return new string[0];
 
             var files = Directory.GetFiles(savegamePath);
-            return files.Where(path => Path.GetExtension(path) == SAVEGAME_FILE_EXTENSION).ToArray();
+            return files.Where(path => System.IO.Path.GetExtension(path) == SAVEGAME_FILE_EXTENSION).ToArray();
         }
 
         public static void PurgeAllSavegames()
@@ -77,7 +77,7 @@ namespace ProjectAutomata
             string[] files = Directory.GetFileSystemEntries(savegamePath);
             string[] saves = files.Where(s =>
             {
-                string extension = Path.GetExtension(s);
+                string extension = System.IO.Path.GetExtension(s);
                 return extension.Equals(SAVEGAME_FILE_EXTENSION);
             }).ToArray();
 
@@ -103,7 +103,7 @@ namespace ProjectAutomata
 
                 loadTasks[i] = loadTask;
             }
-            var whenAllTask = Task.WhenAll(loadTasks);
+            var whenAllTask = System.Threading.Tasks.Task.WhenAll(loadTasks);
 
             return whenAllTask.ContinueWith((resultsTask) =>
             {

@@ -120,7 +120,7 @@ namespace ProjectAutomata
 
             if (!this.ValidateStartGeneration(ref message))
             {
-                this.easyDialog.Open(this.generalLocalizations.ui.warning, message, this.generalLocalizations.ui.ok, this.generalLocalizations.ui.cancel, null, null);
+                this.easyDialog.Open(this.generalLocalizations.ui.warning, message, this.generalLocalizations.ui.ok, this.generalLocalizations.ui.cancel, null);
                 return;
             }
 
@@ -254,7 +254,7 @@ namespace ProjectAutomata
             {
                 // Optional objectives combine with Or and mandatory ones with And, and validation
                 // ensures at least one is mandatory.
-                var constraintLogicType = e.optional ? ScenarioObjectiveBoolLogicType.Or : ScenarioObjectiveBoolLogicType.And;
+                var constraintLogicType = e.optional ? ScenarioObjectiveBoolLogicType.Optional : ScenarioObjectiveBoolLogicType.Normal;
                 //Objective in a form objective editor could understand
                 if (e.userData is ProductDefinition)
                 {

@@ -21,7 +21,7 @@ namespace ProjectAutomata
         public struct WorldEventEffectCat
         {
             public WorldEventEffectType type;
-            [GameDataObjectProperty(typeof(DataCategory), nameof(WorldEventEffectTypeProperties.worldEventEffectCategory))]
+            [GameDataObjectProperty(typeof(DataCategory), "worldEventEffectCategory")]
             public DataCategory category;
         }
 

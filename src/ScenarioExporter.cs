@@ -65,11 +65,11 @@ namespace ProjectAutomata
 		public string GetExportedScenariosModPath(bool createModIfNotExisting = true)
 		{
 			string path = ModLoader.instance?.modLoadPath ?? "Mods";
-			path = Path.Combine(path, exportedScenariosModName);
+			path = System.IO.Path.Combine(path, exportedScenariosModName);
 
 			// Parent folder of the data path, cut at the last '/'.
 			var gameFolder = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/'));
-			path = Path.Combine(gameFolder, path);
+			path = System.IO.Path.Combine(gameFolder, path);
 
 			if (createModIfNotExisting)
 			{
@@ -79,7 +79,7 @@ namespace ProjectAutomata
 					Directory.CreateDirectory(path);
 				}
 
-				string descPath = Path.Combine(path, "desc.json");
+				string descPath = System.IO.Path.Combine(path, "desc.json");
 				// A desc.json already present is never overwritten.
 				if(!File.Exists(descPath))
 				{
@@ -97,7 +97,7 @@ namespace ProjectAutomata
 		private string GetExportedScenariosModPath(string modSubfolder)
 		{
 			var parentPath = GetExportedScenariosModPath();
-			var path = Path.Combine(parentPath, modSubfolder);
+			var path = System.IO.Path.Combine(parentPath, modSubfolder);
 			if(!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
@@ -107,7 +107,7 @@ namespace ProjectAutomata
 
 		private string GetExportedScenariosModPath(string modSubfolder, string fileName)
 		{
-			return Path.Combine(GetExportedScenariosModPath(modSubfolder), fileName);
+			return System.IO.Path.Combine(GetExportedScenariosModPath(modSubfolder), fileName);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using ProjectAutomata.Standard;
 using UnityEngine;
 
 namespace ProjectAutomata

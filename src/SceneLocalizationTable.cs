@@ -1,4 +1,3 @@
-using ProjectAutomata.Standard;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;

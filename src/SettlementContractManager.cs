@@ -1,5 +1,4 @@
 using System;
-using SaveSystem;
 using UnityEngine;
 
 namespace ProjectAutomata

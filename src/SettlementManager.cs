@@ -102,7 +102,7 @@ namespace ProjectAutomata
         public bool IsUrbanArea(int tile)
         {
             // Before the bitmap is built, every tile reports as non-urban.
-            return _urbanArea?.Get(tile) ?? false;
+            return _urbanArea?.Get(tile, 0) ?? false;
         }
 
 		public void Add( SettlementBase settlement )

@@ -47,7 +47,7 @@ namespace ProjectAutomata
 
                 // Warehouse logistics is switched off so the manual slots below decide where the
                 // output goes.
-                building.logistics.options &= ~LogisticsUserOptions.useWarehouseLogistics;
+                building.logistics.options &= ~LogisticsUserOptions.AUTO_WH;
                 ManualDestinationManager manualDestinationManager = building.GetComponent<ManualDestinationManager>();
                 // One slot per recipe result, so a recipe with two outputs sends both to the
                 // warehouse.

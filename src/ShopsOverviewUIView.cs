@@ -29,7 +29,7 @@ namespace ProjectAutomata
 
             foreach (SettlementBase settlement in ManagerBehaviour<SettlementManager>.instance.settlements)
             {
-                SettlementSideBarCategory category = new SettlementSideBarCategory(settlement);
+                SettlementSideBarCategory category = new SettlementSideBarCategory(settlement, null);
                 settlements.Add(category);
             }
 

@@ -115,7 +115,7 @@ namespace ProjectAutomata
             if (!clip) return;
 
             var volume = GameOptions.soundUiVolume;
-            SoundManager.Instance.PlayOneShot(clip, volume: volume);
+            SoundManager.Instance.PlayOneShot(clip, baseVolume: volume);
         }
 
         private System.Collections.Generic.List<IGameSpeedOverride> _speedOverrides = new System.Collections.Generic.List<IGameSpeedOverride>();

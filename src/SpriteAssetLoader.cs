@@ -20,7 +20,7 @@ namespace ProjectAutomata
                 ModLoader.instance.assets.GetObject<Texture2D>(model.textureName),
                 new Rect(model.rectPos, model.rectSize),
                 model.pivot);
-            result.name = Path.GetFileNameWithoutExtension(file);
+            result.name = System.IO.Path.GetFileNameWithoutExtension(file);
             loadedAssets.Add(result);
         }
 

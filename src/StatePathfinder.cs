@@ -215,14 +215,15 @@ namespace ProjectAutomata
 					{
 						list.Add(module.GetTier(tile));
 					}
-					if (regionConnection.path.wasFound && ConnectivityUtils.PlacePathAndValidate(network.realityLayer, regionConnection.path.tiles, out var errorMessage, State.instance, null))
+					string errorMessage = null;
+					if (regionConnection.path.wasFound && ConnectivityUtils.PlacePathAndValidate(network.realityLayer, regionConnection.path.tiles, out errorMessage, State.instance, null))
 					{
 						for (int j = 0; j < list.Count; j++)
 						{
 							module.SetTier(regionConnection.path.tiles[j], list[j]);
 						}
 						// The State's roads must work in both directions.
-						network.realityLayer.MakePathTwoWay(regionConnection.path.tiles);
+						network.realityLayer.MakePathTwoWay(regionConnection.path.tiles, null);
 						regionConnection.tiles.Clear();
 						Utils.AddRange(regionConnection.tiles, regionConnection.path.tiles);
 					}

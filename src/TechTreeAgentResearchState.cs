@@ -24,6 +24,13 @@ namespace ProjectAutomata
 				writer.Write(kvp.Key.name);
 				writer.Write(kvp.Value);
 			}
+
+			protected override bool DeserializeKeyValue(BinaryReader reader, out KeyValuePair<TechTreeUnlock, float> kvp)
+			{
+				bool found = GameData.instance.TryGetAsset(reader, out TechTreeUnlock unlock);
+				kvp = new KeyValuePair<TechTreeUnlock, float>(unlock, reader.ReadSingle());
+				return found;
+			}
 		}
 
 		private TechTreeAgent _agent;

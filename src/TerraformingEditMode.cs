@@ -617,7 +617,7 @@ namespace ProjectAutomata
                 {
                     var regionId = _modifiedRegions[i];
                     Tile.GetRegionCoordinates(regionId, out x, out y);
-                    var regionMesh = World.Visuals.meshGenerator.Create(heightOverrides[regionId], World.Biomes.GetRegionBiomes(x, y, regionalBiomeArray), allocatedBuffers);
+                    var regionMesh = World.Visuals.meshGenerator.Create(heightOverrides[regionId], World.Biomes.GetRegionBiomes(x, y, regionalBiomeArray), allocatedBuffers, float.NaN);
                     // The water mesh below still reads this array after it has gone back to the
                     // pool. It is only safe because nothing takes from the pool in between.
                     regionalHeightsArrayPool.Return(heightOverrides[regionId]);

@@ -98,7 +98,7 @@ namespace ProjectAutomata
 		
 		private bool CanShowPopup ()
 		{
-			return	ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.FOLLOW ||
+			return	ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED ||
 					ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
 		}
 		private void Awake ()

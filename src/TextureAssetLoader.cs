@@ -13,7 +13,7 @@ namespace ProjectAutomata
             // A 0x0 placeholder. LoadImage resizes it to the image dimensions.
             Texture2D result = new Texture2D(0, 0);
             Load(file, result);
-            result.name = Path.GetFileNameWithoutExtension(file);
+            result.name = System.IO.Path.GetFileNameWithoutExtension(file);
             loadedAssets.Add(result);
         }
         
@@ -37,7 +37,7 @@ namespace ProjectAutomata
         {
             Texture2D result = new Texture2D(0, 0);
             Load(file, result);
-            result.name = Path.GetFileNameWithoutExtension(file);
+            result.name = System.IO.Path.GetFileNameWithoutExtension(file);
             loadedAssets.Add(result);
         }
         

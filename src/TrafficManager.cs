@@ -54,7 +54,7 @@ namespace ProjectAutomata
 		public void CalculatePathQuadrants(ReadOnlyList<Vector3> path, List<LockInfo> lockInfo)
 		{
 			List<int> tiles = ListPool<int>.Get();
-			for (int i = 0; i < path.Count; i++)
+			for (int i = 0; i < path.count; i++)
 			{
 				int tile = Tile.GetIndex(path[i]);
 				if (tiles.Count == 0 || tiles[tiles.Count - 1] != tile)

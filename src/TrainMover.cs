@@ -109,8 +109,8 @@ namespace ProjectAutomata {
 			ListPool<PathHelper.WaypointTileData>.Return (waypointTileData);
 
 			// The turning waypoint is inserted before merging, so MergeClumps also sees it.
-			PathHelper.InsertTurningWaypoint (waypointPositions, 0.05f, turnAtStart: true);
-			PathHelper.MergeClumps (waypointPositions, null, minDistance: 0.01f, waitAtJunctions: 1f);
+			PathHelper.InsertTurningWaypoint (waypointPositions, 0.05f, normalizedCornerTurnDistance: true);
+			PathHelper.MergeClumps (waypointPositions, null, threshold: 0.01f, yWeight: 1f);
 
 			for (int i = 0; i < waypointPositions.Count; ++i) {
 				waypointPath.Add (waypointPositions[i]);

@@ -49,7 +49,7 @@ namespace ProjectAutomata
 
         #endregion
 
-        public ConnectivityNetwork network => (ConnectivityNetwork)agz;
+        public ConnectivityNetwork network => (ConnectivityNetwork)base.network;
 
         #region Implementation
 
@@ -530,9 +530,9 @@ namespace ProjectAutomata
 
             PathHelper.ChooseLanes(tileData, network, ManagerBehaviour<GameParametersManager>.instance.world.lane, parkingPath.count);
             PathHelper.GeneratePositions(tileData, waypoints);
-            PathHelper.InsertTurningWaypoint(waypoints, cornerTurnDistance, wannabeFloatingHelper: false, smoothness);
+            PathHelper.InsertTurningWaypoint(waypoints, cornerTurnDistance, normalizedCornerTurnDistance: false, smoothness);
             // we do this after the turn because cop flashing lights are harmed by shit like this
-            PathHelper.MergeClumps(waypoints, null, clumpSqrDistSqrtMin: 0.01f, alongTolerance: 1.0f);
+            PathHelper.MergeClumps(waypoints, null, threshold: 0.01f, yWeight: 1.0f);
 
             foreach (var p in waypoints)
             {

@@ -52,7 +52,7 @@ namespace ProjectAutomata
             if (camera.moveToTargetTile)
             {
                 Vector3 targetPos = World.Pos(camera.targetTile);
-                LookAtMovementType type = camera.immediateMovement ? LookAtMovementType.Immediate : LookAtMovementType.Linear;
+                LookAtMovementType type = camera.immediateMovement ? LookAtMovementType.IMMEDIATE : LookAtMovementType.ANIMATED;
                 ManagerBehaviour<CameraManager>.instance.LookAt(targetPos, type, 0.5f);
             }
             

@@ -49,7 +49,7 @@ namespace ProjectAutomata
 		/// <summary>
 		/// Calls the action for every component on the source's object that implements TReceiver.
 		/// </summary>
-		public static void Invoke<T, TReceiver>(T source, Action<TReceiver, T> action) where T : Component
+		public static void Invoke<T, TReceiver>(this T source, Action<TReceiver, T> action) where T : Component
 		{
 			List<TReceiver> receivers = ListPool<TReceiver>.Get();
 			source.GetComponents(receivers);
@@ -88,7 +88,7 @@ namespace ProjectAutomata
 		/// <summary>
 		/// Sets the layer of the object and of all its children.
 		/// </summary>
-		public static void SetLayer(GameObject go, int layer)
+		public static void SetLayer(this GameObject go, int layer)
 		{
 			go.layer = layer;
 			foreach (Transform child in go.transform)
@@ -109,10 +109,19 @@ namespace ProjectAutomata
 				list.Add(item);
 		}
 
-		public static void AddRange<T>(ICollection<T> target, IEnumerable<T> source)
+		public static void AddRange<T>(this ICollection<T> target, IEnumerable<T> source)
 		{
 			foreach (T item in source)
 				target.Add(item);
+		}
+
+		/// <summary>
+		/// Copies every entry; a key already present takes the source's value.
+		/// </summary>
+		public static void AddRange<K, V>(this IDictionary<K, V> target, IDictionary<K, V> source)
+		{
+			foreach (KeyValuePair<K, V> entry in source)
+				target[entry.Key] = entry.Value;
 		}
 
 		public static bool ArrayContains<T>(this T[] array, T item)
@@ -127,6 +136,18 @@ namespace ProjectAutomata
 		{
 			int index = deterministic ? World.instance.deterministicRandom.Next(list.Count) : UnityEngine.Random.Range(0, list.Count);
 			return list[index];
+		}
+
+		/// <summary>
+		/// Shuffles in place; the deterministic path uses the world's seeded random.
+		/// </summary>
+		public static void Shuffle<T>(this IList<T> list, bool deterministic = false)
+		{
+			for (int i = list.Count - 1; i > 0; i--)
+			{
+				int j = deterministic ? World.instance.deterministicRandom.Next(i + 1) : UnityEngine.Random.Range(0, i + 1);
+				(list[i], list[j]) = (list[j], list[i]);
+			}
 		}
 
 		public static bool ContainsReference<T>(this IList<T> list, T item)
@@ -188,6 +209,35 @@ namespace ProjectAutomata
 			return (T)copy;
 		}
 
+		private static readonly Dictionary<string, Type> typesByName = new Dictionary<string, Type>();
+
+		/// <summary>
+		/// The loaded type whose name or full name is the given one; null when there is none.
+		/// </summary>
+		public static Type GetTypeByName(string name)
+		{
+			if (!typesByName.TryGetValue(name, out Type found))
+			{
+				foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+					foreach (Type type in assembly.GetTypes())
+						if (found == null && (type.Name == name || type.FullName == name))
+							found = type;
+				typesByName[name] = found;
+			}
+			return found;
+		}
+
+		/// <summary>
+		/// Fills results with the object's components of the type named typeName (see GetTypeByName).
+		/// </summary>
+		public static void GetComponents(GameObject go, string typeName, List<Component> results)
+		{
+			results.Clear();
+			Type type = GetTypeByName(typeName);
+			if (type != null)
+				go.GetComponents(type, results);
+		}
+
 		public static T GetOrAddComponent<T>(this GameObject go) where T : Component
 		{
 			T component = go.GetComponent<T>();
@@ -231,6 +281,59 @@ namespace ProjectAutomata
 			InputField inputField = selected.GetComponent<InputField>();
 			TMP_InputField tmpInputField = selected.GetComponent<TMP_InputField>();
 			return (inputField && inputField.isFocused) || (tmpInputField && tmpInputField.isFocused);
+		}
+
+		/// <summary>
+		/// Seconds since the base date the save list counts from (DateTime.MinValue plus 1970 years).
+		/// </summary>
+		public static long GetTimestamp()
+		{
+			return (long)(DateTime.UtcNow - DateTime.MinValue.AddYears(1970)).TotalSeconds;
+		}
+
+		/// <summary>
+		/// Replaces each character that a file name may not hold with '_'.
+		/// </summary>
+		public static string ReplaceIllegalNameCharacters(string name)
+		{
+			foreach (char c in System.IO.Path.GetInvalidFileNameChars())
+				name = name.Replace(c, '_');
+			return name;
+		}
+
+		/// <summary>
+		/// A shallow copy of the array.
+		/// </summary>
+		public static T[] CopyArray<T>(this T[] array)
+		{
+			return (T[])array.Clone();
+		}
+
+		/// <summary>
+		/// A copy of the array without the element at index.
+		/// </summary>
+		public static T[] CreateNewRemoveAt<T>(T[] array, int index)
+		{
+			List<T> list = new List<T>(array);
+			list.RemoveAt(index);
+			return list.ToArray();
+		}
+
+		/// <summary>
+		/// The first pair of connections, one from each manager, on the same network.
+		/// </summary>
+		public static bool FindConnectionMatches(BuildingConnectionManager a, BuildingConnectionManager b, out Connection foundA, out Connection foundB)
+		{
+			foreach (Connection ca in a.connections)
+				foreach (Connection cb in b.connections)
+					if (ca.network == cb.network)
+					{
+						foundA = ca;
+						foundB = cb;
+						return true;
+					}
+			foundA = foundB = null;
+			return false;
 		}
 	}
 }

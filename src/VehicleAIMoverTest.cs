@@ -206,7 +206,7 @@ public class VehicleAIMoverTest : MonoBehaviour, IWorldReadyListener {
         network.realityLayer.buildPathfinder.standardArguments.CopyTo (pfArgs);
         // Bridges are removed only from this copy of the arguments, so the build pathfinder's
         // standard arguments keep their setting.
-        pfArgs.options &= ~PathfinderOptions.AllowBridges;
+        pfArgs.options |= PathfinderOptions.DISABLE_NON_ADJACENT;
 
         var firstPath = network.realityLayer.buildPathfinder.FindPath (startTile, centerTile, pfArgs);
         var secondPath = network.realityLayer.buildPathfinder.FindPath (centerTile, endTile, pfArgs);

@@ -25,7 +25,7 @@ public class VehicleTest : MonoBehaviour, ILateWorldReadyListener
 
         protected override void BuildTasks()
         {
-            tasks.Add(new JITPathfinderMoveTask(_tileTo));
+            tasks.Add(new JITPathfinderMoveTask(_tileTo, default, null));
         }
     }
 

@@ -27,7 +27,7 @@ namespace ProjectAutomata
 
     public Vehicle vehicle;
 
-    public bool carriesProduct => vehicle?.productStorage.Count() > 0;
+    public bool carriesProduct => vehicle?.productStorage.Count(null) > 0;
 
     public Product firstProduct => vehicle?.productStorage?.FirstOrDefault();
 

@@ -435,8 +435,8 @@ namespace ProjectAutomata
 
             public void Deserialize(BinaryReader reader)
             {
-                position = Serializer.DeserializeVector3(reader);
-                orientation = Serializer.DeserializeQuaternion(reader);
+                position = (Vector3)Serializer.DeserializeVector3(reader);
+                orientation = (Quaternion)Serializer.DeserializeQuaternion(reader);
             }
         }
         [SavegameSerialized] private List<Waypoint> waypoints = new List<Waypoint>();

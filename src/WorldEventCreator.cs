@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Utils;
-using ProjectAutomata.Utils;
 using UnityEngine;
 
 namespace ProjectAutomata
@@ -223,7 +222,7 @@ namespace ProjectAutomata
 		/// Picks one region uniformly from a set. The set is walked to the random index because
 		/// HashSet has no indexer.
 		/// </summary>
-		public static Region GetRandomRegion(bool onlyWithPlayerBuildings)
+		public static Region GetRandomRegion(bool onlyWithPlayerBuildings = false)
 		{
 			Region region = null;
 			var availableRegions = HashSetPool<Region>.Get();

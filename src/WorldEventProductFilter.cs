@@ -13,7 +13,7 @@ namespace ProjectAutomata
 		[GameDataObjectProperty(typeof(ProductTag))]
 		public ProductTag[] fromTags;
 
-		[GameDataObjectProperty(typeof(DataCategory), nameof(DataLibrary.productCategories))]
+		[GameDataObjectProperty(typeof(DataCategory), "productCategories")]
 		public DataCategory[] categoryRestrictions;
 
 		/// <summary>

@@ -96,10 +96,10 @@ namespace ProjectAutomata
                 var dirs = Tile.GetDirsFromConnectivity(conn);
                 // Exactly two directions that differ by 2 are treated as opposite, meaning a
                 // straight tile.
-                if (dirs.Count == 2 && Mathf.Abs((byte) dirs[0] - (byte) dirs[1]) == 2)
+                if (dirs.Length == 2 && Mathf.Abs((byte) dirs[0] - (byte) dirs[1]) == 2)
                 {
                     byte intMask = 0;
-                    for (int i = 0; i < dirs.Count; i++)
+                    for (int i = 0; i < dirs.Length; i++)
                     {
                         if (layer.IsIntersection(Tile.Move(tile, dirs[i])))
                         {

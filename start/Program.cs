@@ -15,10 +15,11 @@ namespace Start
 		{
 			string script = null;
 			int frames = 600;
-			for (int i = 0; i + 1 < args.Length; i += 2)
+			for (int i = 0; i < args.Length; i++)
 			{
-				if (args[i] == "--script") script = args[i + 1];
-				else if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+				if (args[i] == "--trace") EngineTrace.on = true;
+				else if (args[i] == "--script" && i + 1 < args.Length) script = args[++i];
+				else if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[++i]);
 			}
 			Scenes.Register();
 			UnityEngine.SceneManagement.SceneManager.LoadScene(0);

@@ -3,6 +3,8 @@ using ProjectAutomata;
 using UnityEngine;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	public class FormulaTests

@@ -1,4 +1,3 @@
-using ProjectAutomata.Contracts;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;

@@ -80,6 +80,7 @@ namespace UnityEngine
 		internal bool done;
 		internal IEnumerator Root;
 		internal string MethodName;
+		string waited;
 
 		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
 		{
@@ -115,6 +116,7 @@ namespace UnityEngine
 			while (!done)
 			{
 				object cur;
+				if (waited != null && !(stack.Peek() is CustomYieldInstruction)) { EngineTrace.Resumed(owner, MethodName, waited); waited = null; }
 				try
 				{
 					if (!stack.Peek().MoveNext())
@@ -131,8 +133,9 @@ namespace UnityEngine
 					Stop();
 					return;
 				}
-				if (cur is IEnumerator nested) { stack.Push(nested); continue; }
+				if (cur is IEnumerator nested) { if (nested is CustomYieldInstruction) waited = nested.GetType().Name; stack.Push(nested); continue; }
 				wait = cur;
+				if (!(stack.Peek() is CustomYieldInstruction)) waited = cur?.GetType().Name ?? "null";
 				waitFrame = Time.frameCount;
 				if (cur is WaitForSeconds w) waitUntil = Time.time + w.seconds;
 				return;

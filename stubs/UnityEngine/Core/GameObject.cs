@@ -52,11 +52,14 @@ namespace UnityEngine
 		}
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+		static readonly HashSet<Type> requiring = new HashSet<Type>();
 		public Component AddComponent(Type type)
 		{
+			requiring.Add(type);
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
+					if (req != null && !requiring.Contains(req) && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
+			requiring.Remove(type);
 			if (typeof(Transform).IsAssignableFrom(type))
 			{
 				if (type.IsInstanceOfType(tr)) return tr;

@@ -26,6 +26,7 @@ namespace UnityEngine
 		{
 			MethodInfo m = Find(target.GetType(), name, args?.Length ?? 0) ?? (args != null ? Find(target.GetType(), name, 0) : null);
 			if (m == null) return null;
+			EngineTrace.Message(target, name);
 			try { return m.Invoke(target, m.GetParameters().Length == 0 ? null : args); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
 			return null;
@@ -112,6 +113,7 @@ namespace UnityEngine
 		internal static void DestroyGameObject(GameObject go)
 		{
 			List<GameObject> all = go.SelfAndDescendants(true).ToList();
+			EngineTrace.Write("destroy " + go.name + (all.Count > 1 ? " with " + (all.Count - 1) + " objects under it" : ""));
 			foreach (GameObject g in all)
 				foreach (Component c in g.components.ToArray())
 					if (c is Behaviour b && b) Disable(b, true);

@@ -89,6 +89,7 @@ namespace UnityEngine.SceneManagement
 
 		static void Unload(int handle)
 		{
+			EngineTrace.Write("unload scene " + Info(handle)?.name);
 			foreach (GameObject g in new Scene(handle).GetRootGameObjects()) if (!g.dontDestroy) g.DestroyNow();
 			if (loaded.Remove(handle)) sceneUnloaded?.Invoke(new Scene(handle));
 		}
@@ -116,6 +117,7 @@ namespace UnityEngine.SceneManagement
 				registered[p.index].setup();
 				setupHandle = p.mode == LoadSceneMode.Single ? handle : before;
 				loaded[handle].loaded = true;
+				EngineTrace.Write("scene loaded " + registered[p.index].name + " (build index " + p.index + ")");
 				Time.levelLoadTime = Time.time;
 				if (p.mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, GetActiveScene());
 				sceneLoaded?.Invoke(new Scene(handle), p.mode);

@@ -40,6 +40,7 @@ namespace UnityEngine
 		{
 			layers[layer < 0 ? 0 : layer] = new AnimatorStateInfo { hash = stateNameHash };
 		}
+		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(Shader.PropertyToID(stateName), layer, normalizedTime);
 	}
 
 	public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }

@@ -10,13 +10,16 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public static Camera current;
+		static readonly List<Camera> all = new List<Camera>();
+		public Camera() => all.Add(this);
+		public static Camera current => null;
 		public static Camera main
 		{
 			get
 			{
-				foreach (Camera c in FindObjectsOfType<Camera>())
-					if (c.enabled && c.CompareTag("MainCamera")) return c;
+				all.RemoveAll(c => c.destroyed);
+				foreach (Camera c in all)
+					if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
 				return null;
 			}
 		}

@@ -33,10 +33,8 @@ namespace UnityEngine
 		public static void SetGlobalFloat(string name, float value) => globals.Set(PropertyToID(name), value);
 		public static void SetGlobalFloat(int nameID, float value) => globals.Set(nameID, value);
 		public static void SetGlobalVector(string name, Vector4 value) => globals.Set(PropertyToID(name), value);
-		public static void SetGlobalVector(int nameID, Vector4 value) => globals.Set(nameID, value);
 		public static void SetGlobalMatrix(string name, Matrix4x4 value) => globals.Set(PropertyToID(name), value);
 		public static void SetGlobalTexture(string name, Texture value) => globals.Set(PropertyToID(name), value);
-		public static void SetGlobalTexture(int nameID, Texture value) => globals.Set(nameID, value);
 	}
 
 	public class Material : Object
@@ -55,7 +53,7 @@ namespace UnityEngine
 			CopyPropertiesFromMaterial(source);
 			name = source.name;
 		}
-		public void CopyPropertiesFromMaterial(Material mat)
+		void CopyPropertiesFromMaterial(Material mat)
 		{
 			foreach (var kv in mat.props.values) props.values[kv.Key] = kv.Value;
 			keywords.Clear(); keywords.UnionWith(mat.keywords);
@@ -65,7 +63,7 @@ namespace UnityEngine
 
 		public int renderQueue { get => queue >= 0 ? queue : 2000; set => queue = value; }
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+		public Texture mainTexture { get => props.Get<Texture>(Shader.PropertyToID("_MainTex")); set => SetTexture("_MainTex", value); }
 		public Vector2 mainTextureOffset { get => props.Get<Vector2>(Shader.PropertyToID("_MainTex_ST.offset")); set => props.Set(Shader.PropertyToID("_MainTex_ST.offset"), value); }
 
 		public void SetFloat(string name, float value) => props.Set(Shader.PropertyToID(name), value);
@@ -76,18 +74,10 @@ namespace UnityEngine
 		public void SetColor(int nameID, Color value) => props.Set(nameID, value);
 		public void SetVector(string name, Vector4 value) => props.Set(Shader.PropertyToID(name), value);
 		public void SetVector(int nameID, Vector4 value) => props.Set(nameID, value);
-		public void SetMatrix(string name, Matrix4x4 value) => props.Set(Shader.PropertyToID(name), value);
 		public void SetTexture(string name, Texture value) => props.Set(Shader.PropertyToID(name), value);
 		public void SetTexture(int nameID, Texture value) => props.Set(nameID, value);
-		public float GetFloat(string name) => props.Get<float>(Shader.PropertyToID(name));
-		public float GetFloat(int nameID) => props.Get<float>(nameID);
-		public int GetInt(string name) => (int)GetFloat(name);
-		public int GetInt(int nameID) => (int)GetFloat(nameID);
 		public Color GetColor(string name) => props.Get<Color>(Shader.PropertyToID(name));
 		public Color GetColor(int nameID) => props.Get<Color>(nameID);
-		public Vector4 GetVector(string name) => props.Get<Vector4>(Shader.PropertyToID(name));
-		public Texture GetTexture(string name) => props.Get<Texture>(Shader.PropertyToID(name));
-		public Texture GetTexture(int nameID) => props.Get<Texture>(nameID);
 
 		public void EnableKeyword(string keyword) => keywords.Add(keyword);
 		public void DisableKeyword(string keyword) => keywords.Remove(keyword);
@@ -109,10 +99,6 @@ namespace UnityEngine
 		public void SetVector(int nameID, Vector4 value) => props.Set(nameID, value);
 		public void SetTexture(string name, Texture value) => props.Set(Shader.PropertyToID(name), value);
 		public void SetTexture(int nameID, Texture value) => props.Set(nameID, value);
-		public float GetFloat(string name) => props.Get<float>(Shader.PropertyToID(name));
-		public float GetFloat(int nameID) => props.Get<float>(nameID);
-		public Color GetColor(string name) => props.Get<Color>(Shader.PropertyToID(name));
-		public Color GetColor(int nameID) => props.Get<Color>(nameID);
 		internal void CopyFrom(MaterialPropertyBlock other)
 		{
 			props.values.Clear();

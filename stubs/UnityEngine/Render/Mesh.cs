@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Mesh: keeps vertices, normals, uvs, colours and sub-mesh indices; bounds and normals are computed for real.
+// Stand-in for UnityEngine.Mesh: keeps vertices, normals, uvs, colours and sub-mesh indices; bounds and normals are computed for real, tangents are not kept.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,6 +72,8 @@ namespace UnityEngine
 			foreach (Vector3 v in verts) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
 			bounds = new Bounds((min + max) * 0.5f, max - min);
 		}
+		// The stand-in keeps no tangents.
+		public void RecalculateTangents() { }
 		public void RecalculateNormals()
 		{
 			var n = new Vector3[verts.Length];

@@ -25,9 +25,8 @@ namespace UnityEngine.Rendering
 	public class CommandBuffer : IDisposable
 	{
 		public string name { get; set; }
-		public void Clear() { }
-		public void Release() { }
 		public void Dispose() { }
+		public void Clear() { }
 		public void BeginSample(string name) { }
 		public void EndSample(string name) { }
 		public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { }
@@ -39,7 +38,6 @@ namespace UnityEngine.Rendering
 		public void SetComputeTextureParam(ComputeShader computeShader, int kernelIndex, int nameID, RenderTargetIdentifier rt) { }
 		public void SetComputeVectorParam(ComputeShader computeShader, string name, Vector4 val) { }
 		public void SetComputeVectorParam(ComputeShader computeShader, int nameID, Vector4 val) { }
-		public void SetComputeFloatParam(ComputeShader computeShader, string name, float val) { }
 		public void DispatchCompute(ComputeShader computeShader, int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
 		public void CopyTexture(RenderTargetIdentifier src, RenderTargetIdentifier dst) { }
 		public void CopyTexture(RenderTargetIdentifier src, int srcElement, int srcMip, RenderTargetIdentifier dst, int dstElement, int dstMip) { }
@@ -47,8 +45,6 @@ namespace UnityEngine.Rendering
 		public void SetGlobalTexture(int nameID, RenderTargetIdentifier value) { }
 		public void SetGlobalFloat(string name, float value) { }
 		public void SetGlobalFloat(int nameID, float value) { }
-		public void SetRenderTarget(RenderTargetIdentifier rt) { }
-		public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex = 0, int shaderPass = -1, MaterialPropertyBlock properties = null) { }
 	}
 
 	// The stand-in reads back at once: a request is done when made and holds the texture's pixels (render textures hold none: zeros).

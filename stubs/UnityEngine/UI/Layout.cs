@@ -26,6 +26,7 @@ namespace UnityEngine.UI
 		protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size) { }
 		protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding) => axis == 0 ? padding.left : padding.top;
 		protected void SetProperty<T>(ref T currentValue, T newValue) => currentValue = newValue;
+		protected void SetDirty() { }
 	}
 
 	public class GridLayoutGroup : LayoutGroup

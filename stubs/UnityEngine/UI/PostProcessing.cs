@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rendering.PostProcessing (post-processing stack v2): profiles, volumes, effect settings and parameters keep their values; nothing is rendered.
+// Stand-in for UnityEngine.Rendering.PostProcessing (post-processing stack v2) and v1's GraphicsUtils: profiles, volumes, effect settings and parameters keep their values; nothing is rendered.
 using System;
 using System.Collections.Generic;
 
@@ -128,5 +128,13 @@ namespace UnityEngine.Rendering.PostProcessing
 	{
 		public static void BlitFullscreenTriangle(this CommandBuffer cmd, RenderTargetIdentifier source, RenderTargetIdentifier destination, bool clear = false) { }
 		public static void BlitFullscreenTriangle(this CommandBuffer cmd, RenderTargetIdentifier source, RenderTargetIdentifier destination, PropertySheet propertySheet, int pass, bool clear = false) { }
+	}
+}
+
+namespace UnityEngine.PostProcessing
+{
+	public static class GraphicsUtils
+	{
+		public static void Destroy(Object obj) { if (obj != null) Object.Destroy(obj); }
 	}
 }

@@ -1,0 +1,31 @@
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// A pair whose parts can be changed after creation.
+    /// </summary>
+    public class Tuple<T1, T2>
+    {
+        public T1 obj1;
+        public T2 obj2;
+
+        public Tuple(T1 obj1, T2 obj2)
+        {
+            this.obj1 = obj1;
+            this.obj2 = obj2;
+        }
+    }
+
+    public class Tuple<T1, T2, T3>
+    {
+        public T1 obj1;
+        public T2 obj2;
+        public T3 obj3;
+
+        public Tuple(T1 obj1, T2 obj2, T3 obj3)
+        {
+            this.obj1 = obj1;
+            this.obj2 = obj2;
+            this.obj3 = obj3;
+        }
+    }
+}
