@@ -8,7 +8,7 @@ namespace ProjectAutomata;
 /// <summary>
 /// Rotates dispatching between manual destination slots so that no single slot starves the others.
 /// </summary>
-[SavegameSpecialSerialized]
+[SavegameSpecialSerialized(SavegameHandling.Serialize, typeof(ManualDestinationScheduler))]
 public class ManualDestinationScheduler
 {
 	[SavegameSerialized]
@@ -121,7 +121,7 @@ public class ManualDestinationScheduler
 		return false;
 	}
 
-	[SavegameSpecialSerialized]
+	[SavegameSpecialSerialized(SavegameHandling.Serialize, typeof(ProductToIndex))]
 	public class ProductToIndex : SavegameDictionary<ProductDefinition, int>
 	{
 		protected override void SerializeKeyValue(BinaryWriter writer, KeyValuePair<ProductDefinition, int> kvp)

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace ProjectAutomata;
 
 [Serializable]
-[SavegameSpecialSerialized]
+[SavegameSpecialSerialized(SavegameHandling.Serialize, typeof(ManualDestinationSlot))]
 public class ManualDestinationSlot
 {
 	[SavegameSerialized]

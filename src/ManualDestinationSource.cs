@@ -6,7 +6,7 @@ namespace ProjectAutomata;
 /// Warehouse module component that supplies its own fleet, payment and queue when used as a
 /// delivery source.
 /// </summary>
-[SavegameEntityComponent]
+[SavegameEntityComponent(SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab, SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab)]
 public class ManualDestinationSource : BuildingBehaviour, IBuildingCreatedCallbackReceiver
 {
 	[SerializeField]

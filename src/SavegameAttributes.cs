@@ -65,6 +65,16 @@ namespace ProjectAutomata {
 		System.AttributeTargets.Interface,
 		Inherited = true)]
 	public class SavegameSpecialSerializedAttribute : Attribute {
+		public SavegameHandling handling;
+		public Type serializedType;
+
+		public SavegameSpecialSerializedAttribute() {
+		}
+
+		public SavegameSpecialSerializedAttribute(SavegameHandling handling, Type serializedType) {
+			this.handling = handling;
+			this.serializedType = serializedType;
+		}
 	}
 
 	// Use this attribute for all savegame identifier constructors for entities
@@ -80,6 +90,22 @@ namespace ProjectAutomata {
 		System.AttributeTargets.Interface,
 		Inherited = true)]
 	public class SavegameEntityComponentAttribute : Attribute {
+		public SavegameHandling saveHandling;
+		public SavegameHandling loadHandling;
+
+		public SavegameEntityComponentAttribute() {
+		}
+
+		public SavegameEntityComponentAttribute(SavegameHandling saveHandling, SavegameHandling loadHandling) {
+			this.saveHandling = saveHandling;
+			this.loadHandling = loadHandling;
+		}
+	}
+
+	// How a savegame-marked type is handled: serialized on its own, or as a component of its entity or settlement prefab
+	public enum SavegameHandling {
+		Serialize,
+		EntityComponentOwnedByEntityOrSettlementPrefab
 	}
 
 	// Use this attribute runtime gamedata objects

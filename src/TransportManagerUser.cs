@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace ProjectAutomata;
 
-[SavegameEntityComponent]
+[SavegameEntityComponent(SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab, SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab)]
 public abstract class TransportManagerUser : BuildingBehaviour, ITransportErrorProvider, ICustomUpdateble
 {
 	/// <summary>

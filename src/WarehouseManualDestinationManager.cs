@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace ProjectAutomata;
 
-[SavegameEntityComponent]
+[SavegameEntityComponent(SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab, SavegameHandling.EntityComponentOwnedByEntityOrSettlementPrefab)]
 public class WarehouseManualDestinationManager : ManualDestinationManager
 {
 	[UnityEngine.SerializeField]

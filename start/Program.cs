@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -40,7 +42,9 @@ namespace Start
 						Input.PressKey(arg);
 						break;
 					case "click":
+						GameObject[] before = Shown();
 						if (!EventSystem.SimulateClick(arg)) Debug.LogWarning("click: no active object named " + arg);
+						else Debug.Log("click " + arg + ": shown " + Names(Shown().Except(before)) + ", hidden " + Names(before.Except(Shown())));
 						break;
 					case "console":
 						Scenes.Console(arg);
@@ -57,6 +61,10 @@ namespace Start
 			Run(run, frames - run);
 			return 0;
 		}
+
+		// The scene objects that are active, to show what a click's handler changed.
+		static GameObject[] Shown() => Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.activeInHierarchy).ToArray();
+		static string Names(IEnumerable<GameObject> objects) => "[" + string.Join(", ", objects.Select(g => g.name)) + "]";
 
 		static int Run(int run, int count)
 		{

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using System.IO;
 using ProjectAutomata;
 using TMPro;
 using UnityEngine;
@@ -83,9 +82,7 @@ namespace Start
 			IntroScene scene = intro.AddComponent<IntroScene>();
 			scene.sceneToLoad = MainMenuScene;
 			scene.videoPlayer = intro.AddComponent<VideoPlayer>();
-			GameObject canvas = Child("Canvas", intro);
-			canvas.AddComponent<Canvas>();
-			scene.uiImage = Child("Video", canvas).AddComponent<RawImage>();
+			scene.uiImage = Child("Video", intro).AddComponent<RawImage>();
 			Activate(intro);
 		}
 
@@ -112,15 +109,10 @@ namespace Start
 
 			GameObject init = Root("Initializers");
 			init.AddComponent<GameOptionsInitializer>();
-			init.AddComponent<UIScaleInitializer>().resolutions = new[]
-			{
-				new UIScaleInitializer.Entry { width = 1920, height = 1080, scale = 1f },
-				new UIScaleInitializer.Entry { width = 3840, height = 2160, scale = 2f },
-			};
+			init.AddComponent<UIScaleInitializer>().resolutions = new[] { new UIScaleInitializer.Entry { width = 1920, height = 1080, scale = 1f } };
 			init.AddComponent<MouseCursorInitializer>();
 
 			GameObject menuRoot = Root("MainMenu");
-			menuRoot.AddComponent<Canvas>();
 			MainMenu menu = menuRoot.AddComponent<MainMenu>();
 			menu.mainMenuMainObject = menuRoot;
 			menu.mainMenuSceneName = MainMenuScene;
@@ -128,19 +120,17 @@ namespace Start
 			menu.saveGameDialog = Child("SaveGameDialog", menuRoot, false);
 			menu.toggleVersionButton = toggleVersion;
 			menu.deletePlayerPrefsButton = deletePlayerPrefs;
-			MainMenuDialogConfig dialogs = menu.dialogs = menuRoot.AddComponent<MainMenuDialogConfig>();
-			dialogs.exitToDesktop = new MainMenuDialogConfig.DialogConfig { title = "Exit", body = "Exit to desktop?" };
-			dialogs.exitToDesktopInGame = new MainMenuDialogConfig.DialogConfig { title = "Exit", body = "Exit to desktop? Unsaved progress is lost." };
-			dialogs.exitToMainMenu = new MainMenuDialogConfig.DialogConfig { title = "Main menu", body = "Return to the main menu? Unsaved progress is lost." };
+			menu.dialogs = menuRoot.AddComponent<MainMenuDialogConfig>();
+			menu.dialogs.exitToDesktop = new MainMenuDialogConfig.DialogConfig { title = "Exit", body = "Exit to desktop?" };
 
 			GameObject dialogObject = Child("Dialog", menuRoot, false);
 			EasyDialog dialog = menu.dialog = dialogObject.AddComponent<EasyDialog>();
 			dialog.headlineText = Label("Headline", dialogObject);
 			dialog.messageText = Label("Message", dialogObject);
-			dialog.option1Text = UIButton("Option1", dialogObject, dialog.OnOption1Clicked).GetComponentInChildren<TextMeshProUGUI>();
-			dialog.option2Text = UIButton("Option2", dialogObject, dialog.OnOption2Clicked).GetComponentInChildren<TextMeshProUGUI>();
-			dialog.option1GameObject = dialog.option1Text.transform.parent.gameObject;
-			dialog.option2GameObject = dialog.option2Text.transform.parent.gameObject;
+			dialog.option1GameObject = UIButton("Option1", dialogObject, dialog.OnOption1Clicked).gameObject;
+			dialog.option2GameObject = UIButton("Option2", dialogObject, dialog.OnOption2Clicked).gameObject;
+			dialog.option1Text = dialog.option1GameObject.GetComponentInChildren<TextMeshProUGUI>(true);
+			dialog.option2Text = dialog.option2GameObject.GetComponentInChildren<TextMeshProUGUI>(true);
 
 			// One view a navigation entry, as MainMenu.ViewId numbers them; the game modes view shows on enable.
 			NavigationMenuUI navigation = menu.mainNavigation = Child("Navigation", menu.mainMenuWrappedObject).AddComponent<NavigationMenuUI>();
@@ -150,7 +140,6 @@ namespace Start
 				content = new[] { Child(Enum.IsDefined(typeof(MainMenu.ViewId), i) ? ((MainMenu.ViewId)i).ToString() : "View" + i, views, false) },
 			}).ToArray();
 			navigation.selectedOnEnable = 0;
-			UIButton("Play", menu.mainMenuWrappedObject, () => menu.NavigateTo(MainMenu.ViewId.GAME_MODES));
 			UIButton("Mods", menu.mainMenuWrappedObject, () => menu.NavigateTo(MainMenu.ViewId.MOD_MANAGER));
 			UIButton("Exit", menu.mainMenuWrappedObject, menu.Exit);
 
@@ -168,7 +157,7 @@ namespace Start
 			modLoader.modLoadPath = "mods/";
 			modLoader.prefabFolder = Child("Prefabs", loader, false);
 			modLoader.onContentLoaded = new ModLoader.ContentLoadedEvent();
-			modLoader.onContentLoaded.AddListener(() => Debug.Log("Mod folder " + Path.Combine(Application.persistentDataPath, modLoader.modLoadPath) + " read: "
+			modLoader.onContentLoaded.AddListener(() => Debug.Log("Mod folder " + System.IO.Path.Combine(Application.persistentDataPath, modLoader.modLoadPath) + " read: "
 				+ string.Join(", ", modLoader.allMods.Select(m => m.description.name + (m.isEnabled ? "" : " (disabled)")))));
 			modLoader.onContentLoaded.AddListener(menu.Show);
 

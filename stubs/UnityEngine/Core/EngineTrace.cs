@@ -11,12 +11,12 @@ namespace UnityEngine
 
 		internal static void Write(string text) { if (on) Debug.Log("[trace] " + text); }
 
-		// Update-like messages and a coroutine's going on are logged the first time only for each behaviour.
+		// Messages go to the game's behaviours only (not the stand-in's own); Update-like ones and a coroutine's going on are logged the first time only for each.
 		static bool First(Object target, string what) => once.Add(target.GetInstanceID() + " " + what);
 
 		internal static void Message(Object target, string message)
 		{
-			if (!on || !lifeCycle.Contains(message) || (message.EndsWith("Update") && !First(target, message))) return;
+			if (!on || target.GetType().Assembly == typeof(Object).Assembly || !lifeCycle.Contains(message) || (message.EndsWith("Update") && !First(target, message))) return;
 			Write(message + " " + (target is Component c ? c.gameObject.name + " (" + c.GetType().Name + ")" : target.name + " (" + target.GetType().Name + ")") + (message.EndsWith("Update") ? " (first)" : ""));
 		}
 

@@ -113,7 +113,7 @@ namespace UnityEngine
 		internal static void DestroyGameObject(GameObject go)
 		{
 			List<GameObject> all = go.SelfAndDescendants(true).ToList();
-			EngineTrace.Write("destroy " + go.name + (all.Count > 1 ? " with " + (all.Count - 1) + " objects under it" : ""));
+			EngineTrace.Write("destroy " + go.name + (all.Count > 1 ? " (+" + (all.Count - 1) + " under it)" : ""));
 			foreach (GameObject g in all)
 				foreach (Component c in g.components.ToArray())
 					if (c is Behaviour b && b) Disable(b, true);

@@ -89,7 +89,7 @@ namespace UnityEngine.SceneManagement
 
 		static void Unload(int handle)
 		{
-			EngineTrace.Write("unload scene " + Info(handle)?.name);
+			if (Info(handle)?.index >= 0) EngineTrace.Write("unload scene " + Info(handle).name);
 			foreach (GameObject g in new Scene(handle).GetRootGameObjects()) if (!g.dontDestroy) g.DestroyNow();
 			if (loaded.Remove(handle)) sceneUnloaded?.Invoke(new Scene(handle));
 		}

@@ -27,7 +27,7 @@ namespace UnityEngine
 			get => playing ? Time.unscaledTime - startedAt : 0f;
 			set => startedAt = Time.unscaledTime - value;
 		}
-		public bool isPlaying => (playing && (loop || clip == null || time < clip.length)) || Time.unscaledTime < oneShotEnd;
+		public bool isPlaying => (playing && clip != null && (loop || time < clip.length)) || Time.unscaledTime < oneShotEnd;
 
 		public void Play() { playing = true; startedAt = Time.unscaledTime; }
 		public void Stop() { playing = false; oneShotEnd = 0f; }

@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using ProjectAutomata;
+using UnityEngine;
+using Path = System.IO.Path;
+using Xunit;
+
+namespace Tests
+{
+	public class ContentTests
+	{
+		[Fact]
+		public void ProductFileIsReadIntoGameData()
+		{
+			if (Resources.Load<GameData>("GDB") == null)
+			{
+				var gameData = ScriptableObject.CreateInstance<GameData>();
+				gameData.objects = new List<UnityEngine.Object>();
+				Resources.Register("GDB", gameData);
+			}
+			var loader = new GameObject("mods").AddComponent<ContentLoader>();
+
+			loader.StartLoadingMod();
+			loader.LoadContent(Path.Combine(AppContext.BaseDirectory, "data", "mods", "example", "content", "cardboard.json"));
+			loader.FinishLoadingMod();
+
+			var product = GameData.instance.GetAsset<ProductDefinition>("cardboard");
+			Assert.NotNull(product);
+			Assert.Equal("Cardboard", product.productName);
+			Assert.Empty(product.tags);
+			UnityEngine.Object.Destroy(loader.gameObject);
+		}
+	}
+}
