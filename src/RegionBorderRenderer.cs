@@ -62,9 +62,8 @@ namespace ProjectAutomata {
         }
 
         private float GetHeight(int x, int z) {
-            int tilePos = z * World.Size + x;
             // Keeps the line above the water surface and lifts it slightly to avoid z-fighting.
-            float height = 0.02f + Mathf.Max (World.Height.GetHeightFloatTile (tilePos), World.Water.waterLevel + World.Height.levelHeight / 2f);
+            float height = 0.02f + Mathf.Max (World.Height.GetHeightFloat (x, z), World.Water.waterLevel + World.Height.levelHeight / 2f);
             return height;
         }
 
