@@ -20,6 +20,9 @@ namespace ProjectAutomata
         )]
         public int heightSmoothingPasses = 0;
 
+        // Index offsets of the eight neighbouring corners, in the order of Tile.dir8.
+        private int[] dir8;
+
         protected override WGResult DoGenerate()
         {
             // The parallel workers share the two result lists, so every append takes this lock and
@@ -32,6 +35,9 @@ namespace ProjectAutomata
             int i = 0;
 
             byte[] height = World.Height.GetHeightData();
+            // Heights are per corner, on a grid one wider than the tiles (see TileEdge).
+            int w = World.Size + 1;
+            dir8 = new[] { -w, 1, w, -1, -w + 1, w - 1, -w - 1, w + 1 };
             // With zero passes the height data is left untouched.
             if (i < heightSmoothingPasses)
             {
@@ -47,7 +53,7 @@ namespace ProjectAutomata
 
                     for (int y = 1; y < World.Size - 1; ++y)
                     {
-                        int tile = Tile.GetIndex(x, y);
+                        int tile = TileEdge.GetIndex(x, y);
                         byte v = GetSmoothedData(height, tile);
                         if (v != height[tile])
                         {
@@ -76,10 +82,11 @@ namespace ProjectAutomata
                     Parallel.ForEach(tempTilesChangedThisPass, tile =>
                     {
                         // set tiles around this tile to smoothed data and add them to next pass
-                        foreach (var d in Tile.dir8)
+                        foreach (var d in dir8)
                         {
                             int t = tile + d;
-                            if (!Tile.IsValidAndNotBorder(t))
+                            TileEdge.GetCoordinates(t, out var tx, out var ty);
+                            if (!Tile.IsValidAndNotBorder(Tile.GetIndex(tx, ty)))
                             {
                                 continue;
                             }
@@ -113,7 +120,7 @@ namespace ProjectAutomata
         private byte GetSmoothedData(byte[] tileData, int tile)
         {
             int totalValue = 0;
-            foreach (int t in Tile.dir8)
+            foreach (int t in dir8)
             {
                 totalValue += tileData[t + tile];
             }

@@ -16,6 +16,7 @@ namespace ProjectAutomata
             // long.
             var borderSizeSmall = World.Size + 1;
             byte[] height = World.Height.GetHeightData();
+            int[] dir4 = { -borderSizeSmall, 1, borderSizeSmall, -1 };
 
             // Repeats until a full sweep changes nothing, because lowering one tile can open a new
             // step beside it.
@@ -29,20 +30,20 @@ namespace ProjectAutomata
                         int loc = (y * borderSizeSmall) + x;
                         byte g = 1;
 
-                        for (int n = 0; n < Tile.dir4.Length; n++)
+                        for (int n = 0; n < dir4.Length; n++)
                         {
                             // A neighbour more than one level lower is a step that is too steep;
                             // tiles above 6 are lowered to one above the neighbour, and lower
                             // tiles raise the neighbour to one below themselves.
-                            if (height[loc + Tile.dir4[n]] + g < height[loc])
+                            if (height[loc + dir4[n]] + g < height[loc])
                             {
                                 if (height[loc] > 6)
                                 {
-                                    height[loc] = (byte)(height[loc + Tile.dir4[n]] + g);
+                                    height[loc] = (byte)(height[loc + dir4[n]] + g);
                                 }
                                 else
                                 {
-                                    height[loc + Tile.dir4[n]] = (byte)(height[loc] - g);
+                                    height[loc + dir4[n]] = (byte)(height[loc] - g);
                                 }
                                 flag = true;
                             }

@@ -87,6 +87,10 @@ namespace Tests
 				var generation = world.Generate(new WGUserSpecification(composition, values).InstantiateParameterizedComposition(), 42);
 				while (generation.MoveNext()) { }
 				Assert.True(World.Height.GetHeightData().Distinct().Count() > 1);
+				// WGWorldFinish leaves no step of more than one level between neighbouring corners inside the map.
+				var h = World.Height.GetHeightData();
+				int w = World.Size + 1;
+				Assert.DoesNotContain(Enumerable.Range(2 * w, (w - 5) * w).Where(i => i % w >= 2 && i % w < w - 3), i => System.Math.Abs(h[i] - h[i + 1]) > 1 || System.Math.Abs(h[i] - h[i + w]) > 1);
 				Assert.Contains(World.Block.blocked, b => (b & BlockReason.Land) != 0);
 				Assert.Contains(World.Block.blocked, b => (b & BlockReason.Water) != 0);
 				Assert.NotEmpty(RegionManager.instance.regions);
