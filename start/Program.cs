@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using ProjectAutomata;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Start
 {
@@ -41,6 +45,17 @@ namespace Start
 					case "key":
 						Input.PressKey(arg);
 						break;
+					case "mouse":
+						float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray();
+						Input.SetMousePosition(new Vector3(xy[0], xy[1], 0f));
+						break;
+					case "tile":
+						int[] tile = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
+						PointAtTile(tile[0], tile[1]);
+						break;
+					case "show":
+						Debug.Log(Show(arg));
+						break;
 					case "click":
 						GameObject[] before = Shown();
 						if (!EventSystem.SimulateClick(arg)) Debug.LogWarning("click: no active object named " + arg);
@@ -65,6 +80,34 @@ namespace Start
 		// The scene objects that are active, to show what a click's handler changed.
 		static GameObject[] Shown() => Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.activeInHierarchy).ToArray();
 		static string Names(IEnumerable<GameObject> objects) => "[" + string.Join(", ", objects.Select(g => g.name)) + "]";
+
+		// Moves the pointer onto a tile's centre on the ground (its corners' mean height, or the water
+		// surface) as the main camera sees it, where the game's MousePos finds the tile back.
+		static void PointAtTile(int x, int y)
+		{
+			Camera camera = Camera.main;
+			if (camera == null || World.instance == null || !Tile.IsValid(x, y))
+			{
+				Debug.LogWarning("tile: no main camera, world or tile " + x + " " + y);
+				return;
+			}
+			int index = Tile.GetIndex(x, y);
+			Vector3 screen = camera.WorldToScreenPoint(Tile.GetPositionTileCenter(index) + Vector3.up * World.Height.GetTileHeightFloat(index, 0f, false));
+			Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+			bool seen = screen.z > 0f && screen.x >= 0f && screen.y >= 0f && screen.x <= Screen.width && screen.y <= Screen.height;
+			Debug.Log("tile " + x + " " + y + ": pointer at " + Mathf.RoundToInt(screen.x) + " " + Mathf.RoundToInt(screen.y) + (seen ? "" : " (off screen)"));
+		}
+
+		// The texts of the active labels under the active object of that name, in hierarchy order: how a run reads the screen.
+		static string Show(string name)
+		{
+			GameObject target = GameObject.Find(name);
+			if (target == null) return "show: no active object named " + name;
+			IEnumerable<string> texts = target.GetComponentsInChildren<Graphic>().Where(g => g.isActiveAndEnabled)
+				.Select(g => g is TMP_Text tmp ? tmp.text : g is Text text ? text.text : null)
+				.Where(t => !string.IsNullOrEmpty(t)).Select(t => t.Replace("\n", " "));
+			return "show " + name + ": [" + string.Join(" | ", texts) + "]";
+		}
 
 		static int Run(int run, int count)
 		{
