@@ -21,6 +21,18 @@ namespace Start
 		public const string MainMenuScene = "MainMenu";
 		static readonly InputButton toggleVersion = KeyAction("ToggleVersion", KeyCode.F9), deletePlayerPrefs = KeyAction("DeletePlayerPrefs", KeyCode.F10);
 
+		/// <summary>The general texts that the new game screens, the world generation and the game's UI read.</summary>
+		public static readonly GeneralLocalizations generalLocalizations = Asset<GeneralLocalizations>("GeneralLocalizations", l =>
+		{
+			l.ui = new GeneralLocalizations.UI { enabled = "Enabled", disabled = "Disabled", warning = "Warning", ok = "OK", cancel = "Cancel", reset = "Reset",
+				resetHelpTooltip = "Reset to the defaults", none = "None", couldNotStartGame = "Could not start the game", invalidHeightmap = "The heightmap could not be read", select = "Select" };
+			l.time = new GeneralLocalizations.Time { year = "year", years = "years", day = "day", days = "days", month = "month", months = "months" };
+			l.terrain = new GeneralLocalizations.Terrain { ground = "Ground", water = "Water", all = "All" };
+			l.worldGen = new GeneralLocalizations.WorldGen { worldGenFail = "The world could not be generated", noRegionsFound = "No regions were found",
+				invalidHeightmap = "The heightmap could not be read", notEnoughTiles = "Not enough land for the regions", notEnoughFlatSpots = "Not enough flat land for the region centres",
+				regionsTooClose = "The regions are too close to each other" };
+		});
+
 		public static void Register()
 		{
 			Resources.Register("Version", Asset<GameVersion>("Version", v => { v.releaseType = GameVersion.ReleaseType.PUBLIC; v.major = 1; v.build = "0000"; }));
@@ -30,9 +42,68 @@ namespace Start
 				toggleVersion,
 				deletePlayerPrefs,
 			});
+			gameData.objects.AddRange(NewGameOptions());
 			Resources.Register("GDB", gameData);
 			SceneManager.RegisterScene("Intro", IntroSetup);
 			SceneManager.RegisterScene(MainMenuScene, MainMenuSetup);
+		}
+
+		// The new game's options, filtered by game mode: the world panel's (map size, road side, rivals, town names), the difficulty
+		// panel's with its presets (each preset picks a value index of each option: 0 the easiest), and the data that the options list.
+		static readonly GameMode career = Asset<GameMode>("career", m => m.categoryName = "Career"), freePlay = Asset<GameMode>("freeplay", m => m.categoryName = "Free play");
+		static IEnumerable<UnityEngine.Object> NewGameOptions()
+		{
+			GameMode[] all = { career, freePlay }, careerOnly = { career };
+			List<UnityEngine.Object> assets = new List<UnityEngine.Object> { career, freePlay };
+			// Presets sort by descending uiOrder; the last one, which the panel switches to once an option differs, holds no values.
+			Preset[] presets = new[] { "Easy", "Normal", "Hard", "Custom" }.Select((name, i) => Asset<Preset>(name, p => { p.displayName = name; p.uiOrder = 3 - i; })).ToArray();
+			assets.AddRange(presets);
+			T Option<T>(string id, int order, string displayName, string[] valueNames, GameMode[] modes, Action<T> set) where T : NewGameOption
+			{
+				T option = Asset<T>(id, o => { o.uiOrdering = order; o.displayName = displayName; o.description = ""; o.valueNames = valueNames; o.includedModes = modes; set(o); });
+				assets.Add(option);
+				return option;
+			}
+			void Difficulty<TValue, TOption>(string id, int order, string displayName, string[] valueNames, TValue[] values, float[] scores, int[] picks, GameMode[] modes)
+				where TOption : DifficultyOption<TValue>
+			{
+				TOption option = Option<TOption>(id, order, displayName, valueNames, modes, o => { o.values = values; o.scoreModifiers = scores; o.difficultyModifiers = new float[0]; });
+				for (int i = 0; i < picks.Length; i++)
+					assets.Add(Asset<PresetValue>(presets[i].name + "_" + id, v => { v.preset = presets[i]; v.option = option; v.valueIndex = picks[i]; }));
+			}
+
+			string[] sizeNames = { "Small", "Medium", "Large" };
+			Option<WorldOptionInt>("mapSize", 0, "Map size", Composition.mapSizes.Select((s, i) => sizeNames[i] + " (" + s + ")").ToArray(), all, o => o.values = Composition.mapSizes);
+			Option<WorldOptionFloat>("mapSizePollutionIntensity", 0, "Pollution by map size", new string[0], all, o => { o.hidden = true; o.values = Composition.mapSizes.Select(s => 1f).ToArray(); });
+			Option<WorldOptionBool>("staticBatching", 0, "Static batching", new string[0], all, o => { o.hidden = true; o.values = Composition.mapSizes.Select(s => false).ToArray(); });
+			Option<WorldOptionInt>("roadOrientation", 1, "Traffic drives on the", new[] { "Right", "Left" }, all, o => o.values = new[] { (int)DriveLaneSide.RIGHT_HANDED, (int)DriveLaneSide.LEFT_HANDED });
+			Option<DynamicWorldOption>("aiPlayers", 2, "Rivals", new string[0], careerOnly, o => { o.typeFullName = typeof(AINumberGenerator).FullName; o.nameField = "displayName"; o.uiOrderField = "uiOrder"; });
+			Option<DynamicWorldOption>("townNameGenerator", 3, "Town names", new string[0], all, o => { o.typeFullName = typeof(SettlementNameList).FullName; o.nameField = "displayName"; o.uiOrderField = "uiOrder"; });
+			assets.Add(Asset<AINumberGenerator>("noRivals", g => { g.displayName = "None"; g.uiOrder = 0; g.sizeMappings = Composition.mapSizes.Select(s => new AINumberGenerator.AINumberSizeMapping { mapSize = s, aiCount = 0 }).ToArray(); }));
+			assets.Add(Asset<AINumberGenerator>("someRivals", g => { g.displayName = "Some"; g.uiOrder = 1; g.sizeMappings = Composition.mapSizes.Select((s, i) => new AINumberGenerator.AINumberSizeMapping { mapSize = s, aiCount = i + 1 }).ToArray(); }));
+			assets.Add(Asset<SettlementNameList>("townNames", n => { n.displayName = "Towns"; n.names = new List<string> { "Ashford", "Brookvale", "Cedar Falls", "Dunmore", "Elmwood",
+				"Fairhaven", "Glenrock", "Harrowgate", "Ironbridge", "Juniper", "Kingsmere", "Larkfield", "Millbrook", "Northwick", "Oakridge", "Pinehurst", "Queensbury",
+				"Redcliff", "Stonebridge", "Thornbury", "Upton", "Valemont", "Westfield", "Yarrow" }; }));
+
+			Option<DynamicDifficultyOptionPreset>("preset", 0, "Difficulty", new string[0], all, o => { o.scoreModifiers = new float[0]; o.difficultyModifiers = new float[0]; });
+			string[] lowNormalHigh = { "Low", "Normal", "High" }, onOff = { "On", "Off" };
+			float[] easierHarder = { -0.1f, 0f, 0.1f };
+			Difficulty<float, DifficultyOptionFloat>("startingLoan", 1, "Starting loan", new[] { "$3M", "$2M", "$1M" }, new[] { 3f, 2f, 1f }, easierHarder, new[] { 0, 1, 2 }, careerOnly);
+			Difficulty<float, DifficultyOptionFloat>("prices", 2, "Prices", lowNormalHigh, new[] { -0.25f, 0f, 0.25f }, new float[0], new[] { 1, 1, 1 }, all);
+			Difficulty<float, DifficultyOptionFloat>("upkeep", 3, "Upkeep", lowNormalHigh, new[] { 0.75f, 1f, 1.25f }, easierHarder, new[] { 0, 1, 2 }, all);
+			Difficulty<float, DifficultyOptionFloat>("dispatch", 4, "Dispatch costs", lowNormalHigh, new[] { 0.75f, 1f, 1.25f }, easierHarder, new[] { 0, 1, 2 }, all);
+			Difficulty<int, DifficultyOptionInt>("resourceFrequency", 5, "Resources", new[] { "Plenty", "Normal", "Scarce" }, new[] { 0, 1, 2 }, easierHarder, new[] { 0, 1, 2 }, all);
+			Difficulty<bool, DifficultyOptionBool>("infiniteResources", 6, "Infinite resources", onOff, new[] { true, false }, new[] { -0.2f, 0f }, new[] { 1, 1, 1 }, all);
+			Difficulty<WorldEventDifficultyValue, DifficultyOptionWorldEventDifficultyValue>("eventDifficulty", 7, "Events", new[] { "Easy", "Normal", "Hard" },
+				new[] { new WorldEventDifficultyValue { chanceModifier = 0.5f, effect = 0 }, new WorldEventDifficultyValue { chanceModifier = 1f, effect = 1 },
+					new WorldEventDifficultyValue { chanceModifier = 1.5f, effect = 2 } }, easierHarder, new[] { 0, 1, 2 }, all);
+			Difficulty<PollutionIntensity, DifficultyOptionPollutionIntensity>("pollutionIntensity", 8, "Pollution", new[] { "Off", "Normal", "High" },
+				new[] { new PollutionIntensity { intensity = 0f, falloff = 1f }, new PollutionIntensity { intensity = 1f, falloff = 1f }, new PollutionIntensity { intensity = 1.5f, falloff = 0.75f } },
+				easierHarder, new[] { 0, 1, 2 }, all);
+			Difficulty<bool, DifficultyOptionBool>("terraforming", 9, "Terraforming", onOff, new[] { true, false }, new float[0], new[] { 0, 0, 0 }, all);
+			Difficulty<bool, DifficultyOptionBool>("traffic", 10, "Traffic", onOff, new[] { true, false }, new float[0], new[] { 0, 0, 0 }, all);
+			Difficulty<bool, DifficultyOptionBool>("easyChains", 11, "Easy production chains", onOff, new[] { true, false }, new[] { -0.2f, 0f }, new[] { 0, 1, 1 }, all);
+			return assets;
 		}
 
 		/// <summary>Types a line into the game's console and prints what the console writes (its copies of the engine's log aside).</summary>
@@ -45,7 +116,7 @@ namespace Start
 				if (!System.Text.RegularExpressions.Regex.IsMatch(line, @"^\[[^\]]*\] \[\w+\]: ")) System.Console.WriteLine("console: " + line);
 		}
 
-		static T Asset<T>(string name, Action<T> set) where T : ScriptableObject
+		internal static T Asset<T>(string name, Action<T> set) where T : ScriptableObject
 		{
 			T asset = ScriptableObject.CreateInstance<T>();
 			asset.name = name;
@@ -97,6 +168,66 @@ namespace Start
 			return button;
 		}
 
+		/// <summary>
+		/// A mode's new game screen: the world and difficulty panels, whose rows are made from the option assets of the mode, and Play.
+		/// </summary>
+		static DifficultyScreenViewModel NewGameScreen(string name, GameObject parent, DifficultyScreenViewModel.GameMode mode, GameMode modeAsset, EasyDialog dialog)
+		{
+			GameObject screen = Child(name, parent, false);
+			DifficultyScreenViewModel model = screen.AddComponent<DifficultyScreenViewModel>();
+			model.gameMode = mode;
+			model.localizations = generalLocalizations;
+			model.dialog = dialog;
+
+			WorldOptionsUI world = model.worldOptions = OptionsPanel<WorldOptionsUI, WorldOptionDescription, EnumOptionUI>("WorldOptions", screen);
+			world.gameMode = modeAsset;
+			world.optionsType = "world";
+			world.generalLocalizations = generalLocalizations;
+
+			DifficultyOptionsUI difficulty = model.difficultyOptions = OptionsPanel<DifficultyOptionsUI, DifficultyOptionDescription, DifficultyEnumOptionUI>("DifficultyOptions", screen);
+			difficulty.gameMode = modeAsset;
+			difficulty.optionsType = "difficulty";
+			difficulty.scoreModifierText = Label("Score", difficulty.gameObject);
+
+			Button play = UIButton("Play", screen, model.Play);
+			play.onClick.AddListener(LogStagedWorld);
+			return model;
+		}
+
+		static TPanel OptionsPanel<TPanel, TDescription, TRow>(string name, GameObject parent) where TPanel : OptionsUI where TDescription : OptionDescription where TRow : EnumOptionUI
+		{
+			GameObject go = Child(name, parent);
+			TPanel panel = go.AddComponent<TPanel>();
+			panel.optionParent = Child("Options", go).transform;
+			panel.descriptionController = Child("Description", go).AddComponent<TDescription>();
+			panel.descriptionController.headline = Label("Headline", panel.descriptionController.gameObject);
+			panel.descriptionController.description = Label("Text", panel.descriptionController.gameObject);
+
+			// The row prefab: the option's name, and its value that the selection control steps through.
+			GameObject row = EngineLoop.NewPrefab(typeof(TRow).Name.Replace("UI", ""));
+			TRow ui = row.AddComponent<TRow>();
+			ui.label = EngineLoop.NewPrefab("Name", row.transform).AddComponent<TextMeshProUGUI>();
+			ui.selectionControl = row.AddComponent<EnumSelectionControl>();
+			ui.selectionControl.label = EngineLoop.NewPrefab("Value", row.transform).AddComponent<TextMeshProUGUI>();
+			if (ui is DifficultyEnumOptionUI difficultyRow) difficultyRow.scoreModifierText = EngineLoop.NewPrefab("Score", row.transform).AddComponent<TextMeshProUGUI>();
+			panel.prefabs = new[] { new OptionsUI.OptionPrefab { optionType = OptionsUI.OptionType.Enum, prefab = ui } };
+			return panel;
+		}
+
+		/// <summary>Prints the world source that Play staged for the game scene, and stages it again for that scene to take.</summary>
+		static void LogStagedWorld()
+		{
+			if (!WorldStartupParameters.IsStaged()) return;
+			WorldStartupParameters.WorldSource source = WorldStartupParameters.Retrieve().worldSource;
+			WorldStartupParameters.Stage(source);
+			if (source is WorldStartupParameters.WorldSourceGenerate generate)
+				Debug.Log("Staged " + source.GetType().Name + ": composition " + generate.userSpecification.composition.name
+					+ " (" + string.Join(", ", generate.userSpecification.composition.GetComponents<WGBehaviour>().Select(b => b.GetType().Name)) + "), town names "
+					+ generate.worldParameters.settlementNames?.displayName + ", world " + Newtonsoft.Json.JsonConvert.SerializeObject(generate.worldParameters)
+					+ ", difficulty " + Newtonsoft.Json.JsonConvert.SerializeObject(generate.difficultyParameters)
+					+ ", options " + string.Join(", ", generate.optionSelections.Select(o => o.Key + "=" + o.Value)));
+		}
+
 		static void MainMenuSetup()
 		{
 			GameObject audio = Root("Audio");
@@ -141,6 +272,16 @@ namespace Start
 			}).ToArray();
 			navigation.selectedOnEnable = 0;
 			UIButton("Mods", menu.mainMenuWrappedObject, () => menu.NavigateTo(MainMenu.ViewId.MOD_MANAGER));
+
+			// The game modes view: a button a mode, each showing that mode's new game screen.
+			GameObject modesView = navigation.menu[(int)MainMenu.ViewId.GAME_MODES].content[0];
+			NavigationMenuUI modes = menu.gameModesNavigation = Child("GameModes", modesView).AddComponent<NavigationMenuUI>();
+			DifficultyScreenViewModel careerGame = NewGameScreen("CareerGame", modes.gameObject, DifficultyScreenViewModel.GameMode.CAREER, career, dialog);
+			DifficultyScreenViewModel freePlayGame = NewGameScreen("FreePlayGame", modes.gameObject, DifficultyScreenViewModel.GameMode.FREEPLAY, freePlay, dialog);
+			modes.menu = new[] { careerGame, freePlayGame }.Select(s => new NavigationMenuUI.MenuEntry { content = new[] { s.gameObject } }).ToArray();
+			UIButton("Career", modesView, () => modes.Select(0));
+			UIButton("FreePlay", modesView, () => modes.Select(1));
+			menu.difficultyOptionsUI = careerGame.difficultyOptions;
 			UIButton("Exit", menu.mainMenuWrappedObject, menu.Exit);
 
 			GameObject events = Root("EventSystem");
@@ -159,6 +300,7 @@ namespace Start
 			modLoader.onContentLoaded = new ModLoader.ContentLoadedEvent();
 			modLoader.onContentLoaded.AddListener(() => Debug.Log("Mod folder " + System.IO.Path.Combine(Application.persistentDataPath, modLoader.modLoadPath) + " read: "
 				+ string.Join(", ", modLoader.allMods.Select(m => m.description.name + (m.isEnabled ? "" : " (disabled)")))));
+			modLoader.onContentLoaded.AddListener(() => menu.standardComposition = careerGame.standardComposition = freePlayGame.standardComposition = Composition.Standard());
 			modLoader.onContentLoaded.AddListener(menu.Show);
 
 			Activate(audio, init, menuRoot, events, console, loader);
