@@ -105,7 +105,6 @@ namespace Start
 			music.audioSource = music.gameObject.AddComponent<AudioSource>();
 			music.introClip = new AudioClip { name = "Intro" };
 			music.musicClips = new[] { new AudioClip { name = "Theme 1" }, new AudioClip { name = "Theme 2" } };
-			music.playlist = new List<AudioClip>();
 
 			GameObject init = Root("Initializers");
 			init.AddComponent<GameOptionsInitializer>();
@@ -156,7 +155,6 @@ namespace Start
 			ModLoader modLoader = loader.AddComponent<ModLoader>();
 			modLoader.modLoadPath = "mods/";
 			modLoader.prefabFolder = Child("Prefabs", loader, false);
-			modLoader.onContentLoaded = new ModLoader.ContentLoadedEvent();
 			modLoader.onContentLoaded.AddListener(() => Debug.Log("Mod folder " + System.IO.Path.Combine(Application.persistentDataPath, modLoader.modLoadPath) + " read: "
 				+ string.Join(", ", modLoader.allMods.Select(m => m.description.name + (m.isEnabled ? "" : " (disabled)")))));
 			modLoader.onContentLoaded.AddListener(menu.Show);

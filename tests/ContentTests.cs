@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using ProjectAutomata;
 using UnityEngine;
 using Path = System.IO.Path;
@@ -13,11 +12,7 @@ namespace Tests
 		public void ProductFileIsReadIntoGameData()
 		{
 			if (Resources.Load<GameData>("GDB") == null)
-			{
-				var gameData = ScriptableObject.CreateInstance<GameData>();
-				gameData.objects = new List<UnityEngine.Object>();
-				Resources.Register("GDB", gameData);
-			}
+				Resources.Register("GDB", ScriptableObject.CreateInstance<GameData>());
 			var loader = new GameObject("mods").AddComponent<ContentLoader>();
 
 			loader.StartLoadingMod();

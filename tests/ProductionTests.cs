@@ -41,7 +41,6 @@ namespace Tests
 			prefab.AddComponent<Building>();
 			prefab.AddComponent<ProductSpecificProductStorage>().slots = 10;
 			foreach (var t in parts) prefab.AddComponent(t);
-			if (prefab.GetComponent<BuildingConnectionManager>()) prefab.GetComponent<BuildingConnectionManager>().connections = new Connection[0];
 			return Object.Instantiate(prefab);
 		}
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using ProjectAutomata;
 using UnityEngine;
@@ -12,11 +11,7 @@ namespace Tests
 		public void AnalysisDictionaryReadsBackWhatItWrote()
 		{
 			if (Resources.Load<GameData>("GDB") == null)
-			{
-				var gameData = ScriptableObject.CreateInstance<GameData>();
-				gameData.objects = new List<Object>();
-				Resources.Register("GDB", gameData);
-			}
+				Resources.Register("GDB", ScriptableObject.CreateInstance<GameData>());
 			var income = ScriptableObject.CreateInstance<AnalysisItemDefinition>();
 			income.name = "income";
 			GameData.instance.RegisterObject(income);

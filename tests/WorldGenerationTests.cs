@@ -24,16 +24,12 @@ namespace Tests
 		public void GeneratesTilesRegionsResourcesAndSettlements()
 		{
 			if (!Resources.Load<GameData>("GDB"))
-			{
-				var gameData = ScriptableObject.CreateInstance<GameData>();
-				gameData.objects = new List<Object>();
-				Resources.Register("GDB", gameData);
-			}
+				Resources.Register("GDB", ScriptableObject.CreateInstance<GameData>());
 			var node = EngineLoop.NewPrefab("ore").AddComponent<ResourceNode>();
 			node.visuals = node.gameObject.AddComponent<ResourceNodeVisuals>();
 			node.generation = Asset<ResourceNodeGeneration>(g => { g.minDensity = 2; g.maxDensity = 3; g.spawnRadius = new RangedInt(1, 3); g.initialAmountMap = new[] { new RangedInt(10, 20) }; });
 			Asset<Theme>(t => t.resourceNodeVisualizations.Add(new Theme.ResourceNodeVisualizations { resourceNode = node, visualizations = { EngineLoop.NewPrefab("rock") } }));
-			var type = Asset<SettlementType>(t => t.regionValidation = new SettlementTypeRegionValidationConfig[0]);
+			var type = Asset<SettlementType>(t => { });
 			Asset<SettlementTier>(t => t.threshold = new RangedInt(100, 200)).OnGameDataLoaded();
 			var town = EngineLoop.NewPrefab("town");
 			town.AddComponent<SettlementGrowth>();
@@ -41,9 +37,7 @@ namespace Tests
 
 			var managers = new GameObject("managers");
 			managers.AddComponent<GameParametersManager>().world = new WorldParameters { regionSize = 1f, settlementNames = Asset<SettlementNameList>(n => n.names = new List<string> { "A", "B", "C" }) };
-			GameParametersManager.instance.difficulty = new DifficultyParameters();
 			var regionPrefab = EngineLoop.NewPrefab("region").AddComponent<Region>();
-			regionPrefab.waterResources = new ProductDefinition[0];
 			var border = EngineLoop.NewPrefab("border");
 			Set(border.AddComponent<RegionBorderRenderer>(), "renderer", border.AddComponent<LineRenderer>());
 			var regionManager = managers.AddComponent<RegionManager>();

@@ -20,6 +20,7 @@ namespace UnityEngine
 			{
 				Object copy = (Object)New(original.GetType());
 				CopyFields(original, copy, map);
+				SerializedDefaults.Fill(copy);
 				copy.name = original.name + "(Clone)";
 				if (copy is ScriptableObject so) so.Wake();
 				return copy;
@@ -27,7 +28,7 @@ namespace UnityEngine
 			List<(Object src, Object dst)> pairs = new List<(Object, Object)>();
 			GameObject root = CloneTree(srcGo, map, pairs);
 			root.name = srcGo.name + "(Clone)";
-			foreach (var p in pairs) CopyFields(p.src, p.dst, map);
+			foreach (var p in pairs) { CopyFields(p.src, p.dst, map); SerializedDefaults.Fill(p.dst); }
 			Transform t = root.transform;
 			if (parent != null)
 			{

@@ -72,6 +72,7 @@ namespace UnityEngine
 				return nt;
 			}
 			Component c = (Component)Activator.CreateInstance(type, true);
+			SerializedDefaults.Fill(c);
 			c.go = this;
 			components.Add(c);
 			Lifecycle.Added(c);
