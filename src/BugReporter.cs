@@ -25,7 +25,7 @@ namespace ProjectAutomata {
 			}
 		}
 
-		private const string POST_URL = "https://rink.hockeyapp.net/api/2/apps/APP_ID_PLACEHOLDER/crashes/upload";
+		public static string POST_URL = "https://rink.hockeyapp.net/api/2/apps/APP_ID_PLACEHOLDER/crashes/upload";
 
 		/// <summary>
 		/// Once the list holds more than this many entries, each new entry drops the oldest, so the

@@ -233,6 +233,7 @@ namespace ProjectAutomata {
 		}
 
 		private IEnumerator LoadMods() {
+			_disabledModNames.AddRange(PlayerPrefs.GetString(DISABLED_MODS_PPKEY).Split(','));
 			// Throws if the mods folder under persistentDataPath does not exist; backslashes
 			// become slashes so both sources use the same separator.
 			List<string> modFolders = 
@@ -346,7 +347,7 @@ namespace ProjectAutomata {
 			var dependentMods = ListPool<ModInstance>.Get();
 			try {
 				foreach (var mod in mods) {
-					if(mod.dependencies.Count == 0) {
+					if(mod.description.dependencies.Length == 0) {
 						independentMods.Add(mod);
 						continue;
 					}
@@ -364,9 +365,7 @@ namespace ProjectAutomata {
 
 						if (dependency == null) {
 							Debug.LogError($"Couldnt resolve mod dependency for {dependencyName} on {mod.description.name}");
-						} else {
-							// Adds without clearing, so calling OrderMods twice on the same mods
-							// duplicates their dependency entries.
+						} else if (!mod.dependencies.Contains(dependency)) {
 							mod.dependencies.Add(dependency);
 						}
 					}
@@ -376,7 +375,7 @@ namespace ProjectAutomata {
 
 				// The sort result replaces the pooled list, which means the list returned in
 				// finally is the new one rather than the pooled original.
-				dependentMods = TopologicalSort.TSort(dependentMods, (mod) => mod.dependencies, true).ToList();
+				dependentMods = TopologicalSort.TSort(dependentMods, (mod) => mod.dependencies, true).Except(independentMods).ToList();
 				independentMods.Sort(loadOrderComparison); // order independent mods by their saved load order
 
 				foreach (var independentMod in independentMods) {

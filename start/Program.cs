@@ -64,6 +64,9 @@ namespace Start
 					case "console":
 						Scenes.Console(arg);
 						break;
+					case "type":
+						Tools.Type(arg);
+						break;
 					case "quit":
 						Debug.Log("quit");
 						return 0;

@@ -300,6 +300,7 @@ namespace Start
 				+ string.Join(", ", modLoader.allMods.Select(m => m.description.name + (m.isEnabled ? "" : " (disabled)")))));
 			modLoader.onContentLoaded.AddListener(() => menu.standardComposition = careerGame.standardComposition = freePlayGame.standardComposition = Composition.Standard());
 			modLoader.onContentLoaded.AddListener(menu.Show);
+			Tools.MainMenuSetup(menu);
 
 			Activate(audio, init, menuRoot, events, console, loader);
 		}
