@@ -19,23 +19,31 @@ namespace CrashReceiver
 		readonly string folder;
 		readonly string version;
 		int reports;
+		bool listening;
 
 		public Receiver(string folder, string version)
 		{
 			this.folder = folder;
 			this.version = version;
+			reports = Directory.Exists(folder) ? Directory.GetDirectories(folder).Length : 0;
 		}
 
 		public string url => "http://" + IPAddress.Loopback + ":" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
 
-		/// <summary>Starts listening (again, after Stop, on a new port).</summary>
+		/// <summary>Starts listening, if it is not (again, after Stop, on a new port).</summary>
 		public void Start()
 		{
+			if (listening) return;
+			listening = true;
 			listener.Start();
 			new Thread(Accept) { IsBackground = true, Name = "Crash receiver" }.Start();
 		}
 
-		public void Stop() => listener.Stop();
+		public void Stop()
+		{
+			listening = false;
+			listener.Stop();
+		}
 
 		void Accept()
 		{

@@ -1,0 +1,66 @@
+using System.IO;
+using Path = System.IO.Path;
+using System.Threading;
+using ProjectAutomata;
+using Start;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The bug reporter of the main menu's report form against the receiver that the start runs. The form's own Send needs the
+	/// game's savegame, so these send the report that it builds from the form, the save and the screenshot.
+	/// </summary>
+	public class BugReportTests : System.IDisposable
+	{
+		public void Dispose() => ModsTests.Quit();
+
+		static UnityWebRequest Report(MainMenu menu)
+		{
+			Debug.Log("A line of the player log");
+			UnityWebRequest request = menu.GetComponent<BugReporter>().ReportBug("Trucks stop at the warehouse", "The trucks wait and never unload.",
+				"A new player", "player@example.com", new byte[] { 1, 2, 3 }, new Texture2D(4, 4));
+			request.SendWebRequest();
+			for (int i = 0; i < 500 && !request.isDone; i++)
+			{
+				Thread.Sleep(10);
+				EngineLoop.RunFrame();
+			}
+			Assert.True(request.isDone);
+			return request;
+		}
+
+		[Fact]
+		public void ReportWithSaveAndScreenshotIsStoredByTheReceiver()
+		{
+			UnityWebRequest request = Report(ModsTests.StartMainMenu());
+			Assert.Equal(200, request.responseCode);
+			string stored = Path.Combine(Application.rootPath, "crash-receiver", request.downloadHandler.text.Replace("stored ", ""));
+			Assert.Contains("Error: Trucks stop at the warehouse", File.ReadAllText(Path.Combine(stored, "log.txt")));
+			Assert.Equal("The trucks wait and never unload.", File.ReadAllText(Path.Combine(stored, "description.txt")));
+			Assert.Equal("player@example.com", File.ReadAllText(Path.Combine(stored, "contact")));
+			Assert.Contains("A line of the player log", File.ReadAllText(Path.Combine(stored, "player-log.txt")));
+			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(stored, "savegame.sav")));
+			Assert.True(File.Exists(Path.Combine(stored, "screenshot.jpg")));
+		}
+
+		[Fact]
+		public void ReportFailsWithTheReceiverDown()
+		{
+			MainMenu menu = ModsTests.StartMainMenu();
+			Tools.receiver.Stop();
+			try
+			{
+				UnityWebRequest request = Report(menu);
+				Assert.True(request.isNetworkError);
+				Assert.False(string.IsNullOrEmpty(request.error));
+			}
+			finally
+			{
+				Tools.RunReceiver();
+			}
+		}
+	}
+}
