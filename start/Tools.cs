@@ -15,21 +15,17 @@ namespace Start
 {
 	/// <summary>
 	/// The main menu's tools: the mod manager view, the version check and the bug report form (the menu stays on in the game,
-	/// where it is the pause menu), and the receiver on this machine that stands in for the crash-report service and the
-	/// version server.
+	/// where Escape opens it), and the receiver on this machine that stands in for the crash-report service.
 	/// </summary>
 	public static class Tools
 	{
-		/// <summary>Started with the first main menu; the bug reporter uploads to it and the version check reads it.</summary>
+		/// <summary>Started with the first main menu; the bug reporter uploads to it.</summary>
 		public static Receiver receiver;
-
-		/// <summary>The version that the receiver serves as the latest: newer than the start's build "0000".</summary>
-		public const string LatestVersion = "{\"versionStable\": \"0001\", \"versionExperimental\": \"0001\"}";
 
 		/// <summary>Starts the receiver if it is not running and points the bug reporter's upload address at it.</summary>
 		public static void RunReceiver()
 		{
-			if (receiver == null) receiver = new Receiver(Path.Combine(Application.rootPath, "crash-receiver"), LatestVersion);
+			if (receiver == null) receiver = new Receiver(Path.Combine(Application.rootPath, "crash-receiver"));
 			receiver.Start();
 			BugReporter.POST_URL = receiver.url + "crashes/upload";
 		}
@@ -77,11 +73,14 @@ namespace Start
 			Button(view, "Back", model.GoBack);
 		}
 
-		/// <summary>The version check reads the receiver's version file; the menu shows the game's version, and a line when a newer one is out.</summary>
+		/// <summary>
+		/// The version check reads the latest version from data/version.json (a build newer than the start's "0000"); the menu shows
+		/// the game's version, and a line when a newer one is out.
+		/// </summary>
 		static void VersionCheck(MainMenu menu)
 		{
 			VersionRetriever retriever = Part("VersionCheck", menu.gameObject).AddComponent<VersionRetriever>();
-			typeof(VersionRetriever).GetField("_url", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(retriever, receiver.url + "version.json");
+			typeof(VersionRetriever).GetField("_url", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(retriever, new Uri(Path.Combine(Application.persistentDataPath, "version.json")).AbsoluteUri);
 
 			GameObject info = Part("VersionInfo", menu.mainMenuWrappedObject);
 			info.AddComponent<DataBindingStaticRoot>().boundObject = menu;

@@ -10,8 +10,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The bug reporter of the main menu's report form against the receiver that the start runs. The form's own Send needs the
-	/// game's savegame, so these send the report that it builds from the form, the save and the screenshot.
+	/// The bug reporter of the main menu's report form against the receiver that the start runs, and the version check. The form's
+	/// own Send needs the game's savegame, so these send the report that the reporter builds from the form, a save and a screenshot.
 	/// </summary>
 	public class BugReportTests : System.IDisposable
 	{
@@ -44,6 +44,16 @@ namespace Tests
 			Assert.Contains("A line of the player log", File.ReadAllText(Path.Combine(stored, "player-log.txt")));
 			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(stored, "savegame.sav")));
 			Assert.True(File.Exists(Path.Combine(stored, "screenshot.jpg")));
+		}
+
+		[Fact]
+		public void VersionCheckShowsThatANewerVersionIsOut()
+		{
+			VersionRetriever.gameIsUpToDate = true;
+			MainMenu menu = ModsTests.StartMainMenu();
+			Assert.Equal("0001", menu.GetComponentInChildren<VersionRetriever>().devboxVersionStable);
+			Assert.False(VersionRetriever.gameIsUpToDate);
+			Assert.NotNull(GameObject.Find("NotUpToDate"));
 		}
 
 		[Fact]

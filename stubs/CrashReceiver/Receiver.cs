@@ -1,6 +1,5 @@
-// Stand-in for the game's web services: the crash-report service that the bug reporter uploads its form to, and the server whose
-// version file the version check reads. It listens on this machine's loopback only, on a port that the system picks, stores each
-// report it gets in a folder of its own (one file a form part) and answers a GET of version.json with the version it is given.
+// Stand-in for the crash-report service that the bug reporter uploads its form to: it listens on this machine's loopback only, on a
+// port that the system picks, and stores each report it gets in a folder of its own, one file a form part.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,14 +16,12 @@ namespace CrashReceiver
 	{
 		readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		readonly string folder;
-		readonly string version;
 		int reports;
 		bool listening;
 
-		public Receiver(string folder, string version)
+		public Receiver(string folder)
 		{
 			this.folder = folder;
-			this.version = version;
 			reports = Directory.Exists(folder) ? Directory.GetDirectories(folder).Length : 0;
 		}
 
@@ -73,8 +70,7 @@ namespace CrashReceiver
 			for (int read = 0; read < body.Length;) read += stream.Read(body, read, body.Length - read);
 
 			string status = "200 OK", answer;
-			if (request[0] == "GET" && request[1] == "/version.json") answer = version;
-			else if (request[0] == "POST" && headers.TryGetValue("content-type", out string type) && type.Contains("boundary=")) answer = Store(body, type.Substring(type.IndexOf("boundary=") + 9));
+			if (request[0] == "POST" && headers.TryGetValue("content-type", out string type) && type.Contains("boundary=")) answer = Store(body, type.Substring(type.IndexOf("boundary=") + 9));
 			else { status = "404 Not Found"; answer = ""; }
 			byte[] bytes = Encoding.UTF8.GetBytes(answer);
 			stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: text/plain\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n"));
