@@ -42,16 +42,16 @@ namespace CrashReceiver
 			listener.Stop();
 		}
 
+		// A connection that breaks off, or the listener stopping, ends that connection or the wait for one.
 		void Accept()
 		{
-			try
-			{
-				while (true)
+			while (listening)
+				try
+				{
 					using (TcpClient client = listener.AcceptTcpClient())
 						Serve(client.GetStream());
-			}
-			catch (SocketException) { }
-			catch (ObjectDisposedException) { }
+				}
+				catch (Exception e) when (e is SocketException || e is IOException || e is ObjectDisposedException || e is InvalidOperationException) { }
 		}
 
 		void Serve(NetworkStream stream)
@@ -67,7 +67,7 @@ namespace CrashReceiver
 			string[] request = lines[0].Split(' ');
 			Dictionary<string, string> headers = lines.Skip(1).Where(l => l.Contains(':')).ToDictionary(l => l.Substring(0, l.IndexOf(':')).ToLowerInvariant(), l => l.Substring(l.IndexOf(':') + 1).Trim());
 			byte[] body = new byte[headers.TryGetValue("content-length", out string length) ? int.Parse(length) : 0];
-			for (int read = 0; read < body.Length;) read += stream.Read(body, read, body.Length - read);
+			stream.ReadExactly(body);
 
 			string status = "200 OK", answer;
 			if (request[0] == "POST" && headers.TryGetValue("content-type", out string type) && type.Contains("boundary=")) answer = Store(body, type.Substring(type.IndexOf("boundary=") + 9));
@@ -92,7 +92,7 @@ namespace CrashReceiver
 				string partHead = Encoding.UTF8.GetString(body, start, data - start);
 				string name = Value(partHead, "filename");
 				name = Path.GetFileName(string.IsNullOrEmpty(name) ? Value(partHead, "name") : name);
-				File.WriteAllBytes(Path.Combine(dir, name), body.Skip(data).Take(next - data).ToArray());
+				File.WriteAllBytes(Path.Combine(dir, name), body.AsSpan(data, next - data).ToArray());
 				files.Add(name + " (" + (next - data) + " bytes)");
 				at = next;
 			}
