@@ -43,6 +43,7 @@ namespace Start
 				deletePlayerPrefs,
 			});
 			gameData.objects.AddRange(NewGameOptions());
+			gameData.objects.AddRange(Options.Assets());
 			Resources.Register("GDB", gameData);
 			SceneManager.RegisterScene("Intro", IntroSetup);
 			SceneManager.RegisterScene(MainMenuScene, MainMenuSetup);
@@ -127,14 +128,14 @@ namespace Start
 		static InputButton KeyAction(string name, KeyCode key) => Asset<InputButton>(name, b => { b.displayName = name; b.keys = new[] { new Key { keyCode = key } }; });
 
 		// A scene's objects are made inactive and filled in first; Activate then wakes them, as a scene load does.
-		static GameObject Root(string name)
+		internal static GameObject Root(string name)
 		{
 			GameObject go = new GameObject(name);
 			go.SetActive(false);
 			return go;
 		}
 
-		static GameObject Child(string name, GameObject parent, bool active = true)
+		internal static GameObject Child(string name, GameObject parent, bool active = true)
 		{
 			GameObject go = new GameObject(name);
 			go.transform.SetParent(parent.transform, false);
@@ -142,7 +143,7 @@ namespace Start
 			return go;
 		}
 
-		static void Activate(params GameObject[] roots)
+		internal static void Activate(params GameObject[] roots)
 		{
 			foreach (GameObject root in roots) root.SetActive(true);
 		}
@@ -157,9 +158,9 @@ namespace Start
 			Activate(intro);
 		}
 
-		static TextMeshProUGUI Label(string name, GameObject parent) => Child(name, parent).AddComponent<TextMeshProUGUI>();
+		internal static TextMeshProUGUI Label(string name, GameObject parent) => Child(name, parent).AddComponent<TextMeshProUGUI>();
 
-		static Button UIButton(string name, GameObject parent, UnityEngine.Events.UnityAction onClick)
+		internal static Button UIButton(string name, GameObject parent, UnityEngine.Events.UnityAction onClick)
 		{
 			GameObject go = Child(name, parent);
 			Label("Label", go).text = name;
@@ -296,6 +297,7 @@ namespace Start
 			ModLoader modLoader = loader.AddComponent<ModLoader>();
 			modLoader.modLoadPath = "mods/";
 			modLoader.prefabFolder = Child("Prefabs", loader, false);
+			Options.MainMenuSetup(menu, modLoader);
 			modLoader.onContentLoaded.AddListener(() => Debug.Log("Mod folder " + System.IO.Path.Combine(Application.persistentDataPath, modLoader.modLoadPath) + " read: "
 				+ string.Join(", ", modLoader.allMods.Select(m => m.description.name + (m.isEnabled ? "" : " (disabled)")))));
 			modLoader.onContentLoaded.AddListener(() => menu.standardComposition = careerGame.standardComposition = freePlayGame.standardComposition = Composition.Standard());

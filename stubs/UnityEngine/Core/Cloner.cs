@@ -100,6 +100,24 @@ namespace UnityEngine
 			}
 		}
 
+		// A listener whose target, or an object that its closure holds, lies in the copied tree calls into the copy, as the engine's
+		// persistent listeners (a target, a method and an argument) do.
+		static Delegate Remap(Delegate d, Dictionary<object, object> map)
+		{
+			object target = d.Target;
+			if (target is Object o) target = map.TryGetValue(o, out object copy) ? copy : o;
+			else if (target != null && target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
+			{
+				target = RuntimeHelpers.GetUninitializedObject(target.GetType());
+				foreach (FieldInfo f in target.GetType().GetFields(Flags))
+				{
+					object v = f.GetValue(d.Target);
+					f.SetValue(target, v is Object fo && map.TryGetValue(fo, out object fc) ? fc : v);
+				}
+			}
+			return target == d.Target ? d : Delegate.CreateDelegate(d.GetType(), target, d.Method);
+		}
+
 		static bool TryCopy(object v, Type declared, bool engine, Dictionary<object, object> map, int depth, out object result)
 		{
 			result = v;
@@ -107,7 +125,7 @@ namespace UnityEngine
 			Type t = v.GetType();
 			if (t.IsPrimitive || t.IsEnum) return true;
 			if (v is Object o) { if (map.TryGetValue(o, out object m)) result = m; return true; }
-			if (v is Events.UnityEventBase ev) { result = ev.Copy(); return true; }
+			if (v is Events.UnityEventBase ev) { result = ev.Copy(d => Remap(d, map)); return true; }
 			if (depth > 10) return engine;
 			if (v is Array a && a.Rank == 1)
 			{

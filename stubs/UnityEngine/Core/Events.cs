@@ -21,10 +21,10 @@ namespace UnityEngine.Events
 		public int GetPersistentEventCount() => 0;
 		public string GetPersistentMethodName(int index) => null;
 		public void SetPersistentListenerState(int index, UnityEventCallState state) { }
-		internal UnityEventBase Copy()
+		internal UnityEventBase Copy(Func<Delegate, Delegate> remap)
 		{
 			UnityEventBase e = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-			e.listeners.AddRange(listeners);
+			foreach (Delegate d in listeners) e.listeners.Add(remap(d));
 			return e;
 		}
 	}
