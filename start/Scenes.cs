@@ -128,7 +128,7 @@ namespace Start
 		static InputButton KeyAction(string name, KeyCode key) => Asset<InputButton>(name, b => { b.displayName = name; b.keys = new[] { new Key { keyCode = key } }; });
 
 		// A scene's objects are made inactive and filled in first; Activate then wakes them, as a scene load does.
-		internal static GameObject Root(string name)
+		static GameObject Root(string name)
 		{
 			GameObject go = new GameObject(name);
 			go.SetActive(false);
@@ -143,7 +143,7 @@ namespace Start
 			return go;
 		}
 
-		internal static void Activate(params GameObject[] roots)
+		static void Activate(params GameObject[] roots)
 		{
 			foreach (GameObject root in roots) root.SetActive(true);
 		}
