@@ -33,6 +33,7 @@ namespace Start
 			Resources.Register("GDB", gameData);
 			SceneManager.RegisterScene("Intro", IntroSetup);
 			SceneManager.RegisterScene(MainMenuScene, MainMenuSetup);
+			GameScene.Register();
 		}
 
 		/// <summary>Types a line into the game's console and prints what the console writes (its copies of the engine's log aside).</summary>
@@ -45,7 +46,7 @@ namespace Start
 				if (!System.Text.RegularExpressions.Regex.IsMatch(line, @"^\[[^\]]*\] \[\w+\]: ")) System.Console.WriteLine("console: " + line);
 		}
 
-		static T Asset<T>(string name, Action<T> set) where T : ScriptableObject
+		internal static T Asset<T>(string name, Action<T> set) where T : ScriptableObject
 		{
 			T asset = ScriptableObject.CreateInstance<T>();
 			asset.name = name;
@@ -56,14 +57,14 @@ namespace Start
 		static InputButton KeyAction(string name, KeyCode key) => Asset<InputButton>(name, b => { b.displayName = name; b.keys = new[] { new Key { keyCode = key } }; });
 
 		// A scene's objects are made inactive and filled in first; Activate then wakes them, as a scene load does.
-		static GameObject Root(string name)
+		internal static GameObject Root(string name)
 		{
 			GameObject go = new GameObject(name);
 			go.SetActive(false);
 			return go;
 		}
 
-		static GameObject Child(string name, GameObject parent, bool active = true)
+		internal static GameObject Child(string name, GameObject parent, bool active = true)
 		{
 			GameObject go = new GameObject(name);
 			go.transform.SetParent(parent.transform, false);
@@ -71,7 +72,7 @@ namespace Start
 			return go;
 		}
 
-		static void Activate(params GameObject[] roots)
+		internal static void Activate(params GameObject[] roots)
 		{
 			foreach (GameObject root in roots) root.SetActive(true);
 		}
@@ -86,9 +87,9 @@ namespace Start
 			Activate(intro);
 		}
 
-		static TextMeshProUGUI Label(string name, GameObject parent) => Child(name, parent).AddComponent<TextMeshProUGUI>();
+		internal static TextMeshProUGUI Label(string name, GameObject parent) => Child(name, parent).AddComponent<TextMeshProUGUI>();
 
-		static Button UIButton(string name, GameObject parent, UnityEngine.Events.UnityAction onClick)
+		internal static Button UIButton(string name, GameObject parent, UnityEngine.Events.UnityAction onClick)
 		{
 			GameObject go = Child(name, parent);
 			Label("Label", go).text = name;

@@ -24,9 +24,7 @@ namespace ProjectAutomata.ContentCreationModels
         /// </summary>
         public override void Construct(List<Object> constructedObjects)
         {
-            var prototype = Object.Instantiate(Resources.Load<GameObject>(prototypeResourcePath));
-            // Renames go, not the instantiated prototype, so the prototype keeps Unity's default
-            // clone name.
+            var prototype = go = Object.Instantiate(Resources.Load<GameObject>(prototypeResourcePath));
             go.name = name;
 
             // Parents the prototype under the mod prefab folder and resets its local transform so

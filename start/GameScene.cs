@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Path = System.IO.Path;
+using ProjectAutomata;
+using TMPro;
+using UI.DataBindings;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Start.Scenes;
+
+namespace Start
+{
+	/// <summary>
+	/// The game scene as a C# setup: the world with its parts, its initializer and loading screen, the managers, the state and the
+	/// local player, the camera and the HUD. Registering it also puts in place, once, the prototypes and prefabs that the game's code
+	/// loads, and reads the base content in data/base through the game's content loader, before the mods.
+	/// </summary>
+	public static class GameScene
+	{
+		static GameObject basePrefabs;
+		static RegionBorderRenderer borderPrefab;
+
+		public static void Register()
+		{
+			SceneManager.RegisterScene("game", Setup);
+			basePrefabs = new GameObject("Base content");
+			basePrefabs.SetActive(false);
+			UnityEngine.Object.DontDestroyOnLoad(basePrefabs);
+
+			GameObject border = EngineLoop.NewPrefab("RegionBorder");
+			borderPrefab = border.AddComponent<RegionBorderRenderer>();
+			Set(borderPrefab, "renderer", border.AddComponent<LineRenderer>());
+
+			// Asset kinds that have no content-creation model.
+			PermitType full = Asset<PermitType>("full", p => p.displayName = "Full permit");
+			SettlementTier[] tiers = { Asset<SettlementTier>("village", t => { t.tierName = "Village"; t.tierId = 0; t.threshold = new RangedInt(0, 50000); t.neededProducts = new SettlementTier.RandomProductAmount[0]; }),
+				Asset<SettlementTier>("town", t => { t.tierName = "Town"; t.tierId = 1; t.threshold = new RangedInt(50000, 1000000); t.neededProducts = new SettlementTier.RandomProductAmount[0]; }) };
+			GameObject ore = EngineLoop.NewPrefab("ore");
+			ResourceNode node = ore.AddComponent<ResourceNode>();
+			node.visuals = ore.AddComponent<ResourceNodeVisuals>();
+			node.generation = Asset<ResourceNodeGeneration>("ore", g => { g.minDensity = 2; g.maxDensity = 3; g.spawnRadius = new RangedInt(1, 3); g.initialAmountMap = new[] { new RangedInt(10, 20), new RangedInt(10, 20), new RangedInt(10, 20) }; });
+			Theme theme = Asset<Theme>("default", t => { t.displayName = "Default"; t.resourceNodeVisualizations.Add(new Theme.ResourceNodeVisualizations { resourceNode = node, visualizations = { EngineLoop.NewPrefab("rock") } }); });
+			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { full, tiers[0], tiers[1], node, theme })
+				GameData.instance.RegisterObject(asset);
+
+			GameObject settlement = EngineLoop.NewPrefab("SettlementPrototype");
+			foreach (Type part in new[] { typeof(Settlement), typeof(ActorBuildingQueue), typeof(SettlementGrowth), typeof(SettlementContractManager), typeof(SettlementNeedsFulfiller), typeof(SettlementProductStatistics), typeof(MoneyAgent) })
+				settlement.AddComponent(part);
+			Resources.Register("Prototypes/SettlementPrototype", settlement);
+
+			LoadBaseContent();
+			node.resourceProduct = Data<ProductDefinition>("ore");
+		}
+
+		/// <summary>The base content, read like a mod's content folder; models that build game objects put them under the base prefab folder.</summary>
+		static void LoadBaseContent()
+		{
+			ContentLoader content = basePrefabs.AddComponent<ContentLoader>();
+			content.modLoader.prefabFolder = basePrefabs;
+			ModLoader.instance = content.modLoader;
+			content.StartLoadingMod();
+			foreach (string file in Directory.GetFiles(Path.Combine(Application.persistentDataPath, "base", "content"), "*.json").OrderBy(f => f))
+				content.LoadContent(file);
+			content.FinishLoadingMod();
+			ModLoader.instance = null;
+		}
+
+		static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
+
+		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
+
+		static GameObject MeshPrefab(string name, bool collider)
+		{
+			GameObject prefab = EngineLoop.NewPrefab(name);
+			prefab.AddComponent<MeshFilter>();
+			prefab.AddComponent<MeshRenderer>();
+			if (collider) prefab.AddComponent<MeshCollider>();
+			return prefab;
+		}
+
+		public static void Setup()
+		{
+			GameObject texts = Root("LocalizedTextTable");
+			LocalizedTextTable table = texts.AddComponent<LocalizedTextTable>();
+			table.managingTheMap = "Managing the map ({0})";
+			table.makingSureTheMapIsOk = "Making sure the map is OK";
+			table.preparingWorld = "Preparing the world";
+			table.creatingTheMap = "Creating the map ({0})";
+			table.placingObjects = "Placing objects";
+			table.placingResources = "Placing resources";
+			table.mapCleanUp = "Cleaning up the map";
+			table.startingUp = "Starting up";
+			table.loadingInterface = "Loading the interface";
+
+			GameObject managers = Root("Managers");
+			Child("GameParametersManager", managers).AddComponent<GameParametersManager>();
+			Child("EventDispatcher", managers).AddComponent<EventDispatcher>();
+			Child("TimeManager", managers).AddComponent<TimeManager>().secondsPerDay = 1f;
+			Child("MoneyManager", managers).AddComponent<MoneyManager>();
+			Child("ActorManager", managers).AddComponent<ActorManager>();
+			RegionManager regions = Child("RegionManager", managers).AddComponent<RegionManager>();
+			Set(regions, "_regionPrefab", Data<Region>("region"));
+			Set(regions, "_borderPrefab", borderPrefab);
+			Set(Child("SettlementManager", managers).AddComponent<SettlementManager>(), "_config", Data<SettlementConfig>("townconfig"));
+			Child("PermitManager", managers).AddComponent<PermitManager>().fullPermit = Data<PermitType>("full");
+			Child("ScenarioManager", managers).AddComponent<ScenarioManager>();
+			Child("TutorialManager", managers).AddComponent<TutorialManager>();
+			Child("TechTreeManager", managers).AddComponent<TechTreeManager>();
+			Child("StaticBatching", managers).AddComponent<StaticBatching>();
+			Child("BuildingManager", managers).AddComponent<BuildingManager>();
+			Child("DemolishManager", managers).AddComponent<DemolishManager>();
+			Child("ConnectivityNetworkManager", managers).AddComponent<ConnectivityNetworkManager>();
+			Child("VehicleManager", managers).AddComponent<VehicleManager>();
+			NotificationManager notifications = Child("NotificationManager", managers).AddComponent<NotificationManager>();
+			Set(notifications, "_categorySpecifications", new[] { Data<NotificationCategorySpecification>("notifications") });
+			Set(notifications, "storageFullSpecifications", new NotificationSpecification[0]);
+			Set(notifications, "missingInputSpecifications", new NotificationSpecification[0]);
+			Child("SavegameManager", managers).AddComponent<SavegameManager>();
+			Child("AiPlayerManager", managers).AddComponent<AiPlayerManager>();
+			Child("GlobalMarket", managers).AddComponent<GlobalMarket>();
+
+			GameObject actors = Root("Actors");
+			GameObject state = Child("State", actors);
+			state.AddComponent<State>();
+			state.AddComponent<MoneyAgent>().infiniteMoney = true;
+			GameObject player = Child("Player", actors);
+			player.AddComponent<HumanPlayer>();
+			player.AddComponent<MoneyAgent>();
+			LoansAgent loans = player.AddComponent<LoansAgent>();
+			loans.starterLoan = Data<LoanInfo>("starterloan");
+			loans.starterLoanBillCategory = loans.loansTakenRepayedBillCategory = loans.loanPaymentsBillCategory = Data<MoneyBillCategory>("loans");
+
+			GameObject world = Root("World");
+			world.AddComponent<World>();
+			WorldVisuals visuals = world.AddComponent<WorldVisuals>();
+			visuals.regionMaterial = new Material((Shader)null) { name = "Terrain" };
+			visuals.waterMaterial = new Material((Shader)null) { name = "Water" };
+			visuals.regionMeshPrefab = MeshPrefab("Terrain", true);
+			visuals.waterMeshPrefab = MeshPrefab("Water", false);
+			visuals.drapePrefab = MeshPrefab("Drape", false);
+			visuals.waterDrapePrefab = MeshPrefab("WaterDrape", false);
+			foreach (Type part in new[] { typeof(WorldHeight), typeof(WorldWater), typeof(WorldBiomes), typeof(WorldBlock), typeof(WorldResourceNodes), typeof(WorldNetworks), typeof(Terraforming) })
+				world.AddComponent(part);
+
+			GameObject loading = Root("LoadingScreen");
+			loading.AddComponent<WorldLoadingScreen>();
+			GameObject init = Root("WorldInitializer");
+			init.AddComponent<WorldInitializer>();
+
+			Activate(texts, managers, actors, world, loading, init);
+		}
+	}
+}
