@@ -20,8 +20,9 @@ namespace Start
 	/// </summary>
 	public static class GameScene
 	{
-		static GameObject basePrefabs;
+		static GameObject basePrefabs, labelPrefab;
 		static RegionBorderRenderer borderPrefab;
+		static PopupMessage popupPrefab;
 
 		public static void Register()
 		{
@@ -47,12 +48,27 @@ namespace Start
 				GameData.instance.RegisterObject(asset);
 
 			GameObject settlement = EngineLoop.NewPrefab("SettlementPrototype");
-			foreach (Type part in new[] { typeof(Settlement), typeof(ActorBuildingQueue), typeof(SettlementGrowth), typeof(SettlementContractManager), typeof(SettlementNeedsFulfiller), typeof(SettlementProductStatistics), typeof(MoneyAgent) })
+			foreach (Type part in new[] { typeof(Settlement), typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(SettlementGrowth), typeof(SettlementContractManager), typeof(SettlementNeedsFulfiller), typeof(SettlementProductStatistics) })
 				settlement.AddComponent(part);
+			PlacementFinder finder = settlement.GetComponent<ActorPlacementFinder>().placementFinder = ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>();
+			finder.validator = ScriptableObject.CreateInstance<PlacementValidator>();
+			finder.evaluator = ScriptableObject.CreateInstance<PlacementEvaluator>();
 			Resources.Register("Prototypes/SettlementPrototype", settlement);
+
+			labelPrefab = EngineLoop.NewPrefab("ObjectLabel");
+			labelPrefab.AddComponent<TrackGameObject>();
+			labelPrefab.AddComponent<TextMeshProUGUI>();
+			popupPrefab = EngineLoop.NewPrefab("TextPopup").AddComponent<PopupMessage>();
+			popupPrefab.text = popupPrefab.gameObject.AddComponent<UnityEngine.UI.Text>();
 
 			LoadBaseContent();
 			node.resourceProduct = Data<ProductDefinition>("ore");
+			finder.validator.network = Data<ConnectivityNetwork>("Road");
+			foreach (ConnectivityNetworkLayerVisualizations viz in basePrefabs.GetComponentsInChildren<ConnectivityNetworkLayerVisualizations>(true))
+			{
+				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
+				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
+			}
 		}
 
 		/// <summary>The base content, read like a mod's content folder; models that build game objects put them under the base prefab folder.</summary>
@@ -68,7 +84,13 @@ namespace Start
 			ModLoader.instance = null;
 		}
 
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
+		// A serialized field that the code keeps private, set as the scene's own data sets it.
+		static void Set(object o, string field, object value)
+		{
+			Type type = o.GetType();
+			while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
+			type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).SetValue(o, value);
+		}
 
 		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
 
@@ -121,6 +143,14 @@ namespace Start
 			Child("SavegameManager", managers).AddComponent<SavegameManager>();
 			Child("AiPlayerManager", managers).AddComponent<AiPlayerManager>();
 			Child("GlobalMarket", managers).AddComponent<GlobalMarket>();
+			Child("TrafficManager", managers).AddComponent<TrafficManager>();
+			GameObject labels = Child("ObjectLabelManager", managers);
+			labels.AddComponent<ObjectLabelManager>().objectLabelPrefab = labelPrefab;
+			TextPopupManager popups = Child("TextPopupManager", managers).AddComponent<TextPopupManager>();
+			popups.textPopupPrefab = popupPrefab;
+			popups.initialPoolCapacity = 8;
+			popups.animationTime = 1f;
+			popups.transparencyCurve = popups.yPositionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
 			GameObject actors = Root("Actors");
 			GameObject state = Child("State", actors);
@@ -132,6 +162,37 @@ namespace Start
 			LoansAgent loans = player.AddComponent<LoansAgent>();
 			loans.starterLoan = Data<LoanInfo>("starterloan");
 			loans.starterLoanBillCategory = loans.loansTakenRepayedBillCategory = loans.loanPaymentsBillCategory = Data<MoneyBillCategory>("loans");
+
+			GameObject camera = Root("Main Camera");
+			camera.tag = "MainCamera";
+			Camera cam = camera.AddComponent<Camera>();
+			GameObject modes = Child("Modes", camera);
+			LockedCameraMode locked = Child("Locked", modes).AddComponent<LockedCameraMode>();
+			locked.rotationController = locked.gameObject.AddComponent<CameraRotationController>();
+			CameraZoomController zoom = locked.gameObject.AddComponent<CameraZoomController>();
+			Set(zoom, "_suppressingBuildModes", new BuildMode[0]);
+			CameraMovementController movement = locked.gameObject.AddComponent<CameraMovementController>();
+			Set(movement, "zoomController", zoom);
+			Set(movement, "inputHandlers", new CameraMovementInputHandler[0]);
+			Set(locked, "zoomController", zoom);
+			Set(locked, "movementController", movement);
+			FlybyCameraMode flyby = Child("Flyby", modes).AddComponent<FlybyCameraMode>();
+			TopDownCameraMode topDown = Child("TopDown", modes).AddComponent<TopDownCameraMode>();
+			Set(flyby, "_type", CameraModeType.FLYBY);
+			Set(topDown, "_type", CameraModeType.TOPDOWN);
+			foreach (CameraMode mode in new CameraMode[] { locked, flyby, topDown })
+				Set(mode, "_postProcessingProfile", Asset<UnityEngine.Rendering.PostProcessing.PostProcessProfile>(mode.name, p => p.settings.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.ColorGrading>())));
+			CameraManager cameraManager = camera.AddComponent<CameraManager>();
+			Set(cameraManager, "_targetCamera", cam);
+			Set(cameraManager, "_techTreeUI", Child("TechTree", camera, false));
+			Set(cameraManager, "_postProcessingVolume", camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>());
+			Set(cameraManager, "_overridePostProcessingVolume", camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>());
+			Set(cameraManager, "_postProcessingLayer", camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>());
+			Set(cameraManager, "_hbao", camera.AddComponent<HBAO>());
+			Set(cameraManager, "_lockedMode", locked);
+			Set(cameraManager, "_flybyMode", flyby);
+			Set(cameraManager, "_topDownMode", topDown);
+			Set(cameraManager, "_sharpnessIntensity", new[] { 0.5f, 1f, 1.5f });
 
 			GameObject world = Root("World");
 			world.AddComponent<World>();
@@ -150,7 +211,7 @@ namespace Start
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
-			Activate(texts, managers, actors, world, loading, init);
+			Activate(texts, world, camera, managers, actors, loading, init);
 		}
 	}
 }

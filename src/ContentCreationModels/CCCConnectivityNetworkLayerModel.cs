@@ -69,6 +69,9 @@ namespace ProjectAutomata.ContentCreationModels
             // Resolved visualizations keep the order of the names.
             component.baseVisualizations = ContentCreationUtil.ResolveAssets<GameObject>(baseVisualizations).ToArray();
             component.connectionCost = connectionCost;
+            var viz = component.gameObject.AddComponent<ConnectivityNetworkLayerVisualizations>();
+            viz.visualizationColor = visualizationColor;
+            viz.visualizationBlendMode = visualizationBlendMode;
         }
     }
 }
