@@ -48,7 +48,7 @@ namespace Start
 				GameData.instance.RegisterObject(asset);
 
 			GameObject settlement = EngineLoop.NewPrefab("SettlementPrototype");
-			foreach (Type part in new[] { typeof(Settlement), typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(SettlementGrowth), typeof(SettlementContractManager), typeof(SettlementNeedsFulfiller), typeof(SettlementProductStatistics) })
+			foreach (Type part in new[] { typeof(Settlement), typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(SettlementGrowth), typeof(SettlementContractManager), typeof(SettlementNeedsFulfiller), typeof(SettlementProductStatistics), typeof(DummyActorModifiers) })
 				settlement.AddComponent(part);
 			PlacementFinder finder = settlement.GetComponent<ActorPlacementFinder>().placementFinder = ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>();
 			finder.validator = ScriptableObject.CreateInstance<PlacementValidator>();
@@ -56,14 +56,29 @@ namespace Start
 			Resources.Register("Prototypes/SettlementPrototype", settlement);
 
 			labelPrefab = EngineLoop.NewPrefab("ObjectLabel");
+			labelPrefab.AddComponent<RectTransform>();
 			labelPrefab.AddComponent<TrackGameObject>();
 			labelPrefab.AddComponent<TextMeshProUGUI>();
 			popupPrefab = EngineLoop.NewPrefab("TextPopup").AddComponent<PopupMessage>();
 			popupPrefab.text = popupPrefab.gameObject.AddComponent<UnityEngine.UI.Text>();
 
+			GameObject building = EngineLoop.NewPrefab("BuildingPrototype");
+			foreach (Type part in new[] { typeof(Building), typeof(BuildingTopology), typeof(BuildingConnectionManager), typeof(OpenContextBasedUIOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator) })
+				building.AddComponent(part);
+			building.GetComponent<Building>().tags = new BuildingTag[0];
+			// Inactive, as Building.Create activates each building it makes.
+			building.SetActive(false);
+			Resources.Register("Prototypes/BuildingPrototype", building);
+			// Art: a blank visualization and dust, found by name among the internal assets.
+			Resources.Register("__RUNTIME__/blank", EngineLoop.NewPrefab("blank"));
+			GameObject dust = EngineLoop.NewPrefab("dust");
+			dust.AddComponent<ParticleSystem>();
+			Resources.Register("__RUNTIME__/dust", dust);
+
 			LoadBaseContent();
+			GameData.instance.RegisterObject(Asset<SettlementResidentialPrefabCollection>("houses", c => { c.type = Data<SettlementType>("town"); c.tiers = tiers.ToList(); c.prefabs = new List<Building>(); }));
 			node.resourceProduct = Data<ProductDefinition>("ore");
-			finder.validator.network = Data<ConnectivityNetwork>("Road");
+			finder.validator.network = Data<Settlement>("settlement").GetComponent<ActorBuildingQueue>().network = Data<ConnectivityNetwork>("Road");
 			foreach (ConnectivityNetworkLayerVisualizations viz in basePrefabs.GetComponentsInChildren<ConnectivityNetworkLayerVisualizations>(true))
 			{
 				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
@@ -76,6 +91,7 @@ namespace Start
 		{
 			ContentLoader content = basePrefabs.AddComponent<ContentLoader>();
 			content.modLoader.prefabFolder = basePrefabs;
+			content.modLoader.assets.Prepare();
 			ModLoader.instance = content.modLoader;
 			content.StartLoadingMod();
 			foreach (string file in Directory.GetFiles(Path.Combine(Application.persistentDataPath, "base", "content"), "*.json").OrderBy(f => f))
@@ -116,6 +132,18 @@ namespace Start
 			table.mapCleanUp = "Cleaning up the map";
 			table.startingUp = "Starting up";
 			table.loadingInterface = "Loading the interface";
+			table.checkingSavegameIntegrity = "Checking the savegame";
+			table.freeplayModeInit = "Starting free play";
+			table.missingPermit = "Missing permit";
+			table.cannotAfford = "Cannot afford";
+			table.placingPath = "Placing path";
+			table.invalidPlacement = "Invalid placement";
+			table.cannotBuildHereError = "Cannot build here";
+			table.cannotConnectError = "Cannot connect {0} to {1}";
+			table.emptyPathError = "Empty path";
+			table.logisticalPermitRequiredError = "Logistical permit required";
+			table.cannotTerraform = "Cannot terraform";
+			table.terraformingBlocked = "Terraforming blocked";
 
 			GameObject managers = Root("Managers");
 			Child("GameParametersManager", managers).AddComponent<GameParametersManager>();
@@ -142,10 +170,14 @@ namespace Start
 			Set(notifications, "missingInputSpecifications", new NotificationSpecification[0]);
 			Child("SavegameManager", managers).AddComponent<SavegameManager>();
 			Child("AiPlayerManager", managers).AddComponent<AiPlayerManager>();
-			Child("GlobalMarket", managers).AddComponent<GlobalMarket>();
+			Set(Child("GlobalMarket", managers).AddComponent<GlobalMarket>(), "_ignoredProducts", new ProductDefinition[0]);
 			Child("TrafficManager", managers).AddComponent<TrafficManager>();
+			Child("CustomUpdateManager", managers).AddComponent<CustomUpdateManager>();
 			GameObject labels = Child("ObjectLabelManager", managers);
-			labels.AddComponent<ObjectLabelManager>().objectLabelPrefab = labelPrefab;
+			labels.AddComponent<RectTransform>();
+			ObjectLabelManager labelManager = labels.AddComponent<ObjectLabelManager>();
+			labelManager.objectLabelPrefab = labelPrefab;
+			Set(labelManager, "showMode", ObjectLabelType.REGION | ObjectLabelType.RESOURCE | ObjectLabelType.HEADQUARTER);
 			TextPopupManager popups = Child("TextPopupManager", managers).AddComponent<TextPopupManager>();
 			popups.textPopupPrefab = popupPrefab;
 			popups.initialPoolCapacity = 8;
@@ -156,9 +188,11 @@ namespace Start
 			GameObject state = Child("State", actors);
 			state.AddComponent<State>();
 			state.AddComponent<MoneyAgent>().infiniteMoney = true;
+			state.AddComponent<DummyActorModifiers>();
 			GameObject player = Child("Player", actors);
 			player.AddComponent<HumanPlayer>();
 			player.AddComponent<MoneyAgent>();
+			player.AddComponent<ActorModifiers>();
 			LoansAgent loans = player.AddComponent<LoansAgent>();
 			loans.starterLoan = Data<LoanInfo>("starterloan");
 			loans.starterLoanBillCategory = loans.loansTakenRepayedBillCategory = loans.loanPaymentsBillCategory = Data<MoneyBillCategory>("loans");
