@@ -6,6 +6,7 @@ using System.Reflection;
 using Path = System.IO.Path;
 using ProjectAutomata;
 using TMPro;
+using UI;
 using UI.DataBindings;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -119,6 +120,14 @@ namespace Start
 			return prefab;
 		}
 
+		static void BoundLabel(string name, GameObject parent, MemberInfo member)
+		{
+			TextMeshProUGUI label = Label(name, parent);
+			DataBindingTMProTextLeaf leaf = label.gameObject.AddComponent<DataBindingTMProTextLeaf>();
+			leaf.text = label;
+			leaf.targetField = member is FieldInfo field ? SerializableFieldPropertyInfo.Get(field) : SerializableFieldPropertyInfo.Get((PropertyInfo)member);
+		}
+
 		public static void Setup()
 		{
 			GameObject texts = Root("LocalizedTextTable");
@@ -148,7 +157,8 @@ namespace Start
 			GameObject managers = Root("Managers");
 			Child("GameParametersManager", managers).AddComponent<GameParametersManager>();
 			Child("EventDispatcher", managers).AddComponent<EventDispatcher>();
-			Child("TimeManager", managers).AddComponent<TimeManager>().secondsPerDay = 1f;
+			TimeManager time = Child("TimeManager", managers).AddComponent<TimeManager>();
+			time.secondsPerDay = 1f;
 			Child("MoneyManager", managers).AddComponent<MoneyManager>();
 			Child("ActorManager", managers).AddComponent<ActorManager>();
 			RegionManager regions = Child("RegionManager", managers).AddComponent<RegionManager>();
@@ -172,6 +182,7 @@ namespace Start
 			Child("AiPlayerManager", managers).AddComponent<AiPlayerManager>();
 			Set(Child("GlobalMarket", managers).AddComponent<GlobalMarket>(), "_ignoredProducts", new ProductDefinition[0]);
 			Child("TrafficManager", managers).AddComponent<TrafficManager>();
+			Child("AchievementManager", managers).AddComponent<AchievementManager>();
 			Child("CustomUpdateManager", managers).AddComponent<CustomUpdateManager>();
 			GameObject labels = Child("ObjectLabelManager", managers);
 			labels.AddComponent<RectTransform>();
@@ -240,12 +251,23 @@ namespace Start
 			foreach (Type part in new[] { typeof(WorldHeight), typeof(WorldWater), typeof(WorldBiomes), typeof(WorldBlock), typeof(WorldResourceNodes), typeof(WorldNetworks), typeof(Terraforming) })
 				world.AddComponent(part);
 
+			// The HUD: the date from the time manager and the balance from the money overview, through the game's data bindings.
+			GameObject hud = Root("HUD");
+			hud.AddComponent<RectTransform>();
+			hud.AddComponent<Canvas>();
+			GameObject date = Child("Date", hud);
+			date.AddComponent<DataBindingStaticRoot>().boundObject = time;
+			BoundLabel("DateLabel", date, typeof(TimeManager).GetField(nameof(TimeManager.dateVisual)));
+			GameObject money = Child("Money", hud);
+			money.AddComponent<DataBindingStaticRoot>().boundObject = money.AddComponent<MoneyOverviewUI>();
+			BoundLabel("MoneyLabel", money, typeof(MoneyOverviewUI).GetProperty(nameof(MoneyOverviewUI.balanceString)));
+
 			GameObject loading = Root("LoadingScreen");
 			loading.AddComponent<WorldLoadingScreen>();
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
-			Activate(texts, world, camera, managers, actors, loading, init);
+			Activate(texts, world, camera, managers, actors, hud, loading, init);
 		}
 	}
 }

@@ -486,7 +486,7 @@ namespace UI {
       public FieldInfo field { get; }
       public PropertyInfo property { get; }
 
-      public bool isFieldReader { get { return field != null; } }
+      public bool isFieldReader { get { return this.field != null; } }
       public bool isPropertyReader { get { return property != null; } }
 
       [MethodImpl(MethodImplOptions.AggressiveInlining)]
