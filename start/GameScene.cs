@@ -45,7 +45,8 @@ namespace Start
 			node.visuals = ore.AddComponent<ResourceNodeVisuals>();
 			node.generation = Asset<ResourceNodeGeneration>("ore", g => { g.minDensity = 2; g.maxDensity = 3; g.spawnRadius = new RangedInt(1, 3); g.initialAmountMap = new[] { new RangedInt(10, 20), new RangedInt(10, 20), new RangedInt(10, 20) }; });
 			Theme theme = Asset<Theme>("default", t => { t.displayName = "Default"; t.resourceNodeVisualizations.Add(new Theme.ResourceNodeVisualizations { resourceNode = node, visualizations = { EngineLoop.NewPrefab("rock") } }); });
-			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { full, tiers[0], tiers[1], node, theme })
+			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { full, tiers[0], tiers[1], node, theme, Asset<RecipeDatabase>("recipes", r => { }),
+				Asset<ProductCategory>("products", c => c.categoryName = "Products") })
 				GameData.instance.RegisterObject(asset);
 
 			GameObject settlement = EngineLoop.NewPrefab("SettlementPrototype");
@@ -120,6 +121,8 @@ namespace Start
 			return prefab;
 		}
 
+		static T Manager<T>(GameObject parent) where T : Component => Child(typeof(T).Name, parent).AddComponent<T>();
+
 		static void BoundLabel(string name, GameObject parent, MemberInfo member)
 		{
 			TextMeshProUGUI label = Label(name, parent);
@@ -155,45 +158,45 @@ namespace Start
 			table.terraformingBlocked = "Terraforming blocked";
 
 			GameObject managers = Root("Managers");
-			Child("GameParametersManager", managers).AddComponent<GameParametersManager>();
-			Child("EventDispatcher", managers).AddComponent<EventDispatcher>();
-			TimeManager time = Child("TimeManager", managers).AddComponent<TimeManager>();
+			Manager<GameParametersManager>(managers);
+			Manager<EventDispatcher>(managers);
+			TimeManager time = Manager<TimeManager>(managers);
 			time.secondsPerDay = 1f;
-			Child("MoneyManager", managers).AddComponent<MoneyManager>();
-			Child("ActorManager", managers).AddComponent<ActorManager>();
-			RegionManager regions = Child("RegionManager", managers).AddComponent<RegionManager>();
+			Manager<MoneyManager>(managers);
+			Manager<ActorManager>(managers);
+			RegionManager regions = Manager<RegionManager>(managers);
 			Set(regions, "_regionPrefab", Data<Region>("region"));
 			Set(regions, "_borderPrefab", borderPrefab);
-			Set(Child("SettlementManager", managers).AddComponent<SettlementManager>(), "_config", Data<SettlementConfig>("townconfig"));
-			Child("PermitManager", managers).AddComponent<PermitManager>().fullPermit = Data<PermitType>("full");
-			Child("ScenarioManager", managers).AddComponent<ScenarioManager>();
-			Child("TutorialManager", managers).AddComponent<TutorialManager>();
-			Child("TechTreeManager", managers).AddComponent<TechTreeManager>();
-			Child("StaticBatching", managers).AddComponent<StaticBatching>();
-			Child("BuildingManager", managers).AddComponent<BuildingManager>();
-			Child("DemolishManager", managers).AddComponent<DemolishManager>();
-			Child("ConnectivityNetworkManager", managers).AddComponent<ConnectivityNetworkManager>();
-			Child("VehicleManager", managers).AddComponent<VehicleManager>();
-			NotificationManager notifications = Child("NotificationManager", managers).AddComponent<NotificationManager>();
+			Set(Manager<SettlementManager>(managers), "_config", Data<SettlementConfig>("townconfig"));
+			Manager<PermitManager>(managers).fullPermit = Data<PermitType>("full");
+			NotificationManager notifications = Manager<NotificationManager>(managers);
 			Set(notifications, "_categorySpecifications", new[] { Data<NotificationCategorySpecification>("notifications") });
 			Set(notifications, "storageFullSpecifications", new NotificationSpecification[0]);
 			Set(notifications, "missingInputSpecifications", new NotificationSpecification[0]);
-			Child("SavegameManager", managers).AddComponent<SavegameManager>();
-			Child("AiPlayerManager", managers).AddComponent<AiPlayerManager>();
-			Set(Child("GlobalMarket", managers).AddComponent<GlobalMarket>(), "_ignoredProducts", new ProductDefinition[0]);
-			Child("TrafficManager", managers).AddComponent<TrafficManager>();
-			Child("AchievementManager", managers).AddComponent<AchievementManager>();
-			Child("CustomUpdateManager", managers).AddComponent<CustomUpdateManager>();
-			GameObject labels = Child("ObjectLabelManager", managers);
-			labels.AddComponent<RectTransform>();
-			ObjectLabelManager labelManager = labels.AddComponent<ObjectLabelManager>();
-			labelManager.objectLabelPrefab = labelPrefab;
-			Set(labelManager, "showMode", ObjectLabelType.REGION | ObjectLabelType.RESOURCE | ObjectLabelType.HEADQUARTER);
-			TextPopupManager popups = Child("TextPopupManager", managers).AddComponent<TextPopupManager>();
-			popups.textPopupPrefab = popupPrefab;
-			popups.initialPoolCapacity = 8;
-			popups.animationTime = 1f;
-			popups.transparencyCurve = popups.yPositionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			GlobalMarket market = Manager<GlobalMarket>(managers);
+			Set(market, "_ignoredProducts", new ProductDefinition[0]);
+			market.priceModifierFormula = Data<Formula>("marketmodifier");
+			Set(Manager<PathRebuildManager>(managers), "_roadPrefab", Data<ConnectivityNetwork>("Road").gameObject);
+			PollutionManager pollution = Manager<PollutionManager>(managers);
+			ComputePollutionStrategy pollutionStrategy = pollution.gameObject.AddComponent<ComputePollutionStrategy>();
+			pollutionStrategy.shader = new ComputeShader { name = "Pollution" };
+			pollution.pollutionStrategy = pollutionStrategy;
+			Manager<WorldEventManager>(managers).spawnChanceModifiers = new List<WorldEventManager.SpawnChanceModifier>();
+			WolrdEventObjectiveManager objectives = Manager<WolrdEventObjectiveManager>(managers);
+			objectives._objectiveCheckers = objectives.transform;
+			SpeedControls speed = Manager<SpeedControls>(managers);
+			speed.speedLevels = new[] { 1f, 2f, 4f };
+			speed.speedButtons = new InputButton[0];
+			speed.playOnLevelChange = new List<AudioEvent>();
+			foreach (Type manager in new[] { typeof(ScenarioManager), typeof(TutorialManager), typeof(TechTreeManager), typeof(StaticBatching), typeof(BuildingManager),
+				typeof(DemolishManager), typeof(ConnectivityNetworkManager), typeof(VehicleManager), typeof(SavegameManager), typeof(AiPlayerManager), typeof(TrafficManager),
+				typeof(AchievementManager), typeof(CustomUpdateManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
+				typeof(PassivePollutionEffectManager), typeof(PrAndMarketingManager), typeof(PrefabPool), typeof(ProductionStatsTracker), typeof(ResourceRespawnManager),
+				typeof(TrafficHeatmapManager), typeof(TransportVisualizationManager), typeof(VehicleMovementManager), typeof(AutosaveManager), typeof(QuicksaveManager),
+				typeof(PlaytimeRecorder), typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
+				typeof(AnalyticsManager) })
+				Child(manager.Name, managers).AddComponent(manager);
+			Manager<AiPlayerSharedPathfinder>(managers).network = Data<ConnectivityNetwork>("Road");
 
 			GameObject actors = Root("Actors");
 			GameObject state = Child("State", actors);
@@ -204,6 +207,7 @@ namespace Start
 			player.AddComponent<HumanPlayer>();
 			player.AddComponent<MoneyAgent>();
 			player.AddComponent<ActorModifiers>();
+			player.AddComponent<WorldEventAgent>();
 			LoansAgent loans = player.AddComponent<LoansAgent>();
 			loans.starterLoan = Data<LoanInfo>("starterloan");
 			loans.starterLoanBillCategory = loans.loansTakenRepayedBillCategory = loans.loanPaymentsBillCategory = Data<MoneyBillCategory>("loans");
@@ -251,23 +255,53 @@ namespace Start
 			foreach (Type part in new[] { typeof(WorldHeight), typeof(WorldWater), typeof(WorldBiomes), typeof(WorldBlock), typeof(WorldResourceNodes), typeof(WorldNetworks), typeof(Terraforming) })
 				world.AddComponent(part);
 
-			// The HUD: the date from the time manager and the balance from the money overview, through the game's data bindings.
-			GameObject hud = Root("HUD");
-			hud.AddComponent<RectTransform>();
-			hud.AddComponent<Canvas>();
+			// The interface: the managers that own canvases, and the HUD with the date and the balance (through the game's data bindings) and the speed buttons.
+			GameObject ui = Root("UI");
+			ui.AddComponent<RectTransform>();
+			ui.AddComponent<Canvas>();
+			UIManager uiManager = Manager<UIManager>(ui);
+			uiManager.uiRoot = ui;
+			uiManager.toggleUiIgnored = new Canvas[0];
+			Set(Manager<FullscreenPanelManager>(ui), "_entries", new FullscreenPanelManager.FullscreenPanelConfigEntry[0]);
+			Manager<WindowManager>(ui);
+			GameObject icons = Child("ObjectIconManager", ui);
+			icons.AddComponent<RectTransform>();
+			icons.AddComponent<Canvas>();
+			Set(icons.AddComponent<ObjectIconManager>(), "content", icons.GetComponent<RectTransform>());
+			GameObject labels = Child("ObjectLabelManager", ui);
+			labels.AddComponent<RectTransform>();
+			ObjectLabelManager labelManager = labels.AddComponent<ObjectLabelManager>();
+			labelManager.objectLabelPrefab = labelPrefab;
+			Set(labelManager, "showMode", ObjectLabelType.REGION | ObjectLabelType.RESOURCE | ObjectLabelType.HEADQUARTER);
+			TextPopupManager popups = Manager<TextPopupManager>(ui);
+			popups.textPopupPrefab = popupPrefab;
+			popups.initialPoolCapacity = 8;
+			popups.animationTime = 1f;
+			popups.transparencyCurve = popups.yPositionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			GameObject hud = Child("HUD", ui);
 			GameObject date = Child("Date", hud);
 			date.AddComponent<DataBindingStaticRoot>().boundObject = time;
 			BoundLabel("DateLabel", date, typeof(TimeManager).GetField(nameof(TimeManager.dateVisual)));
 			GameObject money = Child("Money", hud);
 			money.AddComponent<DataBindingStaticRoot>().boundObject = money.AddComponent<MoneyOverviewUI>();
 			BoundLabel("MoneyLabel", money, typeof(MoneyOverviewUI).GetProperty(nameof(MoneyOverviewUI.balanceString)));
+			GameObject speedButtons = Child("Speed", hud);
+			SpeedControlsViewModel speedView = speedButtons.AddComponent<SpeedControlsViewModel>();
+			speedView.pauseButton = speedButtons.AddComponent<LoopAnimationController>();
+			speedView.pauseButton.components = new List<AnimationComponent>();
+			UIButton("Pause", speedButtons, () => speedView.SetLevel(SpeedControls.PAUSE_SPEED_LEVEL));
+			for (int level = 0; level < speed.speedLevels.Length; level++)
+			{
+				int l = level;
+				UIButton("Speed" + (level + 1), speedButtons, () => speedView.SetLevel(l)).gameObject.AddComponent<SVGImporter.SVGImage>();
+			}
 
 			GameObject loading = Root("LoadingScreen");
 			loading.AddComponent<WorldLoadingScreen>();
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
-			Activate(texts, world, camera, managers, actors, hud, loading, init);
+			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}
 }

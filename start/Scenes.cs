@@ -102,6 +102,7 @@ namespace Start
 		{
 			GameObject audio = Root("Audio");
 			audio.AddComponent<SoundManager>().defaultSnapshot = new AudioMixerSnapshot { name = "Default" };
+			audio.GetComponent<SoundManager>().speedSnapshots = new[] { "Paused", "Speed 1", "Speed 2", "Speed 3" }.Select(n => new AudioMixerSnapshot { name = n }).ToArray();
 			MusicSoundManager music = Child("Music", audio).AddComponent<MusicSoundManager>();
 			music.audioSource = music.gameObject.AddComponent<AudioSource>();
 			music.introClip = new AudioClip { name = "Intro" };
