@@ -207,7 +207,11 @@ namespace Start
 			player.AddComponent<HumanPlayer>();
 			player.AddComponent<MoneyAgent>();
 			player.AddComponent<ActorModifiers>();
-			player.AddComponent<WorldEventAgent>();
+			foreach (Type part in new[] { typeof(WorldEventAgent), typeof(TechTreeAgent), typeof(ContractsAgent), typeof(CompanyStats), typeof(ActorStatisticsAgent),
+				typeof(LogisticNetworkAgent), typeof(RegionPurchaseAgent), typeof(BankruptcyAgent), typeof(HqRelocation), typeof(AuctionsAgent), typeof(CompanySharesAgent),
+				typeof(LocalPlayerPurchaseOfferAgent), typeof(PollutionEffectsHandler), typeof(TransportPriorityOverride) })
+				player.AddComponent(part);
+			player.GetComponent<LogisticNetworkAgent>().resolver = ScriptableObject.CreateInstance<SmartRequestResolver>();
 			LoansAgent loans = player.AddComponent<LoansAgent>();
 			loans.starterLoan = Data<LoanInfo>("starterloan");
 			loans.starterLoanBillCategory = loans.loansTakenRepayedBillCategory = loans.loanPaymentsBillCategory = Data<MoneyBillCategory>("loans");
