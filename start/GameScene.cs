@@ -50,7 +50,7 @@ namespace Start
 				GameData.instance.RegisterObject(asset);
 
 			GameObject settlement = EngineLoop.NewPrefab("SettlementPrototype");
-			foreach (Type part in new[] { typeof(Settlement), typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(SettlementGrowth), typeof(SettlementContractManager), typeof(SettlementNeedsFulfiller), typeof(SettlementProductStatistics), typeof(DummyActorModifiers) })
+			foreach (Type part in new[] { typeof(Settlement), typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(SettlementGrowth), typeof(SettlementContractManager), typeof(SettlementNeedsFulfiller), typeof(SettlementProductStatistics), typeof(SettlementAdvancement), typeof(DummyActorModifiers) })
 				settlement.AddComponent(part);
 			PlacementFinder finder = settlement.GetComponent<ActorPlacementFinder>().placementFinder = ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>();
 			finder.validator = ScriptableObject.CreateInstance<PlacementValidator>();
