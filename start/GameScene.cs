@@ -46,7 +46,8 @@ namespace Start
 			node.generation = Asset<ResourceNodeGeneration>("ore", g => { g.minDensity = 2; g.maxDensity = 3; g.spawnRadius = new RangedInt(1, 3); g.initialAmountMap = new[] { new RangedInt(10, 20), new RangedInt(10, 20), new RangedInt(10, 20) }; });
 			Theme theme = Asset<Theme>("default", t => { t.displayName = "Default"; t.resourceNodeVisualizations.Add(new Theme.ResourceNodeVisualizations { resourceNode = node, visualizations = { EngineLoop.NewPrefab("rock") } }); });
 			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { full, tiers[0], tiers[1], node, theme, Asset<RecipeDatabase>("recipes", r => { }),
-				Asset<ProductCategory>("products", c => c.categoryName = "Products") })
+				Asset<ProductCategory>("products", c => c.categoryName = "Products"),
+				Asset<PlayerColors>("colors", c => c.colors = new[] { Color.blue, Color.red, Color.green, Color.yellow, Color.magenta, Color.cyan }) })
 				GameData.instance.RegisterObject(asset);
 
 			GameObject settlement = EngineLoop.NewPrefab("SettlementPrototype");
@@ -189,13 +190,14 @@ namespace Start
 			speed.speedButtons = new InputButton[0];
 			speed.playOnLevelChange = new List<AudioEvent>();
 			foreach (Type manager in new[] { typeof(ScenarioManager), typeof(TutorialManager), typeof(TechTreeManager), typeof(StaticBatching), typeof(BuildingManager),
-				typeof(DemolishManager), typeof(ConnectivityNetworkManager), typeof(VehicleManager), typeof(SavegameManager), typeof(AiPlayerManager), typeof(TrafficManager),
+				typeof(DemolishManager), typeof(ConnectivityNetworkManager), typeof(VehicleManager), typeof(SavegameManager), typeof(TrafficManager),
 				typeof(AchievementManager), typeof(CustomUpdateManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
 				typeof(PassivePollutionEffectManager), typeof(PrAndMarketingManager), typeof(PrefabPool), typeof(ProductionStatsTracker), typeof(ResourceRespawnManager),
 				typeof(TrafficHeatmapManager), typeof(TransportVisualizationManager), typeof(VehicleMovementManager), typeof(AutosaveManager), typeof(QuicksaveManager),
 				typeof(PlaytimeRecorder), typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
 				typeof(AnalyticsManager) })
 				Child(manager.Name, managers).AddComponent(manager);
+			Manager<AiPlayerManager>(managers).schedulingStrategy = ScriptableObject.CreateInstance<RoundRobinAiSchedulingStrategy>();
 			Manager<AiPlayerSharedPathfinder>(managers).network = Data<ConnectivityNetwork>("Road");
 
 			GameObject actors = Root("Actors");
