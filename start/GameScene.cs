@@ -118,7 +118,11 @@ namespace Start
 			GameObject prefab = EngineLoop.NewPrefab(name);
 			prefab.AddComponent<MeshFilter>();
 			prefab.AddComponent<MeshRenderer>();
-			if (collider) prefab.AddComponent<MeshCollider>();
+			if (collider)
+			{
+				prefab.AddComponent<MeshCollider>();
+				prefab.layer = LayerMask.NameToLayer("WorldPerfect");
+			}
 			return prefab;
 		}
 
@@ -197,6 +201,7 @@ namespace Start
 				typeof(PlaytimeRecorder), typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
 				typeof(AnalyticsManager) })
 				Child(manager.Name, managers).AddComponent(manager);
+			Manager<MousePos>(managers);
 			Manager<AiPlayerManager>(managers).schedulingStrategy = ScriptableObject.CreateInstance<RoundRobinAiSchedulingStrategy>();
 			Manager<AiPlayerSharedPathfinder>(managers).network = Data<ConnectivityNetwork>("Road");
 
