@@ -21,7 +21,7 @@ namespace Start
 	/// </summary>
 	public static class GameScene
 	{
-		static GameObject basePrefabs, labelPrefab;
+		static GameObject basePrefabs, labelPrefab, terrainPrefab, waterPrefab, drapePrefab, waterDrapePrefab;
 		static RegionBorderRenderer borderPrefab;
 		static PopupMessage popupPrefab;
 
@@ -32,11 +32,16 @@ namespace Start
 			basePrefabs.SetActive(false);
 			UnityEngine.Object.DontDestroyOnLoad(basePrefabs);
 
+			terrainPrefab = MeshPrefab("Terrain", true);
+			waterPrefab = MeshPrefab("Water", false);
+			drapePrefab = MeshPrefab("Drape", false);
+			waterDrapePrefab = MeshPrefab("WaterDrape", false);
 			GameObject border = EngineLoop.NewPrefab("RegionBorder");
 			borderPrefab = border.AddComponent<RegionBorderRenderer>();
 			Set(borderPrefab, "renderer", border.AddComponent<LineRenderer>());
 
-			// Asset kinds that have no content-creation model.
+			// Asset kinds that have no content-creation model: the permit, the settlement tiers, the ore node with its generation and its
+			// look in the theme, the recipe graph, the product category and the player colours.
 			PermitType full = Asset<PermitType>("full", p => p.displayName = "Full permit");
 			SettlementTier[] tiers = { Asset<SettlementTier>("village", t => { t.tierName = "Village"; t.tierId = 0; t.threshold = new RangedInt(0, 50000); t.neededProducts = new SettlementTier.RandomProductAmount[0]; }),
 				Asset<SettlementTier>("town", t => { t.tierName = "Town"; t.tierId = 1; t.threshold = new RangedInt(50000, 1000000); t.neededProducts = new SettlementTier.RandomProductAmount[0]; }) };
@@ -50,6 +55,7 @@ namespace Start
 				Asset<PlayerColors>("colors", c => c.colors = new[] { Color.blue, Color.red, Color.green, Color.yellow, Color.magenta, Color.cyan }) })
 				GameData.instance.RegisterObject(asset);
 
+			// The prototypes that the settlement and building models clone; a settlement searches its building places with a placement finder.
 			GameObject settlement = EngineLoop.NewPrefab("SettlementPrototype");
 			foreach (Type part in new[] { typeof(Settlement), typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(SettlementGrowth), typeof(SettlementContractManager), typeof(SettlementNeedsFulfiller), typeof(SettlementProductStatistics), typeof(SettlementAdvancement), typeof(DummyActorModifiers) })
 				settlement.AddComponent(part);
@@ -79,6 +85,7 @@ namespace Start
 			Resources.Register("__RUNTIME__/dust", dust);
 
 			LoadBaseContent();
+			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
 			GameData.instance.RegisterObject(Asset<SettlementResidentialPrefabCollection>("houses", c => { c.type = Data<SettlementType>("town"); c.tiers = tiers.ToList(); c.prefabs = new List<Building>(); }));
 			node.resourceProduct = Data<ProductDefinition>("ore");
 			finder.validator.network = Data<Settlement>("settlement").GetComponent<ActorBuildingQueue>().network = Data<ConnectivityNetwork>("Road");
@@ -138,6 +145,7 @@ namespace Start
 
 		public static void Setup()
 		{
+			// The texts of loading and of the edit modes.
 			GameObject texts = Root("LocalizedTextTable");
 			LocalizedTextTable table = texts.AddComponent<LocalizedTextTable>();
 			table.managingTheMap = "Managing the map ({0})";
@@ -259,14 +267,15 @@ namespace Start
 			WorldVisuals visuals = world.AddComponent<WorldVisuals>();
 			visuals.regionMaterial = new Material((Shader)null) { name = "Terrain" };
 			visuals.waterMaterial = new Material((Shader)null) { name = "Water" };
-			visuals.regionMeshPrefab = MeshPrefab("Terrain", true);
-			visuals.waterMeshPrefab = MeshPrefab("Water", false);
-			visuals.drapePrefab = MeshPrefab("Drape", false);
-			visuals.waterDrapePrefab = MeshPrefab("WaterDrape", false);
+			visuals.regionMeshPrefab = terrainPrefab;
+			visuals.waterMeshPrefab = waterPrefab;
+			visuals.drapePrefab = drapePrefab;
+			visuals.waterDrapePrefab = waterDrapePrefab;
 			foreach (Type part in new[] { typeof(WorldHeight), typeof(WorldWater), typeof(WorldBiomes), typeof(WorldBlock), typeof(WorldResourceNodes), typeof(WorldNetworks), typeof(Terraforming) })
 				world.AddComponent(part);
 
-			// The interface: the managers that own canvases, and the HUD with the date and the balance (through the game's data bindings) and the speed buttons.
+			// The interface: the managers that own canvases, and the HUD with the date and the balance (through the game's data bindings) and the speed
+			// buttons; a new world starts paused, and time runs once a speed is chosen.
 			GameObject ui = Root("UI");
 			ui.AddComponent<RectTransform>();
 			ui.AddComponent<Canvas>();
