@@ -47,6 +47,7 @@ namespace Start
 			Resources.Register("GDB", gameData);
 			SceneManager.RegisterScene("Intro", IntroSetup);
 			SceneManager.RegisterScene(MainMenuScene, MainMenuSetup);
+			GameScene.Register();
 		}
 
 		// The new game's options, filtered by game mode: the world panel's (map size, road side, rivals, town names), the difficulty
@@ -128,7 +129,7 @@ namespace Start
 		static InputButton KeyAction(string name, KeyCode key) => Asset<InputButton>(name, b => { b.displayName = name; b.keys = new[] { new Key { keyCode = key } }; });
 
 		// A scene's objects are made inactive and filled in first; Activate then wakes them, as a scene load does.
-		static GameObject Root(string name)
+		internal static GameObject Root(string name)
 		{
 			GameObject go = new GameObject(name);
 			go.SetActive(false);
@@ -143,7 +144,7 @@ namespace Start
 			return go;
 		}
 
-		static void Activate(params GameObject[] roots)
+		internal static void Activate(params GameObject[] roots)
 		{
 			foreach (GameObject root in roots) root.SetActive(true);
 		}
@@ -233,6 +234,7 @@ namespace Start
 		{
 			GameObject audio = Root("Audio");
 			audio.AddComponent<SoundManager>().defaultSnapshot = new AudioMixerSnapshot { name = "Default" };
+			audio.GetComponent<SoundManager>().speedSnapshots = new[] { "Paused", "Speed 1", "Speed 2", "Speed 3" }.Select(n => new AudioMixerSnapshot { name = n }).ToArray();
 			MusicSoundManager music = Child("Music", audio).AddComponent<MusicSoundManager>();
 			music.audioSource = music.gameObject.AddComponent<AudioSource>();
 			music.introClip = new AudioClip { name = "Intro" };
