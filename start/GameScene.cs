@@ -28,9 +28,7 @@ namespace Start
 		public static void Register()
 		{
 			SceneManager.RegisterScene("game", Setup);
-			basePrefabs = new GameObject("Base content");
-			basePrefabs.SetActive(false);
-			UnityEngine.Object.DontDestroyOnLoad(basePrefabs);
+			basePrefabs = EngineLoop.NewPrefab("Base content");
 
 			terrainPrefab = MeshPrefab("Terrain", true);
 			waterPrefab = MeshPrefab("Water", false);
@@ -94,6 +92,8 @@ namespace Start
 				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
+			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
+			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
 
 		/// <summary>The base content, read like a mod's content folder; models that build game objects put them under the base prefab folder.</summary>

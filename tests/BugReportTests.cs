@@ -15,7 +15,7 @@ namespace Tests
 	/// </summary>
 	public class BugReportTests : System.IDisposable
 	{
-		public void Dispose() => ModsTests.Quit();
+		public void Dispose() => GameStart.Quit();
 
 		static UnityWebRequest Report(MainMenu menu)
 		{
@@ -35,7 +35,7 @@ namespace Tests
 		[Fact]
 		public void ReportWithSaveAndScreenshotIsStoredByTheReceiver()
 		{
-			UnityWebRequest request = Report(ModsTests.StartMainMenu());
+			UnityWebRequest request = Report(GameStart.Menu());
 			Assert.Equal(200, request.responseCode);
 			string stored = Path.Combine(Application.rootPath, "crash-receiver", request.downloadHandler.text.Replace("stored ", ""));
 			Assert.Contains("Error: Trucks stop at the warehouse", File.ReadAllText(Path.Combine(stored, "log.txt")));
@@ -50,7 +50,7 @@ namespace Tests
 		public void VersionCheckShowsThatANewerVersionIsOut()
 		{
 			VersionRetriever.gameIsUpToDate = true;
-			MainMenu menu = ModsTests.StartMainMenu();
+			MainMenu menu = GameStart.Menu();
 			Assert.Equal("0001", menu.GetComponentInChildren<VersionRetriever>().devboxVersionStable);
 			Assert.False(VersionRetriever.gameIsUpToDate);
 			Assert.NotNull(GameObject.Find("NotUpToDate"));
@@ -59,7 +59,7 @@ namespace Tests
 		[Fact]
 		public void ReportFailsWithTheReceiverDown()
 		{
-			MainMenu menu = ModsTests.StartMainMenu();
+			MainMenu menu = GameStart.Menu();
 			Tools.receiver.Stop();
 			try
 			{

@@ -4,26 +4,26 @@ using Xunit;
 
 namespace Tests
 {
-	[Collection("Main menu")]
 	public class LanguageTests
 	{
 		[Fact]
 		public void PopupSwitchesTheLanguageAndTheLabelsChange()
 		{
+			GameStart.Menu();
 			Language english = I18n.instance.currentLanguage;
-			Assert.Equal("Exit", MainMenuStart.Text("MainMenu/Wrapped/Exit/Label"));
-			MainMenuStart.Click("Deutsch");
-			MainMenuStart.Click("Confirm");
+			Assert.Equal("Exit", GameStart.Text("MainMenu/Wrapped/Exit/Label"));
+			GameStart.Click("Deutsch");
+			GameStart.Click("Confirm");
 
 			Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
 			Assert.Null(GameObject.Find("LanguagePopup"));
-			Assert.Equal("Beenden", MainMenuStart.Text("MainMenu/Wrapped/Exit/Label"));
-			MainMenuStart.Click("Exit");
-			Assert.Equal("Zum Desktop beenden?", MainMenuStart.Text("MainMenu/Dialog/Message"));
-			MainMenuStart.Click("Option2");
+			Assert.Equal("Beenden", GameStart.Text("MainMenu/Wrapped/Exit/Label"));
+			GameStart.Click("Exit");
+			Assert.Equal("Zum Desktop beenden?", GameStart.Text("MainMenu/Dialog/Message"));
+			GameStart.Click("Option2");
 
 			I18n.LoadLanguage(english);
-			Assert.Equal("Exit", MainMenuStart.Text("MainMenu/Wrapped/Exit/Label"));
+			Assert.Equal("Exit", GameStart.Text("MainMenu/Wrapped/Exit/Label"));
 			PlayerPrefs.DeleteAll();
 		}
 	}

@@ -10,30 +10,7 @@ namespace Tests
 {
 	public class ModsTests : System.IDisposable
 	{
-		/// <summary>Ends the game as its process would: no scene objects, no mod loader, no game data that the mods filled.</summary>
-		internal static void Quit()
-		{
-			foreach (Transform root in Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null))
-				Object.DestroyImmediate(root.gameObject);
-			if (Resources.Load<GameData>("GDB") != null) Object.DestroyImmediate(GameData.instance);
-			ModLoader.instance = null;
-		}
-
-		public void Dispose() => Quit();
-
-		/// <summary>
-		/// Starts the game afresh, as a new process does, loads the main menu through the start's setup and runs it until the
-		/// mods are loaded and the menu shows.
-		/// </summary>
-		internal static MainMenu StartMainMenu()
-		{
-			Quit();
-			if (SceneManager.sceneCountInBuildSettings == 0) Scenes.Register();
-			SceneManager.LoadScene(Scenes.MainMenuScene);
-			for (int i = 0; i < 300 && !MainMenu.IsShown; i++) EngineLoop.RunFrame();
-			Assert.True(MainMenu.IsShown);
-			return MainMenu.instance;
-		}
+		public void Dispose() => GameStart.Quit();
 
 		static ModViewModel ClickInModManager(string mod)
 		{
@@ -46,20 +23,20 @@ namespace Tests
 		[Fact]
 		public void ModTurnedOffIsLeftOutOnTheNextLoadAndTakenInOnceTurnedOn()
 		{
-			StartMainMenu();
+			GameStart.Menu();
 			Assert.Contains(ModLoader.instance.code.loadedAssemblies, a => a.GetName().Name == "ExampleCode");
 			ModViewModel code = ClickInModManager("Example Code");
 			Assert.Equal(new[] { "Example" }, code.dependencies.Select(d => d.name));
 			Assert.False(code.isEnabled);
 
-			StartMainMenu();
+			GameStart.Menu(keepPrefs: true);
 			Assert.Equal(new[] { "Example Code" }, ModLoader.instance.disabledMods.Select(m => m.description.name));
 			Assert.Empty(ModLoader.instance.code.loadedAssemblies);
 			Assert.True(ClickInModManager("Example Code").isEnabled);
 
-			StartMainMenu();
+			GameStart.Menu(keepPrefs: true);
 			Assert.Empty(ModLoader.instance.disabledMods);
-			Assert.Equal(new[] { "Example", "Example Code" }, ModLoader.instance.loadedMods.Select(m => m.description.name));
+			Assert.Equal(new[] { "Example", "Languages", "Example Code" }, ModLoader.instance.loadedMods.Select(m => m.description.name));
 		}
 	}
 }
