@@ -45,6 +45,10 @@ namespace Start
 					case "key":
 						Input.PressKey(arg);
 						break;
+					case "hold":
+					case "release":
+						Input.SetKey(Input.ParseKey(arg), verb == "hold");
+						break;
 					case "mouse":
 						float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray();
 						Input.SetMousePosition(new Vector3(xy[0], xy[1], 0f));
@@ -86,7 +90,7 @@ namespace Start
 
 		// Moves the pointer onto a tile's centre on the ground (its corners' mean height, or the water
 		// surface) as the main camera sees it, where the game's MousePos finds the tile back.
-		static void PointAtTile(int x, int y)
+		public static void PointAtTile(int x, int y)
 		{
 			Camera camera = Camera.main;
 			if (camera == null || World.instance == null || !Tile.IsValid(x, y))
