@@ -63,7 +63,6 @@ namespace Start
 			TerraformingEditMode terraform = terraformObject.AddComponent<TerraformingEditMode>();
 			terraform.confirmationPopup = terraformObject.AddComponent<ConfirmationPopup>();
 			terraform.terraformingStat = Asset<Stat>("terraforming", s => { });
-			terraform.terraformCostPerHeightUnit = 1000;
 			terraform.notificationThreshold = double.MaxValue;
 
 			// The entries, as the construction bar's menus make them from the network configurations and the terraforming actions.

@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// Roads laid and terraforming through the entries of the game scene and the pointer on the world: a road dragged from tile to tile is built
+	/// and paid for, one dragged onto water is refused; raise and flatten change the heights and pay.
+	/// </summary>
+	public class NetworkTests : IDisposable
+	{
+		public void Dispose() => GameStart.Quit();
+
+		static double Balance => ManagerBehaviour<MoneyManager>.instance.GetBalance(Player.localPlayer.Get<IMoneyAgent>());
+
+		// The first tile of a row of free, dry, flat land tiles of the given length, with free land for the given margin around it.
+		static int FreeRow(int length, int margin = 0)
+		{
+			for (int y = 20; y < World.Size - 20; y++)
+				for (int x = 20; x < World.Size - 20 - length; x++)
+					if (Enumerable.Range(x - margin, length + 2 * margin).All(i => Enumerable.Range(y - margin, 2 * margin + 1).All(j => Free(Tile.GetIndex(i, j)))))
+						return Tile.GetIndex(x, y);
+			return -1;
+		}
+
+		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
+
+		// The heights of a tile's corners, summed.
+		static int Corners(int tile)
+		{
+			Tile.GetCoordinates(tile, out int x, out int y);
+			return World.Height.GetHeight(TileEdge.GetIndex(x, y)) + World.Height.GetHeight(TileEdge.GetIndex(x + 1, y)) + World.Height.GetHeight(TileEdge.GetIndex(x, y + 1)) + World.Height.GetHeight(TileEdge.GetIndex(x + 1, y + 1));
+		}
+
+		// A new game, once the camera has come to the world (it moves in over the frames after the world is ready).
+		static void NewGame()
+		{
+			GameStart.NewGame();
+			GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
+		}
+
+		static void Drag(int from, int to)
+		{
+			Tile.GetCoordinates(from, out int x, out int y);
+			Start.Program.PointAtTile(x, y);
+			EngineLoop.RunFrames(2);
+			Input.SetKey(KeyCode.Mouse0, true);
+			EngineLoop.RunFrames(2);
+			Tile.GetCoordinates(to, out x, out y);
+			Start.Program.PointAtTile(x, y);
+			EngineLoop.RunFrames(2);
+			Input.SetKey(KeyCode.Mouse0, false);
+			EngineLoop.RunFrames(2);
+		}
+
+		[Fact]
+		public void RoadLaidAndPaid()
+		{
+			NewGame();
+			int start = FreeRow(8);
+			Assert.True(start >= 0);
+			double before = Balance;
+			GameStart.Click("Road");
+			Drag(start, start + 7);
+			ConnectivityNetworkLayer road = ConnectivityNetworks.Road.realityLayer;
+			Assert.True(Enumerable.Range(start, 8).All(t => road.At(t)));
+			Assert.Equal(8 * 1000.0, before - Balance, 1);
+		}
+
+		[Fact]
+		public void PieceOntoWaterRefused()
+		{
+			NewGame();
+			int start = FreeRow(2);
+			int water = Enumerable.Range(0, World.SizeIndex).First(t => World.Water.IsWater(t));
+			double before = Balance;
+			GameStart.Click("Road");
+			Drag(start, water);
+			Assert.False(ConnectivityNetworks.Road.realityLayer.At(start));
+			Assert.Equal(before, Balance);
+		}
+
+		[Fact]
+		public void TerraformRaisesFlattensAndPays()
+		{
+			NewGame();
+			int start = FreeRow(6, 4);
+			// The player's permit of the region, as a bought region gives it.
+			ManagerBehaviour<PermitManager>.instance.GrantPermitToActor(RegionManager.instance.GetRegionByTile(start), null, Player.localPlayer);
+			Assert.True(GameParametersManager.instance.difficulty.terraforming);
+			int ground = Corners(start);
+			double before = Balance;
+
+			// Raise: a drag selects the ground, the pointer going up the screen raises it, a click applies it.
+			GameStart.Click("Raise or Lower");
+			Drag(start, start + 2);
+			Input.SetMousePosition(Input.mousePosition + Vector3.up * 40f);
+			EngineLoop.RunFrames(3);
+			GameStart.Press(KeyCode.Mouse0);
+			int raised = Corners(start);
+			Assert.True(raised > ground);
+			Assert.True(Balance < before);
+
+			// Flatten: a drag from the untouched ground back over the raised levels it to the height where it began.
+			double paid = Balance;
+			GameStart.Click("Flatten");
+			Drag(start + 5, start);
+			Assert.True(Corners(start) < raised);
+			Assert.True(Balance < paid);
+		}
+	}
+}
