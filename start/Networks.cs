@@ -31,6 +31,10 @@ namespace Start
 			MoneyManager money = Object.FindObjectOfType<MoneyManager>(true);
 			money.buildingConstructionCategory = money.infrastructureConstructionCategory = GameData.instance.GetAsset<MoneyBillCategory>("construction");
 
+			// The sounds of laying networks: blank.
+			AudioManager audio = Object.FindObjectOfType<AudioManager>(true);
+			audio.placeDirtRoadEvent = audio.placeRoadEvent = audio.placeRailEvent = audio.placeRoadBridgeEvent = audio.placeRoadTunnelEvent = audio.placeRailBridgeEvent = audio.placeRailTunnelEvent = Asset<SimpleAudioEvent>("network", e => { });
+
 			// The player's logistics rules from its tech tree: no tier, speed or cost unlocks, tunnels and bridges open from the start.
 			TechTreeLogistics logistics = Object.FindObjectOfType<HumanPlayer>(true).gameObject.AddComponent<TechTreeLogistics>();
 			logistics.networkTierUnlocks = new TechTreeLogistics.ConnectivityNetworkTierUnlock[0];
