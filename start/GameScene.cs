@@ -92,6 +92,7 @@ namespace Start
 				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
+			Contracts.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -321,6 +322,7 @@ namespace Start
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
+			Contracts.Setup(ui, managers);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}
