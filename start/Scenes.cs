@@ -83,9 +83,6 @@ namespace Start
 			Option<DynamicWorldOption>("townNameGenerator", 3, "Town names", new string[0], all, o => { o.typeFullName = typeof(SettlementNameList).FullName; o.nameField = "displayName"; o.uiOrderField = "uiOrder"; });
 			assets.Add(Asset<AINumberGenerator>("noRivals", g => { g.displayName = "None"; g.uiOrder = 0; g.sizeMappings = Composition.mapSizes.Select(s => new AINumberGenerator.AINumberSizeMapping { mapSize = s, aiCount = 0 }).ToArray(); }));
 			assets.Add(Asset<AINumberGenerator>("someRivals", g => { g.displayName = "Some"; g.uiOrder = 1; g.sizeMappings = Composition.mapSizes.Select((s, i) => new AINumberGenerator.AINumberSizeMapping { mapSize = s, aiCount = i + 1 }).ToArray(); }));
-			assets.Add(Asset<SettlementNameList>("townNames", n => { n.displayName = "Towns"; n.names = new List<string> { "Ashford", "Brookvale", "Cedar Falls", "Dunmore", "Elmwood",
-				"Fairhaven", "Glenrock", "Harrowgate", "Ironbridge", "Juniper", "Kingsmere", "Larkfield", "Millbrook", "Northwick", "Oakridge", "Pinehurst", "Queensbury",
-				"Redcliff", "Stonebridge", "Thornbury", "Upton", "Valemont", "Westfield", "Yarrow" }; }));
 
 			Option<DynamicDifficultyOptionPreset>("preset", 0, "Difficulty", new string[0], all, o => { o.scoreModifiers = new float[0]; o.difficultyModifiers = new float[0]; });
 			string[] lowNormalHigh = { "Low", "Normal", "High" }, onOff = { "On", "Off" };
