@@ -11,8 +11,7 @@ namespace Tests
 		[Fact]
 		public void ProductFileIsReadIntoGameData()
 		{
-			if (Resources.Load<GameData>("GDB") == null)
-				Resources.Register("GDB", ScriptableObject.CreateInstance<GameData>());
+			GameStart.Quit();
 			var loader = new GameObject("mods").AddComponent<ContentLoader>();
 
 			loader.StartLoadingMod();
@@ -23,7 +22,7 @@ namespace Tests
 			Assert.NotNull(product);
 			Assert.Equal("Cardboard", product.productName);
 			Assert.Empty(product.tags);
-			UnityEngine.Object.Destroy(loader.gameObject);
+			GameStart.Quit();
 		}
 	}
 }

@@ -10,8 +10,7 @@ namespace Tests
 		[Fact]
 		public void AnalysisDictionaryReadsBackWhatItWrote()
 		{
-			if (Resources.Load<GameData>("GDB") == null)
-				Resources.Register("GDB", ScriptableObject.CreateInstance<GameData>());
+			GameStart.Quit();
 			var income = ScriptableObject.CreateInstance<AnalysisItemDefinition>();
 			income.name = "income";
 			GameData.instance.RegisterObject(income);
