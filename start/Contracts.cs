@@ -12,7 +12,7 @@ namespace Start
 {
 	/// <summary>
 	/// Contracts, auctions and PR campaigns in the game scene: the town center as the contracts' target, with its offer icon and its
-	/// panel whose contracts tab accepts or rejects the offer; the auction panel with its bid button; the list of the player's
+	/// panel whose contracts tab accepts or rejects the offer; the auction panel with its bid button; the player's
 	/// contracts and of the running PR campaigns. The contract generator, the bill categories and the notifications come from
 	/// data/base/content/contract-*.json; the auction and PR assets, which have no content model, are made here.
 	/// </summary>
@@ -47,7 +47,6 @@ namespace Start
 			module.prefabRules = new List<BuildingPanelModule.ModulePrefabRule>();
 			SettlementContractsUIView offer = tab.AddComponent<SettlementContractsUIView>();
 			tab.AddComponent<DataBindingStaticRoot>().boundObject = offer;
-			Text(tab, "Settlement", typeof(SettlementContractsUIView), nameof(SettlementContractsUIView.settlement));
 			Text(tab, "Accepted", typeof(SettlementContractsUIView), nameof(SettlementContractsUIView.hasContract), "accepted: ");
 			GameObject contract = Member(tab, "Contract", typeof(SettlementContractsUIView), nameof(SettlementContractsUIView.currentContractView));
 			ContractTexts(contract);
@@ -134,13 +133,13 @@ namespace Start
 			Invoke(panel, "Bid", typeof(AuctionUIPanel), nameof(AuctionUIPanel.MakeBid));
 
 			GameObject playerContracts = Child("PlayerContracts", ui);
-			PlayerContractsUIView list = playerContracts.AddComponent<PlayerContractsUIView>();
+			MainContractsUIView list = playerContracts.AddComponent<MainContractsUIView>();
 			playerContracts.AddComponent<DataBindingStaticRoot>().boundObject = list;
 			GameObject row = EngineLoop.NewPrefab("Contract");
 			row.AddComponent<DataBindingListElement>();
 			ContractTexts(row);
-			Text(row, "Delivered", typeof(ContractUIView), nameof(ContractUIView.delivered), "delivered ");
-			List(playerContracts, "List", typeof(PlayerContractsUIView), nameof(PlayerContractsUIView.contracts), row);
+			Text(row, "Progress", typeof(MainUIContractUIView), nameof(MainUIContractUIView.progressString));
+			List(playerContracts, "List", typeof(MainContractsUIView), nameof(MainContractsUIView.regularContracts), row);
 
 			GameObject events = Child("Events", ui);
 			WorldEventManagerViewModel eventsView = events.AddComponent<WorldEventManagerViewModel>();
