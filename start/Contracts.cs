@@ -78,6 +78,23 @@ namespace Start
 			contracts.iconPrefab = icon;
 			contracts.contractOfferedEvent = contracts.contractAcceptedEvent = contracts.contractRejectedEvent = contracts.contractCompletedEvent = contracts.contractFailedEvent = silence;
 
+			// A town's offer goes to auction, as the contract spawner puts it: the bids lower the price that the town pays, in per cent of
+			// the market price, and the winner takes the contract.
+			GameObject offerInfo = EngineLoop.NewPrefab("ContractInfo");
+			ContractsAuctionInfoUI offerInfoUI = offerInfo.AddComponent<ContractsAuctionInfoUI>();
+			offerInfo.AddComponent<DataBindingStaticRoot>().boundObject = offerInfoUI;
+			Text(offerInfo, "Description", typeof(ContractsAuctionInfoUI), nameof(ContractsAuctionInfoUI.descriptionString));
+			Text(offerInfo, "Until", typeof(ContractsAuctionInfoUI), nameof(ContractsAuctionInfoUI.completionDate), "until ");
+			AuctionDefinition contractAuction = Asset<AuctionDefinition>("contractAuction", a =>
+			{
+				a.title = "Contract";
+				a.startingBid = 150f;
+				a.duration = 3;
+				a.bidController = Asset<ContractBidController>("contractBids", b => { b.bidType = BidController.BidType.DESCENDING; b.bidAmount = 10f; });
+				a.rewardGenerator = Asset<ContractRewardGenerator>("contractRewards", g => { });
+				a.customAuctionInfo = offerInfoUI;
+			});
+
 			// A PR campaign is won at auction: the winner's loans in the town cost less for some months. A second, dearer campaign
 			// starts above what a new company has.
 			PrAndMarketingEventSource source = Data<Settlement>("settlement").gameObject.AddComponent<PrAndMarketingEventSource>();
@@ -105,7 +122,7 @@ namespace Start
 				a.customAuctionInfo = infoUI;
 				a.rewardEvent = campaign;
 			});
-			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { module, window, campaign, campaign.effects[0].type, bids, infoUI,
+			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { module, window, contractAuction, contractAuction.bidController, contractAuction.rewardGenerator, offerInfoUI, campaign, campaign.effects[0].type, bids, infoUI,
 				Auction("prCampaign", "Loans campaign", 100000f), Auction("prGala", "Gala campaign", 5000000f) })
 				GameData.instance.RegisterObject(asset);
 		}
@@ -114,6 +131,8 @@ namespace Start
 		public static void Setup(GameObject ui, GameObject managers)
 		{
 			managers.GetComponentInChildren<MoneyManager>(true).contracts = Data<MoneyBillCategory>("contracts");
+			// Offers come from the console's offer alone: the spawner's daily chance of an offer of its own stays at none.
+			Child("ContractSpawner", managers).AddComponent<ContractSpawner>().auctionDefinition = Data<AuctionDefinition>("contractAuction");
 
 			GameObject auctions = Child("Auctions", ui);
 			AuctionUIPanel auctionPanel = auctions.AddComponent<AuctionUIPanel>();

@@ -9,14 +9,14 @@ namespace Tests
 	{
 		static double Balance() => MoneyManager.instance.GetBalance(Player.localPlayer.money);
 
-		// A town offers a contract for ore; the player opens it from its icon and accepts it in the town center's contracts tab.
-		static DeliveryContract OfferAndAccept(out Settlement town)
+		// A town offers a contract for ore; its offer goes to auction, and the player's bid wins it.
+		static DeliveryContract OfferAndWin(out Settlement town)
 		{
 			town = SettlementManager.instance.settlements.OfType<Settlement>().First(s => s.buildings.contractTarget);
 			town.contracts.OfferNewContract(GameData.instance.GetAsset<ProductDefinition>("ore"));
 			DeliveryContract contract = town.contracts.currentContract;
-			GameStart.Click("ContractOffer(Clone)");
-			GameStart.Click("Accept");
+			GameStart.Click("Bid");
+			GameStart.RunUntil(() => AuctionsManager.instance.currentAuction == null, 600);
 			Assert.Contains(contract, Player.localPlayer.contracts.activeContracts);
 			return contract;
 		}
@@ -28,7 +28,7 @@ namespace Tests
 			{
 				GameStart.NewGame();
 				// Delivered in full before the end date: the town pays the reward.
-				DeliveryContract paid = OfferAndAccept(out Settlement town);
+				DeliveryContract paid = OfferAndWin(out Settlement town);
 				double before = Balance();
 				town.buildings.contractTarget.storage.Put(paid.product, paid.amount, Player.localPlayer);
 				GameStart.RunUntil(() => Player.localPlayer.contracts.activeContracts.count == 0, 600);
@@ -36,7 +36,7 @@ namespace Tests
 				Assert.Equal(before + paid.reward.money, Balance(), 0);
 
 				// Nothing delivered: once its days run out it fails and the player pays the penalty.
-				DeliveryContract failed = OfferAndAccept(out town);
+				DeliveryContract failed = OfferAndWin(out town);
 				before = Balance();
 				GameStart.RunUntil(() => Player.localPlayer.contracts.activeContracts.count == 0, 1200);
 				Assert.True(failed.failed);
