@@ -126,7 +126,7 @@ namespace ProjectAutomata
 
         protected void UpdateTooltip(string message)
         {
-            SimpleTooltip.OpenTooltip(message, null, Vector3.zero);
+            SimpleTooltip.OpenTooltip(message, RectTransformMouseTrack.instance.transform, Vector3.zero);
         }
     }
 

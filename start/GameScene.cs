@@ -92,6 +92,7 @@ namespace Start
 				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
+			Buildings.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -111,7 +112,7 @@ namespace Start
 		}
 
 		// A serialized field that the code keeps private, set as the scene's own data sets it.
-		static void Set(object o, string field, object value)
+		internal static void Set(object o, string field, object value)
 		{
 			Type type = o.GetType();
 			while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
@@ -162,7 +163,7 @@ namespace Start
 			table.missingPermit = "Missing permit";
 			table.cannotAfford = "Cannot afford";
 			table.placingPath = "Placing path";
-			table.invalidPlacement = "Invalid placement";
+			table.invalidPlacement = "Invalid placement: {0}";
 			table.cannotBuildHereError = "Cannot build here";
 			table.cannotConnectError = "Cannot connect {0} to {1}";
 			table.emptyPathError = "Empty path";
@@ -321,6 +322,7 @@ namespace Start
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
+			Buildings.Setup(managers, ui);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}
