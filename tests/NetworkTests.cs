@@ -7,8 +7,9 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Roads laid and terraforming through the entries of the game scene and the pointer on the world: a road dragged from tile to tile is built
-	/// and paid for, one dragged onto water is refused; raise and flatten change the heights and pay.
+	/// Roads laid and terraforming through the construction bar's menus and the pointer on the world, once the headquarters stand (the bar's
+	/// other menus take no click before): a road dragged from tile to tile is built and paid for, one dragged onto water is refused; raise and
+	/// flatten change the heights and pay, in the region whose permit the headquarters give.
 	/// </summary>
 	public class NetworkTests : IDisposable
 	{
@@ -17,12 +18,13 @@ namespace Tests
 		static double Balance => ManagerBehaviour<MoneyManager>.instance.GetBalance(Player.localPlayer.Get<IMoneyAgent>());
 
 		// The first tile of a row of free, dry, flat land tiles of the given length, with free land for the given margin around it.
-		static int FreeRow(int length, int margin = 0)
+		static int FreeRow(int length, int margin = 0, Region region = null)
 		{
 			for (int y = 20; y < World.Size - 20; y++)
 				for (int x = 20; x < World.Size - 20 - length; x++)
 					if (Enumerable.Range(x - margin, length + 2 * margin).All(i => Enumerable.Range(y - margin, 2 * margin + 1).All(j => Free(Tile.GetIndex(i, j)))))
-						return Tile.GetIndex(x, y);
+						if (!region || RegionManager.instance.GetRegionByTile(Tile.GetIndex(x, y)) == region && RegionManager.instance.GetRegionByTile(Tile.GetIndex(x + length, y)) == region)
+							return Tile.GetIndex(x, y);
 			return -1;
 		}
 
@@ -35,11 +37,24 @@ namespace Tests
 			return World.Height.GetHeight(TileEdge.GetIndex(x, y)) + World.Height.GetHeight(TileEdge.GetIndex(x + 1, y)) + World.Height.GetHeight(TileEdge.GetIndex(x, y + 1)) + World.Height.GetHeight(TileEdge.GetIndex(x + 1, y + 1));
 		}
 
-		// A new game, once the camera has come to the world (it moves in over the frames after the world is ready).
-		static void NewGame()
+		// A new game, once the camera has come to the world (it moves in over the frames after the world is ready), with the headquarters
+		// placed from the bar's administrative menu on free ground; the bar's menu of the command is then opened.
+		static int NewGame(string command)
 		{
 			GameStart.NewGame();
 			GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
+			GameStart.Click("Headquarters");
+			int hq = FreeRow(3, 2) + 1;
+			Tile.GetCoordinates(hq, out int x, out int y);
+			Start.Program.PointAtTile(x, y);
+			EngineLoop.RunFrames(3);
+			GameStart.Press(KeyCode.Mouse0);
+			GameStart.RunUntil(() => Player.localPlayer.hqBuilt, 120);
+			Assert.True(Player.localPlayer.hqBuilt);
+			GameStart.Click(command);
+			GameStart.RunUntil(() => GameObject.Find("Menu/Groups") && GameObject.Find("Menu/Groups").transform.childCount > 0, 30);
+			EngineLoop.RunFrames(10);
+			return hq;
 		}
 
 		static void Drag(int from, int to)
@@ -59,9 +74,8 @@ namespace Tests
 		[Fact]
 		public void RoadLaidAndPaid()
 		{
-			NewGame();
+			NewGame("NETWORKS");
 			int start = FreeRow(8);
-			Assert.True(start >= 0);
 			double before = Balance;
 			GameStart.Click("Road");
 			Drag(start, start + 7);
@@ -73,7 +87,7 @@ namespace Tests
 		[Fact]
 		public void PieceOntoWaterRefused()
 		{
-			NewGame();
+			NewGame("NETWORKS");
 			int start = FreeRow(2);
 			int water = Enumerable.Range(0, World.SizeIndex).First(t => World.Water.IsWater(t));
 			double before = Balance;
@@ -86,30 +100,42 @@ namespace Tests
 		[Fact]
 		public void TerraformRaisesFlattensAndPays()
 		{
-			NewGame();
-			int start = FreeRow(6, 4);
-			// The player's permit of the region, as a bought region gives it.
-			ManagerBehaviour<PermitManager>.instance.GrantPermitToActor(RegionManager.instance.GetRegionByTile(start), null, Player.localPlayer);
-			Assert.True(GameParametersManager.instance.difficulty.terraforming);
+			int hq = NewGame("TERRAFORMING");
+			Region region = RegionManager.instance.GetRegionByTile(hq);
+			Assert.True(ManagerBehaviour<PermitManager>.instance.CanTerraformAt(Player.localPlayer, hq));
+			Assert.True(GameParametersManager.instance.difficulty.terraforming && !GameParametersManager.instance.difficulty.infiniteMoney);
+			int start = FreeRow(6, 4, region);
 			int ground = Corners(start);
 			double before = Balance;
 
-			// Raise: a drag selects the ground, the pointer going up the screen raises it, a click applies it.
+			// Raise: a drag selects the ground, the pointer going up the screen raises it, a click applies it (above $10k, once confirmed).
 			GameStart.Click("Raise or Lower");
 			Drag(start, start + 2);
 			Input.SetMousePosition(Input.mousePosition + Vector3.up * 40f);
 			EngineLoop.RunFrames(3);
 			GameStart.Press(KeyCode.Mouse0);
+			Confirm();
 			int raised = Corners(start);
 			Assert.True(raised > ground);
 			Assert.True(Balance < before);
 
 			// Flatten: a drag from the untouched ground back over the raised levels it to the height where it began.
 			double paid = Balance;
+			GameStart.Press(KeyCode.Mouse1);
+			GameStart.Click("TERRAFORMING");
+			GameStart.RunUntil(() => GameObject.Find("Flatten"), 30);
 			GameStart.Click("Flatten");
 			Drag(start + 5, start);
+			Confirm();
 			Assert.True(Corners(start) < raised);
 			Assert.True(Balance < paid);
+		}
+
+		static void Confirm()
+		{
+			EngineLoop.RunFrames(20);
+			if (GameObject.Find("ConfirmTerraform"))
+				GameStart.Click("ConfirmTerraform");
 		}
 	}
 }
