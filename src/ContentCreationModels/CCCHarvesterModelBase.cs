@@ -9,9 +9,11 @@ namespace ProjectAutomata.ContentCreationModels
 [CCMValidationSupressMissingFields("hub", "radius")]
 public class CCCHarvesterModelBase<T> : CCCModuleModelBase<T> where T : Harvester
 {
+    public int maxResources = 1;
     protected override void _LoadData(T component)
     {
         base._LoadData(component);
+        component.maxResources = maxResources;
     }
 }
 }
