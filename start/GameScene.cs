@@ -322,6 +322,7 @@ namespace Start
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
+			Production.Setup(managers);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}

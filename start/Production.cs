@@ -20,8 +20,18 @@ namespace Start
 			Set(productIcon, "_iconType", OverlayIcon.IconType.Product);
 			BuildingRequirementAlertIcon alert = Icon<BuildingRequirementAlertIcon>("AlertIcon");
 			Set(alert, "_colors", Scenes.Asset<NotificationPriorityColorPalette>("palette", p => { }));
+			// A settlement is paid the upkeep of the buildings in its region.
+			GameObject settlement = Resources.Load<GameObject>("Prototypes/SettlementPrototype");
+			if (!settlement.GetComponent<MoneyAgent>()) settlement.AddComponent<MoneyAgent>();
 			GameData.instance.RegisterObject(productIcon);
 			GameData.instance.RegisterObject(alert);
+		}
+
+		/// <summary>The game scene's parts that production uses: the storage reservations that a recipe user takes for its results, the bill category of upkeep.</summary>
+		public static void Setup(GameObject managers)
+		{
+			managers.GetComponentInChildren<MoneyManager>(true).upkeepCategory = GameData.instance.GetAsset<MoneyBillCategory>("upkeep");
+			Scenes.Child(nameof(StorageReservationManager), managers).AddComponent<StorageReservationManager>();
 		}
 
 		static T Icon<T>(string name) where T : OverlayIcon

@@ -34,5 +34,32 @@ namespace Tests
 			Assert.True(harvester.GetComponent<IProductStorage>().Count(node.resourceProduct) > 0);
 			Assert.True(node.resourceAmount < before);
 		}
+
+		[Fact]
+		public void FarmGrowsItsFields()
+		{
+			GameStart.NewGame();
+			Building farm = Build("farm", 20, 20);
+			Build("field", 21, 20, farm);
+			Build("field", 19, 20, farm);
+			ProductDefinition grain = GameData.instance.GetAsset<ProductDefinition>("grain");
+			GameStart.RunUntil(() => farm.GetComponent<IProductStorage>().Count(grain) > 0, 2000);
+			Assert.Equal(2, farm.moduleOwner.moduleCount);
+			Assert.True(farm.GetComponent<IProductStorage>().Count(grain) > 0);
+		}
+
+		[Fact]
+		public void FactoryRunsItsRecipeAndPaysUpkeep()
+		{
+			GameStart.NewGame();
+			Building factory = Build("cardboardfactory", 20, 20);
+			IMoneyAgent money = Player.localPlayer.Get<IMoneyAgent>();
+			double balance = MoneyManager.instance.GetBalance(money);
+			int month = TimeManager.instance.today.Month;
+			GameStart.RunUntil(() => TimeManager.instance.today.Month != month, 4000);
+			output.WriteLine($"{balance} -> {MoneyManager.instance.GetBalance(money)}, {factory.recipeUser.totalProduced}");
+			Assert.True(factory.GetComponent<IProductStorage>().Count(GameData.instance.GetAsset<ProductDefinition>("cardboard")) > 0);
+			Assert.True(MoneyManager.instance.GetBalance(money) < balance);
+		}
 	}
 }
