@@ -61,5 +61,20 @@ namespace Tests
 			Assert.True(factory.GetComponent<IProductStorage>().Count(GameData.instance.GetAsset<ProductDefinition>("cardboard")) > 0);
 			Assert.True(MoneyManager.instance.GetBalance(money) < balance);
 		}
+
+		[Fact]
+		public void FactoryWithoutItsIngredientsProducesNothingAndShowsWhy()
+		{
+			GameStart.NewGame();
+			Building factory = Build("cardboardfactory", 20, 20);
+			GameStart.Click(factory.name);
+			GameStart.RunUntil(() => GameObject.Find("cardboardgrain"), 30);
+			GameStart.Click("cardboardgrain");
+			Assert.Equal("cardboardgrain", factory.recipeUser.currentRecipe.name);
+			TMPro.TextMeshProUGUI notifications = Object.FindObjectOfType<BuildingPanelViewModel>().transform.Find("Notifications").GetComponent<TMPro.TextMeshProUGUI>();
+			GameStart.RunUntil(() => !string.IsNullOrEmpty(notifications.text), 3000);
+			Assert.Equal("Missing ingredients", notifications.text);
+			Assert.Equal(0, factory.recipeUser.totalProduced);
+		}
 	}
 }
