@@ -64,6 +64,8 @@ namespace Start
 			prefab.AddComponent<DataBindingStaticRoot>().boundObject = view;
 			Bound("Produced", prefab, typeof(RecipeUserUIView).GetProperty(nameof(RecipeUserUIView.lifetimeProduction)));
 			Bound("Upkeep", prefab, typeof(RecipeUserUIView).GetProperty(nameof(RecipeUserUIView.upkeep)));
+			Bound("Modules", prefab, typeof(RecipeUserUIView).GetProperty(nameof(RecipeUserUIView.moduleCount)));
+			Scenes.UIButton("AddModule", prefab, view.AddModule);
 
 			// The recipe in use with its first ingredient and what the storage holds of it, and the list of the recipes that the building knows.
 			GameObject recipes = Scenes.Child("Recipes", prefab);
