@@ -125,8 +125,8 @@ namespace ProjectAutomata
             // Applies the recipe remembered by SetRecipe, not one passed in.
             building.GetComponent<RecipeUser>().currentRecipe = selectedRecipe;
             setRecipePopup.SetActive(false);
-            // The view shows currentBuildingRecipe, which is refreshed from the building only on
-            // the next Update, so it may still be the old recipe here.
+            // currentBuildingRecipe is refreshed from the building first, so the view shows the new recipe.
+            Update();
             SetCurrentRecipeToView();
         }
 

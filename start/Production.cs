@@ -77,7 +77,7 @@ namespace Start
 			list.recipeViewHelper = recipe.AddComponent<RecipeUIViewHelper>();
 			recipe.AddComponent<DataBindingStaticRoot>().boundObject = list.recipeViewHelper;
 			foreach (string field in new[] { nameof(RecipeUIViewHelper.recipeName), nameof(RecipeUIViewHelper.ingredient1Name), nameof(RecipeUIViewHelper.ingredient1InStorage), nameof(RecipeUIViewHelper.result1Name), nameof(RecipeUIViewHelper.result1InStorageAmt) })
-				Bound(char.ToUpper(field[0]) + field.Substring(1), recipe, typeof(RecipeUIViewHelper).GetField(field));
+				Bound(field, recipe, typeof(RecipeUIViewHelper).GetField(field));
 			list.setRecipePopup = Scenes.Child("SetRecipePopup", recipes, false);
 			Scenes.UIButton("ConfirmRecipe", list.setRecipePopup, list.SetRecipeFromPopup);
 			GameObject entries = Scenes.Child("Entries", recipes);
@@ -96,6 +96,7 @@ namespace Start
 		{
 			DataBindingTMProTextLeaf leaf = Scenes.Label(name, parent).gameObject.AddComponent<DataBindingTMProTextLeaf>();
 			leaf.text = leaf.GetComponent<TextMeshProUGUI>();
+			leaf.preConcatText = name + ": ";
 			leaf.targetField = member is FieldInfo field ? SerializableFieldPropertyInfo.Get(field) : SerializableFieldPropertyInfo.Get((PropertyInfo)member);
 		}
 

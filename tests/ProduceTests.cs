@@ -72,8 +72,8 @@ namespace Tests
 			GameStart.Click("cardboardgrain");
 			Assert.Equal("cardboardgrain", factory.recipeUser.currentRecipe.name);
 			TMPro.TextMeshProUGUI notifications = Object.FindObjectOfType<BuildingPanelViewModel>().transform.Find("Notifications").GetComponent<TMPro.TextMeshProUGUI>();
-			GameStart.RunUntil(() => !string.IsNullOrEmpty(notifications.text), 3000);
-			Assert.Equal("Missing ingredients", notifications.text);
+			GameStart.RunUntil(() => notifications.text.Contains("Missing"), 3000);
+			Assert.Equal("Notifications: Missing ingredients", notifications.text);
 			Assert.Equal(0, factory.recipeUser.totalProduced);
 		}
 	}
