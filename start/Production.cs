@@ -152,7 +152,8 @@ namespace Start
 					input.notification = GameData.instance.GetAsset<NotificationSpecification>("noinput");
 				}
 			managers.GetComponentInChildren<MoneyManager>(true).upkeepCategory = GameData.instance.GetAsset<MoneyBillCategory>("upkeep");
-			Scenes.Child(nameof(StorageReservationManager), managers).AddComponent<StorageReservationManager>();
+			if (!managers.GetComponentInChildren<StorageReservationManager>(true))
+				Scenes.Child(nameof(StorageReservationManager), managers).AddComponent<StorageReservationManager>();
 		}
 
 		static T Icon<T>(string name) where T : OverlayIcon
