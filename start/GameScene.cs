@@ -94,6 +94,7 @@ namespace Start
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
 			Buildings.Register();
+			Contracts.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -324,6 +325,7 @@ namespace Start
 			init.AddComponent<WorldInitializer>();
 
 			Buildings.Setup(managers, ui);
+			Contracts.Setup(ui, managers);
 			Production.Setup(managers);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
