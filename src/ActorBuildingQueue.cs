@@ -127,11 +127,13 @@ namespace ProjectAutomata
 
         void Update()
         {
+            // The state is read before the results: the search queues its results before it stops.
+            PlacementFinderState state = _placementFinder.state;
             if (_placementFinder.HasResult())
             {
                 HandleSearchResult();
             }
-            else if (_placementFinder.state == PlacementFinderState.STOPPED)
+            else if (state == PlacementFinderState.STOPPED)
             {
                 // If there was no result and the searcher was interrupted,
                 // there most likely isn't enough space to continue here

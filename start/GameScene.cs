@@ -92,6 +92,7 @@ namespace Start
 				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
+			Economy.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -315,6 +316,8 @@ namespace Start
 				int l = level;
 				UIButton("Speed" + (level + 1), speedButtons, () => speedView.SetLevel(l)).gameObject.AddComponent<SVGImporter.SVGImage>();
 			}
+
+			Economy.Setup(managers, hud);
 
 			GameObject loading = Root("LoadingScreen");
 			loading.AddComponent<WorldLoadingScreen>();
