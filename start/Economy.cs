@@ -15,6 +15,7 @@ namespace Start
 	public static class Economy
 	{
 		static GameObject townPanelPrefab;
+		static UIGraphLine linePrefab;
 
 		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
 
@@ -26,6 +27,14 @@ namespace Start
 			grocer.settlementTypes = new List<SettlementType> { Data<SettlementType>("town") };
 			grocer.settlementTiers = GameData.instance.GetAssets<SettlementTier>();
 			Data<SettlementTier>("town").neededProducts = new[] { new SettlementTier.RandomProductAmount { product = Data<ProductDefinition>("bread"), amountRange = new RangedInt(5, 10) } };
+
+			GameObject line = EngineLoop.NewPrefab("GraphLine");
+			line.AddComponent<RectTransform>();
+			line.AddComponent<UILineRenderer>();
+			linePrefab = line.AddComponent<UIGraphLine>();
+
+			// Towns lend money and are paid back, through their money agent.
+			Data<Settlement>("settlement").gameObject.AddComponent<MoneyAgent>().infiniteMoney = true;
 
 			// The budget's income and expense categories, the overview's categories.
 			TotalBudgetCategoryInfo income = Asset<TotalBudgetCategoryInfo>("income", c => { c.categoryName = "Income"; c.orderIndex = 0; });
@@ -43,15 +52,20 @@ namespace Start
 			townPanelPrefab.AddComponent<RectTransform>();
 			ContextBasedUI window = townPanelPrefab.AddComponent<ContextBasedUI>();
 			BuildingPanelViewModel panel = townPanelPrefab.AddComponent<BuildingPanelViewModel>();
-			SettlementUiViewModel town = Child("Town", townPanelPrefab).AddComponent<SettlementUiViewModel>();
+			// The settlement's module, enabled once the panel has its building, as the panel's modules are.
+			SettlementUiViewModel town = Child("Town", townPanelPrefab, false).AddComponent<SettlementUiViewModel>();
 			town.shopTag = Data<BuildingTag>("shop");
-			Lines(townPanelPrefab, go => TownLines(go.GetComponent<BuildingPanelViewModel>(), go.GetComponentInChildren<SettlementUiViewModel>()));
+			Lines(townPanelPrefab, go => TownLines(go.GetComponent<BuildingPanelViewModel>(), go.GetComponentInChildren<SettlementUiViewModel>(true)));
 			Data<Building>("towncenter").GetComponent<OpenContextBasedUIOnClick>().ui = window;
 		}
 
-		static IEnumerable<string> TownLines(BuildingPanelViewModel panel, SettlementUiViewModel town) => new[] { panel.settlementName, "Tier " + panel.settlementTier,
+		static IEnumerable<string> TownLines(BuildingPanelViewModel panel, SettlementUiViewModel town)
+		{
+			town.gameObject.SetActive(true);
+			return new[] { panel.settlementName, "Tier " + panel.settlementTier,
 			"Population " + town.population, town.prosperity, "Needs " + string.Join(", ", town.seekedProduct.Select(p => p.productName)),
-			"Shops " + string.Join(", ", town.shops.Select(b => b.buildingName)) };
+			"Shops " + string.Join(", ", town.settlement.buildings.shops.Select(b => b.buildingName)) };
+		}
 
 		static TotalBudgetEntry Entry(string name, string title, string category, TotalBudgetCategoryInfo parent, bool expense, int order) =>
 			Asset<TotalBudgetEntry>(name, e => { e.entryName = title; e.category = Data<MoneyBillCategory>(category); e.parent = parent; e.isExpense = expense; e.orderIndex = order; e.color = expense ? Color.red : Color.green; });
@@ -81,8 +95,8 @@ namespace Start
 				UIButton("Offer" + (i + 1), loans, () => loansView.BeginTakeLoan(loansView.availableSettlementLoans[slot]));
 			}
 			UIButton("Offers", loans, loansView.ToggleSettlementLoansPanel);
-			UIButton("Confirm", loans, loansView.ConfirmTakeLoan);
-			UIButton("Cancel", loans, loansView.CancelTakeLoan);
+			UIButton("TakeLoan", loans, loansView.ConfirmTakeLoan);
+			UIButton("CancelLoan", loans, loansView.CancelTakeLoan);
 
 			// Budget: income and expenses by bill category over the period chosen on the timeline, drawn on the graph.
 			GameObject budget = Child("BudgetPanel", hud, false);
@@ -94,10 +108,7 @@ namespace Start
 			graphObject.AddComponent<RectTransform>();
 			UIGraph graph = graphObject.AddComponent<UIGraph>();
 			graph._verticalLinesGenerator = graph._horizontalLinesGenerator = ScriptableObject.CreateInstance<UIGraphFixedGridLinesGenerator>();
-			GameObject line = Child("Line", budget, false);
-			line.AddComponent<RectTransform>();
-			line.AddComponent<UILineRenderer>();
-			graph.linePrefab = line.AddComponent<UIGraphLine>();
+			graph.linePrefab = linePrefab;
 			BudgetGraphViewModel graphView = budget.AddComponent<BudgetGraphViewModel>();
 			graphView.graphInfo = new[] { new BudgetGraphViewModel.GraphInfo { graph = graph, entryType = BudgetViewModelEntry.EntryType.Currency } };
 			BudgetTimelineViewModel timeline = budget.AddComponent<BudgetTimelineViewModel>();
@@ -117,16 +128,23 @@ namespace Start
 		}
 
 		// What the panels' list rows show: labels under a "Lines" child, rewritten each frame from the view models.
-		static void Lines(GameObject panel, Func<GameObject, IEnumerable<string>> texts) => Child("Lines", panel).AddComponent<LinesView>().texts = texts;
+		// (kept by the panel's name, as a copy of the panel keeps the name but no delegate).
+		static readonly Dictionary<string, Func<GameObject, IEnumerable<string>>> lineTexts = new Dictionary<string, Func<GameObject, IEnumerable<string>>>();
+
+		static void Lines(GameObject panel, Func<GameObject, IEnumerable<string>> texts)
+		{
+			lineTexts[panel.name] = texts;
+			Child("Lines", panel).AddComponent<LinesView>().panel = panel.name;
+		}
 
 		class LinesView : MonoBehaviour
 		{
-			public Func<GameObject, IEnumerable<string>> texts;
+			public string panel;
 			readonly List<TextMeshProUGUI> labels = new List<TextMeshProUGUI>();
 
 			void LateUpdate()
 			{
-				string[] lines = texts(transform.parent.gameObject).ToArray();
+				string[] lines = lineTexts[panel](transform.parent.gameObject).ToArray();
 				while (labels.Count < lines.Length)
 					labels.Add(Label("Line" + labels.Count, gameObject));
 				for (int i = 0; i < labels.Count; i++)
