@@ -33,6 +33,27 @@ namespace Start
 			line.AddComponent<UILineRenderer>();
 			linePrefab = line.AddComponent<UIGraphLine>();
 
+			// Towns house their people: the urban planner asks for houses as the town grows (its growth need), and the first ones at
+			// the initial build; a house holds its tier's capacity. The village tier starts at no people, the town tier within reach.
+			BuildingCategory residential = Asset<BuildingCategory>("residential", c => c.categoryName = "Residential");
+			DataCategory townBuildings = Asset<DataCategory>("townbuildings", c => c.categoryName = "Town");
+			GameData.instance.RegisterObject(residential);
+			GameData.instance.RegisterObject(townBuildings);
+			Building house = Data<Building>("house");
+			house.gameObject.AddComponent<ResidentialBuilding>();
+			house.category = residential;
+			Data<Building>("towncenter").category = grocer.building.category = townBuildings;
+			Data<SettlementResidentialPrefabCollection>("houses").prefabs.Add(house);
+			Data<SettlementTier>("village").threshold = new RangedInt(0, 0);
+			Data<SettlementTier>("town").threshold = new RangedInt(2000, 3000);
+			Data<SettlementConfig>("townconfig").needs = new SettlementNeed[] { Data<SettlementGrowthNeed>("growth") };
+			GameObject settlement = Data<Settlement>("settlement").gameObject;
+			SettlementUrbanPlanner planner = settlement.AddComponent<SettlementUrbanPlanner>();
+			planner.residentialCategory = residential;
+			planner.housesTag = Data<BuildingTag>("houses");
+			settlement.AddComponent<ResidentialBlockPlanner>();
+			settlement.AddComponent<UrbanAreaInitialBuilder>();
+
 			// Towns lend money and are paid back, through their money agent.
 			Data<Settlement>("settlement").gameObject.AddComponent<MoneyAgent>().infiniteMoney = true;
 
@@ -63,7 +84,7 @@ namespace Start
 		{
 			town.gameObject.SetActive(true);
 			return new[] { panel.settlementName, "Tier " + panel.settlementTier,
-			"Population " + town.population, town.prosperity, "Needs " + string.Join(", ", town.seekedProduct.Select(p => p.productName)),
+			"Population " + town.population + " in " + town.settlement.buildings.houses.Count() + " houses", town.prosperity, "Needs " + string.Join(", ", town.seekedProduct.Select(p => p.productName)),
 			"Shops " + string.Join(", ", town.settlement.buildings.shops.Select(b => b.buildingName)) };
 		}
 
@@ -71,8 +92,10 @@ namespace Start
 			Asset<TotalBudgetEntry>(name, e => { e.entryName = title; e.category = Data<MoneyBillCategory>(category); e.parent = parent; e.isExpense = expense; e.orderIndex = order; e.color = expense ? Color.red : Color.green; });
 
 		/// <summary>The scene's economy: the bill categories of the money manager, the loans and budget panels opened from the HUD.</summary>
-		public static void Setup(GameObject managers, GameObject hud)
+		public static void Setup(GameObject managers, GameObject actors, GameObject hud)
 		{
+			// The player's bills are kept for the budget.
+			Set(actors.transform.Find("Player").GetComponent<MoneyAgent>(), "_keepsHistoricalData", true);
 			MoneyManager money = managers.GetComponentInChildren<MoneyManager>(true);
 			money.productTradeCategory = Data<MoneyBillCategory>("trade");
 			money.upkeepCategory = Data<MoneyBillCategory>("upkeep");

@@ -317,7 +317,7 @@ namespace Start
 				UIButton("Speed" + (level + 1), speedButtons, () => speedView.SetLevel(l)).gameObject.AddComponent<SVGImporter.SVGImage>();
 			}
 
-			Economy.Setup(managers, hud);
+			Economy.Setup(managers, actors, hud);
 
 			GameObject loading = Root("LoadingScreen");
 			loading.AddComponent<WorldLoadingScreen>();

@@ -10,6 +10,30 @@ namespace Tests
 		static IMoneyAgent money => Player.localPlayer.Get<IMoneyAgent>();
 
 		[Fact]
+		public void BreadDeliveredToATownsShopIsSoldAndTheTownGrows()
+		{
+			try
+			{
+				GameStart.NewGame();
+				Shop shop = Object.FindObjectsOfType<Shop>().First();
+				ProductDefinition bread = GameData.instance.GetAsset<ProductDefinition>("bread");
+				Assert.Contains(bread, shop.sold);
+				int population = shop.settlement.population;
+				// A delivery by the player, as a truck's unloading puts it.
+				Assert.Equal(10, shop.storage.Put(bread, 10, Player.localPlayer));
+				GameStart.Click("Speed3");
+				GameDate start = TimeManager.instance.today;
+				GameStart.RunUntil(() => shop.storage.Count(bread) < 10 && shop.settlement.population > population, 3000);
+				Assert.True(money.GetIncome(start, TimeManager.instance.today, MoneyManager.instance.productTradeCategory) > 0);
+				Assert.True(shop.settlement.population > population);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void LoanTakenFromATownRepaidAndRefusedPastTheLimit()
 		{
 			try
