@@ -127,7 +127,8 @@ namespace ProjectAutomata
 
         void Update()
         {
-            // The state is read before the results: the search queues its results before it stops.
+            // The state is read before the results: the search queues its last results before it stops, so a stopped search
+            // read first has no result still to come.
             PlacementFinderState state = _placementFinder.state;
             if (_placementFinder.HasResult())
             {

@@ -14,7 +14,6 @@ namespace Start
 	/// </summary>
 	public static class Economy
 	{
-		static GameObject townPanelPrefab;
 		static UIGraphLine linePrefab;
 
 		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
@@ -68,25 +67,22 @@ namespace Start
 			foreach (UnityEngine.Object asset in assets)
 				GameData.instance.RegisterObject(asset);
 
-			// The town panel opens on a click on the town center, as a building panel with the settlement's module.
-			townPanelPrefab = EngineLoop.NewPrefab("TownPanel");
-			townPanelPrefab.AddComponent<RectTransform>();
-			ContextBasedUI window = townPanelPrefab.AddComponent<ContextBasedUI>();
-			BuildingPanelViewModel panel = townPanelPrefab.AddComponent<BuildingPanelViewModel>();
-			// The settlement's module, enabled once the panel has its building, as the panel's modules are.
-			SettlementUiViewModel town = Child("Town", townPanelPrefab, false).AddComponent<SettlementUiViewModel>();
-			town.shopTag = Data<BuildingTag>("shop");
-			Lines(townPanelPrefab, go => TownLines(go.GetComponent<BuildingPanelViewModel>(), go.GetComponentInChildren<SettlementUiViewModel>(true)));
-			Data<Building>("towncenter").GetComponent<OpenContextBasedUIOnClick>().ui = window;
+			// The town's tab of the town center's panel (start/Contracts.cs makes the panel), first among its tabs: the settlement's module.
+			GameObject tab = EngineLoop.NewPrefab("TownTab");
+			tab.AddComponent<RectTransform>();
+			BuildingPanelModule module = tab.AddComponent<BuildingPanelModule>();
+			module.moduleName = "Town";
+			module.uiOrder = -1;
+			module.typeRules = new List<BuildingPanelModule.ModuleTypeRule> { new BuildingPanelModule.ModuleTypeRule { typeName = typeof(TownCenter).FullName, onlyPlayerOwned = false } };
+			module.prefabRules = new List<BuildingPanelModule.ModulePrefabRule>();
+			tab.AddComponent<SettlementUiViewModel>().shopTag = Data<BuildingTag>("shop");
+			Lines(tab, go => TownLines(go.GetComponentInParent<BuildingPanelViewModel>(), go.GetComponent<SettlementUiViewModel>()));
+			GameData.instance.RegisterObject(module);
 		}
 
-		static IEnumerable<string> TownLines(BuildingPanelViewModel panel, SettlementUiViewModel town)
-		{
-			town.gameObject.SetActive(true);
-			return new[] { panel.settlementName, "Tier " + panel.settlementTier,
+		static IEnumerable<string> TownLines(BuildingPanelViewModel panel, SettlementUiViewModel town) => new[] { panel.settlementName, "Tier " + panel.settlementTier,
 			"Population " + town.population + " in " + town.settlement.buildings.houses.Count() + " houses", town.prosperity, "Needs " + string.Join(", ", town.seekedProduct.Select(p => p.productName)),
 			"Shops " + string.Join(", ", town.settlement.buildings.shops.Select(b => b.buildingName)) };
-		}
 
 		static TotalBudgetEntry Entry(string name, string title, string category, TotalBudgetCategoryInfo parent, bool expense, int order) =>
 			Asset<TotalBudgetEntry>(name, e => { e.entryName = title; e.category = Data<MoneyBillCategory>(category); e.parent = parent; e.isExpense = expense; e.orderIndex = order; e.color = expense ? Color.red : Color.green; });
