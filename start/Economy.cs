@@ -25,6 +25,10 @@ namespace Start
 			Shop grocer = Data<Building>("grocer").GetComponent<Shop>();
 			grocer.settlementTypes = new List<SettlementType> { Data<SettlementType>("town") };
 			grocer.settlementTiers = GameData.instance.GetAssets<SettlementTier>();
+			// The market comes with the town tier: the shop that the town's advancement builds.
+			Shop market = Data<Building>("market").GetComponent<Shop>();
+			market.settlementTypes = grocer.settlementTypes;
+			market.settlementTiers = new List<SettlementTier> { Data<SettlementTier>("town") };
 			Data<SettlementTier>("town").neededProducts = new[] { new SettlementTier.RandomProductAmount { product = Data<ProductDefinition>("bread"), amountRange = new RangedInt(5, 10) } };
 
 			GameObject line = EngineLoop.NewPrefab("GraphLine");
@@ -42,6 +46,7 @@ namespace Start
 			house.gameObject.AddComponent<ResidentialBuilding>();
 			house.category = residential;
 			Data<Building>("towncenter").category = grocer.building.category = townBuildings;
+			market.building.category = townBuildings;
 			Data<SettlementResidentialPrefabCollection>("houses").prefabs.Add(house);
 			Data<SettlementTier>("village").threshold = new RangedInt(0, 0);
 			Data<SettlementTier>("town").threshold = new RangedInt(2000, 3000);
