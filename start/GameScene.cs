@@ -96,6 +96,7 @@ namespace Start
 			Buildings.Register();
 			Contracts.Register();
 			Networks.Register();
+			Economy.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -319,6 +320,8 @@ namespace Start
 				int l = level;
 				UIButton("Speed" + (level + 1), speedButtons, () => speedView.SetLevel(l)).gameObject.AddComponent<SVGImporter.SVGImage>();
 			}
+
+			Economy.Setup(managers, actors, hud);
 
 			GameObject loading = Root("LoadingScreen");
 			loading.AddComponent<WorldLoadingScreen>();
