@@ -203,13 +203,17 @@ namespace Start
 			speed.playOnLevelChange = new List<AudioEvent>();
 			foreach (Type manager in new[] { typeof(ScenarioManager), typeof(TutorialManager), typeof(TechTreeManager), typeof(StaticBatching), typeof(BuildingManager),
 				typeof(DemolishManager), typeof(ConnectivityNetworkManager), typeof(VehicleManager), typeof(SavegameManager), typeof(TrafficManager),
-				typeof(AchievementManager), typeof(CustomUpdateManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
+				typeof(AchievementManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
 				typeof(PassivePollutionEffectManager), typeof(PrAndMarketingManager), typeof(PrefabPool), typeof(ProductionStatsTracker), typeof(ResourceRespawnManager),
 				typeof(TrafficHeatmapManager), typeof(TransportVisualizationManager), typeof(VehicleMovementManager), typeof(AutosaveManager), typeof(QuicksaveManager),
-				typeof(PlaytimeRecorder), typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
+				typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
 				typeof(AnalyticsManager) })
 				Child(manager.Name, managers).AddComponent(manager);
 			Manager<MousePos>(managers);
+			// The managers that keep themselves over scene loads, root objects as DontDestroyOnLoad needs.
+			GameObject updates = Root(nameof(CustomUpdateManager)), playtime = Root(nameof(PlaytimeRecorder));
+			updates.AddComponent<CustomUpdateManager>();
+			playtime.AddComponent<PlaytimeRecorder>();
 			Manager<AiPlayerManager>(managers).schedulingStrategy = ScriptableObject.CreateInstance<RoundRobinAiSchedulingStrategy>();
 			Manager<AiPlayerSharedPathfinder>(managers).network = Data<ConnectivityNetwork>("Road");
 
@@ -321,7 +325,7 @@ namespace Start
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
-			Activate(texts, world, camera, managers, actors, ui, loading, init);
+			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
 }
