@@ -92,6 +92,7 @@ namespace Start
 				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
+			GameTools.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -325,6 +326,7 @@ namespace Start
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
+			GameTools.Setup(camera, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

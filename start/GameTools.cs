@@ -1,14 +1,154 @@
+using System;
+using System.Linq;
+using System.Reflection;
 using ProjectAutomata;
+using TMPro;
+using UI;
+using UI.DataBindings;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 using static Start.Scenes;
 
 namespace Start
 {
 	/// <summary>
-	/// The tools around the game: the pause menu's way back to the main menu (the main menu that Escape opens in the game).
+	/// The tools around the game: the camera's input (keys, screen edge, mouse wheel, rotation), the map overlays with their keys and
+	/// the map layers panel, the query tool, and the pause menu's way back to the main menu (the main menu that Escape opens in the game).
 	/// </summary>
 	public static class GameTools
 	{
+		static InputButton cameraLeft, cameraRight, cameraUp, cameraDown, zoomIn, zoomOut, mouseZoom, rotateLeft, rotateRight, pollutionKey, trafficKey, resourcesKey;
+
+		static InputButton Key(string name, params KeyCode[] keys) => Asset<InputButton>(name, b => { b.displayName = name; b.keys = keys.Select(k => new ProjectAutomata.Key { keyCode = k }).ToArray(); });
+
+		/// <summary>The key bindings of the camera and the overlays, in the game data as the input manager reads them.</summary>
+		public static void Register()
+		{
+			cameraLeft = Key("CameraLeft", KeyCode.A, KeyCode.LeftArrow);
+			cameraRight = Key("CameraRight", KeyCode.D, KeyCode.RightArrow);
+			cameraUp = Key("CameraUp", KeyCode.W, KeyCode.UpArrow);
+			cameraDown = Key("CameraDown", KeyCode.S, KeyCode.DownArrow);
+			zoomIn = Key("ZoomIn", KeyCode.PageUp);
+			zoomOut = Key("ZoomOut", KeyCode.PageDown);
+			rotateLeft = Key("RotateLeft", KeyCode.Q);
+			rotateRight = Key("RotateRight", KeyCode.E);
+			// The wheel turned up zooms in: the zoom axis grows outwards.
+			mouseZoom = Asset<InputButton>("MouseZoom", b => { b.displayName = "Zoom"; b.sensitivity = -10f; b.keys = new[] { new ProjectAutomata.Key { axisType = AxisType.ScrollWheel } }; });
+			pollutionKey = Key("PollutionOverlay", KeyCode.P);
+			trafficKey = Key("TrafficOverlay", KeyCode.H);
+			resourcesKey = Key("ResourcesOverlay", KeyCode.N);
+			foreach (InputButton button in new[] { cameraLeft, cameraRight, cameraUp, cameraDown, zoomIn, zoomOut, mouseZoom, rotateLeft, rotateRight, pollutionKey, trafficKey, resourcesKey })
+				GameData.instance.RegisterObject(button);
+		}
+
+		public static void Setup(GameObject camera, GameObject ui)
+		{
+			Camera(camera, ui);
+			Overlays(camera, ui);
+			QueryTool(ui);
+		}
+
+		/// <summary>The locked camera mode's input: the keys and the screen edge move it, the keys and the wheel zoom it, the keys rotate it.</summary>
+		static void Camera(GameObject camera, GameObject ui)
+		{
+			LockedCameraMode locked = camera.GetComponentInChildren<LockedCameraMode>(true);
+			CameraKeyboardInputHandler keys = locked.gameObject.AddComponent<CameraKeyboardInputHandler>();
+			keys.leftButton = cameraLeft;
+			keys.rightButton = cameraRight;
+			keys.upButton = cameraUp;
+			keys.downButton = cameraDown;
+			keys.forwardIsUp = true;
+			CameraEdgeScrollingInputHandler edge = locked.gameObject.AddComponent<CameraEdgeScrollingInputHandler>();
+			edge.forwardIsUp = true;
+			RectTransform area = Child("EdgeScrollArea", ui).AddComponent<RectTransform>();
+			area.pivot = Vector2.zero;
+			area.sizeDelta = new Vector2(Screen.width, Screen.height);
+			Set(edge, "scrollingArea", area);
+			Set(edge, "border", new RectOffset(8, 8, 8, 8));
+			Set(locked.GetComponent<CameraMovementController>(), "inputHandlers", new CameraMovementInputHandler[] { keys, edge });
+			CameraZoomController zoom = locked.GetComponent<CameraZoomController>();
+			Set(zoom, "mouseZoomAxis", mouseZoom);
+			Set(zoom, "zoomInButton", zoomIn);
+			Set(zoom, "zoomOutButton", zoomOut);
+			Set(locked.rotationController, "rotateLeftButton", rotateLeft);
+			Set(locked.rotationController, "rotateRightButton", rotateRight);
+			Set(locked.rotationController, "rotateAudioEvent", Asset<SimpleAudioEvent>("CameraRotate", e => { }));
+		}
+
+		/// <summary>
+		/// The overlays (pollution over the camera's overlay volume, the road traffic heatmap, resources), found in the scene by the
+		/// overlay manager, each with its key; the map layers panel lists them and a click on one switches it.
+		/// </summary>
+		static void Overlays(GameObject camera, GameObject ui)
+		{
+			GameObject overlays = Child("Overlays", camera);
+			PollutionOverlay pollution = Child("Pollution", overlays).AddComponent<PollutionOverlay>();
+			pollution.overlaysVolume = pollution.gameObject.AddComponent<PostProcessVolume>();
+			pollution.overlaysVolume.profile = Asset<PostProcessProfile>("Overlays", p => p.settings.Add(ScriptableObject.CreateInstance<PollutionHeatmap>()));
+			Overlay(pollution, "pollution", "Pollution", pollutionKey);
+			HeatmapOverlay traffic = Child("Traffic", overlays).AddComponent<HeatmapOverlay>();
+			traffic.networkName = "Road";
+			traffic.originalMaterials = new Material[0];
+			traffic.hotColor = Color.red;
+			traffic.coldColor = Color.green;
+			traffic.alpha = 0.8f;
+			Overlay(traffic, "traffic", "Traffic", trafficKey);
+			Overlay(Child("Resources", overlays).AddComponent<MapOverlayBase>(), "resources", "Resources", resourcesKey);
+
+			GameObject panel = Child("MapLayers", ui);
+			panel.AddComponent<DataBindingStaticRoot>().boundObject = panel.AddComponent<MapLayersUI>();
+			GameObject entry = EngineLoop.NewPrefab("Overlay");
+			DataBindingListElement element = entry.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(entry, typeof(MapLayersUI.MapOverlay), "name");
+			Tools.Text(entry, "Name", typeof(MapLayersUI.MapOverlay), "name");
+			DataBindingToggleLeaf shown = Tools.Leaf<DataBindingToggleLeaf>(entry, typeof(MapLayersUI.MapOverlay), "visible");
+			shown.enableDisableTarget = Tools.Part("Shown", entry);
+			shown.enableDisableTarget.AddComponent<TextMeshProUGUI>().text = "shown";
+			DataBindingInvoker invoker = entry.AddComponent<DataBindingInvoker>();
+			invoker.dataBinding = element;
+			invoker.method = SerializableMethodInfo.Get(typeof(MapLayersUI.MapOverlay).GetMethod(nameof(MapLayersUI.MapOverlay.Toggle)));
+			entry.AddComponent<ClickInvoke>().invoker = invoker;
+			List(Tools.Part("OverlayList", panel), typeof(MapLayersUI).GetField(nameof(MapLayersUI.overlays)), element);
+		}
+
+		static void Overlay(MapOverlayBase overlay, string id, string displayName, InputButton key)
+		{
+			overlay.overlayId = id;
+			overlay._displayName = displayName;
+			Set(overlay, "_toggleButton", key);
+		}
+
+		/// <summary>
+		/// The query tool: its window (opened by the HUD's Query button) shows the title and the figures of what is under the pointer,
+		/// which the global query provider picks; the provider's figures are named after its fields.
+		/// </summary>
+		static void QueryTool(GameObject ui)
+		{
+			GameObject tool = Child("QueryTool", ui);
+			QueryToolUI query = tool.AddComponent<QueryToolUI>();
+			GlobalQueryProvider provider = tool.AddComponent<GlobalQueryProvider>();
+			provider.generalLocalizations = generalLocalizations;
+			provider.queryLocalizations = Asset<QueryLocalizations>("Query", q => { q.notOnMap = "Not on the map"; q.dead = "Dead"; q.working = "Working"; });
+			provider.terrainTitle = "Terrain";
+			provider.networksTile = "Networks";
+			foreach (FieldInfo group in typeof(GlobalQueryProvider).GetFields().Where(f => f.FieldType.DeclaringType == typeof(GlobalQueryProvider)))
+			{
+				object parameters = Activator.CreateInstance(group.FieldType);
+				foreach (FieldInfo parameter in group.FieldType.GetFields().Where(f => f.FieldType == typeof(QueryParameter)))
+					parameter.SetValue(parameters, new QueryParameter { _name = char.ToUpper(parameter.Name[0]) + parameter.Name.Substring(1).Replace("Parameters", "").Replace("Parameter", "") });
+				group.SetValue(provider, parameters);
+			}
+			query.window = Child("QueryWindow", tool, false);
+			query.window.AddComponent<DataBindingStaticRoot>().boundObject = query;
+			Tools.Text(query.window, "Title", typeof(QueryToolUI), nameof(QueryToolUI.currentInfoTile));
+			GameObject row = EngineLoop.NewPrefab("QueryParameter");
+			row.AddComponent<DataBindingListElement>();
+			Tools.Text(row, "Name", typeof(IQueryParameter), "name");
+			Tools.Text(row, "Value", typeof(IQueryParameter), "value", " ");
+			query.listLeaf = List(Tools.Part("Parameters", query.window), typeof(QueryToolUI).GetField(nameof(QueryToolUI.parameters)), row.GetComponent<DataBindingListElement>());
+			UIButton("Query", ui.transform.Find("HUD").gameObject, query.Toggle);
+		}
+
 		/// <summary>
 		/// The menu's Main menu button, which leaves the game for the reloaded main menu once its dialog is confirmed. A menu reloaded
 		/// from the game finds the mods loaded already (the first mod loader stays), so it takes the world composition at once.
@@ -21,6 +161,22 @@ namespace Start
 			menu.standardComposition = Composition.Standard();
 			foreach (DifficultyScreenViewModel screen in menu.GetComponentsInChildren<DifficultyScreenViewModel>(true))
 				screen.standardComposition = menu.standardComposition;
+		}
+
+		static DataBindingListLeaf List(GameObject go, FieldInfo field, DataBindingListElement element)
+		{
+			DataBindingListLeaf list = go.AddComponent<DataBindingListLeaf>();
+			list.targetField = SerializableFieldPropertyInfo.Get(field);
+			list.elementPrefab = element;
+			return list;
+		}
+
+		// A serialized field that the code keeps private, set as the scene's own data sets it.
+		static void Set(object o, string field, object value)
+		{
+			Type type = o.GetType();
+			while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
+			type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).SetValue(o, value);
 		}
 	}
 }

@@ -49,6 +49,9 @@ namespace Start
 						float[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray();
 						Input.SetMousePosition(new Vector3(xy[0], xy[1], 0f));
 						break;
+					case "wheel":
+						Input.Scroll(new Vector2(0f, float.Parse(arg, CultureInfo.InvariantCulture)));
+						break;
 					case "tile":
 						int[] tile = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
 						PointAtTile(tile[0], tile[1]);

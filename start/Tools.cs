@@ -128,14 +128,14 @@ namespace Start
 			Debug.Log("type " + name + ": " + field.text);
 		}
 
-		static GameObject Part(string name, GameObject parent, bool active = true)
+		internal static GameObject Part(string name, GameObject parent, bool active = true)
 		{
 			GameObject go = EngineLoop.NewPrefab(name, parent.transform);
 			go.SetActive(active);
 			return go;
 		}
 
-		static void Button(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
+		internal static void Button(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
 		{
 			GameObject go = Part(name, parent);
 			Part("Label", go).AddComponent<TextMeshProUGUI>().text = name;
@@ -151,14 +151,14 @@ namespace Start
 			return field;
 		}
 
-		static T Leaf<T>(GameObject go, Type type, string member) where T : DataBindingLeaf
+		internal static T Leaf<T>(GameObject go, Type type, string member) where T : DataBindingLeaf
 		{
 			T leaf = go.AddComponent<T>();
 			leaf.targetField = SerializableFieldPropertyInfo.Get(type.GetProperty(member));
 			return leaf;
 		}
 
-		static void Text(GameObject parent, string name, Type type, string member, string prefix = "")
+		internal static void Text(GameObject parent, string name, Type type, string member, string prefix = "")
 		{
 			GameObject go = Part(name, parent);
 			DataBindingTMProTextLeaf leaf = Leaf<DataBindingTMProTextLeaf>(go, type, member);
@@ -166,7 +166,7 @@ namespace Start
 			leaf.preConcatText = prefix;
 		}
 
-		static void List(GameObject parent, string name, Type type, string member, GameObject element)
+		internal static void List(GameObject parent, string name, Type type, string member, GameObject element)
 		{
 			Leaf<DataBindingListLeaf>(Part(name, parent), type, member).elementPrefab = element.GetComponent<DataBindingListElement>();
 		}

@@ -21,7 +21,8 @@ namespace UnityEngine
 		static readonly List<(KeyCode key, bool hold)> changes = new List<(KeyCode, bool)>();
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>(), nextAxes = new Dictionary<string, float>(), prevAxes = new Dictionary<string, float>();
 		static string text = "", nextText = "";
-		static Vector3 mouse, nextMouse, lastMouse;
+		// The pointer starts in the middle of the screen (1920 x 1080), where no edge scrolls the camera.
+		static Vector3 mouse = new Vector3(960f, 540f, 0f), nextMouse = mouse, lastMouse = mouse;
 		static Vector2 nextScroll;
 
 		// The start's API: events given here take effect at the next frame.
