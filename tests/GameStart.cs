@@ -29,6 +29,8 @@ namespace Tests
 			// A new process begins with the language system not yet shut down and no input manager.
 			typeof(I18n).GetField("_quittingApp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			typeof(InputManager).GetField("_hasInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			// nor a menu that the game returned to.
+			typeof(MainMenu).GetField("returnedFromGame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			Time.timeScale = 1f;
 		}
 

@@ -1,0 +1,78 @@
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>The tools around a running game: the camera, the overlays, the query tool and the pause menu with the way back.</summary>
+	public class ToolsTests : System.IDisposable
+	{
+		public void Dispose()
+		{
+			Input.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
+			GameStart.Quit();
+		}
+
+		[Fact]
+		public void CameraMovesByKeyAndZoomsByWheelAndTheOverlaysSwitch()
+		{
+			GameStart.NewGame();
+			// The camera first moves on its own to where the game starts.
+			EngineLoop.RunFrames(120);
+			LockedCameraMode camera = Object.FindObjectOfType<LockedCameraMode>();
+			Vector3 start = camera.targetPosition;
+			GameStart.Press(KeyCode.D);
+			Assert.NotEqual(start, camera.targetPosition);
+			float zoom = camera.zoom;
+			Input.Scroll(new Vector2(0f, 3f));
+			EngineLoop.RunFrames(60);
+			Assert.True(camera.zoom < zoom);
+			zoom = camera.zoom;
+			GameStart.Press(KeyCode.PageDown);
+			EngineLoop.RunFrames(60);
+			Assert.True(camera.zoom > zoom);
+
+			GameStart.Press(KeyCode.P);
+			Assert.True(MapOverlayManager.instance.IsOverlayVisible("pollution"));
+			GameStart.Click("Traffic (H)");
+			Assert.True(MapOverlayManager.instance.IsOverlayVisible("traffic"));
+			Assert.False(MapOverlayManager.instance.IsOverlayVisible("pollution"));
+		}
+
+		[Fact]
+		public void QueryToolShowsTheBuildingUnderThePointer()
+		{
+			GameStart.NewGame();
+			EngineLoop.RunFrames(120);
+			GameStart.Click("Query");
+			Building building = BuildingManager.instance.buildingsList.First();
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(building.transform.position));
+			EngineLoop.RunFrames(20);
+			Assert.Equal(building.buildingName, GameStart.Text("UI/QueryTool/QueryWindow/Title"));
+			Assert.Contains(QueryToolUI.instance.parameters, p => p.name == "BuildingName" && p.value.Contains(building.buildingName));
+		}
+
+		[Fact]
+		public void EscapePausesAndTheWayBackLeadsIntoANewGame()
+		{
+			GameStart.NewGame();
+			GameStart.Press(KeyCode.Escape);
+			Assert.True(MainMenu.IsShown);
+			Assert.Equal(0f, Time.timeScale);
+			GameStart.Press(KeyCode.Escape);
+			Assert.False(MainMenu.IsShown);
+			Assert.Equal(1f, Time.timeScale);
+
+			GameStart.Press(KeyCode.Escape);
+			GameStart.Click("ExitToMainMenu");
+			GameStart.Click("Option1");
+			GameStart.RunUntil(() => !World.instance && MainMenu.IsShown, 600);
+			Assert.True(MainMenu.IsShown);
+			GameStart.Click("Career");
+			GameStart.Click("Play");
+			GameStart.RunUntil(() => World.instance && World.instance.isWorldReady, 600);
+			Assert.True(World.instance.isWorldReady);
+		}
+	}
+}
