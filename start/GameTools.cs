@@ -39,6 +39,13 @@ namespace Start
 			resourcesKey = Key("ResourcesOverlay", KeyCode.N);
 			foreach (InputButton button in new[] { cameraLeft, cameraRight, cameraUp, cameraDown, zoomIn, zoomOut, mouseZoom, rotateLeft, rotateRight, pollutionKey, trafficKey, resourcesKey })
 				GameData.instance.RegisterObject(button);
+			// Help: a topic shown once the first day has passed, and the help panel's topics.
+			HelpCategory help = Asset<HelpCategory>("help", c => c.categoryName = "Help");
+			HelpInfo welcome = Asset<HelpInfo>("welcome", i => { i._category = help; i.info = "Move the camera with the keys or at the screen's edge, zoom with the mouse wheel."; i.guid = "welcome"; });
+			foreach (ScriptableObject asset in new ScriptableObject[] { help, welcome, Asset<TimePassCondition>("afterthefirstday", c => { c.info = welcome; c.minDaysFromStart = 2; }),
+				Asset<HelpTopic>("camera", t => { t.uiOrder = 0; t.title = "Camera"; t.body = "The keys and the screen's edge move the camera, the wheel zooms, Q and E rotate it."; }),
+				Asset<HelpTopic>("overlays", t => { t.uiOrder = 1; t.title = "Overlays"; t.body = "P shows the pollution, H the traffic on the roads, N the resources."; }) })
+				GameData.instance.RegisterObject(asset);
 		}
 
 		public static void Setup(GameObject camera, GameObject ui)
@@ -46,6 +53,8 @@ namespace Start
 			Camera(camera, ui);
 			Overlays(camera, ui);
 			QueryTool(ui);
+			Notifications(ui);
+			Help(ui);
 		}
 
 		/// <summary>The locked camera mode's input: the keys and the screen edge move it, the keys and the wheel zoom it, the keys rotate it.</summary>
@@ -150,6 +159,80 @@ namespace Start
 		}
 
 		/// <summary>
+		/// The notification list: a category a row (its name and count; a click opens or closes it), and in an open category the
+		/// notifications, each with its message and description; a click on one goes to its building, Dismiss removes it.
+		/// </summary>
+		static void Notifications(GameObject ui)
+		{
+			GameObject panel = Child("Notifications", ui);
+			NotificationClickHandler clicks = panel.AddComponent<NotificationClickHandler>();
+			Set(clicks, "_researchCompletedNotification", GameData.instance.GetAsset<NotificationSpecification>("researchcompleted"));
+			NotificationManagerViewModel model = panel.AddComponent<NotificationManagerViewModel>();
+			model.colors = ScriptableObject.CreateInstance<NotificationPriorityColorPalette>();
+			model.notificationAddedSound = Asset<SimpleAudioEvent>("NotificationAdded", e => { });
+			panel.AddComponent<DataBindingStaticRoot>().boundObject = model;
+
+			GameObject notification = EngineLoop.NewPrefab("Notification");
+			DataBindingListElement element = notification.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(notification, typeof(NotificationViewModel), "title");
+			Tools.Text(notification, "Message", typeof(NotificationViewModel), "title");
+			Tools.Text(notification, "Description", typeof(NotificationViewModel), "description");
+			OnClick(notification, element, nameof(NotificationViewModel.HandleClick));
+			GameObject dismiss = Tools.Part("Dismiss", notification);
+			Tools.Part("Label", dismiss).AddComponent<TextMeshProUGUI>().text = "Dismiss";
+			OnClick(dismiss, element, nameof(NotificationViewModel.DismissNotification));
+
+			GameObject category = EngineLoop.NewPrefab("Category");
+			category.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(category, typeof(NotificationCategoryViewModel), "categoryName");
+			Tools.Text(category, "Name", typeof(NotificationCategoryViewModel), "categoryName");
+			Tools.Text(category, "Count", typeof(NotificationCategoryViewModel), "count");
+			category.AddComponent<ClickElement>().call = c => model.ToggleCategory((NotificationCategoryViewModel)c);
+			DataBindingToggleLeaf expanded = Tools.Leaf<DataBindingToggleLeaf>(category, typeof(NotificationCategoryViewModel), "expanded");
+			expanded.enableDisableTarget = Tools.Part("Entries", category);
+			Tools.List(expanded.enableDisableTarget, "List", typeof(NotificationCategoryViewModel), "notifications", notification);
+			Tools.List(panel, "Categories", typeof(NotificationManagerViewModel), "categories", category);
+		}
+
+		/// <summary>
+		/// Help: the popup that shows a help topic whose condition is met (Close dismisses it), and the help panel (the HUD's Help button)
+		/// that lists the topics; a click on one opens it.
+		/// </summary>
+		static void Help(GameObject ui)
+		{
+			GameObject help = Child("Help", ui);
+			HelpInfoViewModel info = help.AddComponent<HelpInfoViewModel>();
+			info.openAudioEvent = Asset<SimpleAudioEvent>("HelpOpen", e => { });
+			info.context = Child("HelpPopup", help, false);
+			help.AddComponent<DataBindingStaticRoot>().boundObject = info;
+			Tools.Text(info.context, "Info", typeof(HelpInfoViewModel), nameof(HelpInfoViewModel.infoText));
+			UIButton("CloseHelp", info.context, info.Close);
+
+			GameObject panel = Child("HelpPanel", ui, false);
+			HelpPanelViewModel topics = panel.AddComponent<HelpPanelViewModel>();
+			panel.AddComponent<DataBindingStaticRoot>().boundObject = topics;
+			GameObject topic = EngineLoop.NewPrefab("Topic");
+			topic.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(topic, typeof(HelpTopicViewModel), "title");
+			Tools.Text(topic, "Title", typeof(HelpTopicViewModel), "title");
+			topic.AddComponent<ClickElement>().call = t => topics.SelectTopic((HelpTopicViewModel)t);
+			DataBindingToggleLeaf selected = Tools.Leaf<DataBindingToggleLeaf>(topic, typeof(HelpTopicViewModel), "isSelected");
+			selected.enableDisableTarget = Tools.Part("Selected", topic);
+			Tools.Text(selected.enableDisableTarget, "Body", typeof(HelpTopicViewModel), "body");
+			Tools.List(panel, "Topics", typeof(HelpPanelViewModel), "topics", topic);
+			UIButton("Help", ui.transform.Find("HUD").gameObject, () => panel.SetActive(!panel.activeSelf));
+		}
+
+		// A click on the object calls the method of the notification it belongs to.
+		static void OnClick(GameObject go, DataBindingListElement element, string method)
+		{
+			DataBindingInvoker invoker = go.AddComponent<DataBindingInvoker>();
+			invoker.dataBinding = element;
+			invoker.method = SerializableMethodInfo.Get(typeof(NotificationViewModel).GetMethod(method));
+			go.AddComponent<ClickInvoke>().invoker = invoker;
+		}
+
+		/// <summary>
 		/// The menu's Main menu button, which leaves the game for the reloaded main menu once its dialog is confirmed. A menu reloaded
 		/// from the game finds the mods loaded already (the first mod loader stays), so it takes the world composition at once.
 		/// </summary>
@@ -178,5 +261,13 @@ namespace Start
 			while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
 			type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).SetValue(o, value);
 		}
+	}
+
+	/// <summary>A click on a list entry hands the entry's value to a view model's method that takes it (a category to open, a topic to show).</summary>
+	public class ClickElement : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+	{
+		public Action<object> call;
+
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) => call(GetComponent<DataBindingListElement>().element);
 	}
 }
