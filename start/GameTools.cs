@@ -90,7 +90,7 @@ namespace Start
 		/// </summary>
 		static void Overlays(GameObject camera, GameObject ui)
 		{
-			GameObject overlays = Child("Overlays", camera);
+			GameObject overlays = Child("OverlayObjects", camera);
 			PollutionOverlay pollution = Child("Pollution", overlays).AddComponent<PollutionOverlay>();
 			pollution.overlaysVolume = pollution.gameObject.AddComponent<PostProcessVolume>();
 			pollution.overlaysVolume.profile = Asset<PostProcessProfile>("Overlays", p => p.settings.Add(ScriptableObject.CreateInstance<PollutionHeatmap>()));
@@ -187,7 +187,9 @@ namespace Start
 			Tools.Leaf<EntryName>(category, typeof(NotificationCategoryViewModel), "categoryName");
 			Tools.Text(category, "Name", typeof(NotificationCategoryViewModel), "categoryName");
 			Tools.Text(category, "Count", typeof(NotificationCategoryViewModel), "count");
-			category.AddComponent<ClickElement>().call = c => model.ToggleCategory((NotificationCategoryViewModel)c);
+			ClickElement toggle = category.AddComponent<ClickElement>();
+			toggle.target = model;
+			toggle.method = nameof(NotificationManagerViewModel.ToggleCategory);
 			DataBindingToggleLeaf expanded = Tools.Leaf<DataBindingToggleLeaf>(category, typeof(NotificationCategoryViewModel), "expanded");
 			expanded.enableDisableTarget = Tools.Part("Entries", category);
 			Tools.List(expanded.enableDisableTarget, "List", typeof(NotificationCategoryViewModel), "notifications", notification);
@@ -200,7 +202,7 @@ namespace Start
 		/// </summary>
 		static void Help(GameObject ui)
 		{
-			GameObject help = Child("Help", ui);
+			GameObject help = Child("HelpInfo", ui);
 			HelpInfoViewModel info = help.AddComponent<HelpInfoViewModel>();
 			info.openAudioEvent = Asset<SimpleAudioEvent>("HelpOpen", e => { });
 			info.context = Child("HelpPopup", help, false);
@@ -215,7 +217,9 @@ namespace Start
 			topic.AddComponent<DataBindingListElement>();
 			Tools.Leaf<EntryName>(topic, typeof(HelpTopicViewModel), "title");
 			Tools.Text(topic, "Title", typeof(HelpTopicViewModel), "title");
-			topic.AddComponent<ClickElement>().call = t => topics.SelectTopic((HelpTopicViewModel)t);
+			ClickElement select = topic.AddComponent<ClickElement>();
+			select.target = topics;
+			select.method = nameof(HelpPanelViewModel.SelectTopic);
 			DataBindingToggleLeaf selected = Tools.Leaf<DataBindingToggleLeaf>(topic, typeof(HelpTopicViewModel), "isSelected");
 			selected.enableDisableTarget = Tools.Part("Selected", topic);
 			Tools.Text(selected.enableDisableTarget, "Body", typeof(HelpTopicViewModel), "body");
@@ -266,8 +270,9 @@ namespace Start
 	/// <summary>A click on a list entry hands the entry's value to a view model's method that takes it (a category to open, a topic to show).</summary>
 	public class ClickElement : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
 	{
-		public Action<object> call;
+		public MonoBehaviour target;
+		public string method;
 
-		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) => call(GetComponent<DataBindingListElement>().element);
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) => target.GetType().GetMethod(method).Invoke(target, new[] { GetComponent<DataBindingListElement>().element });
 	}
 }

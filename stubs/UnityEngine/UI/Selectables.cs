@@ -6,9 +6,11 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Selectable : UIBehaviour
+	public class Selectable : UIBehaviour, IPointerDownHandler
 	{
 		public bool interactable { get; set; } = true;
+		// A selectable takes the pointer press itself, before the handlers of its parents (the start's click selects it).
+		public virtual void OnPointerDown(PointerEventData eventData) { }
 		public virtual bool IsInteractable()
 		{
 			foreach (CanvasGroup g in GetComponentsInParent<CanvasGroup>())
