@@ -164,7 +164,7 @@ namespace Start
 		/// </summary>
 		static void Notifications(GameObject ui)
 		{
-			GameObject panel = Child("Notifications", ui);
+			GameObject panel = Child("NotificationList", ui);
 			NotificationClickHandler clicks = panel.AddComponent<NotificationClickHandler>();
 			Set(clicks, "_researchCompletedNotification", GameData.instance.GetAsset<NotificationSpecification>("researchcompleted"));
 			NotificationManagerViewModel model = panel.AddComponent<NotificationManagerViewModel>();

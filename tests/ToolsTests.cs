@@ -57,6 +57,8 @@ namespace Tests
 		public void EscapePausesAndTheWayBackLeadsIntoANewGame()
 		{
 			GameStart.NewGame();
+			// The first Escape closes the construction bar's open menu.
+			GameStart.Press(KeyCode.Escape);
 			GameStart.Press(KeyCode.Escape);
 			Assert.True(MainMenu.IsShown);
 			Assert.Equal(0f, Time.timeScale);
@@ -73,6 +75,39 @@ namespace Tests
 			GameStart.Click("Play");
 			GameStart.RunUntil(() => World.instance && World.instance.isWorldReady, 600);
 			Assert.True(World.instance.isWorldReady);
+		}
+
+		[Fact]
+		public void NotificationIsListedOpensItsBuildingAndIsDismissed()
+		{
+			GameStart.NewGame();
+			EngineLoop.RunFrames(120);
+			Building building = BuildingManager.instance.buildingsList.First();
+			NotificationManager.instance.AddNotification(GameData.instance.GetAsset<NotificationSpecification>("noroad"), building);
+			EngineLoop.RunFrames(10);
+			GameStart.Click("Notifications");
+			EngineLoop.RunFrames(30);
+			Assert.Contains(building.buildingName + " / " + building.settlement.actorName + " is not connected to a road", GameObject.Find("NotificationList").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+			GameStart.Click("No road connection");
+			EngineLoop.RunFrames(10);
+			Vector3 target = Object.FindObjectOfType<LockedCameraMode>().targetPosition;
+			Assert.True(new Vector2(target.x - building.transform.position.x, target.z - building.transform.position.z).magnitude < 2f);
+			GameStart.Click("Dismiss");
+			Assert.Empty(NotificationManager.instance.categories.Single().notifications);
+		}
+
+		[Fact]
+		public void HelpShowsItsTopicOnceTheFirstDayHasPassedAndThePanelOpensATopic()
+		{
+			GameStart.NewGame();
+			GameStart.RunUntil(() => HelpManager.instance.activeInfo, 300);
+			Assert.Equal("welcome", HelpManager.instance.activeInfo.name);
+			GameStart.Click("CloseHelp");
+			Assert.Null(HelpManager.instance.activeInfo);
+			GameStart.Click("Help");
+			EngineLoop.RunFrames(10);
+			GameStart.Click("Overlays");
+			Assert.True(Object.FindObjectOfType<HelpPanelViewModel>().topics.Single(t => t.title == "Overlays").isSelected);
 		}
 	}
 }

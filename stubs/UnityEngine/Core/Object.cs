@@ -60,7 +60,13 @@ namespace UnityEngine
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go == null) return;
-			go.transform.root.gameObject.dontDestroy = true;
+			// As in the engine, only a root object is kept; under a parent the call does nothing but warn.
+			if (go.transform.parent != null)
+			{
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
+			go.dontDestroy = true;
 		}
 
 		// Instantiate: a deep copy of a game object (from a component: of its game object) or a field copy of any other object.
