@@ -97,6 +97,7 @@ namespace Start
 			Contracts.Register();
 			Networks.Register();
 			Economy.Register();
+			GameTools.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -208,13 +209,17 @@ namespace Start
 			speed.playOnLevelChange = new List<AudioEvent>();
 			foreach (Type manager in new[] { typeof(ScenarioManager), typeof(TutorialManager), typeof(TechTreeManager), typeof(StaticBatching), typeof(BuildingManager),
 				typeof(DemolishManager), typeof(ConnectivityNetworkManager), typeof(VehicleManager), typeof(SavegameManager), typeof(TrafficManager),
-				typeof(AchievementManager), typeof(CustomUpdateManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
+				typeof(AchievementManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
 				typeof(PassivePollutionEffectManager), typeof(PrAndMarketingManager), typeof(PrefabPool), typeof(ProductionStatsTracker), typeof(ResourceRespawnManager),
 				typeof(TrafficHeatmapManager), typeof(TransportVisualizationManager), typeof(VehicleMovementManager), typeof(AutosaveManager), typeof(QuicksaveManager),
-				typeof(PlaytimeRecorder), typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
+				typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
 				typeof(AnalyticsManager) })
 				Child(manager.Name, managers).AddComponent(manager);
 			Manager<MousePos>(managers);
+			// The managers that keep themselves over scene loads, root objects as DontDestroyOnLoad needs.
+			GameObject updates = Root(nameof(CustomUpdateManager)), playtime = Root(nameof(PlaytimeRecorder));
+			updates.AddComponent<CustomUpdateManager>();
+			playtime.AddComponent<PlaytimeRecorder>();
 			Manager<AiPlayerManager>(managers).schedulingStrategy = ScriptableObject.CreateInstance<RoundRobinAiSchedulingStrategy>();
 			Manager<AiPlayerSharedPathfinder>(managers).network = Data<ConnectivityNetwork>("Road");
 
@@ -332,7 +337,8 @@ namespace Start
 			Contracts.Setup(ui, managers);
 			Networks.Setup(managers, ui);
 			Production.Setup(managers);
-			Activate(texts, world, camera, managers, actors, ui, loading, init);
+			GameTools.Setup(camera, ui);
+			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
 }

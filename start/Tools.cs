@@ -128,7 +128,7 @@ namespace Start
 			Debug.Log("type " + name + ": " + field.text);
 		}
 
-		static GameObject Part(string name, GameObject parent, bool active = true)
+		internal static GameObject Part(string name, GameObject parent, bool active = true)
 		{
 			GameObject go = EngineLoop.NewPrefab(name, parent.transform);
 			go.SetActive(active);
