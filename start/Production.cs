@@ -136,14 +136,11 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The game scene's parts that production uses: the storage reservations that a recipe user takes for its results, the bill category of
-		/// upkeep; a factory (from the content, the mods' too) tells when its ingredients are missing, a requirement that has no content model.
+		/// The game scene's parts that production uses: the storage reservations that a recipe user takes for its results; a factory (from the
+		/// content, the mods' too) tells when its ingredients are missing, a requirement that has no content model.
 		/// </summary>
 		public static void Setup(GameObject managers)
 		{
-			// A settlement is paid the upkeep of the buildings in its region.
-			GameObject settlement = GameData.instance.GetAsset<Settlement>("settlement").gameObject;
-			if (!settlement.GetComponent<MoneyAgent>()) settlement.AddComponent<MoneyAgent>();
 			foreach (Building prefab in GameData.instance.GetAssets<Building>())
 				if (prefab.GetComponent<Factory>() && !prefab.GetComponent<BuildingRequirementRecipeUserInput>())
 				{
@@ -151,7 +148,6 @@ namespace Start
 					input.causesBuildingDeactivation = false;
 					input.notification = GameData.instance.GetAsset<NotificationSpecification>("noinput");
 				}
-			managers.GetComponentInChildren<MoneyManager>(true).upkeepCategory = GameData.instance.GetAsset<MoneyBillCategory>("upkeep");
 			if (!managers.GetComponentInChildren<StorageReservationManager>(true))
 				Scenes.Child(nameof(StorageReservationManager), managers).AddComponent<StorageReservationManager>();
 		}
