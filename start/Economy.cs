@@ -66,11 +66,14 @@ namespace Start
 			TotalBudgetCategoryInfo expenses = Asset<TotalBudgetCategoryInfo>("expenses", c => { c.categoryName = "Expenses"; c.orderIndex = 1; });
 			UnityEngine.Object[] assets = { income, expenses,
 				Entry("sales", "Sales", "trade", income, false, 0), Entry("loanstaken", "Loans taken", "loans", income, false, 1),
-				Entry("loanspaid", "Loans paid", "loans", expenses, true, 0), Entry("upkeeppaid", "Upkeep", "upkeep", expenses, true, 1),
+				Entry("loanspaid", "Loans paid", "loans", expenses, true, 0),
 				Asset<MoneyOverviewCategory>("salesoverview", c => { c.displayName = "Sales"; c.type = MoneyOverviewCategory.Type.REOCCURRING; c.billCategories = new List<MoneyBillCategory> { Data<MoneyBillCategory>("trade") }; }),
 				Asset<MoneyOverviewCategory>("loansoverview", c => { c.displayName = "Loans"; c.type = MoneyOverviewCategory.Type.ONE_TIME; c.billCategories = new List<MoneyBillCategory> { Data<MoneyBillCategory>("loans") }; }) };
 			foreach (UnityEngine.Object asset in assets)
 				GameData.instance.RegisterObject(asset);
+			// Upkeep, where the content has its category (the buildings' upkeep, of the production job).
+			if (Data<MoneyBillCategory>("upkeep"))
+				GameData.instance.RegisterObject(Entry("upkeeppaid", "Upkeep", "upkeep", expenses, true, 1));
 
 			// The town's tab of the town center's panel (start/Contracts.cs makes the panel), first among its tabs: the settlement's module.
 			GameObject tab = EngineLoop.NewPrefab("TownTab");
@@ -99,7 +102,6 @@ namespace Start
 			Set(actors.transform.Find("Player").GetComponent<MoneyAgent>(), "_keepsHistoricalData", true);
 			MoneyManager money = managers.GetComponentInChildren<MoneyManager>(true);
 			money.productTradeCategory = Data<MoneyBillCategory>("trade");
-			money.upkeepCategory = Data<MoneyBillCategory>("upkeep");
 
 			// Loans: the open loans with a repay button each, the towns' offers, the confirmation popup.
 			GameObject loans = Child("LoansPanel", hud, false);
