@@ -82,6 +82,7 @@ namespace Start
 			dust.AddComponent<ParticleSystem>();
 			Resources.Register("__RUNTIME__/dust", dust);
 
+			Production.Register();
 			LoadBaseContent();
 			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
 			GameData.instance.RegisterObject(Asset<SettlementResidentialPrefabCollection>("houses", c => { c.type = Data<SettlementType>("town"); c.tiers = tiers.ToList(); c.prefabs = new List<Building>(); }));
@@ -94,7 +95,9 @@ namespace Start
 			}
 			Buildings.Register();
 			Contracts.Register();
+			Networks.Register();
 			Economy.Register();
+			GameTools.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -206,13 +209,17 @@ namespace Start
 			speed.playOnLevelChange = new List<AudioEvent>();
 			foreach (Type manager in new[] { typeof(ScenarioManager), typeof(TutorialManager), typeof(TechTreeManager), typeof(StaticBatching), typeof(BuildingManager),
 				typeof(DemolishManager), typeof(ConnectivityNetworkManager), typeof(VehicleManager), typeof(SavegameManager), typeof(TrafficManager),
-				typeof(AchievementManager), typeof(CustomUpdateManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
+				typeof(AchievementManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
 				typeof(PassivePollutionEffectManager), typeof(PrAndMarketingManager), typeof(PrefabPool), typeof(ProductionStatsTracker), typeof(ResourceRespawnManager),
 				typeof(TrafficHeatmapManager), typeof(TransportVisualizationManager), typeof(VehicleMovementManager), typeof(AutosaveManager), typeof(QuicksaveManager),
-				typeof(PlaytimeRecorder), typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
+				typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
 				typeof(AnalyticsManager) })
 				Child(manager.Name, managers).AddComponent(manager);
 			Manager<MousePos>(managers);
+			// The managers that keep themselves over scene loads, root objects as DontDestroyOnLoad needs.
+			GameObject updates = Root(nameof(CustomUpdateManager)), playtime = Root(nameof(PlaytimeRecorder));
+			updates.AddComponent<CustomUpdateManager>();
+			playtime.AddComponent<PlaytimeRecorder>();
 			Manager<AiPlayerManager>(managers).schedulingStrategy = ScriptableObject.CreateInstance<RoundRobinAiSchedulingStrategy>();
 			Manager<AiPlayerSharedPathfinder>(managers).network = Data<ConnectivityNetwork>("Road");
 
@@ -328,7 +335,10 @@ namespace Start
 
 			Buildings.Setup(managers, ui);
 			Contracts.Setup(ui, managers);
-			Activate(texts, world, camera, managers, actors, ui, loading, init);
+			Networks.Setup(managers, ui);
+			Production.Setup(managers);
+			GameTools.Setup(camera, ui);
+			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
 }
