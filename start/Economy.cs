@@ -59,7 +59,7 @@ namespace Start
 			settlement.AddComponent<UrbanAreaInitialBuilder>();
 
 			// Towns lend money and are paid back, through their money agent.
-			Data<Settlement>("settlement").gameObject.AddComponent<MoneyAgent>().infiniteMoney = true;
+			if (!Data<Settlement>("settlement").GetComponent<MoneyAgent>()) Data<Settlement>("settlement").gameObject.AddComponent<MoneyAgent>().infiniteMoney = true;
 
 			// The budget's income and expense categories, the overview's categories.
 			TotalBudgetCategoryInfo income = Asset<TotalBudgetCategoryInfo>("income", c => { c.categoryName = "Income"; c.orderIndex = 0; });
