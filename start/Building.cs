@@ -43,7 +43,10 @@ namespace Start
 			money.buildingRefundCategory = Data<MoneyBillCategory>("refunds");
 			Child("RectTransformMouseTrack", ui).AddComponent<RectTransform>().gameObject.AddComponent<RectTransformMouseTrack>();
 			AudioManager audio = managers.GetComponentInChildren<AudioManager>(true);
-			audio.defaultPlacementEvent = audio.demolishBuildingEvent = Asset<SimpleAudioEvent>("silence", e => { });
+			SimpleAudioEvent silence = Asset<SimpleAudioEvent>("silence", e => { });
+			audio.defaultPlacementEvent = audio.demolishBuildingEvent = silence;
+			// The menu's sound manager, kept over the scenes, plays the demolition sounds.
+			SoundManager.Instance.clipSetBuildMode = Asset<SoundManagerClipSetBuildMode>("BuildModeClipSet", c => c.demolishRoad = c.demolishRail = c.demolishTree = c.demolishBuilding = silence);
 			Child(nameof(BuildModeUndo), managers).AddComponent<BuildModeUndo>().undoButton = Data<InputButton>("Undo");
 
 			// The pointer's tooltip: the cost of a placement, or the reason that it is refused.
@@ -72,8 +75,8 @@ namespace Start
 			DataBindingToggleLeaf shown = Tools.Leaf<DataBindingToggleLeaf>(popup, typeof(ConfirmationPopup), nameof(ConfirmationPopup.visible));
 			shown.enableDisableTarget = Child("Panel", popup, false);
 			Tools.Text(shown.enableDisableTarget, "Refund", typeof(ConfirmationPopup), nameof(ConfirmationPopup.refundedAmountUiString), "Demolish for a refund of ");
-			Tools.Button(shown.enableDisableTarget, "Confirm", demolish.confirmationPopup.Confirm);
-			Tools.Button(shown.enableDisableTarget, "Cancel", demolish.confirmationPopup.Cancel);
+			Tools.Button(shown.enableDisableTarget, "Demolish it", demolish.confirmationPopup.Confirm);
+			Tools.Button(shown.enableDisableTarget, "Keep it", demolish.confirmationPopup.Cancel);
 			ConfirmationPopup terraformPopup = Child("TerraformPopup", ui).AddComponent<ConfirmationPopup>();
 			Child(nameof(BuildModeConnectivityNetwork), modes).AddComponent<BuildModeConnectivityNetwork>().resourcesToFade = build.resourcesToFade;
 			Child(nameof(TerraformingEditMode), modes).AddComponent<TerraformingEditMode>().confirmationPopup = terraformPopup;

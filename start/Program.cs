@@ -86,7 +86,7 @@ namespace Start
 
 		// Moves the pointer onto a tile's centre on the ground (its corners' mean height, or the water
 		// surface) as the main camera sees it, where the game's MousePos finds the tile back.
-		static void PointAtTile(int x, int y)
+		public static void PointAtTile(int x, int y)
 		{
 			Camera camera = Camera.main;
 			if (camera == null || World.instance == null || !Tile.IsValid(x, y))
