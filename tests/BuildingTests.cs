@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Building placement from the construction bar with the pointer, the refused placements, demolishing with its refund and the undo.</summary>
+	/// <summary>Building placement from the construction bar with the pointer, the refused placements, the undo, and demolishing a building with its refund and a piece of road.</summary>
 	public class BuildingTests
 	{
 		// The first tile whose 3x3 footprint is all free, flat land (or, with water, all sea).
@@ -38,6 +38,20 @@ namespace Tests
 			if (command != null) GameStart.Click(command);
 			GameStart.RunUntil(() => GameObject.Find(entry), 30);
 			GameStart.Click(entry);
+		}
+
+		static void Drag(int from, int to)
+		{
+			ProjectAutomata.Tile.GetCoordinates(from, out int x, out int y);
+			Start.Program.PointAtTile(x, y);
+			EngineLoop.RunFrames(2);
+			Input.SetKey(KeyCode.Mouse0, true);
+			EngineLoop.RunFrames(2);
+			ProjectAutomata.Tile.GetCoordinates(to, out x, out y);
+			Start.Program.PointAtTile(x, y);
+			EngineLoop.RunFrames(2);
+			Input.SetKey(KeyCode.Mouse0, false);
+			EngineLoop.RunFrames(2);
 		}
 
 		static double Balance => MoneyManager.instance.GetBalance(Player.localPlayer.money);
@@ -102,7 +116,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void UndoesThePlacementAndDemolishesWithARefund()
+		public void UndoesThePlacementAndDemolishesABuildingWithARefundAndARoadPiece()
 		{
 			try
 			{
@@ -131,6 +145,18 @@ namespace Tests
 				EngineLoop.RunFrames(2);
 				Assert.False(BuildingManager.instance.GetBuilding(tile));
 				Assert.Equal(paid + 75000, Balance, 0);
+
+				// A piece of road, laid from the bar's networks menu, goes with no popup and no refund.
+				Open("NETWORKS", "Road");
+				Drag(tile - 1, tile + 1);
+				Assert.True(ConnectivityNetworks.Road.realityLayer.At(tile));
+				GameStart.Press(KeyCode.Mouse1);
+				GameStart.Click("DEMOLISH");
+				paid = Balance;
+				ClickAt(tile);
+				Assert.False(ConnectivityNetworks.Road.realityLayer.At(tile));
+				Assert.True(ConnectivityNetworks.Road.realityLayer.At(tile + 1));
+				Assert.Equal(paid, Balance, 0);
 			}
 			finally
 			{
