@@ -326,7 +326,7 @@ namespace Start
 
 			Buildings.Setup(managers, ui);
 			Contracts.Setup(ui, managers);
-			Networks.Setup(managers, ui);
+			Networks.Setup(managers);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}

@@ -25,7 +25,7 @@ namespace Start
 			GameData.instance.RegisterObject(Asset<TerraformingAction>("flatten", a => { a.name = "Flatten"; a.type = TerraformingAction.Type.ENABLE_TERRAFORMING_MODE; a.mode = TerraformingMode.FLATTEN; a.uiOrder = 1; }));
 		}
 
-		public static void Setup(GameObject managers, GameObject ui)
+		public static void Setup(GameObject managers)
 		{
 			Object.FindObjectOfType<LocalizedTextTable>(true).placingPath = "Placing path ({0} tiles, {1})";
 			BuildModeConnectivityNetwork network = managers.GetComponentInChildren<BuildModeConnectivityNetwork>(true);
