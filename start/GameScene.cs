@@ -335,7 +335,7 @@ namespace Start
 
 			Buildings.Setup(managers, ui);
 			Contracts.Setup(ui, managers);
-			Networks.Setup(managers, ui);
+			Networks.Setup(managers);
 			Production.Setup(managers);
 			GameTools.Setup(camera, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
