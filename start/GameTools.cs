@@ -55,6 +55,7 @@ namespace Start
 			QueryTool(ui);
 			Notifications(ui);
 			Help(ui);
+			RecipeBook(ui);
 		}
 
 		/// <summary>The locked camera mode's input: the keys and the screen edge move it, the keys and the wheel zoom it, the keys rotate it.</summary>
@@ -187,9 +188,7 @@ namespace Start
 			Tools.Leaf<EntryName>(category, typeof(NotificationCategoryViewModel), "categoryName");
 			Tools.Text(category, "Name", typeof(NotificationCategoryViewModel), "categoryName");
 			Tools.Text(category, "Count", typeof(NotificationCategoryViewModel), "count");
-			ClickElement toggle = category.AddComponent<ClickElement>();
-			toggle.target = model;
-			toggle.method = nameof(NotificationManagerViewModel.ToggleCategory);
+			ClickOn(category, model, nameof(NotificationManagerViewModel.ToggleCategory));
 			DataBindingToggleLeaf expanded = Tools.Leaf<DataBindingToggleLeaf>(category, typeof(NotificationCategoryViewModel), "expanded");
 			expanded.enableDisableTarget = Tools.Part("Entries", category);
 			Tools.List(expanded.enableDisableTarget, "List", typeof(NotificationCategoryViewModel), "notifications", notification);
@@ -217,14 +216,81 @@ namespace Start
 			topic.AddComponent<DataBindingListElement>();
 			Tools.Leaf<EntryName>(topic, typeof(HelpTopicViewModel), "title");
 			Tools.Text(topic, "Title", typeof(HelpTopicViewModel), "title");
-			ClickElement select = topic.AddComponent<ClickElement>();
-			select.target = topics;
-			select.method = nameof(HelpPanelViewModel.SelectTopic);
+			ClickOn(topic, topics, nameof(HelpPanelViewModel.SelectTopic));
 			DataBindingToggleLeaf selected = Tools.Leaf<DataBindingToggleLeaf>(topic, typeof(HelpTopicViewModel), "isSelected");
 			selected.enableDisableTarget = Tools.Part("Selected", topic);
 			Tools.Text(selected.enableDisableTarget, "Body", typeof(HelpTopicViewModel), "body");
 			Tools.List(panel, "Topics", typeof(HelpPanelViewModel), "topics", topic);
 			UIButton("Help", ui.transform.Find("HUD").gameObject, () => panel.SetActive(!panel.activeSelf));
+		}
+
+		/// <summary>
+		/// The recipe book (the HUD's Recipes button): the building categories, each with its buildings and their products, and a search
+		/// field with its results; a click on a product shows its recipe (its name, days, ingredients and results).
+		/// </summary>
+		static void RecipeBook(GameObject ui)
+		{
+			GameObject panel = Child("RecipeBook", ui, false);
+			RecipeBookUI book = panel.AddComponent<RecipeBookUI>();
+			book.buildingCategories = new[] { "gatherers", "farms", "factories" }.Select(c => GameData.instance.GetAsset<DataCategory>(c)).Where(c => c).ToArray();
+			panel.AddComponent<DataBindingStaticRoot>().boundObject = book;
+			GameObject search = Tools.Part("Search", panel);
+			book.searchField = search.AddComponent<TMP_InputField>();
+			book.searchField.textComponent = Tools.Part("Text", search).AddComponent<TextMeshProUGUI>();
+
+			GameObject product = EngineLoop.NewPrefab("Product");
+			product.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(product, typeof(RecipeBookUI.Product), "productName");
+			Tools.Text(product, "Name", typeof(RecipeBookUI.Product), "productName");
+			ClickOn(product, book, nameof(RecipeBookUI.SelectProduct));
+			GameObject building = EngineLoop.NewPrefab("Building");
+			building.AddComponent<DataBindingListElement>();
+			Tools.Text(building, "Name", typeof(RecipeBookUI.Category), "categoryName");
+			List(Tools.Part("Products", building), typeof(RecipeBookUI.Category).GetField(nameof(RecipeBookUI.Category.products)), product.GetComponent<DataBindingListElement>());
+			GameObject category = EngineLoop.NewPrefab("Category");
+			category.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(category, typeof(RecipeBookUI.Category), "categoryName");
+			Tools.Text(category, "Name", typeof(RecipeBookUI.Category), "categoryName");
+			ClickOn(category, book, nameof(RecipeBookUI.ToggleCategory));
+			DataBindingToggleLeaf open = Leaf<DataBindingToggleLeaf>(category, typeof(RecipeBookUI.Category).GetField(nameof(RecipeBookUI.Category.isSelected)));
+			open.enableDisableTarget = Tools.Part("Buildings", category);
+			List(open.enableDisableTarget, typeof(RecipeBookUI.Category).GetField(nameof(RecipeBookUI.Category.subCategories)), building.GetComponent<DataBindingListElement>());
+			List(Tools.Part("RecipeCategories", panel), typeof(RecipeBookUI).GetField(nameof(RecipeBookUI.categories)), category.GetComponent<DataBindingListElement>());
+
+			GameObject result = EngineLoop.NewPrefab("SearchResult");
+			result.AddComponent<DataBindingListElement>();
+			Leaf<EntryName>(result, typeof(RecipeBookUI.SearchResult).GetField(nameof(RecipeBookUI.SearchResult.resultString)));
+			GameObject resultText = Tools.Part("Text", result);
+			Leaf<DataBindingTMProTextLeaf>(resultText, typeof(RecipeBookUI.SearchResult).GetField(nameof(RecipeBookUI.SearchResult.resultString))).text = resultText.AddComponent<TextMeshProUGUI>();
+			UIButton("SelectFirstResult", panel, book.SelectDefaultResult);
+			List(Tools.Part("SearchResults", panel), typeof(RecipeBookUI).GetField(nameof(RecipeBookUI.searchResults)), result.GetComponent<DataBindingListElement>());
+
+			// The recipe shows once a product is chosen.
+			DataBindingToggleLeaf chosen = Tools.Leaf<DataBindingToggleLeaf>(panel, typeof(RecipeBookUI), nameof(RecipeBookUI.hasCurrentRecipe));
+			GameObject recipe = chosen.enableDisableTarget = Tools.Part("Recipe", panel, false);
+			book.recipeUi = recipe.AddComponent<RecipeUIViewHelper>();
+			recipe.AddComponent<DataBindingStaticRoot>().boundObject = book.recipeUi;
+			foreach (string field in new[] { "recipeName", "ingredient1Name", "ingredient2Name", "result1Name", "result1Amt" })
+			{
+				GameObject label = Tools.Part(field, recipe);
+				Leaf<DataBindingTMProTextLeaf>(label, typeof(RecipeUIViewHelper).GetField(field)).text = label.AddComponent<TextMeshProUGUI>();
+			}
+			Tools.Text(recipe, "Days", typeof(RecipeUIViewHelper), nameof(RecipeUIViewHelper.recipeDaysString), "days: ");
+			UIButton("Recipes", ui.transform.Find("HUD").gameObject, () => panel.SetActive(!panel.activeSelf));
+		}
+
+		static void ClickOn(GameObject entry, MonoBehaviour target, string method)
+		{
+			ClickElement click = entry.AddComponent<ClickElement>();
+			click.target = target;
+			click.method = method;
+		}
+
+		static T Leaf<T>(GameObject go, FieldInfo field) where T : DataBindingLeaf
+		{
+			T leaf = go.AddComponent<T>();
+			leaf.targetField = SerializableFieldPropertyInfo.Get(field);
+			return leaf;
 		}
 
 		// A click on the object calls the method of the notification it belongs to.
@@ -273,6 +339,10 @@ namespace Start
 		public MonoBehaviour target;
 		public string method;
 
-		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) => target.GetType().GetMethod(method).Invoke(target, new[] { GetComponent<DataBindingListElement>().element });
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
+		{
+			object element = GetComponent<DataBindingListElement>().element;
+			target.GetType().GetMethods().Single(m => m.Name == method && m.GetParameters().Single().ParameterType.IsInstanceOfType(element)).Invoke(target, new[] { element });
+		}
 	}
 }

@@ -109,5 +109,24 @@ namespace Tests
 			GameStart.Click("Overlays");
 			Assert.True(Object.FindObjectOfType<HelpPanelViewModel>().topics.Single(t => t.title == "Overlays").isSelected);
 		}
+
+		[Fact]
+		public void RecipeBookShowsTheRecipeOfAProductChosenByCategoryOrSearch()
+		{
+			GameStart.NewGame();
+			GameStart.Click("Recipes");
+			EngineLoop.RunFrames(20);
+			GameStart.Click("Gatherers");
+			EngineLoop.RunFrames(30);
+			GameStart.Click("Ore");
+			EngineLoop.RunFrames(20);
+			RecipeUIViewHelper recipe = Object.FindObjectOfType<RecipeUIViewHelper>();
+			Assert.Equal("Ore", recipe.result1Name);
+			Object.FindObjectOfType<RecipeBookUI>().searchField.text = "wat";
+			EngineLoop.RunFrames(2);
+			GameStart.Click("SelectFirstResult");
+			EngineLoop.RunFrames(2);
+			Assert.Equal("Water", recipe.result1Name);
+		}
 	}
 }
