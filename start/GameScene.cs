@@ -82,6 +82,7 @@ namespace Start
 			dust.AddComponent<ParticleSystem>();
 			Resources.Register("__RUNTIME__/dust", dust);
 
+			Production.Register();
 			LoadBaseContent();
 			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
 			GameData.instance.RegisterObject(Asset<SettlementResidentialPrefabCollection>("houses", c => { c.type = Data<SettlementType>("town"); c.tiers = tiers.ToList(); c.prefabs = new List<Building>(); }));
@@ -93,6 +94,9 @@ namespace Start
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
 			Buildings.Register();
+			Contracts.Register();
+			Networks.Register();
+			Economy.Register();
 			GameTools.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
@@ -322,12 +326,17 @@ namespace Start
 				UIButton("Speed" + (level + 1), speedButtons, () => speedView.SetLevel(l)).gameObject.AddComponent<SVGImporter.SVGImage>();
 			}
 
+			Economy.Setup(managers, actors, hud);
+
 			GameObject loading = Root("LoadingScreen");
 			loading.AddComponent<WorldLoadingScreen>();
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
 			Buildings.Setup(managers, ui);
+			Contracts.Setup(ui, managers);
+			Networks.Setup(managers, ui);
+			Production.Setup(managers);
 			GameTools.Setup(camera, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
