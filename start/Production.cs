@@ -148,6 +148,7 @@ namespace Start
 					input.causesBuildingDeactivation = false;
 					input.notification = GameData.instance.GetAsset<NotificationSpecification>("noinput");
 				}
+			managers.GetComponentInChildren<MoneyManager>(true).upkeepCategory = GameData.instance.GetAsset<MoneyBillCategory>("upkeep");
 			if (!managers.GetComponentInChildren<StorageReservationManager>(true))
 				Scenes.Child(nameof(StorageReservationManager), managers).AddComponent<StorageReservationManager>();
 		}
