@@ -94,6 +94,7 @@ namespace Start
 			}
 			Buildings.Register();
 			Contracts.Register();
+			WorldScene.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -325,6 +326,7 @@ namespace Start
 
 			Buildings.Setup(managers, ui);
 			Contracts.Setup(ui, managers);
+			WorldScene.Setup(managers, ui);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}
