@@ -208,6 +208,7 @@ namespace Start
 			ui.label = EngineLoop.NewPrefab("Name", row.transform).AddComponent<TextMeshProUGUI>();
 			ui.selectionControl = row.AddComponent<EnumSelectionControl>();
 			ui.selectionControl.label = EngineLoop.NewPrefab("Value", row.transform).AddComponent<TextMeshProUGUI>();
+			WorldScene.NextButton(row, ui.label, ui.selectionControl.Next);
 			if (ui is DifficultyEnumOptionUI difficultyRow) difficultyRow.scoreModifierText = EngineLoop.NewPrefab("Score", row.transform).AddComponent<TextMeshProUGUI>();
 			panel.prefabs = new[] { new OptionsUI.OptionPrefab { optionType = OptionsUI.OptionType.Enum, prefab = ui } };
 			return panel;
