@@ -36,13 +36,64 @@ namespace Start
 				e.positiveEffect = new DynamicWorldEventData.DynamicWorldEventEffect { eventData = Data<StaticWorldEventData>("exportBoom"), additionalEffects = new List<WorldEventEffectData>() };
 				e.negativeEffect = new DynamicWorldEventData.DynamicWorldEventEffect { eventData = Data<StaticWorldEventData>("exportSlump"), additionalEffects = new List<WorldEventEffectData>() };
 			});
+			// Regions: the headquarters give the full permit of their region; the gatherers need the permit of the region that they stand in.
+			PermitType full = Data<PermitType>("full");
+			Data<ProjectAutomata.Building>("headquarters").GetComponent<Headquarters>().permitGrantedWhenBuilt = full;
+			foreach (string name in new[] { "mine", "waterpump" })
+			{
+				ProjectAutomata.Building gatherer = Data<ProjectAutomata.Building>(name);
+				gatherer.buildPermit = full;
+				BuildingPlacementValidator validator = gatherer.GetComponent<BuildingPlacementValidator>();
+				validator.restrictions = validator.restrictions.Append(Data<BuildingPlacementRestriction>("ownspermit")).ToArray();
+			}
+
+			// A region's permit is bought at auction: the bids are per cent of the permit's cost, and the winner gets the permit.
+			GameObject info = EngineLoop.NewPrefab("PermitInfo");
+			PermitAuctionInfoUI permitInfo = info.AddComponent<PermitAuctionInfoUI>();
+			info.AddComponent<DataBindingStaticRoot>().boundObject = permitInfo;
+			Tools.Text(info, "Region", typeof(PermitAuctionInfoUI), nameof(PermitAuctionInfoUI.regionName), "permit of ");
+			AuctionDefinition permitAuction = Asset<AuctionDefinition>("permitAuction", a =>
+			{
+				a.title = "Region permit";
+				a.startingBid = 100f;
+				a.duration = 3;
+				a.bidController = Asset<AssetsBidController>("permitBids", b => { b.bidType = BidController.BidType.ASCENDING; b.bidAmount = 10f; b.billCategory = Data<MoneyBillCategory>("auctions"); });
+				a.rewardGenerator = Asset<AssetRewardGenerator>("permitRewards", g => g.permitType = full);
+				a.customAuctionInfo = permitInfo;
+			});
+
+			// The town center's panel gets its region tab (the permit's cost, whether the player owns it, the auction's start) and
+			// the tabs that select its modules.
+			GameObject tab = EngineLoop.NewPrefab("RegionTab");
+			tab.AddComponent<RectTransform>();
+			BuildingPanelModule module = tab.AddComponent<BuildingPanelModule>();
+			module.moduleName = "Region";
+			module.typeRules = new List<BuildingPanelModule.ModuleTypeRule> { new BuildingPanelModule.ModuleTypeRule { typeName = typeof(TownCenter).FullName, onlyPlayerOwned = false } };
+			module.prefabRules = new List<BuildingPanelModule.ModulePrefabRule>();
+			RegionTabViewModel regionTab = tab.AddComponent<RegionTabViewModel>();
+			regionTab.fullPermit = full;
+			regionTab.resourcesToHide = new List<ProductDefinition>();
+			tab.AddComponent<DataBindingStaticRoot>().boundObject = regionTab;
+			Tools.Text(tab, "Worth", typeof(RegionTabViewModel), nameof(RegionTabViewModel.regionWorth), "permit ");
+			Tools.Text(tab, "Owned", typeof(RegionTabViewModel), nameof(RegionTabViewModel.ownsFullPermit), "owned: ");
+			Tools.Leaf<DataBindingToggleLeaf>(tab, typeof(RegionTabViewModel), nameof(RegionTabViewModel.startAuctionUiVisible)).enableDisableTarget = Child("CanAuction", tab);
+			Tools.Button(tab.transform.Find("CanAuction").gameObject, "AuctionPermit", regionTab.AuctionPermit);
+			GameObject panel = Data<ProjectAutomata.Building>("towncenter").GetComponent<OpenContextBasedUIOnClick>().ui.gameObject;
+			GameObject tabs = Child("Tabs", panel);
+			tabs.AddComponent<DataBindingStaticRoot>().boundObject = panel.GetComponent<BuildingPanelViewModel>();
+			GameObject tabEntry = EngineLoop.NewPrefab("Tab");
+			tabEntry.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(tabEntry, typeof(BuildingPanelTabViewModel), nameof(BuildingPanelTabViewModel.name));
+			tabEntry.AddComponent<TabClick>();
+			Tools.List(tabs, "List", typeof(BuildingPanelViewModel), nameof(BuildingPanelViewModel.tabs), tabEntry);
+
 			// The mine pollutes the tiles that it stands on while it works; the O key shows the pollution overlay.
 			PolluterBuilding polluter = Data<ProjectAutomata.Building>("mine").gameObject.AddComponent<PolluterBuilding>();
 			polluter.pollutionRate = 1f;
 			polluter.aiPollutionFactor = 1f;
 			polluter._updateRate = 1f;
 			polluter.efficiencyFormula = Data<Formula>("pollution");
-			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { produceOre, oreDrive, Asset<InputButton>("PollutionOverlay", b => { b.displayName = "Pollution overlay"; b.keys = new[] { new Key { keyCode = KeyCode.O } }; }) })
+			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { produceOre, oreDrive, permitInfo, permitAuction, permitAuction.bidController, permitAuction.rewardGenerator, module, Asset<InputButton>("PollutionOverlay", b => { b.displayName = "Pollution overlay"; b.keys = new[] { new Key { keyCode = KeyCode.O } }; }) })
 				GameData.instance.RegisterObject(asset);
 		}
 
@@ -75,6 +126,17 @@ namespace Start
 			legend.AddComponent<DataBindingStaticRoot>().boundObject = overlay;
 			Tools.Leaf<DataBindingToggleLeaf>(legend, typeof(MapOverlayBase), nameof(MapOverlayBase.isVisible)).enableDisableTarget = Child("Shown", legend, false);
 			Tools.Text(legend.transform.Find("Shown").gameObject, "Name", typeof(MapOverlayBase), nameof(MapOverlayBase.displayName), "Overlay: ");
+
+			managers.GetComponentInChildren<PermitManager>(true).permitAuction = Data<AuctionDefinition>("permitAuction");
+			// The headquarters' overview, from the HUD's HQ button: its relocation starts the build mode with new headquarters.
+			GameObject actors = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().First(r => r.name == "Actors");
+			GameScene.Set(actors.GetComponentInChildren<HqRelocation>(true), "_hqPrefab", Data<ProjectAutomata.Building>("headquarters"));
+			GameObject overview = Child("HQOverview", ui, false);
+			HQOverviewUIViewModel hq = overview.AddComponent<HQOverviewUIViewModel>();
+			overview.AddComponent<DataBindingStaticRoot>().boundObject = hq;
+			Tools.Text(overview, "Assets", typeof(HQOverviewUIViewModel), nameof(HQOverviewUIViewModel.totalAssets), "assets ");
+			Tools.Button(overview, "Relocate", () => { hq.RelocateHq(); overview.SetActive(false); });
+			UIButton("HQ", ui.transform.Find("HUD").gameObject, () => overview.SetActive(Player.localPlayer.hqBuilt));
 
 			GameObject row = ui.transform.Find("Events/List").GetComponent<DataBindingListLeaf>().elementPrefab.gameObject;
 			GameObject effect = EngineLoop.NewPrefab("Effect");
@@ -115,5 +177,12 @@ namespace Start
 		public GameObject button;
 
 		void Update() => button.name = "Next" + label.text.Replace(" ", "");
+	}
+
+	/// <summary>A click on a building panel's tab selects it, as the tab buttons of the engine's panel do.</summary>
+	public class TabClick : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+	{
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) =>
+			GetComponentInParent<BuildingPanelViewModel>().SelectTab((BuildingPanelTabViewModel)GetComponent<DataBindingListElement>().cachedObject, true);
 	}
 }

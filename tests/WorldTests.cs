@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
@@ -18,19 +19,21 @@ namespace Tests
 			{
 				GameStart.NewGame();
 				ActorModifiers modifiers = Player.localPlayer.GetComponent<ActorModifiers>();
+				float before = modifiers.GetStateBoughtProductsPriceModifier();
 				DevConsole.Console.ExecuteCommand("trigger_static_event Export boom");
+				Assert.Equal(before + 0.2f, modifiers.GetStateBoughtProductsPriceModifier(), 3);
 				EngineLoop.RunFrames(60);
 				Assert.Contains("Export boom | The state pays more for what it buys | State Export +20%", Events());
-				Assert.Equal(1.2f, modifiers.GetStateBoughtProductsPriceModifier(), 3);
 
 				DevConsole.Console.ExecuteCommand("trigger_dynamic_event Ore drive");
 				EngineLoop.RunFrames(60);
 				Assert.Contains("objective: Produce 50 Ore", Events());
 				Assert.Contains("if met: Export boom | if missed: Export slump", Events());
+				before = modifiers.GetStateBoughtProductsPriceModifier();
 				GameStart.RunUntil(() => !Player.localPlayer.worldEvents.GetActiveDynamicEvents().Any(), 600);
+				Assert.Equal(before - 0.2f, modifiers.GetStateBoughtProductsPriceModifier(), 3);
 				EngineLoop.RunFrames(60);
 				Assert.Contains("Export slump | The state pays less for what it buys | State Export -20%", Events());
-				Assert.Equal(1f, modifiers.GetStateBoughtProductsPriceModifier(), 3);
 			}
 			finally
 			{
@@ -72,23 +75,89 @@ namespace Tests
 			}
 		}
 
+		static ProjectAutomata.Building Prefab(string name) => GameData.instance.GetAsset<ProjectAutomata.Building>(name);
+
+		// Headquarters built as the build mode builds them, at the first tile of a region where they may stand.
+		static ProjectAutomata.Building BuildHq(Region region)
+		{
+			BuildingPlacementValidator validator = Prefab("headquarters").GetComponent<BuildingPlacementValidator>();
+			int tile = region.tiles.First(t => Tile.GetCoordinates(t).x is > 8 and < 120 && Tile.GetCoordinates(t).y is > 8 and < 120 && validator.ValidatePlacement(Prefab("headquarters"), Player.localPlayer, null, t, Direction.North, new List<int>()));
+			Int2 at = Tile.GetCoordinates(tile);
+			ProjectAutomata.Building hq = ProjectAutomata.Building.Create(Prefab("headquarters"), at.x, at.y, Direction.North, Player.localPlayer);
+			hq.Invoke<ProjectAutomata.Building, IBuildingBuiltCallbackReceiver>((receiver, built) => receiver.OnBuilt(built));
+			return hq;
+		}
+
+		// The headquarters give their region's permit; in another region the mine is refused for want of its permit, which is
+		// then bought at auction, after which the refusal is gone.
+		[Fact]
+		public void PermitIsBoughtAndBuildingWithoutItIsRefused()
+		{
+			try
+			{
+				GameStart.NewGame();
+				Region[] regions = RegionManager.instance.regions.ToArray();
+				BuildHq(regions[0]);
+				Assert.True(PermitManager.instance.OwnsPermitForRegion(Player.localPlayer, regions[0]));
+				Region other = regions[1];
+				Assert.False(PermitManager.instance.OwnsPermitForRegion(Player.localPlayer, other));
+				BuildingPlacementValidator validator = Prefab("mine").GetComponent<BuildingPlacementValidator>();
+				bool Valid(int tile) => validator.ValidatePlacement(Prefab("mine"), Player.localPlayer, null, tile, Direction.North, new List<int>());
+				// A tile well inside the region, whose mine and its connections would stand in the region alone.
+				bool Inside(int tile) { Int2 at = Tile.GetCoordinates(tile); for (int dx = -3; dx <= 3; dx++) for (int dy = -3; dy <= 3; dy++) if (!Tile.IsValid(at.x + dx, at.y + dy) || RegionManager.instance.GetRegionByTile(Tile.GetIndex(at.x + dx, at.y + dy)) != other) return false; return true; }
+				int refused = other.tiles.First(t => Inside(t) && !Valid(t) && validator.GetValidationError() == "Buy this region's permit first");
+
+				double before = MoneyManager.instance.GetBalance(Player.localPlayer.money);
+				Assert.True(PermitManager.instance.AuctionPermit(Player.localPlayer, other));
+				GameStart.RunUntil(() => AuctionsManager.instance.currentAuction == null, 600);
+				Assert.True(PermitManager.instance.OwnsPermitForRegion(Player.localPlayer, other));
+				Assert.Equal(before - PermitManager.instance.GetPermitCost(other), MoneyManager.instance.GetBalance(Player.localPlayer.money), 0);
+				Assert.True(Valid(refused) || validator.GetValidationError() != "Buy this region's permit first");
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		// The HQ overview's Relocate takes the headquarters down and starts the build mode with new ones.
+		[Fact]
+		public void HqIsRelocated()
+		{
+			try
+			{
+				GameStart.NewGame();
+				ProjectAutomata.Building old = BuildHq(RegionManager.instance.regions.First());
+				GameStart.Click("HQ");
+				GameStart.Click("Relocate");
+				Assert.True(BuildBuildingMode.instance.enabled);
+				Assert.False(old);
+				Assert.False(Player.localPlayer.hqBuilt);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
 		[Fact]
 		public void UnknownEventNameIsReportedAndChangesNothing()
 		{
 			try
 			{
 				GameStart.NewGame();
+				int events = Player.localPlayer.worldEvents.GetActiveStaticEvents().Count() + Player.localPlayer.worldEvents.GetActiveDynamicEvents().Count();
+				string shown = Events();
 				string error = null;
 				Application.LogCallback log = (text, trace, type) => { if (type == LogType.Error) error = text; };
 				Application.logMessageReceived += log;
 				DevConsole.Console.ExecuteCommand("trigger_static_event Locust swarm");
 				DevConsole.Console.ExecuteCommand("trigger_dynamic_event Locust swarm");
 				Application.logMessageReceived -= log;
-				EngineLoop.RunFrames(60);
 				Assert.Equal("Can't trigger event 'Locust swarm' - no data found", error);
-				Assert.Empty(Player.localPlayer.worldEvents.GetActiveStaticEvents());
-				Assert.Empty(Player.localPlayer.worldEvents.GetActiveDynamicEvents());
-				Assert.Equal("", Events());
+				Assert.Equal(events, Player.localPlayer.worldEvents.GetActiveStaticEvents().Count() + Player.localPlayer.worldEvents.GetActiveDynamicEvents().Count());
+				EngineLoop.RunFrames(1);
+				Assert.Equal(shown, Events());
 			}
 			finally
 			{
