@@ -87,13 +87,13 @@ namespace Start
 			tabEntry.AddComponent<TabClick>();
 			Tools.List(tabs, "List", typeof(BuildingPanelViewModel), nameof(BuildingPanelViewModel.tabs), tabEntry);
 
-			// The mine pollutes the tiles that it stands on while it works; the O key shows the pollution overlay.
+			// The mine pollutes the tiles that it stands on while it works.
 			PolluterBuilding polluter = Data<ProjectAutomata.Building>("mine").gameObject.AddComponent<PolluterBuilding>();
 			polluter.pollutionRate = 1f;
 			polluter.aiPollutionFactor = 1f;
 			polluter._updateRate = 1f;
 			polluter.efficiencyFormula = Data<Formula>("pollution");
-			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { produceOre, oreDrive, permitInfo, permitAuction, permitAuction.bidController, permitAuction.rewardGenerator, module, Asset<InputButton>("PollutionOverlay", b => { b.displayName = "Pollution overlay"; b.keys = new[] { new Key { keyCode = KeyCode.O } }; }) })
+			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { produceOre, oreDrive, permitInfo, permitAuction, permitAuction.bidController, permitAuction.rewardGenerator, module })
 				GameData.instance.RegisterObject(asset);
 		}
 
@@ -113,19 +113,6 @@ namespace Start
 			strategy.noiseOctaves = 1;
 			strategy.colorOffset = -1f;
 			pollution.pollutionStrategy = strategy;
-			// On the camera, which is ready before the overlay manager looks for the overlays.
-			GameObject camera = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().First(r => r.name == "Main Camera");
-			PollutionOverlay overlay = Child("PollutionOverlay", camera).AddComponent<PollutionOverlay>();
-			overlay.overlayId = "pollution";
-			overlay._displayName = "Pollution";
-			GameScene.Set(overlay, "_toggleButton", Data<InputButton>("PollutionOverlay"));
-			overlay.overlaysVolume = overlay.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
-			overlay.overlaysVolume.profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
-			overlay.overlaysVolume.profile.settings.Add(ScriptableObject.CreateInstance<PollutionHeatmap>());
-			GameObject legend = Child("PollutionLegend", ui);
-			legend.AddComponent<DataBindingStaticRoot>().boundObject = overlay;
-			Tools.Leaf<DataBindingToggleLeaf>(legend, typeof(MapOverlayBase), nameof(MapOverlayBase.isVisible)).enableDisableTarget = Child("Shown", legend, false);
-			Tools.Text(legend.transform.Find("Shown").gameObject, "Name", typeof(MapOverlayBase), nameof(MapOverlayBase.displayName), "Overlay: ");
 
 			managers.GetComponentInChildren<PermitManager>(true).permitAuction = Data<AuctionDefinition>("permitAuction");
 			// The headquarters' overview, from the HUD's HQ button: its relocation starts the build mode with new headquarters.

@@ -41,7 +41,7 @@ namespace Tests
 			}
 		}
 
-		// A working mine pollutes the tiles that it stands on, and the O key shows the pollution overlay. The base content's mine has
+		// A working mine pollutes the tiles that it stands on, and the P key shows the pollution overlay. The base content's mine has
 		// no harvesters yet (production's part), so the test sets the working state that a working mine has.
 		[Fact]
 		public void PollutingBuildingRaisesPollutionAtItsTiles()
@@ -65,9 +65,9 @@ namespace Tests
 				Assert.Equal(1f, PollutionManager.instance.GetPollution(64, 64));
 				Assert.Equal(1f, PollutionManager.instance.GetPollution(63, 65));
 				Assert.Equal(0f, PollutionManager.instance.GetPollution(60, 60));
-				GameStart.Press(KeyCode.O);
+				GameStart.Press(KeyCode.P);
 				EngineLoop.RunFrames(30);
-				Assert.Equal("Overlay: Pollution", GameStart.Text("UI/PollutionLegend/Shown/Name"));
+				Assert.True(MapOverlayManager.instance.IsOverlayVisible("pollution"));
 			}
 			finally
 			{
