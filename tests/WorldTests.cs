@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class WorldTests
+	{
+		static string Events() => string.Join(" | ", GameObject.Find("UI/Events").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+
+		// The console's events: a static one applies its effect; a dynamic one shows its objective and outcomes, and missed, its
+		// negative outcome follows.
+		[Fact]
+		public void EventTriggeredByConsoleShowsItsWindowAndItsOutcomeApplies()
+		{
+			try
+			{
+				GameStart.NewGame();
+				ActorModifiers modifiers = Player.localPlayer.GetComponent<ActorModifiers>();
+				float before = modifiers.GetStateBoughtProductsPriceModifier();
+				DevConsole.Console.ExecuteCommand("trigger_static_event Export boom");
+				Assert.Equal(before + 0.2f, modifiers.GetStateBoughtProductsPriceModifier(), 3);
+				EngineLoop.RunFrames(60);
+				Assert.Contains("Export boom | The state pays more for what it buys | State Export +20%", Events());
+
+				DevConsole.Console.ExecuteCommand("trigger_dynamic_event Ore drive");
+				EngineLoop.RunFrames(60);
+				Assert.Contains("objective: Produce 50 Ore", Events());
+				Assert.Contains("if met: Export boom | if missed: Export slump", Events());
+				before = modifiers.GetStateBoughtProductsPriceModifier();
+				GameStart.RunUntil(() => !Player.localPlayer.worldEvents.GetActiveDynamicEvents().Any(), 600);
+				Assert.Equal(before - 0.2f, modifiers.GetStateBoughtProductsPriceModifier(), 3);
+				EngineLoop.RunFrames(60);
+				Assert.Contains("Export slump | The state pays less for what it buys | State Export -20%", Events());
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		// A working mine pollutes the tiles that it stands on, and the P key shows the pollution overlay. The base content's mine has
+		// no harvesters yet (production's part), so the test sets the working state that a working mine has.
+		[Fact]
+		public void PollutingBuildingRaisesPollutionAtItsTiles()
+		{
+			try
+			{
+				GameStart.Menu();
+				GameStart.Click("Career");
+				EngineLoop.RunFrames(2);
+				GameStart.Click("NextPOLLUTION");
+				GameStart.Click("Play");
+				GameStart.RunUntil(() => ProjectAutomata.World.instance && ProjectAutomata.World.instance.isWorldReady, 600);
+				EngineLoop.RunFrames(5);
+				GameStart.Click("Speed1");
+				Assert.Equal(1f, GameParametersManager.instance.difficulty.pollutionIntensity);
+				ProjectAutomata.Building mine = ProjectAutomata.Building.Create(GameData.instance.GetAsset<ProjectAutomata.Building>("mine"), 64, 64, Direction.North, Player.localPlayer);
+				mine.GetComponent<GathererHub>().enabled = false;
+				mine.SetStateFlag(BuildingStateFlags.UserEnabled | BuildingStateFlags.RequirementsMet | BuildingStateFlags.IsWorking, true);
+				Assert.Equal(0f, PollutionManager.instance.GetPollution(64, 64));
+				GameStart.RunUntil(() => PollutionManager.instance.GetPollution(64, 64) > 0f, 300);
+				Assert.Equal(1f, PollutionManager.instance.GetPollution(64, 64));
+				Assert.Equal(1f, PollutionManager.instance.GetPollution(63, 65));
+				Assert.Equal(0f, PollutionManager.instance.GetPollution(60, 60));
+				GameStart.Press(KeyCode.P);
+				EngineLoop.RunFrames(30);
+				Assert.True(MapOverlayManager.instance.IsOverlayVisible("pollution"));
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		static ProjectAutomata.Building Prefab(string name) => GameData.instance.GetAsset<ProjectAutomata.Building>(name);
+
+		// Headquarters built as the build mode builds them, at the first tile of a region where they may stand.
+		static ProjectAutomata.Building BuildHq(Region region)
+		{
+			BuildingPlacementValidator validator = Prefab("headquarters").GetComponent<BuildingPlacementValidator>();
+			int tile = region.tiles.First(t => Tile.GetCoordinates(t).x is > 8 and < 120 && Tile.GetCoordinates(t).y is > 8 and < 120 && validator.ValidatePlacement(Prefab("headquarters"), Player.localPlayer, null, t, Direction.North, new List<int>()));
+			Int2 at = Tile.GetCoordinates(tile);
+			ProjectAutomata.Building hq = ProjectAutomata.Building.Create(Prefab("headquarters"), at.x, at.y, Direction.North, Player.localPlayer);
+			hq.Invoke<ProjectAutomata.Building, IBuildingBuiltCallbackReceiver>((receiver, built) => receiver.OnBuilt(built));
+			return hq;
+		}
+
+		// The headquarters give their region's permit; in another region the mine is refused for want of its permit, which is
+		// then bought at auction, after which the refusal is gone.
+		[Fact]
+		public void PermitIsBoughtAndBuildingWithoutItIsRefused()
+		{
+			try
+			{
+				GameStart.NewGame();
+				Region[] regions = RegionManager.instance.regions.ToArray();
+				BuildHq(regions[0]);
+				Assert.True(PermitManager.instance.OwnsPermitForRegion(Player.localPlayer, regions[0]));
+				Region other = regions[1];
+				Assert.False(PermitManager.instance.OwnsPermitForRegion(Player.localPlayer, other));
+				BuildingPlacementValidator validator = Prefab("mine").GetComponent<BuildingPlacementValidator>();
+				bool Valid(int tile) => validator.ValidatePlacement(Prefab("mine"), Player.localPlayer, null, tile, Direction.North, new List<int>());
+				// A tile well inside the region, whose mine and its connections would stand in the region alone.
+				bool Inside(int tile) { Int2 at = Tile.GetCoordinates(tile); for (int dx = -3; dx <= 3; dx++) for (int dy = -3; dy <= 3; dy++) if (!Tile.IsValid(at.x + dx, at.y + dy) || RegionManager.instance.GetRegionByTile(Tile.GetIndex(at.x + dx, at.y + dy)) != other) return false; return true; }
+				int refused = other.tiles.First(t => Inside(t) && !Valid(t) && validator.GetValidationError() == "Buy this region's permit first");
+
+				double before = MoneyManager.instance.GetBalance(Player.localPlayer.money);
+				Assert.True(PermitManager.instance.AuctionPermit(Player.localPlayer, other));
+				GameStart.RunUntil(() => AuctionsManager.instance.currentAuction == null, 600);
+				Assert.True(PermitManager.instance.OwnsPermitForRegion(Player.localPlayer, other));
+				Assert.Equal(before - PermitManager.instance.GetPermitCost(other), MoneyManager.instance.GetBalance(Player.localPlayer.money), 0);
+				Assert.True(Valid(refused) || validator.GetValidationError() != "Buy this region's permit first");
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		// The HQ overview's Relocate takes the headquarters down and starts the build mode with new ones.
+		[Fact]
+		public void HqIsRelocated()
+		{
+			try
+			{
+				GameStart.NewGame();
+				ProjectAutomata.Building old = BuildHq(RegionManager.instance.regions.First());
+				GameStart.Click("HQ");
+				GameStart.Click("Relocate");
+				Assert.True(BuildBuildingMode.instance.enabled);
+				Assert.False(old);
+				Assert.False(Player.localPlayer.hqBuilt);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
+		public void UnknownEventNameIsReportedAndChangesNothing()
+		{
+			try
+			{
+				GameStart.NewGame();
+				int events = Player.localPlayer.worldEvents.GetActiveStaticEvents().Count() + Player.localPlayer.worldEvents.GetActiveDynamicEvents().Count();
+				string shown = Events();
+				string error = null;
+				Application.LogCallback log = (text, trace, type) => { if (type == LogType.Error) error = text; };
+				Application.logMessageReceived += log;
+				DevConsole.Console.ExecuteCommand("trigger_static_event Locust swarm");
+				DevConsole.Console.ExecuteCommand("trigger_dynamic_event Locust swarm");
+				Application.logMessageReceived -= log;
+				Assert.Equal("Can't trigger event 'Locust swarm' - no data found", error);
+				Assert.Equal(events, Player.localPlayer.worldEvents.GetActiveStaticEvents().Count() + Player.localPlayer.worldEvents.GetActiveDynamicEvents().Count());
+				EngineLoop.RunFrames(1);
+				Assert.Equal(shown, Events());
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+	}
+}
