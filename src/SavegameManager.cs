@@ -276,11 +276,9 @@ namespace ProjectAutomata
             Savegame save = new Savegame();
             save.cameraData = SavegameCameraData.FromCurrentCamera();
 
-            // Copies the private SeedArray of System.Random so deterministic randomness resumes
-            // from the exact same point. This relies on the Mono field name, and field is null if
-            // that name is absent.
-            FieldInfo field = typeof(System.Random).GetField("SeedArray", BindingFlags.NonPublic | BindingFlags.Instance);
-            var seedArray = field.GetValue(World.instance.deterministicRandom) as int[];
+            // Copies the private state of System.Random so deterministic randomness resumes
+            // from the exact same point.
+            var seedArray = GetRandomState(World.instance.deterministicRandom);
 
             save.worldData = new SavegameWorldData()
             {
@@ -322,6 +320,28 @@ namespace ProjectAutomata
             Debug.Log("Savegame created in " + sw.Elapsed.TotalMilliseconds + " ms");
 
             return save;
+        }
+
+        // A seeded System.Random keeps its state in an inner implementation object: a seed array
+        // and two indices, saved as the array followed by the indices.
+        public static int[] GetRandomState(System.Random random)
+        {
+            object impl = typeof(System.Random).GetField("_impl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(random);
+            object prng = impl.GetType().GetField("_prng", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(impl);
+            Func<string, object> get = name => prng.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(prng);
+            return ((int[]) get("_seedArray")).Concat(new[] { (int) get("_inext"), (int) get("_inextp") }).ToArray();
+        }
+
+        public static void SetRandomState(System.Random random, int[] state)
+        {
+            object impl = typeof(System.Random).GetField("_impl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(random);
+            FieldInfo prngField = impl.GetType().GetField("_prng", BindingFlags.NonPublic | BindingFlags.Instance);
+            object prng = prngField.GetValue(impl);
+            Action<string, object> set = (name, value) => prng.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(prng, value);
+            set("_seedArray", state.Take(state.Length - 2).ToArray());
+            set("_inext", state[state.Length - 2]);
+            set("_inextp", state[state.Length - 1]);
+            prngField.SetValue(impl, prng);
         }
 
         static EntitySaveData SerializeEntity(MonoBehaviour entity)

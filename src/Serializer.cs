@@ -287,6 +287,7 @@ namespace ProjectAutomata {
 
 		public static bool CanSerialize(Type type) {
 			Initialize();
+			if (type.IsArray && !serializers.ContainsKey(type)) return CanSerialize(type.GetElementType());
 			object[] arr = type.GetCustomAttributes(false);
 			if (arr.Where(a => a != null && a.GetType() == typeof(SerializableAttribute)).FirstOrDefault() == null) {
 				if (!serializers.ContainsKey(type)) {

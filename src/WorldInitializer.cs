@@ -175,12 +175,10 @@ namespace ProjectAutomata
 			w.water.SetWaterData(worldData.water.CopyArray());
 			w.worldName = worldData.worldName;
 
-			w.deterministicRandom = new System.Random();
-			var seedArrayInfo = typeof(System.Random).GetField("SeedArray", BindingFlags.Instance | BindingFlags.NonPublic);
-			// Writes the saved internal state into System.Random through reflection so that the
-			// loaded game keeps the same random sequence; this depends on Mono keeping a private
-			// field named SeedArray.
-			seedArrayInfo.SetValue(w.deterministicRandom, worldData.randomState.CopyArray());
+			// A seeded Random, whose saved internal state is written back through reflection so that
+			// the loaded game keeps the same random sequence.
+			w.deterministicRandom = new System.Random(0);
+			SavegameManager.SetRandomState(w.deterministicRandom, worldData.randomState);
 
             // necessary to be set here, so we have access to the overrides from the savegame.
             ManagerBehaviour<GameParametersManager>.instance.world = savegame.worldParameters;

@@ -82,6 +82,7 @@ namespace Start
 			dust.AddComponent<ParticleSystem>();
 			Resources.Register("__RUNTIME__/dust", dust);
 
+			Systems.Register();
 			LoadBaseContent();
 			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
 			GameData.instance.RegisterObject(Asset<SettlementResidentialPrefabCollection>("houses", c => { c.type = Data<SettlementType>("town"); c.tiers = tiers.ToList(); c.prefabs = new List<Building>(); }));
@@ -321,6 +322,7 @@ namespace Start
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
+			Systems.GameSceneSetup(managers);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}

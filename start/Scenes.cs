@@ -305,6 +305,7 @@ namespace Start
 			modLoader.onContentLoaded.AddListener(() => menu.standardComposition = careerGame.standardComposition = freePlayGame.standardComposition = Composition.Standard());
 			modLoader.onContentLoaded.AddListener(menu.Show);
 			Tools.MainMenuSetup(menu);
+			Systems.MainMenuSetup(menu);
 
 			Activate(audio, init, menuRoot, events, console, loader);
 		}

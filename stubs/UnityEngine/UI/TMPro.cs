@@ -59,6 +59,8 @@ namespace TMPro
 			}
 		}
 		public void ActivateInputField() => isFocused = true;
+		// As the engine's: a field that is switched off loses the focus.
+		protected override void OnDisable() { if (isFocused) OnSelectionChanged(false); }
 		internal override void OnSelectionChanged(bool selected)
 		{
 			bool was = isFocused;
