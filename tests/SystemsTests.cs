@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ProjectAutomata;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class SystemsTests
+	{
+		[Fact]
+		public void SpeedButtonsAndKeysChangeTheSpeedAndMonthsPass()
+		{
+			try
+			{
+				GameStart.NewGame();
+				GameStart.Click("Pause");
+				Assert.True(SpeedControls.instance.isPaused);
+				Assert.Equal(0f, Time.timeScale);
+				GameStart.Click("Speed3");
+				Assert.Equal(4f, Time.timeScale);
+
+				// The speed keys work once the headquarters stand (as the construction bar sets them).
+				Player.localPlayer.hq = Building.Create(GameData.instance.GetAsset<Building>("headquarters"), 60, 60, Direction.North, Player.localPlayer);
+				GameStart.Press(KeyCode.Space);
+				Assert.True(SpeedControls.instance.isPaused);
+				GameStart.Press(KeyCode.Alpha3);
+				Assert.Equal(2, SpeedControls.instance.level);
+
+				var months = new List<GameDate>();
+				TimeManager.instance.onMonthStart += months.Add;
+				GameStart.RunUntil(() => months.Count > 0, 600);
+				Assert.Equal(new GameDate(1, 2, 1), months.Single());
+				Assert.StartsWith("Feb 01", TimeManager.instance.dateVisual);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		static SavegameUI.SavegameUIEntry[] ListedSaves()
+		{
+			GameStart.Click("Load");
+			SavegameUI load = MainMenu.instance.savegameUi;
+			GameStart.RunUntil(() => load.loadingTask == null, 300);
+			return load.savegames;
+		}
+
+		[Fact]
+		public void SaveThenLoadGivesTheSameWorld()
+		{
+			try
+			{
+				File.Delete(SavegameStorage.GetSavegamePath("SystemsTest"));
+				GameStart.NewGame();
+				EngineLoop.RunFrames(100);
+				GameStart.Press(KeyCode.Escape);
+				GameStart.Click("Save");
+				GameObject.Find("SaveName").GetComponent<TMP_InputField>().text = "SystemsTest";
+				GameStart.Click("SaveButton");
+				string date = TimeManager.instance.dateVisual;
+				string[] buildings = Object.FindObjectsOfType<Building>().Select(b => b.name + b.tile).OrderBy(n => n).ToArray();
+				int[] random = SavegameManager.GetRandomState(World.instance.deterministicRandom);
+				GameStart.Press(KeyCode.Escape);
+				EngineLoop.RunFrames(100);
+				Assert.NotEqual(date, TimeManager.instance.dateVisual);
+
+				GameStart.Press(KeyCode.Escape);
+				Assert.Contains(ListedSaves(), s => s.header.name == "SystemsTest");
+				GameStart.RunUntil(() => GameObject.Find("SystemsTest"), 60);
+				GameStart.Click("SystemsTest");
+				GameStart.Click("SystemsTest");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && World.instance.isLoadedFromSavegame, 600);
+
+				Assert.Equal(date, TimeManager.instance.dateVisual);
+				Assert.Equal(buildings, Object.FindObjectsOfType<Building>().Select(b => b.name + b.tile).OrderBy(n => n).ToArray());
+				// The random state was saved as it stood (the loaded world has drawn from it since).
+				Assert.Equal(random, SavegameStorage.LoadSavegame("SystemsTest").worldData.randomState);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
+		public void DamagedSaveIsRefusedWithTheGamesMessage()
+		{
+			var log = new List<string>();
+			Application.LogCallback record = (text, stack, type) => { if (type == LogType.Error) log.Add(text); };
+			Application.logMessageReceivedThreaded += record;
+			try
+			{
+				GameStart.Menu();
+				string path = SavegameStorage.GetSavegamePath("Damaged");
+				File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5 });
+				Assert.DoesNotContain(ListedSaves(), s => s.path == path);
+				Assert.Contains("Error while loading savegame headers on file " + path + " !", log);
+				Assert.False(World.instance);
+			}
+			finally
+			{
+				Application.logMessageReceivedThreaded -= record;
+				File.Delete(SavegameStorage.GetSavegamePath("Damaged"));
+				GameStart.Quit();
+			}
+		}
+	}
+}
