@@ -322,7 +322,7 @@ namespace Start
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
-			Systems.GameSceneSetup(managers);
+			Systems.GameSceneSetup(managers, ui);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}

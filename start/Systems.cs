@@ -40,8 +40,9 @@ namespace Start
 		}
 
 		/// <summary>The game scene's part: the speed keys, the save animations and their keys, and the calendar's log.</summary>
-		public static void GameSceneSetup(GameObject managers)
+		public static void GameSceneSetup(GameObject managers, GameObject ui)
 		{
+			TechTreePanel(managers, ui);
 			SpeedControls speed = managers.GetComponentInChildren<SpeedControls>(true);
 			speed.pauseButton = pause;
 			speed.speedButtons = new[] { speed1, speed2, speed3 };
@@ -63,6 +64,39 @@ namespace Start
 			// The game's interface selects its input fields through the event system.
 			Activate(Root("EventSystem").AddComponent<EventSystem>().gameObject);
 		}
+
+		/// <summary>
+		/// The tech tree panel (TechTree in the HUD opens it): the tree's unlocks in its grid, a row an unlock (named after it: a click selects
+		/// it), Research for the selected one; the research manager's config with its bill category and notification from the content.
+		/// </summary>
+		static void TechTreePanel(GameObject managers, GameObject ui)
+		{
+			managers.GetComponentInChildren<TechTreeManager>(true).config = Asset<TechTreeManagerConfig>("techtree", c =>
+			{
+				c.efficiencyUnlocks = new System.Collections.Generic.List<TechTreeUnlock>();
+				c.researchCostsBillCategory = c.refundBillCategory = GameData.instance.GetAsset<MoneyBillCategory>("research");
+				c.researchCompletedNotification = GameData.instance.GetAsset<NotificationSpecification>("researchcompleted");
+			});
+			// The sounds of starting research and of an unlock by tier: blank clips.
+			AudioManager audio = managers.GetComponentInChildren<AudioManager>(true);
+			audio.startResearchEvent = Asset<SimpleAudioEvent>("startresearch", e => e.clips = new[] { new AudioClip { name = "Start research" } });
+			audio._techTreeTierUnlockClips = Enumerable.Range(0, 4).Select(t => new AudioClip { name = "Unlock tier " + t }).ToArray();
+			GameObject panel = Child("TechTreePanel", ui, false);
+			TechTreeMainUIViewModel main = panel.AddComponent<TechTreeMainUIViewModel>();
+			TechTreeUnlockGrid grid = Child("Grid", panel).AddComponent<TechTreeUnlockGrid>();
+			TechTreeUnlockGridLineRenderer lines = grid.gameObject.AddComponent<TechTreeUnlockGridLineRenderer>();
+			Set(lines, "_grid", grid.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>());
+			Set(lines, "_lineRenderer", grid.gameObject.AddComponent<UILineRenderer>());
+			Set(grid, "_columnCount", 1);
+			Set(grid, "_lineRenderer", lines);
+			Set(main, "_grid", grid);
+			Set(main, "_unlockTooltip", Child("Tooltip", panel).AddComponent<TechTreeUnlockTooltipViewModel>());
+			panel.AddComponent<TechTreeRows>();
+			UIButton("Research", panel, () => main.selectedUnlock?.Research());
+			UIButton("TechTree", ui.transform.Find("HUD").gameObject, () => panel.SetActive(!panel.activeSelf));
+		}
+
+		static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
 
 		/// <summary>
 		/// The main menu's part: Save (in the game, where Escape shows the menu) opens the save dialog with its name field; Load opens the
@@ -127,6 +161,37 @@ namespace Start
 		}
 
 		public void OnPointerClick(PointerEventData eventData) => GetComponentInParent<SavegameUI>().SetSavegameEntryAndLoadGameWhenAlreadySet(entry);
+	}
+
+	/// <summary>
+	/// The grid's unlocks of the selected tree as rows (the grid shows the tree that the panel selects): each labelled with the unlock's name
+	/// and state (locked, researching with its progress, unlocked); a click selects it.
+	/// </summary>
+	public class TechTreeRows : MonoBehaviour
+	{
+		void Update()
+		{
+			TechTreeMainUIViewModel main = GetComponent<TechTreeMainUIViewModel>();
+			TechTreeUnlockGrid grid = GetComponentInChildren<TechTreeUnlockGrid>();
+			grid.selectedTechTree = main.selectedTree;
+			foreach (TechTreeUnlockUIViewModel unlock in grid.unlocks.Where(u => !u.empty))
+			{
+				Transform row = grid.transform.Find(unlock.unlock.name);
+				if (row == null)
+				{
+					row = UIButton(unlock.unlock.name, grid.gameObject, () => main.SelectUnlock(unlock)).transform;
+					row.gameObject.SetActive(true);
+				}
+				row.GetComponentInChildren<TextMeshProUGUI>().text = unlock.unlockName + ": " + (Player.localPlayer.techTree.IsUnlocked(unlock.unlock) ? "unlocked" : unlock.researching
+					? "researching " + Mathf.RoundToInt(unlock.researchProgress * 100f) + "%" : "locked") + (main.selectedUnlock == unlock ? " (selected)" : "");
+			}
+			// What the unlocks give: the buildings that the player may build, and their prices.
+			TextMeshProUGUI buildings = transform.Find("Buildings")?.GetComponent<TextMeshProUGUI>() ?? Label("Buildings", gameObject);
+			TechTreeAgent agent = Player.localPlayer.GetComponent<TechTreeAgent>();
+			buildings.text = string.Join(", ", grid.unlocks.Where(u => !u.empty).SelectMany(u => u.unlock is TechTreeBuildingUnlock b ? new[] { b.building }
+				: u.unlock is TechTreeBuildingPriceUnlock p ? p.buildings : new Building[0]).Distinct().Select(b => b.buildingName + (agent.IsBuildingUnlocked(b) ? "" : " (locked)")
+				+ " " + Currency.ToString(agent.GetBuildingCost(b), CurrencyFormat.AUTO)));
+		}
 	}
 
 	/// <summary>Logs the months and years as the time manager's events pass them.</summary>

@@ -41,6 +41,39 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void ResearchProgressesAndUnlocksAndRequirementsComeFirst()
+		{
+			try
+			{
+				GameStart.NewGame();
+				GameStart.Click("Speed3");
+				GameStart.Click("TechTree");
+				GameStart.Click("cheapmines");
+				GameStart.Click("Research");
+				TechTreeAgent agent = Player.localPlayer.GetComponent<TechTreeAgent>();
+				TechTreeUnlock pumps = GameData.instance.GetAsset<TechTreeUnlock>("pumps"), mines = GameData.instance.GetAsset<TechTreeUnlock>("cheapmines");
+				// Cheaper mines requires the pumps: they are researched first, and it cannot be moved in front of them.
+				Assert.Equal(pumps, agent.research.activeUnlock);
+				agent.research.MoveInFrontOf(mines, pumps);
+				Assert.Equal(new[] { pumps, mines }, agent.research.queue);
+
+				// Research runs from day to day once the headquarters stand (as the construction bar sets them).
+				Player.localPlayer.hq = Building.Create(GameData.instance.GetAsset<Building>("headquarters"), 60, 60, Direction.North, Player.localPlayer);
+				GameStart.RunUntil(() => agent.IsUnlocked(pumps), 300);
+				Assert.True(agent.IsBuildingUnlocked(GameData.instance.GetAsset<Building>("waterpump")));
+				Assert.False(agent.IsUnlocked(mines));
+				Assert.Equal(mines, agent.research.activeUnlock);
+				GameStart.RunUntil(() => agent.IsUnlocked(mines), 300);
+				Building mine = GameData.instance.GetAsset<Building>("mine");
+				Assert.Equal(mine.baseCost * 0.8, agent.GetBuildingCost(mine), 3);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
 		static SavegameUI.SavegameUIEntry[] ListedSaves()
 		{
 			GameStart.Click("Load");
