@@ -117,9 +117,9 @@ namespace ProjectAutomata
 		{
 			if (auctionDefinition == null)
 			{
-				// GetRandomAuction returns null when no definition validates, and the filter
-				// access below then throws.
+				// GetRandomAuction returns null when no definition validates: no auction then.
 				auctionDefinition = this.GetRandomAuction();
+				if (auctionDefinition == null) return false;
 			}
 			SettlementBase randomSettlement = this.GetRandomSettlement(auctionDefinition.filter);
 			if (randomSettlement == null)

@@ -31,10 +31,12 @@ namespace Start
 			b.keys = new[] { new Key { keyCode = key } };
 		});
 
-		/// <summary>Once a process: the keys in the game data; the saves go to the stand-in's application data folder (the user's, in a built game).</summary>
+		/// <summary>Once a process: the keys in the game data, the savegame format; the saves go to the stand-in's application data folder (the user's, in a built game).</summary>
 		public static void Register()
 		{
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.rootPath, "appdata")).FullName);
+			// The game's savegame format: the one after the last savegame updater's (125).
+			GameVersion.Get().savegameVersion = 126;
 			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { speedKeys, pause, speed1, speed2, speed3, quicksave, quickload })
 				GameData.instance.RegisterObject(asset);
 		}
@@ -53,6 +55,9 @@ namespace Start
 			quick.quickSaveButton = quicksave;
 			quick.quickLoadButton = quickload;
 			managers.AddComponent<CalendarLog>();
+			// The town center's ambience source, a part of its prefab that the content's town center model leaves out (a loaded game sets its sound).
+			TownCenter center = GameData.instance.GetAsset<Building>("towncenter")?.GetComponent<TownCenter>();
+			if (center && !center.audioSource) center.audioSource = center.gameObject.AddComponent<ProximityBasedAudioSource>();
 			// The managers that keep themselves across scene loads are roots of the scene, as the engine keeps only roots.
 			foreach (Type type in new[] { typeof(CustomUpdateManager), typeof(PlaytimeRecorder) })
 			{

@@ -112,9 +112,49 @@ namespace Tests
 				Assert.Equal(buildings, Object.FindObjectsOfType<Building>().Select(b => b.name + b.tile).OrderBy(n => n).ToArray());
 				// The random state was saved as it stood (the loaded world has drawn from it since).
 				Assert.Equal(random, SavegameStorage.LoadSavegame("SystemsTest").worldData.randomState);
+
+				// Autosave writes its first slot once its interval (an option, kept in the player prefs) has passed.
+				File.Delete(SavegameStorage.GetSavegamePath("Autosave 1"));
+				GameOptions.autosaveInterval = 1f;
+				GameStart.RunUntil(() => SavegameStorage.SavegameExists("Autosave 1"), 300);
+				Assert.True(SavegameStorage.SavegameExists("Autosave 1"));
 			}
 			finally
 			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
+		public void OlderSaveIsUpdatedWhenLoaded()
+		{
+			var log = new List<string>();
+			Application.LogCallback record = (text, stack, type) => log.Add(text);
+			Application.logMessageReceived += record;
+			try
+			{
+				File.Delete(SavegameStorage.GetSavegamePath("Older"));
+				GameStart.NewGame();
+				Savegame older = SavegameManager.instance.CreateSavegame();
+				older.savegameVersion = 125;
+				SavegameHeader header = SavegameHeader.Create("Older");
+				header.saveFormatVersion = 125;
+				SavegameStorage.SaveSavegame("Older", older, header);
+				SavegameStorage.WaitSavingCompleted();
+
+				GameStart.Press(KeyCode.Escape);
+				ListedSaves();
+				GameStart.RunUntil(() => GameObject.Find("Older"), 60);
+				GameStart.Click("Older");
+				GameStart.Click("Older");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && World.instance.isLoadedFromSavegame, 600);
+				Assert.True(World.instance.isLoadedFromSavegame);
+				Assert.Contains("Updating savegame from version 125. Target version 126.", log);
+				Assert.Contains("Invoking ProjectAutomata.SavegameUpdater125.", log);
+			}
+			finally
+			{
+				Application.logMessageReceived -= record;
 				GameStart.Quit();
 			}
 		}
