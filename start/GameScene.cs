@@ -83,6 +83,7 @@ namespace Start
 			Resources.Register("__RUNTIME__/dust", dust);
 
 			Systems.Register();
+			Production.Register();
 			LoadBaseContent();
 			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
 			GameData.instance.RegisterObject(Asset<SettlementResidentialPrefabCollection>("houses", c => { c.type = Data<SettlementType>("town"); c.tiers = tiers.ToList(); c.prefabs = new List<Building>(); }));
@@ -93,6 +94,11 @@ namespace Start
 				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
+			Buildings.Register();
+			Contracts.Register();
+			Networks.Register();
+			Economy.Register();
+			GameTools.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -112,7 +118,7 @@ namespace Start
 		}
 
 		// A serialized field that the code keeps private, set as the scene's own data sets it.
-		static void Set(object o, string field, object value)
+		internal static void Set(object o, string field, object value)
 		{
 			Type type = o.GetType();
 			while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
@@ -163,7 +169,7 @@ namespace Start
 			table.missingPermit = "Missing permit";
 			table.cannotAfford = "Cannot afford";
 			table.placingPath = "Placing path";
-			table.invalidPlacement = "Invalid placement";
+			table.invalidPlacement = "Invalid placement: {0}";
 			table.cannotBuildHereError = "Cannot build here";
 			table.cannotConnectError = "Cannot connect {0} to {1}";
 			table.emptyPathError = "Empty path";
@@ -204,13 +210,17 @@ namespace Start
 			speed.playOnLevelChange = new List<AudioEvent>();
 			foreach (Type manager in new[] { typeof(ScenarioManager), typeof(TutorialManager), typeof(TechTreeManager), typeof(StaticBatching), typeof(BuildingManager),
 				typeof(DemolishManager), typeof(ConnectivityNetworkManager), typeof(VehicleManager), typeof(SavegameManager), typeof(TrafficManager),
-				typeof(AchievementManager), typeof(CustomUpdateManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
+				typeof(AchievementManager), typeof(AuctionsManager), typeof(EndGameManager), typeof(HelpManager), typeof(PathValidationManager),
 				typeof(PassivePollutionEffectManager), typeof(PrAndMarketingManager), typeof(PrefabPool), typeof(ProductionStatsTracker), typeof(ResourceRespawnManager),
 				typeof(TrafficHeatmapManager), typeof(TransportVisualizationManager), typeof(VehicleMovementManager), typeof(AutosaveManager), typeof(QuicksaveManager),
-				typeof(PlaytimeRecorder), typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
+				typeof(OverpassManager), typeof(MapOverlayManager), typeof(EscapeControl), typeof(ComponentLodManager), typeof(AudioManager),
 				typeof(AnalyticsManager) })
 				Child(manager.Name, managers).AddComponent(manager);
 			Manager<MousePos>(managers);
+			// The managers that keep themselves over scene loads, root objects as DontDestroyOnLoad needs.
+			GameObject updates = Root(nameof(CustomUpdateManager)), playtime = Root(nameof(PlaytimeRecorder));
+			updates.AddComponent<CustomUpdateManager>();
+			playtime.AddComponent<PlaytimeRecorder>();
 			Manager<AiPlayerManager>(managers).schedulingStrategy = ScriptableObject.CreateInstance<RoundRobinAiSchedulingStrategy>();
 			Manager<AiPlayerSharedPathfinder>(managers).network = Data<ConnectivityNetwork>("Road");
 
@@ -317,13 +327,20 @@ namespace Start
 				UIButton("Speed" + (level + 1), speedButtons, () => speedView.SetLevel(l)).gameObject.AddComponent<SVGImporter.SVGImage>();
 			}
 
+			Economy.Setup(managers, actors, hud);
+
 			GameObject loading = Root("LoadingScreen");
 			loading.AddComponent<WorldLoadingScreen>();
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
+			Buildings.Setup(managers, ui);
+			Contracts.Setup(ui, managers);
+			Networks.Setup(managers, ui);
+			Production.Setup(managers);
+			GameTools.Setup(camera, ui);
 			Systems.GameSceneSetup(managers, ui);
-			Activate(texts, world, camera, managers, actors, ui, loading, init);
+			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
 }

@@ -58,14 +58,6 @@ namespace Start
 			// The town center's ambience source, a part of its prefab that the content's town center model leaves out (a loaded game sets its sound).
 			TownCenter center = GameData.instance.GetAsset<Building>("towncenter")?.GetComponent<TownCenter>();
 			if (center && !center.audioSource) center.audioSource = center.gameObject.AddComponent<ProximityBasedAudioSource>();
-			// The managers that keep themselves across scene loads are roots of the scene, as the engine keeps only roots.
-			foreach (Type type in new[] { typeof(CustomUpdateManager), typeof(PlaytimeRecorder) })
-			{
-				GameObject root = managers.GetComponentInChildren(type, true).gameObject;
-				root.SetActive(false);
-				root.transform.SetParent(null);
-				Activate(root);
-			}
 			// The game's interface selects its input fields through the event system.
 			Activate(Root("EventSystem").AddComponent<EventSystem>().gameObject);
 		}
