@@ -74,6 +74,13 @@ namespace Tests
 			}
 		}
 
+		// Escape until the menu shows: a new world opens in the construction bar's headquarters mode, which the first Escape leaves.
+		static void PauseMenu()
+		{
+			for (int i = 0; i < 3 && !MainMenu.IsShown; i++) GameStart.Press(KeyCode.Escape);
+			Assert.True(MainMenu.IsShown);
+		}
+
 		static SavegameUI.SavegameUIEntry[] ListedSaves()
 		{
 			GameStart.Click("Load");
@@ -90,7 +97,7 @@ namespace Tests
 				File.Delete(SavegameStorage.GetSavegamePath("SystemsTest"));
 				GameStart.NewGame();
 				EngineLoop.RunFrames(100);
-				GameStart.Press(KeyCode.Escape);
+				PauseMenu();
 				GameStart.Click("Save");
 				GameObject.Find("SaveName").GetComponent<TMP_InputField>().text = "SystemsTest";
 				GameStart.Click("SaveButton");
@@ -101,7 +108,7 @@ namespace Tests
 				EngineLoop.RunFrames(100);
 				Assert.NotEqual(date, TimeManager.instance.dateVisual);
 
-				GameStart.Press(KeyCode.Escape);
+				PauseMenu();
 				Assert.Contains(ListedSaves(), s => s.header.name == "SystemsTest");
 				GameStart.RunUntil(() => GameObject.Find("SystemsTest"), 60);
 				GameStart.Click("SystemsTest");
@@ -142,7 +149,7 @@ namespace Tests
 				SavegameStorage.SaveSavegame("Older", older, header);
 				SavegameStorage.WaitSavingCompleted();
 
-				GameStart.Press(KeyCode.Escape);
+				PauseMenu();
 				ListedSaves();
 				GameStart.RunUntil(() => GameObject.Find("Older"), 60);
 				GameStart.Click("Older");
