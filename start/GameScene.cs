@@ -82,6 +82,7 @@ namespace Start
 			dust.AddComponent<ParticleSystem>();
 			Resources.Register("__RUNTIME__/dust", dust);
 
+			Systems.Register();
 			Production.Register();
 			LoadBaseContent();
 			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
@@ -340,6 +341,7 @@ namespace Start
 			Production.Setup(managers);
 			GameTools.Setup(camera, ui);
 			WorldScene.Setup(managers, ui);
+			Systems.GameSceneSetup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
