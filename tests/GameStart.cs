@@ -53,11 +53,17 @@ namespace Tests
 		}
 
 		/// <summary>A new game of the mode, from the main menu as a player starts it; time runs at the first speed once the world is ready.</summary>
+		public static int Seed = 1;
+
 		public static void NewGame(string mode = "Career")
 		{
 			Menu();
 			Click(mode);
 			Click("Play");
+			// Play seeds the world from the clock; a test's world is the same each run.
+			var source = (WorldStartupParameters.WorldSourceGenerate)WorldStartupParameters.Retrieve().worldSource;
+			source.worldParameters.seed = Seed;
+			WorldStartupParameters.Stage(source);
 			RunUntil(() => World.instance && World.instance.isWorldReady, 600);
 			Assert.True(World.instance && World.instance.isWorldReady);
 			EngineLoop.RunFrames(5);
