@@ -98,6 +98,7 @@ namespace Start
 			Networks.Register();
 			Economy.Register();
 			GameTools.Register();
+			Ai.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -337,6 +338,7 @@ namespace Start
 			Contracts.Setup(ui, managers);
 			Networks.Setup(managers, ui);
 			Production.Setup(managers);
+			Ai.Setup(actors);
 			GameTools.Setup(camera, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
