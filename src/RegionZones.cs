@@ -171,8 +171,9 @@ namespace ProjectAutomata
             var industrialTile = 0;
             var ruralTile = 0;
             // Tries up to 1000 random pairs; if none is far enough, the last pair drawn is kept.
-            // An empty contour makes Next(0) give 0 and the index throws, so the zones stay null
-            // and the handle is never set.
+            // With an empty contour the zones stay null and the handle is never set.
+            if (irregularContour.Count == 0)
+                return;
             while (bruteForcePanic-- > 0)
             {
                 industrialTile = irregularContour[random.Next(irregularContour.Count)];

@@ -4,6 +4,7 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using ProjectAutomata;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using static Start.Scenes;
 
 namespace Start
@@ -32,7 +33,9 @@ namespace Start
 			LoansAgent loans = prefab.AddComponent<LoansAgent>();
 			loans.starterLoan = Data<LoanInfo>("starterloan");
 			loans.starterLoanBillCategory = loans.loansTakenRepayedBillCategory = loans.loanPaymentsBillCategory = Data<MoneyBillCategory>("loans");
-			prefab.GetComponent<AiPlayerCompanySharesAgent>().bundlePurchaseBillCategory = Data<MoneyBillCategory>("shares");
+			AiPlayerCompanySharesAgent shares = prefab.GetComponent<AiPlayerCompanySharesAgent>();
+			shares.bundlePurchaseBillCategory = Data<MoneyBillCategory>("shares");
+			shares.purchaseInitialCooldownInMonths = shares.purchaseCooldownInMonths = new RangedInt(1, 2);
 			PlacementFinder finder = prefab.GetComponent<ActorPlacementFinder>().placementFinder = ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>();
 			finder.validator = ScriptableObject.CreateInstance<PlacementValidator>();
 			finder.validator.network = Data<ConnectivityNetwork>("Road");
@@ -59,9 +62,28 @@ namespace Start
 			GameData.instance.RegisterObject(Asset<AiPlayerNameList>("rivalnames", l => { l.names = new List<string> { "Acme", "Globex", "Initech" }; l.suffixes = new List<string> { "Industries", "Corp" }; }));
 		}
 
-		/// <summary>The game scene's part: the player's shares are paid for under the shares' bill category.</summary>
-		public static void Setup(GameObject actors)
+		/// <summary>
+		/// The main menu's part: each world option row gets a Next arrow, named after its row once the panel has filled it (the rivals
+		/// row's is "RIVALS Next"), that steps the row's value as the options screen's arrows do.
+		/// </summary>
+		public static void Menu(WorldOptionsUI world)
 		{
+			GameObject next = EngineLoop.NewPrefab("Next", world.prefabs[0].prefab.transform);
+			next.AddComponent<RectTransform>();
+			next.AddComponent<NextArrow>();
+		}
+
+		class NextArrow : MonoBehaviour, IPointerClickHandler
+		{
+			void Start() => name = GetComponentInParent<OptionUI>().label.text + " Next";
+
+			public void OnPointerClick(PointerEventData eventData) => GetComponentInParent<EnumSelectionControl>().Next();
+		}
+
+		/// <summary>The game scene's part: a rival takes its turn every day; the player's shares are paid for under the shares' bill category.</summary>
+		public static void Setup(GameObject managers, GameObject actors)
+		{
+			((RoundRobinAiSchedulingStrategy)managers.GetComponentInChildren<AiPlayerManager>(true).schedulingStrategy).interval = 1;
 			actors.transform.Find("Player").GetComponent<CompanySharesAgent>().bundlePurchaseBillCategory = Data<MoneyBillCategory>("shares");
 		}
 	}

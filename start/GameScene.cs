@@ -338,7 +338,7 @@ namespace Start
 			Contracts.Setup(ui, managers);
 			Networks.Setup(managers, ui);
 			Production.Setup(managers);
-			Ai.Setup(actors);
+			Ai.Setup(managers, actors);
 			GameTools.Setup(camera, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}

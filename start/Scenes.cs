@@ -182,6 +182,7 @@ namespace Start
 			world.gameMode = modeAsset;
 			world.optionsType = "world";
 			world.generalLocalizations = generalLocalizations;
+			Ai.Menu(world);
 
 			DifficultyOptionsUI difficulty = model.difficultyOptions = OptionsPanel<DifficultyOptionsUI, DifficultyOptionDescription, DifficultyEnumOptionUI>("DifficultyOptions", screen);
 			difficulty.gameMode = modeAsset;

@@ -36,12 +36,19 @@ namespace Tests
 				Assert.NotNull(ai.GetState<BehaviourTreeAiPlayerBrainState>().tree);
 				GameStart.RunUntil(() => ai.hqBuilt, 600);
 				Assert.True(ai.hqBuilt);
+				// The rival's turns come day by day: its tree is enabled and ticked through the game's tasks.
+				BehaviorDesigner.Runtime.BehaviorTree tree = ai.GetState<BehaviourTreeAiPlayerBrainState>().tree;
+				GameStart.Click("Speed3");
+				GameStart.RunUntil(() => tree.ExecutionStatus != BehaviorDesigner.Runtime.Tasks.TaskStatus.Inactive, 600);
+				Assert.NotEqual(BehaviorDesigner.Runtime.Tasks.TaskStatus.Inactive, tree.ExecutionStatus);
 				int before = Player.localPlayer.Get<CompanySharesAgent>().bundles.Count(b => b.owner == ai);
 				Start.Scenes.Console("force_purchase_shares");
 				Assert.True(Player.localPlayer.Get<CompanySharesAgent>().bundles.Count(b => b.owner == ai) > before);
 			}
 			finally
 			{
+				// The rival's zones are set up on a worker thread, left to finish before the world goes.
+				EngineLoop.RunFrames(60);
 				GameStart.Quit();
 			}
 		}
