@@ -20,8 +20,7 @@ namespace Tests
 			{
 				GameStart.Menu();
 				GameStart.Click("Career");
-				EnumOptionUI rivals = Object.FindObjectsOfType<EnumOptionUI>().First(r => r.label.text == "RIVALS");
-				rivals.selectionControl.Next();
+				GameStart.Click("RIVALS Next");
 				GameStart.Click("Play");
 				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady, 600);
 				GameStart.Click("Speed1");
