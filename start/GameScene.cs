@@ -100,6 +100,7 @@ namespace Start
 			Economy.Register();
 			GameTools.Register();
 			WorldScene.Register();
+			Ai.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -339,6 +340,7 @@ namespace Start
 			Contracts.Setup(ui, managers);
 			Networks.Setup(managers);
 			Production.Setup(managers);
+			Ai.Setup(managers, actors);
 			GameTools.Setup(camera, ui);
 			WorldScene.Setup(managers, ui);
 			Systems.GameSceneSetup(managers, ui);
