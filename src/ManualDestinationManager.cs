@@ -10,7 +10,7 @@ namespace ProjectAutomata
 	public class ManualDestinationManager : TransportManagerUser, ITransportRequestValidatorBehaviour, IManualProductProvider, ICopyableSettings, IBuildingCreatedCallbackReceiver, IWorldReadyListener, ILateWorldReadyListener
 	{
 		[SerializeField]
-		private int _slotCount = 3;
+		internal int _slotCount = 3;
 
 		public string networkName;
 

@@ -92,6 +92,7 @@ namespace Start
 				viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
+			Transport.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -133,7 +134,7 @@ namespace Start
 			return prefab;
 		}
 
-		static T Manager<T>(GameObject parent) where T : Component => Child(typeof(T).Name, parent).AddComponent<T>();
+		internal static T Manager<T>(GameObject parent) where T : Component => Child(typeof(T).Name, parent).AddComponent<T>();
 
 		static void BoundLabel(string name, GameObject parent, MemberInfo member)
 		{
@@ -226,6 +227,7 @@ namespace Start
 				typeof(LogisticNetworkAgent), typeof(RegionPurchaseAgent), typeof(BankruptcyAgent), typeof(HqRelocation), typeof(AuctionsAgent), typeof(CompanySharesAgent),
 				typeof(LocalPlayerPurchaseOfferAgent), typeof(PollutionEffectsHandler), typeof(TransportPriorityOverride) })
 				player.AddComponent(part);
+			Transport.Setup(managers, player);
 			player.GetComponent<LogisticNetworkAgent>().resolver = ScriptableObject.CreateInstance<SmartRequestResolver>();
 			LoansAgent loans = player.AddComponent<LoansAgent>();
 			loans.starterLoan = Data<LoanInfo>("starterloan");

@@ -18,7 +18,7 @@ namespace ProjectAutomata.ContentCreationModels
         {
             base._LoadData(component);
             component.networkName = this.networkName;
-            component.slotCount   = this.slotCount;
+            component._slotCount  = this.slotCount;
         }
     }
 }

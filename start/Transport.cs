@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using ProjectAutomata;
+using UnityEngine;
+using static Start.GameScene;
+using static Start.Scenes;
+
+namespace Start
+{
+	/// <summary>
+	/// Carrying goods: the parts of the content's vehicles, networks and logistic buildings that have no content model, put on their
+	/// prefabs once the base content is read: a truck's lock override (its mover reads it) and the anchor of its load, the networks'
+	/// one-way rules, and a building's transport manager where the building dispatches vehicles.
+	/// </summary>
+	public static class Transport
+	{
+		public static void Register()
+		{
+			foreach (Vehicle vehicle in GameData.instance.GetAssets<Vehicle>())
+			{
+				if (vehicle.GetComponent<TruckMover>() && !vehicle.GetComponent<VehicleLockOverride>())
+					vehicle.gameObject.AddComponent<VehicleLockOverride>();
+				VehicleProductVisualization load = vehicle.GetComponent<VehicleProductVisualization>();
+				if (load && !load.productAnchor)
+					load.productAnchor = Child("ProductAnchor", vehicle.gameObject).transform;
+			}
+			// The one-way rules of each network's tiles, which the movers and their lock overrides read.
+			foreach (ConnectivityNetwork network in GameData.instance.GetAssets<ConnectivityNetwork>())
+				if (!network.realityLayer.GetComponent<OneWayTraversabilityModule>())
+					network.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>();
+			foreach (Building building in GameData.instance.GetAssets<Building>())
+				if (building.GetComponent<VehicleDispatcher>() && !building.GetComponent<BuildingTransportManager>())
+					building.gameObject.AddComponent<BuildingTransportManager>();
+		}
+
+		/// <summary>
+		/// The managers that pool transport requests, dispatch tickets and storage reservations; the player's logistics rules from the tech tree (none unlock
+		/// anything yet), which vehicle capacities and network speeds read.
+		/// </summary>
+		public static void Setup(GameObject managers, GameObject player)
+		{
+			Manager<TransportRequestManager>(managers);
+			Manager<VehicleDispatchTicketManager>(managers);
+			Manager<StorageReservationManager>(managers);
+			TechTreeLogistics logistics = player.AddComponent<TechTreeLogistics>();
+			logistics.networkTierUnlocks = new TechTreeLogistics.ConnectivityNetworkTierUnlock[0];
+			logistics.networkSpeedUnlocks = new TechTreeLogistics.ConnectivityNetworkTierSpeedUnlock[0];
+			logistics.networkCostUnlocks = new TechTreeLogistics.ConnectivityNetworkTierCostUnlock[0];
+			logistics.vehicleCapacityUnlocks = new List<TechTreeLogistics.VehicleCapacityUnlock>();
+		}
+	}
+}
