@@ -8,7 +8,7 @@ namespace Start
 {
 	/// <summary>
 	/// Carrying goods: the parts of the content's vehicles, networks and logistic buildings that have no content model, put on their
-	/// prefabs once the base content is read: a truck's lock override (its mover reads it) and the anchor of its load, the networks'
+	/// prefabs once the base content is read: a truck's lock override (its mover reads it) and the anchor of its load, the couplings of trains and wagons, the networks'
 	/// one-way rules, and a building's transport manager where the building dispatches vehicles.
 	/// </summary>
 	public static class Transport
@@ -19,10 +19,18 @@ namespace Start
 			{
 				if (vehicle.GetComponent<TruckMover>() && !vehicle.GetComponent<VehicleLockOverride>())
 					vehicle.gameObject.AddComponent<VehicleLockOverride>();
+				if (vehicle is TrainVehicle train && !train.anchor)
+					Anchor(train.anchor = Child("Anchor", vehicle.gameObject).transform, -0.5f);
 				VehicleProductVisualization load = vehicle.GetComponent<VehicleProductVisualization>();
 				if (load && !load.productAnchor)
 					load.productAnchor = Child("ProductAnchor", vehicle.gameObject).transform;
 			}
+			foreach (TrainWagon wagon in GameData.instance.GetAssets<TrainWagon>())
+				if (!wagon.anchorFront)
+				{
+					Anchor(wagon.anchorFront = Child("AnchorFront", wagon.gameObject).transform, 0.5f);
+					Anchor(wagon.anchorBack = Child("AnchorBack", wagon.gameObject).transform, -0.5f);
+				}
 			// The one-way rules of each network's tiles, which the movers and their lock overrides read.
 			foreach (ConnectivityNetwork network in GameData.instance.GetAssets<ConnectivityNetwork>())
 				if (!network.realityLayer.GetComponent<OneWayTraversabilityModule>())
@@ -31,6 +39,9 @@ namespace Start
 				if (building.GetComponent<VehicleDispatcher>() && !building.GetComponent<BuildingTransportManager>())
 					building.gameObject.AddComponent<BuildingTransportManager>();
 		}
+
+		// Where a wagon couples, along the vehicle's length (the blank art has no anchors of its own).
+		static void Anchor(Transform anchor, float z) => anchor.localPosition = new Vector3(0f, 0f, z);
 
 		/// <summary>
 		/// The managers that pool transport requests, dispatch tickets and storage reservations; the player's logistics rules from the tech tree (none unlock

@@ -75,6 +75,36 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TrainCarriesBetweenStations()
+		{
+			GameStart.NewGame();
+			int bx = -1, by = -1;
+			for (int y = 2; y < World.Size - 6 && bx < 0; y++)
+				for (int x = 2; x < World.Size - 14; x++)
+					if (Free(x - 1, y - 1, x + 11, y + 3)) { bx = x; by = y; break; }
+			Building from = Build("trainstation", bx, by), to = Build("trainstation", bx + 10, by);
+			Assert.True(ConnectivityNetworks.Rail.realityLayer.PlacePathAndValidate(Enumerable.Range(bx, 11).Select(x => Tile.GetIndex(x, by + 2)).ToList(), Player.localPlayer));
+			ProductDefinition ore = GameData.instance.GetAsset<ProductDefinition>("ore");
+			from.storage.Put(ore, 12);
+			ManualDestinationSlot slot = from.manualDestinations.slots[0];
+			slot.destination = to.logistics;
+			slot.product = ore;
+			var handled = new List<VehicleDispatchTicketState>();
+			from.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			int wagons = 0;
+			GameStart.RunUntil(() =>
+			{
+				foreach (TrainVehicle train in Object.FindObjectsOfType<TrainVehicle>()) wagons = Mathf.Max(wagons, train.wagons.count);
+				return handled.Count > 0;
+			}, 3000);
+
+			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
+			Assert.Equal(12, wagons);
+			Assert.Equal(12, to.storage.Count(ore));
+			Assert.Equal(0, from.storage.Count(ore));
+		}
+
+		[Fact]
 		public void RequestWithNoRouteIsNotServed()
 		{
 			var (mine, factory, ore) = Setup(road: false);
