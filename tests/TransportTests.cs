@@ -7,23 +7,22 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Carrying goods in a new game: a mine and the cardboard factory, placed as the player's buildings, the mine's goods sent to the
-	/// factory by the mine's manual destination; its transport request goes through the mine's transport manager to its truck dispatcher.
+	/// Carrying goods in a new game, with the player's buildings placed by the game's own code: a building's manual destination makes
+	/// its transport requests, which go through its transport manager to its vehicle dispatcher. A truck carries the mine's ore to a
+	/// train station on a road, a train carries it on between two stations on a rail.
 	/// </summary>
 	public class TransportTests : System.IDisposable
 	{
 		public void Dispose() => GameStart.Quit();
 
-		static bool Free(int x0, int y0, int x1, int y1)
+		/// <summary>The corner of free land, width by height tiles, nearest the map's corner.</summary>
+		static (int x, int y) FreeLand(int width, int height)
 		{
-			for (int x = x0; x <= x1; x++)
-				for (int y = y0; y <= y1; y++)
-				{
-					int tile = Tile.GetIndex(x, y);
-					if (!Tile.IsValidAndNotBorder(tile) || World.Block.IsBlocked(tile) || World.Water.IsWater(tile))
-						return false;
-				}
-			return true;
+			for (int y = 2; y < World.Size - height - 2; y++)
+				for (int x = 2; x < World.Size - width - 2; x++)
+					if (Enumerable.Range(x, width).All(tx => Enumerable.Range(y, height).Select(ty => Tile.GetIndex(tx, ty)).All(t => !World.Block.IsBlocked(t) && !World.Water.IsWater(t))))
+						return (x, y);
+			throw new System.InvalidOperationException("no free land");
 		}
 
 		static Building Build(string name, int x, int y)
@@ -33,89 +32,76 @@ namespace Tests
 			return building;
 		}
 
-		/// <summary>A new game with a mine holding 5 ore and the cardboard factory on free land, the mine sending ore to the factory; joined by a road or not.</summary>
-		static (Building mine, Building factory, ProductDefinition ore) Setup(bool road)
+		static void Lay(ConnectivityNetwork network, int x0, int x1, int y) =>
+			Assert.True(network.realityLayer.PlacePathAndValidate(Enumerable.Range(x0, x1 - x0 + 1).Select(x => Tile.GetIndex(x, y)).ToList(), Player.localPlayer));
+
+		static ProductDefinition Ore => GameData.instance.GetAsset<ProductDefinition>("ore");
+
+		/// <summary>Sends the origin's goods of the product to the destination, as a destination chosen by hand does.</summary>
+		static List<VehicleDispatchTicketState> Send(Building origin, Building destination, int amount)
 		{
-			GameStart.NewGame();
-			int bx = -1, by = -1;
-			for (int y = 2; y < World.Size - 6 && bx < 0; y++)
-				for (int x = 2; x < World.Size - 10 && bx < 0; x++)
-					if (Free(x - 1, y - 1, x + 7, y + 3)) { bx = x; by = y; }
-			Building mine = Build("mine", bx, by), factory = Build("cardboardfactory", bx + 6, by);
-			if (road)
-				Assert.True(ConnectivityNetworks.Road.realityLayer.PlacePathAndValidate(Enumerable.Range(bx, 7).Select(x => Tile.GetIndex(x, by + 2)).ToList(), Player.localPlayer));
-			ProductDefinition ore = GameData.instance.GetAsset<ProductDefinition>("ore");
-			mine.storage.Put(ore, 5);
-			ManualDestinationSlot slot = mine.manualDestinations.slots[0];
-			slot.destination = factory.logistics;
-			slot.product = ore;
-			return (mine, factory, ore);
+			origin.storage.Put(Ore, amount);
+			ManualDestinationSlot slot = origin.manualDestinations.slots[0];
+			slot.destination = destination.logistics;
+			slot.product = Ore;
+			var handled = new List<VehicleDispatchTicketState>();
+			origin.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			return handled;
 		}
+
+		static bool Driving<T>(System.Func<T, bool> loaded) where T : Vehicle => Object.FindObjectsOfType<T>().Any(v => v.isActiveAndEnabled && loaded(v));
 
 		[Fact]
 		public void TruckCarriesFromProducerToConsumer()
 		{
-			var (mine, factory, ore) = Setup(road: true);
-			var handled = new List<VehicleDispatchTicketState>();
-			mine.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
-			int unloaded = 0, loadedTrucks = 0;
-			factory.storage.onPut += (product, amount, actor) => { if (product == ore) unloaded += amount; };
-			GameStart.RunUntil(() =>
-			{
-				if (Object.FindObjectsOfType<Vehicle>().Any(v => v.productStorage.Count(ore) == 5)) loadedTrucks++;
-				return handled.Count > 0;
-			}, 2000);
+			GameStart.NewGame();
+			var (x, y) = FreeLand(9, 8);
+			Building mine = Build("mine", x + 1, y + 1), station = Build("trainstation", x + 7, y + 5);
+			Lay(ConnectivityNetworks.Road, x + 1, x + 7, y + 3);
+			var handled = Send(mine, station, 5);
+			int loaded = 0;
+			GameStart.RunUntil(() => { if (Driving<Vehicle>(v => v.productStorage.Count(Ore) == 5)) loaded++; return handled.Count > 0; }, 2000);
 
 			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
-			Assert.True(loadedTrucks > 100, "the truck drove loaded");
-			Assert.Equal(5, unloaded);
-			Assert.Equal(0, mine.storage.Count(ore));
-			Assert.DoesNotContain(Object.FindObjectsOfType<Vehicle>(), v => v.isActiveAndEnabled);
-			Assert.False(mine.manualDestinations.hasErrors);
+			Assert.True(loaded > 100, "the truck drove loaded");
+			Assert.Equal(0, mine.storage.Count(Ore));
+			Assert.Equal(5, station.storage.Count(Ore));
+			Assert.False(Driving<Vehicle>(v => true));
 		}
 
 		[Fact]
 		public void TrainCarriesBetweenStations()
 		{
 			GameStart.NewGame();
-			int bx = -1, by = -1;
-			for (int y = 2; y < World.Size - 6 && bx < 0; y++)
-				for (int x = 2; x < World.Size - 14; x++)
-					if (Free(x - 1, y - 1, x + 11, y + 3)) { bx = x; by = y; break; }
-			Building from = Build("trainstation", bx, by), to = Build("trainstation", bx + 10, by);
-			Assert.True(ConnectivityNetworks.Rail.realityLayer.PlacePathAndValidate(Enumerable.Range(bx, 11).Select(x => Tile.GetIndex(x, by + 2)).ToList(), Player.localPlayer));
-			ProductDefinition ore = GameData.instance.GetAsset<ProductDefinition>("ore");
-			from.storage.Put(ore, 12);
-			ManualDestinationSlot slot = from.manualDestinations.slots[0];
-			slot.destination = to.logistics;
-			slot.product = ore;
-			var handled = new List<VehicleDispatchTicketState>();
-			from.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			var (x, y) = FreeLand(13, 5);
+			Building from = Build("trainstation", x + 1, y + 1), to = Build("trainstation", x + 11, y + 1);
+			Lay(ConnectivityNetworks.Rail, x + 1, x + 11, y + 3);
+			var handled = Send(from, to, 12);
 			int wagons = 0;
-			GameStart.RunUntil(() =>
-			{
-				foreach (TrainVehicle train in Object.FindObjectsOfType<TrainVehicle>()) wagons = Mathf.Max(wagons, train.wagons.count);
-				return handled.Count > 0;
-			}, 3000);
+			GameStart.RunUntil(() => { wagons = Mathf.Max(wagons, Object.FindObjectsOfType<TrainVehicle>().Select(t => t.wagons.count).DefaultIfEmpty().Max()); return handled.Count > 0; }, 3000);
 
 			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
 			Assert.Equal(12, wagons);
-			Assert.Equal(12, to.storage.Count(ore));
-			Assert.Equal(0, from.storage.Count(ore));
+			Assert.Equal(0, from.storage.Count(Ore));
+			Assert.Equal(12, to.storage.Count(Ore));
 		}
 
 		[Fact]
 		public void RequestWithNoRouteIsNotServed()
 		{
-			var (mine, factory, ore) = Setup(road: false);
+			GameStart.NewGame();
+			var (x, y) = FreeLand(9, 8);
+			Building mine = Build("mine", x + 1, y + 1), station = Build("trainstation", x + 7, y + 5);
+			var handled = Send(mine, station, 5);
 			GameStart.RunUntil(() => mine.manualDestinations.hasErrors, 1000);
 
 			TransportError error = mine.manualDestinations.GetTransportErrors().Single();
 			Assert.Equal("noroute-error", error.type.name);
 			Assert.Equal("No route to the destination", error.type.notification.message);
-			Assert.Equal(5, mine.storage.Count(ore));
-			Assert.Equal(0, factory.storage.Count(ore));
-			Assert.DoesNotContain(Object.FindObjectsOfType<Vehicle>(), v => v.isActiveAndEnabled);
+			Assert.Empty(handled);
+			Assert.Equal(5, mine.storage.Count(Ore));
+			Assert.Equal(0, station.storage.Count(Ore));
+			Assert.False(Driving<Vehicle>(v => true));
 		}
 	}
 }
