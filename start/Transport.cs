@@ -8,8 +8,9 @@ namespace Start
 {
 	/// <summary>
 	/// Carrying goods: the parts of the content's vehicles, networks and logistic buildings that have no content model, put on their
-	/// prefabs once the base content is read: a truck's lock override (its mover reads it) and the anchor of its load, the couplings of trains and wagons, the networks'
-	/// one-way rules, and a building's transport manager where the building dispatches vehicles.
+	/// prefabs once the base content is read: a truck's lock override (its mover reads it) and the anchor of its load, the couplings
+	/// of trains and wagons, the networks' one-way rules, and where a building dispatches vehicles, its transport manager, a
+	/// harvester's deliveries to its hub and the requirement that shows its transport errors.
 	/// </summary>
 	public static class Transport
 	{
@@ -35,17 +36,28 @@ namespace Start
 			foreach (ConnectivityNetwork network in GameData.instance.GetAssets<ConnectivityNetwork>())
 				if (!network.realityLayer.GetComponent<OneWayTraversabilityModule>())
 					network.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>();
+			TransportErrorType noRoute = GameData.instance.GetAsset<TransportErrorType>("noroute-error");
 			foreach (Building building in GameData.instance.GetAssets<Building>())
-				if (building.GetComponent<VehicleDispatcher>() && !building.GetComponent<BuildingTransportManager>())
+			{
+				if (!building.GetComponent<VehicleDispatcher>())
+					continue;
+				if (!building.GetComponent<BuildingTransportManager>())
 					building.gameObject.AddComponent<BuildingTransportManager>();
+				// A harvester's trucks carry its harvest to its hub.
+				if (building.GetComponent<Harvester>() && !building.GetComponent<HarvesterTransportManagerUser>())
+					building.gameObject.AddComponent<HarvesterTransportManagerUser>().pathingError = noRoute;
+				// Where the building checks its requirements, its transport errors are one of them (shown, the building keeps working).
+				if (building.GetComponent<BuildingRequirementController>() && !building.GetComponent<BuildingRequirementTransportError>())
+					building.gameObject.AddComponent<BuildingRequirementTransportError>().causesBuildingDeactivation = false;
+			}
 		}
 
 		// Where a wagon couples, along the vehicle's length (the blank art has no anchors of its own).
 		static void Anchor(Transform anchor, float z) => anchor.localPosition = new Vector3(0f, 0f, z);
 
 		/// <summary>
-		/// The managers that pool transport requests, dispatch tickets and storage reservations; the player's logistics rules from the tech tree (none unlock
-		/// anything yet), which vehicle capacities and network speeds read.
+		/// The managers that pool transport requests, dispatch tickets and storage reservations; the player's logistics rules from the
+		/// tech tree (none unlock anything yet), which vehicle capacities and network speeds read.
 		/// </summary>
 		public static void Setup(GameObject managers, GameObject player)
 		{
