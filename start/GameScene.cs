@@ -93,6 +93,7 @@ namespace Start
 				viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 			}
 			Buildings.Register();
+			Contracts.Register();
 			Transport.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
@@ -325,6 +326,7 @@ namespace Start
 			init.AddComponent<WorldInitializer>();
 
 			Buildings.Setup(managers, ui);
+			Contracts.Setup(ui, managers);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}
