@@ -136,7 +136,7 @@ namespace Start
 			return prefab;
 		}
 
-		internal static T Manager<T>(GameObject parent) where T : Component => Child(typeof(T).Name, parent).AddComponent<T>();
+		static T Manager<T>(GameObject parent) where T : Component => Child(typeof(T).Name, parent).AddComponent<T>();
 
 		static void BoundLabel(string name, GameObject parent, MemberInfo member)
 		{
@@ -229,7 +229,6 @@ namespace Start
 				typeof(LogisticNetworkAgent), typeof(RegionPurchaseAgent), typeof(BankruptcyAgent), typeof(HqRelocation), typeof(AuctionsAgent), typeof(CompanySharesAgent),
 				typeof(LocalPlayerPurchaseOfferAgent), typeof(PollutionEffectsHandler), typeof(TransportPriorityOverride) })
 				player.AddComponent(part);
-			Transport.Setup(managers, player);
 			player.GetComponent<LogisticNetworkAgent>().resolver = ScriptableObject.CreateInstance<SmartRequestResolver>();
 			LoansAgent loans = player.AddComponent<LoansAgent>();
 			loans.starterLoan = Data<LoanInfo>("starterloan");
@@ -327,6 +326,7 @@ namespace Start
 
 			Buildings.Setup(managers, ui);
 			Contracts.Setup(ui, managers);
+			Transport.Setup(managers, player);
 			Activate(texts, world, camera, managers, actors, ui, loading, init);
 		}
 	}

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ProjectAutomata;
 using UnityEngine;
-using static Start.GameScene;
 using static Start.Scenes;
 
 namespace Start
@@ -61,9 +60,8 @@ namespace Start
 		/// </summary>
 		public static void Setup(GameObject managers, GameObject player)
 		{
-			Manager<TransportRequestManager>(managers);
-			Manager<VehicleDispatchTicketManager>(managers);
-			Manager<StorageReservationManager>(managers);
+			foreach (System.Type manager in new[] { typeof(TransportRequestManager), typeof(VehicleDispatchTicketManager), typeof(StorageReservationManager) })
+				Child(manager.Name, managers).AddComponent(manager);
 			TechTreeLogistics logistics = player.AddComponent<TechTreeLogistics>();
 			logistics.networkTierUnlocks = new TechTreeLogistics.ConnectivityNetworkTierUnlock[0];
 			logistics.networkSpeedUnlocks = new TechTreeLogistics.ConnectivityNetworkTierSpeedUnlock[0];
