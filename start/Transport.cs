@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using ProjectAutomata;
 using UnityEngine;
 using static Start.Scenes;
@@ -54,19 +53,11 @@ namespace Start
 		// Where a wagon couples, along the vehicle's length (the blank art has no anchors of its own).
 		static void Anchor(Transform anchor, float z) => anchor.localPosition = new Vector3(0f, 0f, z);
 
-		/// <summary>
-		/// The managers that pool transport requests, dispatch tickets and storage reservations; the player's logistics rules from the
-		/// tech tree (none unlock anything yet), which vehicle capacities and network speeds read.
-		/// </summary>
-		public static void Setup(GameObject managers, GameObject player)
+		/// <summary>The managers that pool transport requests and dispatch tickets.</summary>
+		public static void Setup(GameObject managers)
 		{
-			foreach (System.Type manager in new[] { typeof(TransportRequestManager), typeof(VehicleDispatchTicketManager), typeof(StorageReservationManager) })
+			foreach (System.Type manager in new[] { typeof(TransportRequestManager), typeof(VehicleDispatchTicketManager) })
 				Child(manager.Name, managers).AddComponent(manager);
-			TechTreeLogistics logistics = player.AddComponent<TechTreeLogistics>();
-			logistics.networkTierUnlocks = new TechTreeLogistics.ConnectivityNetworkTierUnlock[0];
-			logistics.networkSpeedUnlocks = new TechTreeLogistics.ConnectivityNetworkTierSpeedUnlock[0];
-			logistics.networkCostUnlocks = new TechTreeLogistics.ConnectivityNetworkTierCostUnlock[0];
-			logistics.vehicleCapacityUnlocks = new List<TechTreeLogistics.VehicleCapacityUnlock>();
 		}
 	}
 }

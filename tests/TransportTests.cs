@@ -7,9 +7,9 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Carrying goods in a new game, with the player's buildings placed by the game's own code: a building's manual destination makes
-	/// its transport requests, which go through its transport manager to its vehicle dispatcher. A truck carries the mine's ore to a
-	/// train station on a road, a train carries it on between two stations on a rail.
+	/// Carrying goods in a new game, with the player's buildings placed by the game's own code: a building's transport requests go
+	/// through its transport manager to its vehicle dispatcher. A harvester's truck carries its ore to its hub on a road; a station's
+	/// destination chosen by hand sends a train with the goods to another station on a rail.
 	/// </summary>
 	public class TransportTests : System.IDisposable
 	{
@@ -25,9 +25,9 @@ namespace Tests
 			throw new System.InvalidOperationException("no free land");
 		}
 
-		static Building Build(string name, int x, int y)
+		static Building Build(string name, int x, int y, Building hub = null)
 		{
-			Building building = Building.Create(GameData.instance.GetAsset<Building>(name), x, y, Direction.South, Player.localPlayer);
+			Building building = Building.Create(GameData.instance.GetAsset<Building>(name), x, y, Direction.South, Player.localPlayer, hub?.gameObject);
 			Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
 			return building;
 		}
@@ -51,22 +51,37 @@ namespace Tests
 
 		static bool Driving<T>(System.Func<T, bool> loaded) where T : Vehicle => Object.FindObjectsOfType<T>().Any(v => v.isActiveAndEnabled && loaded(v));
 
+		/// <summary>A new game with an ore harvester next to an ore node and its hub two tiles on, joined by a road along their connections or not.</summary>
+		static (Building harvester, Building hub) HarvesterAndHub(bool road)
+		{
+			GameStart.NewGame();
+			bool Free(int x, int y) => !World.Block.IsBlocked(Tile.GetIndex(x, y)) && !World.Water.IsWater(Tile.GetIndex(x, y));
+			foreach (ResourceNode node in Object.FindObjectsOfType<ResourceNode>().Where(n => n.resourceAmount > 0))
+			{
+				Tile.GetCoordinates(Tile.GetIndex(node.transform.position), out int x, out int y);
+				if (!Enumerable.Range(x + 1, 3).All(tx => Free(tx, y) && Free(tx, y + 1)))
+					continue;
+				Building hub = Build("orehub", x + 3, y), harvester = Build("oreharvester", x + 1, y, hub);
+				if (road)
+					Lay(ConnectivityNetworks.Road, x + 1, x + 3, y + 1);
+				return (harvester, hub);
+			}
+			throw new System.InvalidOperationException("no ore with free land beside it");
+		}
+
 		[Fact]
 		public void TruckCarriesFromProducerToConsumer()
 		{
-			GameStart.NewGame();
-			var (x, y) = FreeLand(9, 8);
-			Building mine = Build("mine", x + 1, y + 1), station = Build("trainstation", x + 7, y + 5);
-			Lay(ConnectivityNetworks.Road, x + 1, x + 7, y + 3);
-			var handled = Send(mine, station, 5);
+			var (harvester, hub) = HarvesterAndHub(road: true);
+			var handled = new List<VehicleDispatchTicketState>();
+			harvester.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
 			int loaded = 0;
-			GameStart.RunUntil(() => { if (Driving<Vehicle>(v => v.productStorage.Count(Ore) == 5)) loaded++; return handled.Count > 0; }, 2000);
+			GameStart.RunUntil(() => { if (Driving<Vehicle>(v => v.productStorage.Count(Ore) > 0)) loaded++; return handled.Count > 0; }, 3000);
 
 			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
-			Assert.True(loaded > 100, "the truck drove loaded");
-			Assert.Equal(0, mine.storage.Count(Ore));
-			Assert.Equal(5, station.storage.Count(Ore));
-			Assert.False(Driving<Vehicle>(v => true));
+			Assert.True(loaded > 10, "the truck drove loaded");
+			Assert.True(hub.storage.Count(Ore) > 0);
+			Assert.False(harvester.GetComponent<HarvesterTransportManagerUser>().hasErrors);
 		}
 
 		[Fact]
@@ -89,18 +104,19 @@ namespace Tests
 		[Fact]
 		public void RequestWithNoRouteIsNotServed()
 		{
-			GameStart.NewGame();
-			var (x, y) = FreeLand(9, 8);
-			Building mine = Build("mine", x + 1, y + 1), station = Build("trainstation", x + 7, y + 5);
-			var handled = Send(mine, station, 5);
-			GameStart.RunUntil(() => mine.manualDestinations.hasErrors, 1000);
+			var (harvester, hub) = HarvesterAndHub(road: false);
+			var handled = new List<VehicleDispatchTicketState>();
+			harvester.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			Notification shown = null;
+			NotificationManager.instance.notificationAdded += (category, notification) => shown = notification;
+			GameStart.RunUntil(() => shown != null, 3000);
 
-			TransportError error = mine.manualDestinations.GetTransportErrors().Single();
-			Assert.Equal("noroute-error", error.type.name);
-			Assert.Equal("No route to the destination", error.type.notification.message);
+			Assert.Equal("No route to the destination", shown?.specification.message);
+			Assert.Equal(harvester, shown.target);
+			Assert.Equal("noroute-error", harvester.GetComponent<HarvesterTransportManagerUser>().GetTransportErrors().Single().type.name);
 			Assert.Empty(handled);
-			Assert.Equal(5, mine.storage.Count(Ore));
-			Assert.Equal(0, station.storage.Count(Ore));
+			Assert.True(harvester.storage.Count(Ore) > 0);
+			Assert.Equal(0, hub.storage.Count(Ore));
 			Assert.False(Driving<Vehicle>(v => true));
 		}
 	}
