@@ -336,7 +336,7 @@ namespace Start
 
 			Buildings.Setup(managers, ui);
 			Contracts.Setup(ui, managers);
-			Networks.Setup(managers, ui);
+			Networks.Setup(managers);
 			Production.Setup(managers);
 			GameTools.Setup(camera, ui);
 			Transport.Setup(managers);
