@@ -82,6 +82,7 @@ namespace Start
 			dust.AddComponent<ParticleSystem>();
 			Resources.Register("__RUNTIME__/dust", dust);
 
+			Systems.Register();
 			Production.Register();
 			LoadBaseContent();
 			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
@@ -98,6 +99,7 @@ namespace Start
 			Networks.Register();
 			Economy.Register();
 			GameTools.Register();
+			WorldScene.Register();
 			Transport.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
@@ -339,6 +341,8 @@ namespace Start
 			Networks.Setup(managers);
 			Production.Setup(managers);
 			GameTools.Setup(camera, ui);
+			WorldScene.Setup(managers, ui);
+			Systems.GameSceneSetup(managers, ui);
 			Transport.Setup(managers);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
