@@ -101,6 +101,7 @@ namespace Start
 			GameTools.Register();
 			WorldScene.Register();
 			Ai.Register();
+			Transport.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -344,6 +345,7 @@ namespace Start
 			GameTools.Setup(camera, ui);
 			WorldScene.Setup(managers, ui);
 			Systems.GameSceneSetup(managers, ui);
+			Transport.Setup(managers);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// Carrying goods in a new game, with the player's buildings placed by the game's own code: a building's transport requests go
+	/// through its transport manager to its vehicle dispatcher. A harvester's truck carries its ore to its hub on a road; a station's
+	/// destination chosen by hand sends a train with the goods to another station on a rail.
+	/// </summary>
+	public class TransportTests : System.IDisposable
+	{
+		public void Dispose() => GameStart.Quit();
+
+		/// <summary>The corner of free land, width by height tiles, nearest the map's corner.</summary>
+		static (int x, int y) FreeLand(int width, int height)
+		{
+			for (int y = 2; y < World.Size - height - 2; y++)
+				for (int x = 2; x < World.Size - width - 2; x++)
+					if (Enumerable.Range(x, width).All(tx => Enumerable.Range(y, height).Select(ty => Tile.GetIndex(tx, ty)).All(t => !World.Block.IsBlocked(t) && !World.Water.IsWater(t))))
+						return (x, y);
+			throw new System.InvalidOperationException("no free land");
+		}
+
+		static Building Build(string name, int x, int y, Building hub = null)
+		{
+			Building building = Building.Create(GameData.instance.GetAsset<Building>(name), x, y, Direction.South, Player.localPlayer, hub?.gameObject);
+			Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
+			return building;
+		}
+
+		static void Lay(ConnectivityNetwork network, int x0, int x1, int y) =>
+			Assert.True(network.realityLayer.PlacePathAndValidate(Enumerable.Range(x0, x1 - x0 + 1).Select(x => Tile.GetIndex(x, y)).ToList(), Player.localPlayer));
+
+		static ProductDefinition Ore => GameData.instance.GetAsset<ProductDefinition>("ore");
+
+		/// <summary>Sends the origin's goods of the product to the destination, as a destination chosen by hand does.</summary>
+		static List<VehicleDispatchTicketState> Send(Building origin, Building destination, int amount)
+		{
+			origin.storage.Put(Ore, amount);
+			ManualDestinationSlot slot = origin.manualDestinations.slots[0];
+			slot.destination = destination.logistics;
+			slot.product = Ore;
+			var handled = new List<VehicleDispatchTicketState>();
+			origin.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			return handled;
+		}
+
+		static bool Driving<T>(System.Func<T, bool> loaded) where T : Vehicle => Object.FindObjectsOfType<T>().Any(v => v.isActiveAndEnabled && loaded(v));
+
+		/// <summary>A new game with an ore harvester next to an ore node and its hub two tiles on, joined by a road along their connections or not.</summary>
+		static (Building harvester, Building hub) HarvesterAndHub(bool road)
+		{
+			GameStart.NewGame();
+			bool Free(int x, int y) => !World.Block.IsBlocked(Tile.GetIndex(x, y)) && !World.Water.IsWater(Tile.GetIndex(x, y));
+			foreach (ResourceNode node in Object.FindObjectsOfType<ResourceNode>().Where(n => n.resourceAmount > 0))
+			{
+				Tile.GetCoordinates(Tile.GetIndex(node.transform.position), out int x, out int y);
+				if (!Enumerable.Range(x + 1, 3).All(tx => Free(tx, y) && Free(tx, y + 1)))
+					continue;
+				Building hub = Build("orehub", x + 3, y), harvester = Build("oreharvester", x + 1, y, hub);
+				if (road)
+					Lay(ConnectivityNetworks.Road, x + 1, x + 3, y + 1);
+				return (harvester, hub);
+			}
+			throw new System.InvalidOperationException("no ore with free land beside it");
+		}
+
+		[Fact]
+		public void TruckCarriesFromProducerToConsumer()
+		{
+			var (harvester, hub) = HarvesterAndHub(road: true);
+			var handled = new List<VehicleDispatchTicketState>();
+			harvester.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			int loaded = 0;
+			GameStart.RunUntil(() => { if (Driving<Vehicle>(v => v.productStorage.Count(Ore) > 0)) loaded++; return handled.Count > 0; }, 3000);
+
+			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
+			Assert.True(loaded > 10, "the truck drove loaded");
+			Assert.True(hub.storage.Count(Ore) > 0);
+			Assert.False(harvester.GetComponent<HarvesterTransportManagerUser>().hasErrors);
+		}
+
+		[Fact]
+		public void TrainCarriesBetweenStations()
+		{
+			GameStart.NewGame();
+			var (x, y) = FreeLand(13, 5);
+			Building from = Build("trainstation", x + 1, y + 1), to = Build("trainstation", x + 11, y + 1);
+			Lay(ConnectivityNetworks.Rail, x + 1, x + 11, y + 3);
+			var handled = Send(from, to, 12);
+			int wagons = 0;
+			GameStart.RunUntil(() => { wagons = Mathf.Max(wagons, Object.FindObjectsOfType<TrainVehicle>().Select(t => t.wagons.count).DefaultIfEmpty().Max()); return handled.Count > 0; }, 3000);
+
+			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
+			Assert.Equal(12, wagons);
+			Assert.Equal(0, from.storage.Count(Ore));
+			Assert.Equal(12, to.storage.Count(Ore));
+		}
+
+		[Fact]
+		public void RequestWithNoRouteIsNotServed()
+		{
+			var (harvester, hub) = HarvesterAndHub(road: false);
+			var handled = new List<VehicleDispatchTicketState>();
+			harvester.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			Notification shown = null;
+			NotificationManager.instance.notificationAdded += (category, notification) => shown = notification;
+			GameStart.RunUntil(() => shown != null, 3000);
+
+			Assert.Equal("No route to the destination", shown?.specification.message);
+			Assert.Equal(harvester, shown.target);
+			Assert.Equal("noroute-error", harvester.GetComponent<HarvesterTransportManagerUser>().GetTransportErrors().Single().type.name);
+			Assert.Empty(handled);
+			Assert.True(harvester.storage.Count(Ore) > 0);
+			Assert.Equal(0, hub.storage.Count(Ore));
+			Assert.False(Driving<Vehicle>(v => true));
+		}
+	}
+}
