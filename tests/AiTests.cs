@@ -21,8 +21,7 @@ namespace Tests
 				GameStart.Menu();
 				GameStart.Click("Career");
 				GameStart.Click("RIVALS Next");
-				GameStart.Click("Play");
-				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady, 600);
+				GameStart.Play();
 				GameStart.Click("Speed1");
 				GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
 				GameStart.Click("Headquarters");

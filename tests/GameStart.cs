@@ -59,6 +59,14 @@ namespace Tests
 		{
 			Menu();
 			Click(mode);
+			Play();
+			EngineLoop.RunFrames(5);
+			Click("Speed1");
+		}
+
+		/// <summary>The menu's Play, on to the world ready.</summary>
+		public static void Play()
+		{
 			Click("Play");
 			// Play seeds the world from the clock; a test's world is the same each run.
 			var source = (WorldStartupParameters.WorldSourceGenerate)WorldStartupParameters.Retrieve().worldSource;
@@ -66,8 +74,6 @@ namespace Tests
 			WorldStartupParameters.Stage(source);
 			RunUntil(() => World.instance && World.instance.isWorldReady, 600);
 			Assert.True(World.instance && World.instance.isWorldReady);
-			EngineLoop.RunFrames(5);
-			Click("Speed1");
 		}
 
 		public static void RunUntil(Func<bool> done, int frames)

@@ -52,8 +52,7 @@ namespace Tests
 				GameStart.Click("Career");
 				EngineLoop.RunFrames(2);
 				GameStart.Click("NextPOLLUTION");
-				GameStart.Click("Play");
-				GameStart.RunUntil(() => ProjectAutomata.World.instance && ProjectAutomata.World.instance.isWorldReady, 600);
+				GameStart.Play();
 				EngineLoop.RunFrames(5);
 				GameStart.Click("Speed1");
 				Assert.Equal(1f, GameParametersManager.instance.difficulty.pollutionIntensity);
