@@ -98,6 +98,7 @@ namespace Start
 			Networks.Register();
 			Economy.Register();
 			GameTools.Register();
+			Scenario.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -338,6 +339,7 @@ namespace Start
 			Networks.Setup(managers, ui);
 			Production.Setup(managers);
 			GameTools.Setup(camera, ui);
+			Scenario.Setup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

@@ -1,0 +1,54 @@
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class ScenarioTests
+	{
+		// The headquarters placed from the construction bar, at the first of a few tiles where it can stand.
+		static void PlaceHeadquarters()
+		{
+			GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
+			GameStart.Click("Headquarters");
+			foreach ((int x, int y) in new[] { (64, 64), (60, 60), (56, 68), (68, 56), (60, 73), (55, 45), (42, 67), (25, 89) })
+			{
+				Start.Program.PointAtTile(x, y);
+				EngineLoop.RunFrames(3);
+				GameStart.Press(KeyCode.Mouse0);
+				GameStart.RunUntil(() => Player.localPlayer.hqBuilt, 40);
+				if (Player.localPlayer.hqBuilt)
+					break;
+			}
+			Assert.True(Player.localPlayer.hqBuilt);
+		}
+
+		[Fact]
+		public void BreadSoldEndsTheGameAndTheEndPanelShowsTheScore()
+		{
+			try
+			{
+				GameStart.NewGame();
+				PlaceHeadquarters();
+				Shop shop = Object.FindObjectsOfType<Shop>().First();
+				// A delivery by the player, as a truck's unloading puts it.
+				shop.storage.Put(GameData.instance.GetAsset<ProductDefinition>("bread"), 10, Player.localPlayer);
+				GameStart.Click("Speed3");
+				GameStart.RunUntil(() => EndGameManager.instance.gameEnded, 3000);
+				Assert.True(EndGameManager.instance.gameEnded);
+				// The panel's labels read their values at their update interval.
+				GameStart.RunUntil(() => GameStart.Text("UI/End Game/description") != "" && GameStart.Text("UI/End Game/scoreString") != "", 300);
+				Assert.Equal("Sell 10 Bread in a year", GameStart.Text("UI/End Game/description"));
+				EndGameManager endGame = EndGameManager.instance;
+				int months = TimeManager.instance.today.CountDays() / 30;
+				int score = Mathf.RoundToInt(endGame.GetFinalScoreTotalAssets() * (1 + GameParametersManager.instance.difficulty.scoreModifier) / (1 + months));
+				Assert.Equal(score.ToString("N0"), GameStart.Text("UI/End Game/scoreString"));
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+	}
+}
