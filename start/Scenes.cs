@@ -303,6 +303,7 @@ namespace Start
 			modLoader.onContentLoaded.AddListener(menu.Show);
 			Tools.MainMenuSetup(menu);
 			GameTools.MainMenuSetup(menu);
+			Scenario.MainMenuSetup(menu, modLoader);
 
 			Activate(audio, init, menuRoot, events, console, loader);
 		}
