@@ -67,7 +67,13 @@ namespace Start
 			Set(view, "generalLocalizations", generalLocalizations);
 			view.scenarioTitle = Label("Title", screen);
 			view.scenarioInfo = Label("Info", screen);
-			modLoader.onContentLoaded.AddListener(() => view.scenarioDefaultComposition = Composition.Standard());
+			// A scenario's world comes with its towns built (its world data, from the editor); a scenario without one gets the standard
+			// composition without towns, as the game builds no towns in a scenario.
+			modLoader.onContentLoaded.AddListener(() =>
+			{
+				view.scenarioDefaultComposition = Composition.Standard();
+				UnityEngine.Object.DestroyImmediate(view.scenarioDefaultComposition.GetComponent<WGSettlements>());
+			});
 			UIButton("Scenario", modesView, () => screen.SetActive(true));
 			foreach (ScenarioDefinition scenario in GameData.instance.GetAssets<ScenarioDefinition>())
 				UIButton(scenario.scenarioParameters.scenarioName, screen, () => view.SetSelectedScenario(view.categories.SelectMany(c => c.scenarios).First(s => s.scenarioDefinition == scenario)));

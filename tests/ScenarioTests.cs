@@ -50,5 +50,31 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
+
+		[Fact]
+		public void ScenarioFromTheMenuCompletesItsObjectiveAndShowsTheScore()
+		{
+			try
+			{
+				GameStart.Menu();
+				GameStart.Click("Scenario");
+				GameStart.Click("First million");
+				GameStart.Click("PlayScenario");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && ScenarioManager.instance.isScenarioActive, 600);
+				Assert.True(ScenarioManager.instance.isScenarioActive);
+				EngineLoop.RunFrames(5);
+				GameStart.Click("Speed1");
+				GameStart.RunUntil(() => ScenarioManager.instance.hasScenarioCompleted, 1500);
+				Assert.True(ScenarioManager.instance.hasScenarioCompleted);
+				GameStart.RunUntil(() => GameStart.Text("UI/ScenarioEnd/score") != "" && GameStart.Text("UI/ScenarioEnd/scenarioName") != "", 300);
+				Assert.Equal("First million", GameStart.Text("UI/ScenarioEnd/scenarioName"));
+				Assert.Equal(ScenarioManager.instance.GetFinalScore().ToString(), GameStart.Text("UI/ScenarioEnd/score"));
+				Assert.True(ScenarioManager.instance.GetFinalScore() >= 3000);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
 	}
 }
