@@ -82,6 +82,7 @@ namespace Start
 			dust.AddComponent<ParticleSystem>();
 			Resources.Register("__RUNTIME__/dust", dust);
 
+			Systems.Register();
 			Production.Register();
 			LoadBaseContent();
 			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
@@ -98,6 +99,9 @@ namespace Start
 			Networks.Register();
 			Economy.Register();
 			GameTools.Register();
+			WorldScene.Register();
+			Ai.Register();
+			Transport.Register();
 			Scenario.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
@@ -336,9 +340,13 @@ namespace Start
 
 			Buildings.Setup(managers, ui);
 			Contracts.Setup(ui, managers);
-			Networks.Setup(managers, ui);
+			Networks.Setup(managers);
 			Production.Setup(managers);
+			Ai.Setup(managers, actors);
 			GameTools.Setup(camera, ui);
+			WorldScene.Setup(managers, ui);
+			Systems.GameSceneSetup(managers, ui);
+			Transport.Setup(managers);
 			Scenario.Setup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}

@@ -182,6 +182,7 @@ namespace Start
 			world.gameMode = modeAsset;
 			world.optionsType = "world";
 			world.generalLocalizations = generalLocalizations;
+			Ai.Menu(world);
 
 			DifficultyOptionsUI difficulty = model.difficultyOptions = OptionsPanel<DifficultyOptionsUI, DifficultyOptionDescription, DifficultyEnumOptionUI>("DifficultyOptions", screen);
 			difficulty.gameMode = modeAsset;
@@ -208,6 +209,7 @@ namespace Start
 			ui.label = EngineLoop.NewPrefab("Name", row.transform).AddComponent<TextMeshProUGUI>();
 			ui.selectionControl = row.AddComponent<EnumSelectionControl>();
 			ui.selectionControl.label = EngineLoop.NewPrefab("Value", row.transform).AddComponent<TextMeshProUGUI>();
+			WorldScene.NextButton(row, ui.label, ui.selectionControl.Next);
 			if (ui is DifficultyEnumOptionUI difficultyRow) difficultyRow.scoreModifierText = EngineLoop.NewPrefab("Score", row.transform).AddComponent<TextMeshProUGUI>();
 			panel.prefabs = new[] { new OptionsUI.OptionPrefab { optionType = OptionsUI.OptionType.Enum, prefab = ui } };
 			return panel;
@@ -302,6 +304,7 @@ namespace Start
 			modLoader.onContentLoaded.AddListener(() => menu.standardComposition = careerGame.standardComposition = freePlayGame.standardComposition = Composition.Standard());
 			modLoader.onContentLoaded.AddListener(menu.Show);
 			Tools.MainMenuSetup(menu);
+			Systems.MainMenuSetup(menu);
 			GameTools.MainMenuSetup(menu);
 			Scenario.MainMenuSetup(menu, modLoader);
 

@@ -1,0 +1,63 @@
+using ProjectAutomata;
+using UnityEngine;
+using static Start.Scenes;
+
+namespace Start
+{
+	/// <summary>
+	/// Carrying goods: the parts of the content's vehicles, networks and logistic buildings that have no content model, put on their
+	/// prefabs once the base content is read: a truck's lock override (its mover reads it) and the anchor of its load, the couplings
+	/// of trains and wagons, the networks' one-way rules, and where a building dispatches vehicles, its transport manager, a
+	/// harvester's deliveries to its hub and the requirement that shows its transport errors.
+	/// </summary>
+	public static class Transport
+	{
+		public static void Register()
+		{
+			foreach (Vehicle vehicle in GameData.instance.GetAssets<Vehicle>())
+			{
+				if (vehicle.GetComponent<TruckMover>() && !vehicle.GetComponent<VehicleLockOverride>())
+					vehicle.gameObject.AddComponent<VehicleLockOverride>();
+				if (vehicle is TrainVehicle train && !train.anchor)
+					Anchor(train.anchor = Child("Anchor", vehicle.gameObject).transform, -0.5f);
+				VehicleProductVisualization load = vehicle.GetComponent<VehicleProductVisualization>();
+				if (load && !load.productAnchor)
+					load.productAnchor = Child("ProductAnchor", vehicle.gameObject).transform;
+			}
+			foreach (TrainWagon wagon in GameData.instance.GetAssets<TrainWagon>())
+				if (!wagon.anchorFront)
+				{
+					Anchor(wagon.anchorFront = Child("AnchorFront", wagon.gameObject).transform, 0.5f);
+					Anchor(wagon.anchorBack = Child("AnchorBack", wagon.gameObject).transform, -0.5f);
+				}
+			// The one-way rules of each network's tiles, which the movers and their lock overrides read.
+			foreach (ConnectivityNetwork network in GameData.instance.GetAssets<ConnectivityNetwork>())
+				if (!network.realityLayer.GetComponent<OneWayTraversabilityModule>())
+					network.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>();
+			TransportErrorType noRoute = GameData.instance.GetAsset<TransportErrorType>("noroute-error");
+			foreach (Building building in GameData.instance.GetAssets<Building>())
+			{
+				if (!building.GetComponent<VehicleDispatcher>())
+					continue;
+				if (!building.GetComponent<BuildingTransportManager>())
+					building.gameObject.AddComponent<BuildingTransportManager>();
+				// A harvester's trucks carry its harvest to its hub.
+				if (building.GetComponent<Harvester>() && !building.GetComponent<HarvesterTransportManagerUser>())
+					building.gameObject.AddComponent<HarvesterTransportManagerUser>().pathingError = noRoute;
+				// Where the building checks its requirements, its transport errors are one of them (shown, the building keeps working).
+				if (building.GetComponent<BuildingRequirementController>() && !building.GetComponent<BuildingRequirementTransportError>())
+					building.gameObject.AddComponent<BuildingRequirementTransportError>().causesBuildingDeactivation = false;
+			}
+		}
+
+		// Where a wagon couples, along the vehicle's length (the blank art has no anchors of its own).
+		static void Anchor(Transform anchor, float z) => anchor.localPosition = new Vector3(0f, 0f, z);
+
+		/// <summary>The managers that pool transport requests and dispatch tickets.</summary>
+		public static void Setup(GameObject managers)
+		{
+			foreach (System.Type manager in new[] { typeof(TransportRequestManager), typeof(VehicleDispatchTicketManager) })
+				Child(manager.Name, managers).AddComponent(manager);
+		}
+	}
+}
