@@ -306,6 +306,7 @@ namespace Start
 			Tools.MainMenuSetup(menu);
 			Systems.MainMenuSetup(menu);
 			GameTools.MainMenuSetup(menu);
+			Scenario.MainMenuSetup(menu, modLoader);
 
 			Activate(audio, init, menuRoot, events, console, loader);
 		}
