@@ -73,6 +73,6 @@ namespace Start
 			return composition;
 		}
 
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
+		static void Set(object o, string field, object value) => GameScene.Set(o, field, value);
 	}
 }

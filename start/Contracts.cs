@@ -181,12 +181,7 @@ namespace Start
 
 		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
 
-		static void Set(object o, string field, object value)
-		{
-			Type type = o.GetType();
-			while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
-			type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).SetValue(o, value);
-		}
+		static void Set(object o, string field, object value) => GameScene.Set(o, field, value);
 
 		static SerializableFieldPropertyInfo Field(Type type, string member) =>
 			type.GetProperty(member) is PropertyInfo property ? SerializableFieldPropertyInfo.Get(property) : SerializableFieldPropertyInfo.Get(type.GetField(member));

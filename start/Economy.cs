@@ -181,7 +181,6 @@ namespace Start
 			}
 		}
 
-		static void Set(object o, string field, object value) =>
-			o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
+		static void Set(object o, string field, object value) => GameScene.Set(o, field, value);
 	}
 }

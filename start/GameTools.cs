@@ -325,12 +325,7 @@ namespace Start
 		}
 
 		// A serialized field that the code keeps private, set as the scene's own data sets it.
-		static void Set(object o, string field, object value)
-		{
-			Type type = o.GetType();
-			while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
-			type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).SetValue(o, value);
-		}
+		static void Set(object o, string field, object value) => GameScene.Set(o, field, value);
 	}
 
 	/// <summary>A click on a list entry hands the entry's value to a view model's method that takes it (a category to open, a topic to show).</summary>

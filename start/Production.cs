@@ -164,11 +164,6 @@ namespace Start
 			return icon;
 		}
 
-		static void Set(object o, string field, object value)
-		{
-			System.Type type = o.GetType();
-			while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
-			type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).SetValue(o, value);
-		}
+		static void Set(object o, string field, object value) => GameScene.Set(o, field, value);
 	}
 }

@@ -93,7 +93,7 @@ namespace Start
 			UIButton("TechTree", ui.transform.Find("HUD").gameObject, () => panel.SetActive(!panel.activeSelf));
 		}
 
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
+		static void Set(object o, string field, object value) => GameScene.Set(o, field, value);
 
 		/// <summary>
 		/// The main menu's part: Save (in the game, where Escape shows the menu) opens the save dialog with its name field; Load opens the
