@@ -348,6 +348,7 @@ namespace Start
 			Systems.GameSceneSetup(managers, ui);
 			Transport.Setup(managers);
 			Scenario.Setup(managers, ui);
+			Tutorials.Setup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

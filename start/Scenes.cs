@@ -307,6 +307,7 @@ namespace Start
 			Systems.MainMenuSetup(menu);
 			GameTools.MainMenuSetup(menu);
 			Scenario.MainMenuSetup(menu, modLoader);
+			Tutorials.MainMenuSetup(menu, modLoader);
 
 			Activate(audio, init, menuRoot, events, console, loader);
 		}
