@@ -10,11 +10,11 @@ namespace Start
 {
 	/// <summary>
 	/// The career's tutorial: the main menu's way into it (the game modes view's `Tutorial` shows the tutorials screen, TutorialUI
-	/// with one category, `Getting started`, whose entries start a tutorial through MainMenu.StartTutorial), the tutorial asset with its steps
-	/// and objectives and its world data (no content model makes them; the tutorial's world composition imports the world data), and in the game scene the tutorial panel (TutorialViewModel: the step's number,
-	/// text and objectives, `Next` for a step without objectives, `EndTutorial` at its end) that the tutorial manager shows once it is active. The tutorial's
-	/// placement restriction (data/base/content/tutorial-placement.json) is on the buildings, so that the player builds only where
-	/// the step says.
+	/// with one category, `Getting started`, whose entries start a tutorial through MainMenu.StartTutorial); the tutorial asset with
+	/// its steps, objectives and world data (no content model makes them), whose world the tutorial composition imports; and in the
+	/// game scene the tutorial panel (TutorialViewModel: the step's number, text and objectives, `Next` for a step without
+	/// objectives, `EndTutorial` at the end), which the tutorial manager shows once it is active. The buildings carry the tutorial's
+	/// placement restriction (data/base/content/tutorial-placement.json), so that the player builds only where the step says.
 	/// </summary>
 	public static class Tutorials
 	{
