@@ -124,6 +124,9 @@ namespace Start
 			GameObject objective = EngineLoop.NewPrefab("Objective");
 			objective.AddComponent<DataBindingListElement>();
 			Tools.Text(objective, "Text", typeof(TutorialObjectiveViewModel), nameof(TutorialObjectiveViewModel.objectiveDescription));
+			GameObject done = Tools.Part("Done", objective, false);
+			Tools.Part("Label", done).AddComponent<TMPro.TextMeshProUGUI>().text = "Done";
+			Tools.Leaf<DataBindingToggleLeaf>(objective, typeof(TutorialObjectiveViewModel), nameof(TutorialObjectiveViewModel.isCompleted)).enableDisableTarget = done;
 			Tools.List(panel, "Objectives", typeof(TutorialViewModel), nameof(TutorialViewModel.objectives), objective);
 			// Next for a step without objectives; at the end, back to the main menu.
 			foreach ((string button, string shown, UnityAction click) in new (string, string, UnityAction)[] {
