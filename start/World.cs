@@ -93,6 +93,7 @@ namespace Start
 			polluter.aiPollutionFactor = 1f;
 			polluter._updateRate = 1f;
 			polluter.efficiencyFormula = Data<Formula>("pollution");
+			Pollution.Register();
 			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { produceOre, oreDrive, permitInfo, permitAuction, permitAuction.bidController, permitAuction.rewardGenerator, module })
 				GameData.instance.RegisterObject(asset);
 		}
