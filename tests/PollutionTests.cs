@@ -12,9 +12,9 @@ namespace Tests
 			return building;
 		}
 
-		// Pollution stays on the ground where a working mine stood; a field laid there yields half, a field beside it all.
+		// Pollution stays on the ground where a working mine stood; a field laid there grows nothing, a field beside it grows.
 		[Fact]
-		public void FieldOnPollutedGroundYieldsLess()
+		public void FieldOnPollutedGroundGrowsNothing()
 		{
 			try
 			{
@@ -33,7 +33,7 @@ namespace Tests
 				Building farm = Build("farm", 67, 64);
 				Harvester polluted = Build("field", 65, 64, farm).GetComponent<Harvester>(), clean = Build("field", 67, 66, farm).GetComponent<Harvester>();
 				GameStart.RunUntil(() => polluted.efficiency < 1f, 600);
-				Assert.Equal(0.5f, polluted.efficiency);
+				Assert.Equal(0f, polluted.efficiency);
 				Assert.Equal(1f, clean.efficiency);
 			}
 			finally

@@ -1,5 +1,5 @@
 // Stand-in for the engine's deserialization of a new or copied object: its serialized fields that are null get the engine's empty value before Awake
-// (strings "", arrays and lists empty, serializable classes a new instance, filled in turn to a depth of 7); fields of an engine object type stay null.
+// (strings "", arrays and lists empty, serializable classes a new instance, filled in turn to a depth of 7, as are the elements of lists and arrays); fields of an engine object type stay null.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -19,7 +19,14 @@ namespace UnityEngine
 				Type t = f.FieldType;
 				bool empty = t == typeof(string) || t.IsArray || IsList(t);
 				object v = f.GetValue(o);
-				if (empty ? v != null : depth >= MaxDepth) continue;
+				if (empty ? v != null : depth >= MaxDepth)
+				{
+					// A list's or array's elements are serialized too: a struct's or serializable class's own fields get their empty values.
+					if (v is System.Collections.IList items && !(v is string) && depth < MaxDepth)
+						for (int i = 0; i < items.Count; i++)
+							if (items[i] != null && !(items[i] is string) && Fillable(items[i].GetType())) { object e = items[i]; Fill(e, depth + 1); items[i] = e; }
+					continue;
+				}
 				if (v == null) v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t, true);
 				if (!empty) Fill(v, depth + 1);
 				f.SetValue(o, v);
