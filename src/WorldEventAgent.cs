@@ -390,7 +390,7 @@ namespace ProjectAutomata
 				{
 					eventData = e.data.name,
 					duration = e.duration,
-					region = GuidMapper.instance.GetGUIDForObject(e.region),
+					region = e.region != null ? GuidMapper.instance.GetGUIDForObject(e.region) : Guid.Empty,
 					actorId = e.actor.id
 				};
 

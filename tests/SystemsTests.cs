@@ -167,6 +167,39 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SaveWithAGlobalEventActiveLoadsItBack()
+		{
+			var log = new List<string>();
+			Application.LogCallback record = (text, stack, type) => { if (type == LogType.Error) log.Add(text); };
+			Application.logMessageReceived += record;
+			try
+			{
+				File.Delete(SavegameStorage.GetSavegamePath("GlobalEvent"));
+				GameStart.NewGame();
+				// With no buildings of the player the event lands in no region: its effect is global.
+				Start.Scenes.Console("trigger_static_event Export boom");
+				Assert.Null(Player.localPlayer.worldEvents.GetActiveStaticEvents().Single().region);
+				SavegameStorage.SaveSavegame("GlobalEvent", SavegameManager.instance.CreateSavegame(), SavegameHeader.Create("GlobalEvent"));
+				SavegameStorage.WaitSavingCompleted();
+
+				PauseMenu();
+				ListedSaves();
+				GameStart.RunUntil(() => GameObject.Find("GlobalEvent"), 60);
+				GameStart.Click("GlobalEvent");
+				GameStart.Click("GlobalEvent");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && World.instance.isLoadedFromSavegame, 600);
+				Assert.True(World.instance.isLoadedFromSavegame);
+				Assert.Equal("exportBoom", Player.localPlayer.worldEvents.GetActiveStaticEvents().Single().data.name);
+				Assert.DoesNotContain(log, l => l.StartsWith("Exception catched while saving"));
+			}
+			finally
+			{
+				Application.logMessageReceived -= record;
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void DamagedSaveIsRefusedWithTheGamesMessage()
 		{
 			var log = new List<string>();
