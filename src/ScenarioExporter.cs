@@ -67,8 +67,8 @@ namespace ProjectAutomata
 			string path = ModLoader.instance?.modLoadPath ?? "Mods";
 			path = System.IO.Path.Combine(path, exportedScenariosModName);
 
-			// Parent folder of the data path, cut at the last '/'.
-			var gameFolder = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/'));
+			// The folder the mod loader reads its mods folder from.
+			var gameFolder = Application.persistentDataPath;
 			path = System.IO.Path.Combine(gameFolder, path);
 
 			if (createModIfNotExisting)
@@ -85,7 +85,8 @@ namespace ProjectAutomata
 				{
 					var desc = new ModDesc()
 					{
-						name = "Exported Scenarios"
+						name = "Exported Scenarios",
+						dependencies = new string[0]
 					};
 					File.WriteAllText(descPath, JsonConvert.SerializeObject(desc, Formatting.Indented));
 				}

@@ -104,7 +104,7 @@ namespace ProjectAutomata
 				data.stateConnections = stateConnections?.Split(new char[1]
 				{
 					','
-				}).Select(int.Parse)
+				}, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse)
 					.ToArray();
 				data.height = WorldDataSerializer.UnPack<byte[]>(heightPacked);
 				data.water = WorldDataSerializer.UnPack<uint[]>(waterPacked);

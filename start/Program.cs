@@ -74,6 +74,9 @@ namespace Start
 					case "type":
 						Tools.Type(arg);
 						break;
+					case "restart":
+						ScenarioEditor.Restart();
+						break;
 					case "quit":
 						Debug.Log("quit");
 						return 0;

@@ -55,6 +55,7 @@ namespace Start
 			});
 			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { category, profit, time, scenario })
 				GameData.instance.RegisterObject(asset);
+			ScenarioEditor.Register();
 		}
 
 		/// <summary>The scenario mode in the main menu's game modes view: its scenarios by name, and Play for the selected one.</summary>
@@ -73,11 +74,13 @@ namespace Start
 			{
 				view.scenarioDefaultComposition = Composition.Standard();
 				UnityEngine.Object.DestroyImmediate(view.scenarioDefaultComposition.GetComponent<WGSettlements>());
+				// The content's scenarios and the mods' (the exported ones among them).
+				foreach (ScenarioDefinition scenario in GameData.instance.GetAssets<ScenarioDefinition>())
+					UIButton(scenario.scenarioParameters.scenarioName, screen, () => view.SetSelectedScenario(view.categories.SelectMany(c => c.scenarios).First(s => s.scenarioDefinition == scenario)));
 			});
 			UIButton("Scenario", modesView, () => screen.SetActive(true));
-			foreach (ScenarioDefinition scenario in GameData.instance.GetAssets<ScenarioDefinition>())
-				UIButton(scenario.scenarioParameters.scenarioName, screen, () => view.SetSelectedScenario(view.categories.SelectMany(c => c.scenarios).First(s => s.scenarioDefinition == scenario)));
 			UIButton("PlayScenario", screen, view.LoadSelectedScenario);
+			ScenarioEditor.MainMenuSetup(menu, modLoader);
 		}
 
 		public static void Setup(GameObject managers, GameObject ui)
@@ -92,6 +95,7 @@ namespace Start
 			foreach (string member in new[] { nameof(EndGameUI.description), nameof(EndGameUI.totalAssets), nameof(EndGameUI.scoreString) })
 				BoundLabel(member, panel, typeof(EndGameUI).GetProperty(member));
 			UIButton("KeepPlaying", panel, view.KeepPlaying);
+			ScenarioEditor.Setup(ui);
 			// The scenario end panel: the scenario's name and score.
 			GameObject end = Child("ScenarioEnd", ui, false);
 			end.AddComponent<RectTransform>();

@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using ProjectAutomata;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -74,6 +76,39 @@ namespace Tests
 			finally
 			{
 				GameStart.Quit();
+			}
+		}
+
+		[Fact]
+		public void ScenarioMadeInTheEditorIsExportedAndListedAtTheNextStart()
+		{
+			string mod = System.IO.Path.Combine(Application.persistentDataPath, "mods", "ExportedScenarios");
+			try
+			{
+				GameStart.Menu();
+				GameStart.Click("ScenarioEditor");
+				GameObject.Find("NAME").GetComponent<TMP_InputField>().text = "Test valley";
+				GameObject.Find("SEED").GetComponent<TMP_InputField>().text = GameStart.Seed.ToString();
+				GameStart.Click("SelectObjectives");
+				GameStart.Click("Money");
+				GameStart.Click("Generate");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && GameObject.Find("ExportScenario"), 600);
+				Assert.True(ScenarioManager.instance.isEditing);
+				GameStart.Click("ExportScenario");
+				GameStart.Click("Option2");
+
+				// The next start reads the exported scenarios' mod: the scenario view lists it, with the world it was made on.
+				GameStart.Menu();
+				GameStart.Click("Scenario");
+				ScenarioDefinition scenario = GameData.instance.GetAssets<ScenarioDefinition>().Single(s => s.scenarioParameters.scenarioName == "Test valley");
+				Assert.True(GameObject.Find("Test valley"));
+				Assert.NotEmpty(scenario.worldData.height);
+				Assert.Equal(10000000, ((ScenarioProfitObjective.Data)scenario.scenarioData.objectivesData.Single()).targetMoney);
+			}
+			finally
+			{
+				GameStart.Quit();
+				if (Directory.Exists(mod)) Directory.Delete(mod, true);
 			}
 		}
 	}
