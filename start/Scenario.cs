@@ -95,7 +95,6 @@ namespace Start
 			foreach (string member in new[] { nameof(EndGameUI.description), nameof(EndGameUI.totalAssets), nameof(EndGameUI.scoreString) })
 				BoundLabel(member, panel, typeof(EndGameUI).GetProperty(member));
 			UIButton("KeepPlaying", panel, view.KeepPlaying);
-			ScenarioEditor.Setup(ui);
 			// The scenario end panel: the scenario's name and score.
 			GameObject end = Child("ScenarioEnd", ui, false);
 			end.AddComponent<RectTransform>();
@@ -111,6 +110,7 @@ namespace Start
 			entries.SetValue(panels, ((FullscreenPanelManager.FullscreenPanelConfigEntry[])entries.GetValue(panels)).Concat(new[] {
 				new FullscreenPanelManager.FullscreenPanelConfigEntry { id = endGame.endGamePanelName, panel = panel.GetComponent<RectTransform>(), pauseGame = true },
 				new FullscreenPanelManager.FullscreenPanelConfigEntry { id = "ScenarioEnd", panel = end.GetComponent<RectTransform>(), pauseGame = true } }).ToArray());
+			ScenarioEditor.Setup(ui);
 		}
 
 		static void BoundLabel(string name, GameObject parent, PropertyInfo property)
