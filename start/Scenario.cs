@@ -55,6 +55,7 @@ namespace Start
 			});
 			foreach (UnityEngine.Object asset in new UnityEngine.Object[] { category, profit, time, scenario })
 				GameData.instance.RegisterObject(asset);
+			ScenarioEditor.Register();
 		}
 
 		/// <summary>The scenario mode in the main menu's game modes view: its scenarios by name, and Play for the selected one.</summary>
@@ -73,11 +74,13 @@ namespace Start
 			{
 				view.scenarioDefaultComposition = Composition.Standard();
 				UnityEngine.Object.DestroyImmediate(view.scenarioDefaultComposition.GetComponent<WGSettlements>());
+				// The content's scenarios and the mods' (the exported ones among them).
+				foreach (ScenarioDefinition scenario in GameData.instance.GetAssets<ScenarioDefinition>())
+					UIButton(scenario.scenarioParameters.scenarioName, screen, () => view.SetSelectedScenario(view.categories.SelectMany(c => c.scenarios).First(s => s.scenarioDefinition == scenario)));
 			});
 			UIButton("Scenario", modesView, () => screen.SetActive(true));
-			foreach (ScenarioDefinition scenario in GameData.instance.GetAssets<ScenarioDefinition>())
-				UIButton(scenario.scenarioParameters.scenarioName, screen, () => view.SetSelectedScenario(view.categories.SelectMany(c => c.scenarios).First(s => s.scenarioDefinition == scenario)));
 			UIButton("PlayScenario", screen, view.LoadSelectedScenario);
+			ScenarioEditor.MainMenuSetup(menu, modLoader);
 		}
 
 		public static void Setup(GameObject managers, GameObject ui)
@@ -107,6 +110,7 @@ namespace Start
 			entries.SetValue(panels, ((FullscreenPanelManager.FullscreenPanelConfigEntry[])entries.GetValue(panels)).Concat(new[] {
 				new FullscreenPanelManager.FullscreenPanelConfigEntry { id = endGame.endGamePanelName, panel = panel.GetComponent<RectTransform>(), pauseGame = true },
 				new FullscreenPanelManager.FullscreenPanelConfigEntry { id = "ScenarioEnd", panel = end.GetComponent<RectTransform>(), pauseGame = true } }).ToArray());
+			ScenarioEditor.Setup(ui);
 		}
 
 		static void BoundLabel(string name, GameObject parent, PropertyInfo property)
