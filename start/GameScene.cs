@@ -102,6 +102,7 @@ namespace Start
 			WorldScene.Register();
 			Ai.Register();
 			Transport.Register();
+			Warehouses.Register();
 			Scenario.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
@@ -347,6 +348,7 @@ namespace Start
 			WorldScene.Setup(managers, ui);
 			Systems.GameSceneSetup(managers, ui);
 			Transport.Setup(managers);
+			Warehouses.Setup(managers, ui);
 			Scenario.Setup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}

@@ -29,9 +29,7 @@ namespace ProjectAutomata.ContentCreationModels
         {
             obj.groupName = groupName;
             obj.uiOrder = uiOrder;
-            // Uses ResolveAssets instead of ResolveGameDataAssets, unlike most category lookups in
-            // these models.
-            obj.categories = ContentCreationUtil.ResolveAssets<DataCategory>(categories).ToArray();
+            obj.categories = ContentCreationUtil.ResolveGameDataAssets<DataCategory>(categories).ToArray();
             obj.ownedByPlayerOnly = ownedByPlayerOnly;
             obj.includeContractDestinations = includeContractDestinations;
             obj.isManualDestinationGroup = isManualDestinationGroup;
