@@ -47,7 +47,7 @@ namespace Start
 			List(destinations.gameObject, "Slots", typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.slots), slot);
 			// While a destination is chosen: the buildings that can take the goods, one click picks one.
 			DataBindingToggleLeaf popup = Leaf<DataBindingToggleLeaf>(destinations.gameObject, typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.destinationSelectionPopupVisible));
-			popup.enableDisableTarget = Child("ChooseDestination", destinations.gameObject, false);
+			popup.enableDisableTarget = Child("DestinationChoice", destinations.gameObject, false);
 			popup.enableDisableTarget.AddComponent<DataBindingStaticRoot>().boundObject = view.destinationSelectionUi;
 			GameObject entry = EngineLoop.NewPrefab("Destination");
 			entry.AddComponent<DataBindingListElement>();
@@ -93,6 +93,7 @@ namespace Start
 			GameObject line = EngineLoop.NewPrefab("ConnectionLine");
 			CurvedConnectionLine curve = line.AddComponent<CurvedConnectionLine>();
 			curve.lineRenderer = line.AddComponent<LineRenderer>();
+			curve.lineRenderer.sharedMaterial = new Material((Shader)null) { name = "Line" };
 			GameObject target = Child(nameof(BuildingToTargetLine), ui, false);
 			BuildingToTargetLine toTarget = target.AddComponent<BuildingToTargetLine>();
 			toTarget.linePrefab = curve;

@@ -54,5 +54,28 @@ namespace Tests
 			Assert.True(stored > 0, "the warehouse took the grain in");
 			Assert.True(factory.storage.Count(Grain) > 0, "the warehouse handed it out");
 		}
+	
+		[Fact]
+		public void DestinationChosenByHandGetsTheGoods()
+		{
+			Building[] b = Row("grainfarm", "breadfactory");
+			Building farm = b[0], factory = b[1];
+			farm.storage.Put(Grain, 4);
+			foreach (string name in new[] { "Grain farm", "Storage", "ChooseDestination" })
+			{
+				GameStart.Click(name);
+				EngineLoop.RunFrames(15);
+			}
+			Assert.True(farm.GetComponent<ManualDestinationManager>().slots[0].product == Grain);
+			EngineLoop.RunFrames(30);
+			GameStart.Click("To " + factory.buildingName);
+			ManualDestinationSlot slot = farm.GetComponent<ManualDestinationManager>().slots[0];
+			output.WriteLine($"slot {slot.product} -> {slot.destination}, options {farm.logistics.options}");
+			GameStart.RunUntil(() => factory.storage.Count(Grain) > 0, 3000);
+			output.WriteLine($"farm {farm.storage.Count(Grain)} factory {factory.storage.Count(Grain)}");
+
+			Assert.Equal(factory.logistics, slot.destination);
+			Assert.True(factory.storage.Count(Grain) > 0);
+		}
 	}
 }
