@@ -38,7 +38,10 @@ namespace Start
 			view.destinationSelectionUi = Child("DestinationList", destinations.gameObject).AddComponent<BuildingOverviewUI>();
 			view.warehouseSelectionUI = Child("WarehouseList", destinations.gameObject).AddComponent<BuildingOverviewUI>();
 			view.warehousesGroup = Data<BuildingSelectionCategoryGroup>("warehouses");
+			destinations.gameObject.AddComponent<DestinationContext>().view = view;
 			destinations.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = view;
+			// Whether the building sends its goods to the warehouses in range by itself (a destination chosen by hand ends that).
+			Text(destinations.gameObject, "AutoWarehouse", typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.isAutoWarehouseModeActive), "to warehouses by itself: ");
 			// A slot a row: its product and its destination.
 			GameObject slot = EngineLoop.NewPrefab("Slot");
 			slot.AddComponent<DataBindingListElement>();
@@ -52,6 +55,7 @@ namespace Start
 			GameObject entry = EngineLoop.NewPrefab("Destination");
 			entry.AddComponent<DataBindingListElement>();
 			entry.AddComponent<DestinationEntry>();
+			Text(entry, "Name", typeof(BuildingOverviewUI.BuildingViewModel), nameof(BuildingOverviewUI.BuildingViewModel.buildingName));
 			List(popup.enableDisableTarget, "Buildings", typeof(BuildingOverviewUI), nameof(BuildingOverviewUI.buildings), entry);
 			UIButton("CancelDestination", popup.enableDisableTarget, view.CancelSelection);
 
@@ -141,6 +145,21 @@ namespace Start
 			binding.parent = parent.GetComponentInParent<DataBinding>(true);
 			binding.member = Field(type, member);
 			return go;
+		}
+	}
+
+	/// <summary>
+	/// Hands the panel's building and the chosen slot's product to the list of destinations, as the panel's prefab binds them: the
+	/// list leaves out the building itself and those that don't take the product.
+	/// </summary>
+	public class DestinationContext : MonoBehaviour
+	{
+		public DestinationsPanelViewModel view;
+
+		void Update()
+		{
+			view.destinationSelectionUi.contextBuilding = view.building;
+			view.destinationSelectionUi.productOutputFilter = view.selectedSlot?.product;
 		}
 	}
 
