@@ -75,14 +75,16 @@ namespace Tests
 			GameStart.Play();
 		}
 
-		[Fact(Skip = "Open fault: in the second new game of a process the notification list stays empty (it passes as the process's first game)")]
+		[Fact]
 		public void NotificationIsListedOpensItsBuildingAndIsDismissed()
 		{
 			GameStart.NewGame();
 			EngineLoop.RunFrames(120);
 			Building building = BuildingManager.instance.buildingsList.First();
 			NotificationManager.instance.AddNotification(GameData.instance.GetAsset<NotificationSpecification>("noroad"), building);
-			EngineLoop.RunFrames(10);
+			// The list makes the category's row and the row takes its name each at a leaf's update, a tenth of a second apart and
+			// the first at a random offset: up to twelve frames, the random draws left by whatever ran before in the process.
+			EngineLoop.RunFrames(30);
 			GameStart.Click("Notifications");
 			EngineLoop.RunFrames(30);
 			Assert.Contains(building.buildingName + " / " + building.settlement.actorName + " is not connected to a road", GameObject.Find("NotificationList").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
