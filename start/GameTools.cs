@@ -46,6 +46,7 @@ namespace Start
 				Asset<HelpTopic>("camera", t => { t.uiOrder = 0; t.title = "Camera"; t.body = "The keys and the screen's edge move the camera, the wheel zooms, Q and E rotate it."; }),
 				Asset<HelpTopic>("overlays", t => { t.uiOrder = 1; t.title = "Overlays"; t.body = "P shows the pollution, H the traffic on the roads, N the resources."; }) })
 				GameData.instance.RegisterObject(asset);
+			Analysis();
 		}
 
 		public static void Setup(GameObject camera, GameObject ui)
@@ -56,6 +57,7 @@ namespace Start
 			Notifications(ui);
 			Help(ui);
 			RecipeBook(ui);
+			ProductionStatistics(ui);
 		}
 
 		/// <summary>The locked camera mode's input: the keys and the screen edge move it, the keys and the wheel zoom it, the keys rotate it.</summary>
@@ -279,6 +281,75 @@ namespace Start
 			UIButton("Recipes", ui.transform.Find("HUD").gameObject, () => panel.SetActive(!panel.activeSelf));
 		}
 
+		/// <summary>
+		/// The building analysis: each producer of the content keeps its figures (the analysis items of data/base/content/tools-analysis-*.json:
+		/// units produced, efficiency, upkeep, uptime), which the building panel's Analysis tab shows for the last month and overall; the
+		/// panel lists its tabs, and a click on one shows it.
+		/// </summary>
+		static void Analysis()
+		{
+			foreach (Building producer in GameData.instance.GetAssets<Building>())
+				if (producer.GetComponent<RecipeUser>() && !producer.GetComponent<BuildingAnalysis>())
+				{
+					producer.gameObject.AddComponent<BuildingAnalysis>();
+					Upkeep upkeep = producer.GetComponent<Upkeep>();
+					if (!upkeep) continue;
+					upkeep.upkeepAnalysisItemDef = GameData.instance.GetAsset<AnalysisItemDefinition>("BuildingUpkeep");
+					upkeep.uptimeAnalysisItemDef = GameData.instance.GetAsset<AnalysisItemDefinition>("BuildingUptime");
+				}
+			GameObject prefab = EngineLoop.NewPrefab("Analysis");
+			prefab.AddComponent<RectTransform>();
+			BuildingPanelModule module = prefab.AddComponent<BuildingPanelModule>();
+			module.moduleName = "Analysis";
+			module.uiOrder = 1;
+			module.typeRules = new System.Collections.Generic.List<BuildingPanelModule.ModuleTypeRule> { new BuildingPanelModule.ModuleTypeRule { typeName = typeof(BuildingAnalysis).AssemblyQualifiedName } };
+			module.prefabRules = new System.Collections.Generic.List<BuildingPanelModule.ModulePrefabRule>();
+			prefab.AddComponent<DataBindingStaticRoot>().boundObject = prefab.AddComponent<BuildingAnalysisUIViewModel>();
+			GameObject item = EngineLoop.NewPrefab("AnalysisItem");
+			item.AddComponent<DataBindingListElement>();
+			Tools.Text(item, "Label", typeof(BuildingAnalysisUIViewModel.AnalysisItem), "label");
+			Tools.Text(item, "LastMonth", typeof(BuildingAnalysisUIViewModel.AnalysisItem), "lastMonthStr", "last month: ");
+			Tools.Text(item, "Overall", typeof(BuildingAnalysisUIViewModel.AnalysisItem), "overallStr", "overall: ");
+			List(Tools.Part("Items", prefab), typeof(BuildingAnalysisUIViewModel).GetField(nameof(BuildingAnalysisUIViewModel.items)), item.GetComponent<DataBindingListElement>());
+			GameData.instance.RegisterObject(module);
+
+			// The tab entry lies in the panel, so that a panel's copy clicks into its own view model.
+			BuildingPanelViewModel panel = GameData.instance.GetAssets<ContextBasedUI>().Select(u => u.GetComponent<BuildingPanelViewModel>()).First(p => p);
+			GameObject tabs = Tools.Part("Tabs", panel.gameObject);
+			GameObject tab = Tools.Part("Tab", tabs, false);
+			DataBindingListElement element = tab.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(tab, typeof(BuildingPanelTabViewModel), "name");
+			Tools.Text(tab, "Name", typeof(BuildingPanelTabViewModel), "name");
+			ClickOn(tab, panel, nameof(BuildingPanelViewModel.SelectTab));
+			Tools.Leaf<DataBindingListLeaf>(tabs, typeof(BuildingPanelViewModel), nameof(BuildingPanelViewModel.tabs)).elementPrefab = element;
+		}
+
+		/// <summary>
+		/// The production statistics (the HUD's Statistics button): the products that the player's buildings make, by category, with the
+		/// figures that the production stats tracker keeps for this month or, by the Lifetime button, for the whole game.
+		/// </summary>
+		static void ProductionStatistics(GameObject ui)
+		{
+			GameObject panel = Child("ProductionStats", ui, false);
+			ProductInfoUIView stats = panel.AddComponent<ProductInfoUIView>();
+			stats.allowedCategories = new[] { new ProductionUICategory { dataCategory = GameData.instance.GetAsset<ProductCategory>("products"), selected = true } };
+			panel.AddComponent<DataBindingStaticRoot>().boundObject = stats;
+			UIButton("ThisMonth", panel, stats.TimeFilterThisMonth);
+			UIButton("Lifetime", panel, stats.TimeFilterLifetime);
+			GameObject product = EngineLoop.NewPrefab("ProductRow");
+			product.AddComponent<DataBindingListElement>();
+			Tools.Text(product, "Name", typeof(ProductAnalysisView), nameof(ProductAnalysisView.productName));
+			foreach (string[] figure in new[] { new[] { "producedAmount", "produced" }, new[] { "productionCostString", "production cost" }, new[] { "totalCostString", "total cost" },
+				new[] { "profitString", "profit" }, new[] { "priceSoldString", "price sold" }, new[] { "markupString", "markup %" } })
+				Tools.Text(product, figure[0], typeof(ProductAnalysisView), figure[0], figure[1] + ": ");
+			GameObject category = EngineLoop.NewPrefab("ProductCategory");
+			category.AddComponent<DataBindingListElement>();
+			Tools.Text(category, "Name", typeof(ProductAnalysisViewCollection), "name");
+			List(Tools.Part("Products", category), typeof(ProductAnalysisViewCollection).GetField("views"), product.GetComponent<DataBindingListElement>());
+			List(Tools.Part("Categories", panel), typeof(ProductInfoUIView).GetField("selectedCollections"), category.GetComponent<DataBindingListElement>());
+			UIButton("Statistics", ui.transform.Find("HUD").gameObject, () => panel.SetActive(!panel.activeSelf));
+		}
+
 		static void ClickOn(GameObject entry, MonoBehaviour target, string method)
 		{
 			ClickElement click = entry.AddComponent<ClickElement>();
@@ -337,7 +408,7 @@ namespace Start
 		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
 		{
 			object element = GetComponent<DataBindingListElement>().element;
-			target.GetType().GetMethods().Single(m => m.Name == method && m.GetParameters().Single().ParameterType.IsInstanceOfType(element)).Invoke(target, new[] { element });
+			target.GetType().GetMethods().Single(m => m.Name == method && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(element)).Invoke(target, new[] { element });
 		}
 	}
 }

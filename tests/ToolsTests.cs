@@ -111,6 +111,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FarmsAnalysisTabAndTheProductionStatisticsShowWhatItGrew()
+		{
+			GameStart.NewGame();
+			Building farm = Building.Create(GameData.instance.GetAsset<Building>("farm"), 20, 20, Direction.South, Player.localPlayer, null);
+			Building field = Building.Create(GameData.instance.GetAsset<Building>("field"), 21, 20, Direction.South, Player.localPlayer, farm.gameObject);
+			foreach (Building built in new[] { farm, field }) Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(built, (r, b) => r.OnBuilt(b));
+			GameStart.Click("Speed3");
+			GameStart.RunUntil(() => TimeManager.instance.today.Month > 1, 3000);
+			GameStart.Click(farm.name);
+			GameStart.RunUntil(() => GameObject.Find("Analysis"), 30);
+			GameStart.Click("Analysis");
+			EngineLoop.RunFrames(20);
+			BuildingAnalysisUIViewModel.AnalysisItem[] items = Object.FindObjectOfType<BuildingAnalysisUIViewModel>().items;
+			Assert.Equal(farm.recipeUser.totalProduced, items.Single(i => i.label == "Produced").overall);
+			Assert.True(items.Single(i => i.label == "Upkeep").lastMonth > 0);
+			GameStart.Click("Statistics");
+			EngineLoop.RunFrames(20);
+			int produced = ProductionStatsTracker.instance.GetProducedAmount(GameData.instance.GetAsset<ProductDefinition>("grain"));
+			Assert.True(produced > 0);
+			Assert.Contains("produced: " + produced, GameObject.Find("ProductionStats").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+		}
+
+		[Fact]
 		public void RecipeBookShowsTheRecipeOfAProductChosenByCategoryOrSearch()
 		{
 			GameStart.NewGame();
