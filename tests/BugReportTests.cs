@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Path = System.IO.Path;
 using System.Threading;
 using ProjectAutomata;
@@ -11,7 +12,8 @@ namespace Tests
 {
 	/// <summary>
 	/// The bug reporter of the main menu's report form against the receiver that the start runs, and the version check. The form's
-	/// own Send needs the game's savegame, so these send the report that the reporter builds from the form, a save and a screenshot.
+	/// own Send needs the game's savegame, so it is sent from a running game; the others send the report that the reporter builds
+	/// from the form, a save and a screenshot.
 	/// </summary>
 	public class BugReportTests : System.IDisposable
 	{
@@ -44,6 +46,29 @@ namespace Tests
 			Assert.Contains("A line of the player log", File.ReadAllText(Path.Combine(stored, "player-log.txt")));
 			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(stored, "savegame.sav")));
 			Assert.True(File.Exists(Path.Combine(stored, "screenshot.jpg")));
+		}
+
+		[Fact]
+		public void FormSentInAGameUploadsTheGamesSavegame()
+		{
+			GameStart.NewGame();
+			GameStart.Press(KeyCode.Escape);
+			GameStart.Press(KeyCode.Escape);
+			GameStart.Click("ReportBug");
+			BugReporterUI form = Object.FindObjectOfType<BugReporterUI>();
+			form.titleField.text = "Trucks stop at the warehouse";
+			form.nameField.text = "A new player";
+			form.descriptionField.text = "The trucks wait at the warehouse and never unload.";
+			GameStart.Click("Send");
+			for (int i = 0; i < 500 && !form.responseOkRect.gameObject.activeSelf; i++)
+			{
+				Thread.Sleep(10);
+				EngineLoop.RunFrame();
+			}
+			Assert.True(form.responseOkRect.gameObject.activeSelf);
+			string stored = new DirectoryInfo(Path.Combine(Application.rootPath, "crash-receiver")).GetDirectories().OrderBy(d => d.CreationTimeUtc).Last().FullName;
+			Assert.Equal("The trucks wait at the warehouse and never unload.", File.ReadAllText(Path.Combine(stored, "description.txt")));
+			Assert.True(new FileInfo(Path.Combine(stored, "savegame.sav")).Length > 0);
 		}
 
 		[Fact]
