@@ -75,14 +75,16 @@ namespace Tests
 			GameStart.Play();
 		}
 
-		[Fact(Skip = "Open fault: in the second new game of a process the notification list stays empty (it passes as the process's first game)")]
+		[Fact]
 		public void NotificationIsListedOpensItsBuildingAndIsDismissed()
 		{
 			GameStart.NewGame();
 			EngineLoop.RunFrames(120);
 			Building building = BuildingManager.instance.buildingsList.First();
 			NotificationManager.instance.AddNotification(GameData.instance.GetAsset<NotificationSpecification>("noroad"), building);
-			EngineLoop.RunFrames(10);
+			// The list makes the category's row and the row takes its name each at a leaf's update, a tenth of a second apart and
+			// the first at a random offset: up to twelve frames, the random draws left by whatever ran before in the process.
+			EngineLoop.RunFrames(30);
 			GameStart.Click("Notifications");
 			EngineLoop.RunFrames(30);
 			Assert.Contains(building.buildingName + " / " + building.settlement.actorName + " is not connected to a road", GameObject.Find("NotificationList").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
@@ -106,6 +108,29 @@ namespace Tests
 			EngineLoop.RunFrames(10);
 			GameStart.Click("Overlays");
 			Assert.True(Object.FindObjectOfType<HelpPanelViewModel>().topics.Single(t => t.title == "Overlays").isSelected);
+		}
+
+		[Fact]
+		public void FarmsAnalysisTabAndTheProductionStatisticsShowWhatItGrew()
+		{
+			GameStart.NewGame();
+			Building farm = Building.Create(GameData.instance.GetAsset<Building>("farm"), 20, 20, Direction.South, Player.localPlayer, null);
+			Building field = Building.Create(GameData.instance.GetAsset<Building>("field"), 21, 20, Direction.South, Player.localPlayer, farm.gameObject);
+			foreach (Building built in new[] { farm, field }) Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(built, (r, b) => r.OnBuilt(b));
+			GameStart.Click("Speed3");
+			GameStart.RunUntil(() => TimeManager.instance.today.Month > 1, 3000);
+			GameStart.Click(farm.name);
+			GameStart.RunUntil(() => GameObject.Find("Analysis"), 30);
+			GameStart.Click("Analysis");
+			EngineLoop.RunFrames(20);
+			BuildingAnalysisUIViewModel.AnalysisItem[] items = Object.FindObjectOfType<BuildingAnalysisUIViewModel>().items;
+			Assert.Equal(farm.recipeUser.totalProduced, items.Single(i => i.label == "Produced").overall);
+			Assert.True(items.Single(i => i.label == "Upkeep").lastMonth > 0);
+			GameStart.Click("Statistics");
+			EngineLoop.RunFrames(20);
+			int produced = ProductionStatsTracker.instance.GetProducedAmount(GameData.instance.GetAsset<ProductDefinition>("grain"));
+			Assert.True(produced > 0);
+			Assert.Contains("produced: " + produced, GameObject.Find("ProductionStats").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
 		}
 
 		[Fact]
