@@ -50,7 +50,7 @@ namespace ProjectAutomata
             if (!Tile.IsValid(_tile))
                 return false;
 
-            BlockReason reason = resourceNodePrefab.generation.canSpawnOnWater ? BlockReason.Water : BlockReason.Land;
+            BlockReason reason = resourceNodePrefab.generation.canSpawnOnWater ? BlockReason.Land | BlockReason.CantBuildResourceOnWater : BlockReason.CantBuildResourceOnLand;
             if (World.Block.IsBlocked(_tile, reason))
             {
                 str = string.Empty;

@@ -8,7 +8,7 @@ namespace Start
 	/// Carrying goods: the parts of the content's vehicles, networks and logistic buildings that have no content model, put on their
 	/// prefabs once the base content is read: a truck's lock override (its mover reads it) and the anchor of its load, the couplings
 	/// of trains and wagons, the networks' one-way rules, and where a building dispatches vehicles, its transport manager, a
-	/// harvester's deliveries to its hub and the requirement that shows its transport errors.
+	/// harvester's deliveries to its hub and the requirement that shows its transport errors; and the terraforming menu's ore deposit.
 	/// </summary>
 	public static class Transport
 	{
@@ -34,6 +34,8 @@ namespace Start
 			foreach (ConnectivityNetwork network in GameData.instance.GetAssets<ConnectivityNetwork>())
 				if (!network.realityLayer.GetComponent<OneWayTraversabilityModule>())
 					network.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>();
+			// The terraforming menu's ore deposit: the player buys an ore node on a tile, as the ore that the world placed lies elsewhere in each new world.
+			GameData.instance.RegisterObject(Asset<TerraformingAction>("placeore", a => { a.name = "Ore deposit"; a.type = TerraformingAction.Type.ENABLE_RESOURCE_CREATION; a.node = GameData.instance.GetAsset<ResourceNode>("ore"); a.uiOrder = 2; }));
 			TransportErrorType noRoute = GameData.instance.GetAsset<TransportErrorType>("noroute-error");
 			foreach (Building building in GameData.instance.GetAssets<Building>())
 			{
@@ -53,9 +55,10 @@ namespace Start
 		// Where a wagon couples, along the vehicle's length (the blank art has no anchors of its own).
 		static void Anchor(Transform anchor, float z) => anchor.localPosition = new Vector3(0f, 0f, z);
 
-		/// <summary>The managers that pool transport requests and dispatch tickets.</summary>
+		/// <summary>The managers that pool transport requests and dispatch tickets, and the mode that places a bought resource node.</summary>
 		public static void Setup(GameObject managers)
 		{
+			Child(nameof(BuildResourceNodeBuildMode), managers).AddComponent<BuildResourceNodeBuildMode>().resourcesToFade = new System.Collections.Generic.List<ResourceNode>();
 			foreach (System.Type manager in new[] { typeof(TransportRequestManager), typeof(VehicleDispatchTicketManager) })
 				Child(manager.Name, managers).AddComponent(manager);
 		}
