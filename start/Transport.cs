@@ -36,6 +36,20 @@ namespace Start
 					network.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>();
 			// The terraforming menu's ore deposit: the player buys an ore node on a tile, as the ore that the world placed lies elsewhere in each new world.
 			GameData.instance.RegisterObject(Asset<TerraformingAction>("placeore", a => { a.name = "Ore deposit"; a.type = TerraformingAction.Type.ENABLE_RESOURCE_CREATION; a.node = GameData.instance.GetAsset<ResourceNode>("ore"); a.uiOrder = 2; }));
+			// Harbours and airports send their goods with their own fleet on its network (water, air): each is the manual destination
+			// source of its own slots. An airport's planes take off from its runway and are dispatched as air jobs.
+			foreach (string name in new[] { "harbour", "airport" })
+			{
+				Building port = GameData.instance.GetAsset<Building>(name);
+				if (!port.GetComponent<ManualDestinationSource>())
+					GameScene.Set(port.gameObject.AddComponent<ManualDestinationSource>(), "_fleet", port.GetComponent<JITVehicleFleet>());
+			}
+			Building airport = GameData.instance.GetAsset<Building>("airport");
+			if (!airport.GetComponent<AirTransportJobVehicleDispatcher>())
+			{
+				airport.GetComponent<Airfield>().originPosition = Child("Runway", airport.gameObject).transform;
+				airport.gameObject.AddComponent<AirTransportJobVehicleDispatcher>().fleet = airport.GetComponent<JITVehicleFleet>();
+			}
 			TransportErrorType noRoute = GameData.instance.GetAsset<TransportErrorType>("noroute-error");
 			foreach (Building building in GameData.instance.GetAssets<Building>())
 			{
@@ -55,12 +69,15 @@ namespace Start
 		// Where a wagon couples, along the vehicle's length (the blank art has no anchors of its own).
 		static void Anchor(Transform anchor, float z) => anchor.localPosition = new Vector3(0f, 0f, z);
 
-		/// <summary>The managers that pool transport requests and dispatch tickets, and the mode that places a bought resource node.</summary>
+		/// <summary>The managers that pool transport requests and dispatch tickets, the water and air networks, and the mode that places a bought resource node.</summary>
 		public static void Setup(GameObject managers)
 		{
 			Child(nameof(BuildResourceNodeBuildMode), managers).AddComponent<BuildResourceNodeBuildMode>().resourcesToFade = new System.Collections.Generic.List<ResourceNode>();
 			foreach (System.Type manager in new[] { typeof(TransportRequestManager), typeof(VehicleDispatchTicketManager) })
 				Child(manager.Name, managers).AddComponent(manager);
+			// The boats' water and the planes' air, the networks beside the road and rail.
+			Child(nameof(WaterNetworkManager), managers).AddComponent<WaterNetworkManager>().networkName = "Water";
+			Child(nameof(AirNetworkManager), managers).AddComponent<AirNetworkManager>().networkName = "Air";
 		}
 	}
 }

@@ -9,7 +9,8 @@ namespace Tests
 	/// <summary>
 	/// Carrying goods in a new game, with the player's buildings placed by the game's own code: a building's transport requests go
 	/// through its transport manager to its vehicle dispatcher. A harvester's truck carries its ore to its hub on a road; a station's
-	/// destination chosen by hand sends a train with the goods to another station on a rail.
+	/// destination chosen by hand sends a train with the goods to another station on a rail, a boat to another harbour on the sea and a
+	/// plane to another airport through the air.
 	/// </summary>
 	public class TransportTests : System.IDisposable
 	{
@@ -25,9 +26,9 @@ namespace Tests
 			throw new System.InvalidOperationException("no free land");
 		}
 
-		static Building Build(string name, int x, int y, Building hub = null)
+		static Building Build(string name, int x, int y, Building hub = null, Direction direction = Direction.South)
 		{
-			Building building = Building.Create(GameData.instance.GetAsset<Building>(name), x, y, Direction.South, Player.localPlayer, hub?.gameObject);
+			Building building = Building.Create(GameData.instance.GetAsset<Building>(name), x, y, direction, Player.localPlayer, hub?.gameObject);
 			Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
 			return building;
 		}
@@ -42,6 +43,8 @@ namespace Tests
 		{
 			origin.storage.Put(Ore, amount);
 			ManualDestinationSlot slot = origin.manualDestinations.slots[0];
+			// A harbour or an airport sends with its own fleet, as the source of its slot.
+			slot.source = origin.GetComponent<ManualDestinationSource>();
 			slot.destination = destination.logistics;
 			slot.product = Ore;
 			var handled = new List<VehicleDispatchTicketState>();
@@ -99,6 +102,46 @@ namespace Tests
 			Assert.Equal(12, wagons);
 			Assert.Equal(0, from.storage.Count(Ore));
 			Assert.Equal(12, to.storage.Count(Ore));
+		}
+
+		/// <summary>Two harbours on the coast, facing their water connections in the same sea some tiles apart.</summary>
+		static (Building from, Building to) Harbours()
+		{
+			GameStart.NewGame();
+			Connection water = GameData.instance.GetAsset<Building>("harbour").connectionManager.connections[0];
+			var shore = (from x in Enumerable.Range(2, World.Size - 4) from y in Enumerable.Range(2, World.Size - 4) from d in new[] { Direction.South, Direction.East, Direction.North, Direction.West }
+				where !World.Water.IsWater(Tile.GetIndex(x, y)) && World.Water.IsWater(water.GetConnectionTile(x, y, d)) select (x, y, d)).ToList();
+			var a = shore[0];
+			var b = shore.Where(t => Mathf.Abs(t.x - a.x) + Mathf.Abs(t.y - a.y) >= 6).OrderBy(t => Mathf.Abs(t.x - a.x) + Mathf.Abs(t.y - a.y)).First();
+			return (Build("harbour", a.x, a.y, null, a.d), Build("harbour", b.x, b.y, null, b.d));
+		}
+
+		[Fact]
+		public void BoatCarriesBetweenHarbours()
+		{
+			var (from, to) = Harbours();
+			var handled = Send(from, to, 8);
+			int sailing = 0;
+			GameStart.RunUntil(() => { if (Driving<Vehicle>(v => v.mover is BoatMover && v.productStorage.Count(Ore) > 0)) sailing++; return handled.Count > 0; }, 3000);
+
+			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
+			Assert.True(sailing > 10, "the boat sailed loaded");
+			Assert.Equal(8, to.storage.Count(Ore));
+		}
+
+		[Fact]
+		public void PlaneCarriesBetweenAirports()
+		{
+			GameStart.NewGame();
+			var (x, y) = FreeLand(13, 3);
+			Building from = Build("airport", x + 1, y + 1), to = Build("airport", x + 11, y + 1);
+			var handled = Send(from, to, 8);
+			float height = 0f;
+			GameStart.RunUntil(() => { foreach (Vehicle v in Object.FindObjectsOfType<Vehicle>().Where(v => v.isActiveAndEnabled && v.mover is AircraftMover)) height = Mathf.Max(height, v.transform.position.y - World.Pos(Tile.GetIndex(v.transform.position)).y); return handled.Count > 0; }, 3000);
+
+			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
+			Assert.True(height > 4f, "the plane flew");
+			Assert.Equal(8, to.storage.Count(Ore));
 		}
 
 		[Fact]
