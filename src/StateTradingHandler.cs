@@ -42,7 +42,7 @@ namespace ProjectAutomata
 				return;
 			}
 			
-			var price = GetPurchasePrice(definition, putter);
+			var price = GetPurchasePrice(definition, putter) * amount;
 			
 			// Only the local player is paid here, while the event fires for every other putter.
 			if(putter == Player.localPlayer)

@@ -316,7 +316,7 @@ namespace ProjectAutomata {
 				curX += dir.x;
 				curY += dir.y;
 				iterations++;
-				if (breakCondition != null) {
+				if (breakCondition != null && Tile.IsValid(curX, curY)) {
 					if (breakCondition(curX, curY)) {
 						break;
 					}

@@ -70,6 +70,7 @@ namespace Start
 				new SettlementPopulationRange { minPopulation = 600, maxPopulation = 1500, coverage = 0.3f },
 			}));
 			Set(settlements, "_generatorConfig", generator);
+			Trade.Compose(composition);
 			return composition;
 		}
 

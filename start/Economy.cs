@@ -74,6 +74,7 @@ namespace Start
 			// Upkeep, where the content has its category (the buildings' upkeep, of the production job).
 			if (Data<MoneyBillCategory>("upkeep"))
 				GameData.instance.RegisterObject(Entry("upkeeppaid", "Upkeep", "upkeep", expenses, true, 1));
+			Trade.Register();
 
 			// The town's tab of the town center's panel (start/Contracts.cs makes the panel), first among its tabs: the settlement's module.
 			GameObject tab = EngineLoop.NewPrefab("TownTab");
@@ -102,6 +103,7 @@ namespace Start
 			Set(actors.transform.Find("Player").GetComponent<MoneyAgent>(), "_keepsHistoricalData", true);
 			MoneyManager money = managers.GetComponentInChildren<MoneyManager>(true);
 			money.productTradeCategory = Data<MoneyBillCategory>("trade");
+			Trade.Setup(actors, hud);
 
 			// Loans: the open loans with a repay button each, the towns' offers, the confirmation popup.
 			GameObject loans = Child("LoansPanel", hud, false);
@@ -157,7 +159,7 @@ namespace Start
 		// (kept by the panel's name, as a copy of the panel keeps the name but no delegate).
 		static readonly Dictionary<string, Func<GameObject, IEnumerable<string>>> lineTexts = new Dictionary<string, Func<GameObject, IEnumerable<string>>>();
 
-		static void Lines(GameObject panel, Func<GameObject, IEnumerable<string>> texts)
+		internal static void Lines(GameObject panel, Func<GameObject, IEnumerable<string>> texts)
 		{
 			lineTexts[panel.name] = texts;
 			Child("Lines", panel).AddComponent<LinesView>().panel = panel.name;

@@ -286,7 +286,7 @@ namespace Start
 			visuals.waterMeshPrefab = waterPrefab;
 			visuals.drapePrefab = drapePrefab;
 			visuals.waterDrapePrefab = waterDrapePrefab;
-			foreach (Type part in new[] { typeof(WorldHeight), typeof(WorldWater), typeof(WorldBiomes), typeof(WorldBlock), typeof(WorldResourceNodes), typeof(WorldNetworks), typeof(Terraforming) })
+			foreach (Type part in new[] { typeof(WorldHeight), typeof(WorldWater), typeof(WorldBiomes), typeof(WorldBlock), typeof(WorldResourceNodes), typeof(WorldNetworks), typeof(Terraforming), typeof(WormholeManager) })
 				world.AddComponent(part);
 
 			// The interface: the managers that own canvases, and the HUD with the date and the balance (through the game's data bindings) and the speed

@@ -34,6 +34,46 @@ namespace Tests
 		}
 
 		[Fact]
+		public void BreadCarriedToTheStateIsBoughtAtTheMarketPrice()
+		{
+			try
+			{
+				GameStart.NewGame();
+				Building state = State.instance.stateBuilding;
+				Assert.True(state);
+				// A bakery beside a road of the state, to which its truck carries its bread, as a destination chosen by hand sends it.
+				ConnectivityNetworkLayer roads = ConnectivityNetworks.Road.realityLayer;
+				bool Free(int x, int y) => Tile.IsValid(x, y) && !World.Block.IsBlocked(Tile.GetIndex(x, y)) && !World.Water.IsWater(Tile.GetIndex(x, y));
+				Int2 hq = Enumerable.Range(0, World.Size * World.Size).Select(t => Tile.GetCoordinates(t))
+					.First(c => Enumerable.Range(-1, 3).All(d => Free(c.x + d, c.y - 1) && Free(c.x + d, c.y) && Free(c.x + d, c.y + 1)));
+				Player.localPlayer.hq = Building.Create(GameData.instance.GetAsset<Building>("headquarters"), hq.x, hq.y, Direction.South, Player.localPlayer);
+				Int2 road = Enumerable.Range(0, World.Size * World.Size).Where(t => roads.At(t) && roads.GetOwner(t) == State.instance).Select(t => Tile.GetCoordinates(t))
+					.First(c => Free(c.x, c.y - 1) && Free(c.x, c.y - 2));
+				Building bakery = Building.Create(GameData.instance.GetAsset<Building>("bakery"), road.x, road.y - 1, Direction.South, Player.localPlayer);
+				Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(bakery, (r, b) => r.OnBuilt(b));
+				ProductDefinition bread = GameData.instance.GetAsset<ProductDefinition>("bread");
+				bakery.storage.Put(bread, 5);
+				ManualDestinationSlot slot = bakery.manualDestinations.slots[0];
+				slot.destination = state.logistics;
+				slot.product = bread;
+				GameStart.Click("Speed3");
+				GameDate start = TimeManager.instance.today;
+				GameStart.RunUntil(() => State.instance.GetSoldCount(bread, start, TimeManager.instance.today) >= 5, 3000);
+
+				// Each unit is paid at the global market's price, as the state buys it from the player.
+				int sold = State.instance.GetSoldCount(bread, start, TimeManager.instance.today);
+				Assert.True(sold >= 5);
+				float price = state.GetComponent<StateTradingHandler>().GetPurchasePrice(bread, Player.localPlayer);
+				Assert.Equal(GlobalMarket.instance.GetPricingInfo(bread).price * Player.localPlayer.modifiers.GetStateBoughtProductsPriceModifier(), price);
+				Assert.Equal(sold * price, money.GetIncome(start, TimeManager.instance.today, MoneyManager.instance.productTradeCategory), 0);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void LoanTakenFromATownRepaidAndRefusedPastTheLimit()
 		{
 			try

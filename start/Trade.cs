@@ -1,0 +1,63 @@
+using System.Linq;
+using ProjectAutomata;
+using UI;
+using UI.DataBindings;
+using UnityEngine;
+using static Start.Scenes;
+
+namespace Start
+{
+	/// <summary>
+	/// Trade with the state: the state's building (data/base/content/econ-state.json), which the world generation's region connections
+	/// place once the state's roads reach the map's borders, its trading handler buying what is delivered to it at the global market's
+	/// price, and the HUD's Market panel with the market's prices (the state's trade products panel), shown once the state is there.
+	/// </summary>
+	public static class Trade
+	{
+		static T Data<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
+
+		/// <summary>Once a process, after the base content: the parts of the state's building that have no content model.</summary>
+		public static void Register()
+		{
+			Building state = Data<Building>("state");
+			// Its connections are the state's roads at the map's borders, set when the world is ready.
+			state.gameObject.AddComponent<StateBuilding>().connectionsNetwork = Data<ConnectivityNetwork>("Road");
+			StateTradingHandler trading = state.GetComponent<StateTradingHandler>();
+			trading.rawResourcesCategory = Data<ProductCategory>("products");
+			// The product category is one of the market's categories.
+			trading.rawResourcesCategory.categoryGroupName = "productCategories";
+			GameData.instance.UpdateObjectCategory(trading.rawResourcesCategory);
+			trading.allowIncomingTrade = true;
+		}
+
+		/// <summary>The world generation's step that joins the regions and the borders by the state's roads and places the state.</summary>
+		public static void Compose(GameObject composition)
+		{
+			WGRegionConnections connections = composition.AddComponent<WGRegionConnections>();
+			connections.queue = 7;
+			connections._statePrefab = Data<Building>("state");
+		}
+
+		public static void Setup(GameObject actors, GameObject hud)
+		{
+			GameObject state = actors.transform.Find("State").gameObject;
+			State actor = state.GetComponent<State>();
+			actor.pathfinder = state.AddComponent<StatePathfinder>();
+			actor.soldToStateStat = ScriptableObject.CreateInstance<Stat>();
+
+			// The market: the prices of the products of a category, in the toolbar's Market panel while the state is on the map.
+			GameObject toolbar = Child("Toolbar", hud);
+			toolbar.AddComponent<MainUIToolbar>();
+			GameObject market = Child("MarketPanel", hud, false);
+			StateTradeProductsPanelUI prices = market.AddComponent<StateTradeProductsPanelUI>();
+			prices.contentAnimationSet = market.AddComponent<AnimationSet>();
+			prices.contentAnimationSet.animationComponents = new AnimationComponent[0];
+			market.AddComponent<DataBindingStaticRoot>().boundObject = prices;
+			prices.listBinding = Child("List", market).AddComponent<DataBindingListLeaf>();
+			prices.listBinding.targetField = SerializableFieldPropertyInfo.Get(typeof(StateTradeProductsPanelUI).GetProperty(nameof(StateTradeProductsPanelUI.productViewModels)));
+			prices.listBinding.elementPrefab = Child("Entry", prices.listBinding.gameObject, false).AddComponent<DataBindingListElement>();
+			UIButton("Market", toolbar, () => market.SetActive(!market.activeSelf)).gameObject.AddComponent<MainUIToolButton>().onlyWithState = true;
+			Economy.Lines(market, _ => prices.productViewModels.Select(p => $"{p.productName}: {p.priceString}, sold to the state this month {State.instance.GetSoldCount(p.product, GamePeriod.month)}"));
+		}
+	}
+}
