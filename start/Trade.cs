@@ -23,11 +23,23 @@ namespace Start
 			// Its connections are the state's roads at the map's borders, set when the world is ready.
 			state.gameObject.AddComponent<StateBuilding>().connectionsNetwork = Data<ConnectivityNetwork>("Road");
 			StateTradingHandler trading = state.GetComponent<StateTradingHandler>();
-			trading.rawResourcesCategory = Data<ProductCategory>("products");
+			// The state sells no products of its own: its category of them holds none.
+			trading.rawResourcesCategory = Scenes.Asset<ProductCategory>("stateproducts", c => c.categoryName = "Raw resources");
+			GameData.instance.RegisterObject(trading.rawResourcesCategory);
 			// The product category is one of the market's categories.
-			trading.rawResourcesCategory.categoryGroupName = "productCategories";
-			GameData.instance.UpdateObjectCategory(trading.rawResourcesCategory);
+			ProductCategory products = Data<ProductCategory>("products");
+			products.categoryGroupName = "productCategories";
+			GameData.instance.UpdateObjectCategory(products);
 			trading.allowIncomingTrade = true;
+			// The state is a destination that the player's goods can be sent to, in the list of the destinations to choose from.
+			DataCategory category = Scenes.Asset<DataCategory>("statecategory", c => c.categoryName = "State");
+			state.category = category;
+			GameData.instance.RegisterObject(category);
+			GameData.instance.RegisterObject(Scenes.Asset<BuildingSelectionCategoryGroup>("saledestinations", g => { g.groupName = "Sales"; g.categories = new[] { category };
+				g.tags = new BuildingTag[0]; g.ownedByPlayerOnly = false; g.isManualDestinationGroup = true; }));
+			// A building's panel moves the camera to the building (to one of the state's roads at the map's border, for the state).
+			GameObject panel = Data<ContextBasedUI>("BuildingPanel").gameObject;
+			UIButton("LookAt", panel, panel.GetComponent<BuildingPanelViewModel>().LookAtBuilding);
 		}
 
 		/// <summary>The world generation's step that joins the regions and the borders by the state's roads and places the state.</summary>
@@ -56,6 +68,7 @@ namespace Start
 			prices.listBinding = Child("List", market).AddComponent<DataBindingListLeaf>();
 			prices.listBinding.targetField = SerializableFieldPropertyInfo.Get(typeof(StateTradeProductsPanelUI).GetProperty(nameof(StateTradeProductsPanelUI.productViewModels)));
 			prices.listBinding.elementPrefab = Child("Entry", prices.listBinding.gameObject, false).AddComponent<DataBindingListElement>();
+			UIButton("State", toolbar, () => State.instance.OpenContextUI()).gameObject.AddComponent<MainUIToolButton>().onlyWithState = true;
 			UIButton("Market", toolbar, () => market.SetActive(!market.activeSelf)).gameObject.AddComponent<MainUIToolButton>().onlyWithState = true;
 			Economy.Lines(market, _ => prices.productViewModels.Select(p => $"{p.productName}: {p.priceString}, sold to the state this month {State.instance.GetSoldCount(p.product, GamePeriod.month)}"));
 		}

@@ -46,7 +46,7 @@ namespace Tests
 			GameStart.NewGame();
 			EngineLoop.RunFrames(120);
 			GameStart.Click("Query");
-			Building building = BuildingManager.instance.buildingsList.First();
+			Building building = BuildingManager.instance.buildingsList.First(b => b != State.instance.stateBuilding);
 			Input.SetMousePosition(Camera.main.WorldToScreenPoint(building.transform.position));
 			EngineLoop.RunFrames(20);
 			Assert.Equal(building.buildingName, GameStart.Text("UI/QueryTool/QueryWindow/Title"));
@@ -80,7 +80,7 @@ namespace Tests
 		{
 			GameStart.NewGame();
 			EngineLoop.RunFrames(120);
-			Building building = BuildingManager.instance.buildingsList.First();
+			Building building = BuildingManager.instance.buildingsList.First(b => b != State.instance.stateBuilding);
 			NotificationManager.instance.AddNotification(GameData.instance.GetAsset<NotificationSpecification>("noroad"), building);
 			EngineLoop.RunFrames(10);
 			GameStart.Click("Notifications");
