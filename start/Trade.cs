@@ -68,7 +68,7 @@ namespace Start
 			prices.listBinding = Child("List", market).AddComponent<DataBindingListLeaf>();
 			prices.listBinding.targetField = SerializableFieldPropertyInfo.Get(typeof(StateTradeProductsPanelUI).GetProperty(nameof(StateTradeProductsPanelUI.productViewModels)));
 			prices.listBinding.elementPrefab = Child("Entry", prices.listBinding.gameObject, false).AddComponent<DataBindingListElement>();
-			UIButton("State", toolbar, () => State.instance.OpenContextUI()).gameObject.AddComponent<MainUIToolButton>().onlyWithState = true;
+			UIButton("StateTrade", toolbar, () => State.instance.OpenContextUI()).gameObject.AddComponent<MainUIToolButton>().onlyWithState = true;
 			UIButton("Market", toolbar, () => market.SetActive(!market.activeSelf)).gameObject.AddComponent<MainUIToolButton>().onlyWithState = true;
 			Economy.Lines(market, _ => prices.productViewModels.Select(p => $"{p.productName}: {p.priceString}, sold to the state this month {State.instance.GetSoldCount(p.product, GamePeriod.month)}"));
 		}
