@@ -70,7 +70,25 @@ namespace Start
 			prices.listBinding.elementPrefab = Child("Entry", prices.listBinding.gameObject, false).AddComponent<DataBindingListElement>();
 			UIButton("StateTrade", toolbar, () => State.instance.OpenContextUI()).gameObject.AddComponent<MainUIToolButton>().onlyWithState = true;
 			UIButton("Market", toolbar, () => market.SetActive(!market.activeSelf)).gameObject.AddComponent<MainUIToolButton>().onlyWithState = true;
+			// Where the building panel has its destinations (their choice lists one group of destinations at a time), a button a group.
+			BuildingPanelModule destinations = Data<BuildingPanelModule>("Destinations");
+			Transform choice = destinations ? destinations.transform.Find("DestinationChoice") : null;
+			if (choice && !choice.Find("Group Sales"))
+				foreach (BuildingSelectionCategoryGroup group in GameData.instance.GetAssets<BuildingSelectionCategoryGroup>().Where(g => g.isManualDestinationGroup))
+					UIButton("Group " + group.groupName, choice.gameObject, () => { }).gameObject.AddComponent<GroupTab>().group = group;
 			Economy.Lines(market, _ => prices.productViewModels.Select(p => $"{p.productName}: {p.priceString}, sold to the state this month {State.instance.GetSoldCount(p.product, GamePeriod.month)}"));
+		}
+	}
+
+	/// <summary>A group of the destinations to choose from; a click lists its buildings.</summary>
+	public class GroupTab : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+	{
+		public BuildingSelectionCategoryGroup group;
+
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
+		{
+			BuildingOverviewUI list = GetComponentInParent<DestinationsPanelViewModel>().destinationSelectionUi;
+			list.SelectGroup(list.groups.First(g => g.model == group));
 		}
 	}
 }
