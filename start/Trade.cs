@@ -31,15 +31,17 @@ namespace Start
 			products.categoryGroupName = "productCategories";
 			GameData.instance.UpdateObjectCategory(products);
 			trading.allowIncomingTrade = true;
-			// The state is a destination that the player's goods can be sent to, in the list of the destinations to choose from.
+			// The state and the towns' shops are destinations that the player's goods can be sent to, in the list of the destinations to choose from.
 			DataCategory category = Scenes.Asset<DataCategory>("statecategory", c => c.categoryName = "State");
 			state.category = category;
 			GameData.instance.RegisterObject(category);
-			GameData.instance.RegisterObject(Scenes.Asset<BuildingSelectionCategoryGroup>("saledestinations", g => { g.groupName = "Sales"; g.categories = new[] { category };
+			GameData.instance.RegisterObject(Scenes.Asset<BuildingSelectionCategoryGroup>("saledestinations", g => { g.groupName = "Sales"; g.categories = new[] { category, Data<DataCategory>("townbuildings") };
 				g.tags = new BuildingTag[0]; g.ownedByPlayerOnly = false; g.isManualDestinationGroup = true; }));
-			// A building's panel moves the camera to the building (to one of the state's roads at the map's border, for the state).
+			// A building's panel and a town center's move the camera to the building (to one of the state's roads at the map's border, for the state).
 			GameObject panel = Data<ContextBasedUI>("BuildingPanel").gameObject;
 			UIButton("LookAt", panel, panel.GetComponent<BuildingPanelViewModel>().LookAtBuilding);
+			GameObject townPanel = Data<Building>("towncenter").GetComponent<OpenContextBasedUIOnClick>().ui.gameObject;
+			UIButton("LookAt", townPanel, townPanel.GetComponent<BuildingPanelViewModel>().LookAtBuilding);
 		}
 
 		/// <summary>The world generation's step that joins the regions and the borders by the state's roads and places the state.</summary>
