@@ -46,7 +46,7 @@ namespace Tests
 			GameStart.NewGame();
 			EngineLoop.RunFrames(120);
 			GameStart.Click("Query");
-			Building building = BuildingManager.instance.buildingsList.First();
+			Building building = BuildingManager.instance.buildingsList.First(b => b != State.instance.stateBuilding);
 			Input.SetMousePosition(Camera.main.WorldToScreenPoint(building.transform.position));
 			EngineLoop.RunFrames(20);
 			Assert.Equal(building.buildingName, GameStart.Text("UI/QueryTool/QueryWindow/Title"));
@@ -80,7 +80,7 @@ namespace Tests
 		{
 			GameStart.NewGame();
 			EngineLoop.RunFrames(120);
-			Building building = BuildingManager.instance.buildingsList.First();
+			Building building = BuildingManager.instance.buildingsList.First(b => b != State.instance.stateBuilding);
 			NotificationManager.instance.AddNotification(GameData.instance.GetAsset<NotificationSpecification>("noroad"), building);
 			// The list makes the category's row and the row takes its name each at a leaf's update, a tenth of a second apart and
 			// the first at a random offset: up to twelve frames, the random draws left by whatever ran before in the process.
