@@ -22,13 +22,14 @@ namespace ProjectAutomata
 		}
 
 		/// <summary>
-		/// Uses the affectedTiles passed in by the caller rather than asking the topology again.
+		/// Uses the affectedTiles passed in by the caller rather than asking the topology again; a tile
+		/// off the map (a building at the map's edge) cannot be built on.
 		/// </summary>
 		private bool ValidateAffectedTiles(IEnumerable<int> affectedTiles)
 		{
 			foreach (int affectedTile in affectedTiles)
 			{
-				if (World.instance.block.IsBlocked(affectedTile, BlockReason.CantBuild))
+				if (!Tile.IsValid(affectedTile) || World.instance.block.IsBlocked(affectedTile, BlockReason.CantBuild))
 				{
 					return false;
 				}

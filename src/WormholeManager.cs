@@ -298,8 +298,8 @@ namespace ProjectAutomata {
 
 		/// <summary>
 		/// Checks the start tile first, then steps by dir until check matches or the map edge is
-		/// reached. breakCondition is tested only on tiles after the start, and it gives up before
-		/// check sees that tile. Returns -1 if nothing is found.
+		/// reached. breakCondition is tested only on tiles after the start that are on the map, and
+		/// it gives up before check sees that tile. Returns -1 if nothing is found.
 		/// </summary>
 		private int Search(int start, Int2 dir, SearchFunc check, out int iterations, SearchFunc breakCondition = null) {
 			int curX = 0, curY = 0;
@@ -316,7 +316,7 @@ namespace ProjectAutomata {
 				curX += dir.x;
 				curY += dir.y;
 				iterations++;
-				if (breakCondition != null) {
+				if (breakCondition != null && Tile.IsValid(curX, curY)) {
 					if (breakCondition(curX, curY)) {
 						break;
 					}

@@ -5,6 +5,8 @@ using BehaviorDesigner.Runtime.Tasks;
 using ProjectAutomata;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UI;
+using UI.DataBindings;
 using static Start.Scenes;
 
 namespace Start
@@ -35,6 +37,7 @@ namespace Start
 			loans.starterLoanBillCategory = loans.loansTakenRepayedBillCategory = loans.loanPaymentsBillCategory = Data<MoneyBillCategory>("loans");
 			AiPlayerCompanySharesAgent shares = prefab.GetComponent<AiPlayerCompanySharesAgent>();
 			shares.bundlePurchaseBillCategory = Data<MoneyBillCategory>("shares");
+			prefab.GetComponent<AiPlayerRegionPurchaseAgent>().billCategory = Data<MoneyBillCategory>("regions");
 			shares.purchaseInitialCooldownInMonths = shares.purchaseCooldownInMonths = new RangedInt(1, 2);
 			PlacementFinder finder = prefab.GetComponent<ActorPlacementFinder>().placementFinder = ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>();
 			finder.validator = ScriptableObject.CreateInstance<PlacementValidator>();
@@ -43,17 +46,35 @@ namespace Start
 			AiPlayerBuildingQueue queue = prefab.AddComponent<AiPlayerBuildingQueue>();
 			queue.hq = Data<ProjectAutomata.Building>("headquarters");
 			queue.network = Data<ConnectivityNetwork>("Road");
+			queue.warehouse = Data<ProjectAutomata.Building>("aiwarehouse");
+			// The warehouse's parts that have no content model: the area it serves and the priorities of its transport.
+			queue.warehouse.gameObject.AddComponent<BuildingDiscoverer>().baseRadius = 8;
+			queue.warehouse.gameObject.AddComponent<TransportPriorityResolver>();
+			queue.warehouse.GetComponent<Warehouse>().shopTag = Data<BuildingTag>("shop");
+			// The content's products are all made by a recipe: none is a raw resource gathered from the region; they are made in the industrial zone.
 			AiPlayerZoneManager zones = prefab.GetComponent<AiPlayerZoneManager>();
-			zones.rawResourceCategory = Data<ProductCategory>("products");
+			zones.rawResourceCategory = Asset<ProductCategory>("rawresources", c => c.categoryName = "Raw resources");
 			zones.producerCategories = new List<BuildingCategory>();
-			zones.industrialProducts = new List<ProductCategory>();
+			zones.industrialProducts = new List<ProductCategory> { Data<ProductCategory>("products") };
 			zones.ruralProducts = new List<ProductCategory>();
+			BuildingCategory gatherers = Asset<BuildingCategory>("aigatherers", c => c.categoryName = "Gatherers");
 
+			// A turn: free unlocks, a product goal (a town's shop to deliver to), the deliveries of the goals from their zones'
+			// warehouses; then for the most urgent goal its zone with a warehouse, the next product towards it, and a building for it,
+			// with its recipe and its transport to the warehouse.
+			SharedBuilding lastBuilt = new SharedBuilding { Name = "lastBuilt" };
+			SharedRegionZone goalZone = new SharedRegionZone { Name = "productGoalZone" }, whereToBuild = new SharedRegionZone { Name = "whereToBuild" };
 			Sequence turn = new Sequence();
-			turn.Children.AddRange(new BehaviorDesigner.Runtime.Tasks.Task[] { new FreeUnlocksAction(), new AddProductGoalAction(), new ChooseProductGoalAction { result = new SharedAiProductGoal { Name = "productGoal" } },
-				new GetProductGoalProductionZoneAction { result = new SharedRegionZone { Name = "productGoalZone" } },
+			turn.Children.AddRange(new BehaviorDesigner.Runtime.Tasks.Task[] { new FreeUnlocksAction(), new AddProductGoalAction(), new SetupProductGoalsDeliveriesAction(),
+				new ChooseProductGoalAction { result = new SharedAiProductGoal { Name = "productGoal" } },
+				new GetProductGoalProductionZoneAction { result = goalZone },
+				new EnsureZoneLogisticsAction { warehouse = queue.warehouse.gameObject, zone = goalZone },
 				new ChooseNextProductAction { result = new SharedProductDefinition { Name = "product" } },
-				new PrepareToBuildForNextProductAction { rawResourceCategory = zones.rawResourceCategory }, new BuildForNextProductAction() });
+				new PrepareToBuildForNextProductAction { rawResourceCategory = zones.rawResourceCategory },
+				new EnsureZoneLogisticsAction { warehouse = queue.warehouse.gameObject, zone = whereToBuild },
+				new BuildForNextProductAction { gathererCategory = gatherers, building = lastBuilt },
+				new SetRecipe { gathererCategory = gatherers, producer = lastBuilt },
+				new SetupTransportAction { gathererCategory = gatherers, productionZone = goalZone, lastBuilt = lastBuilt, lastBuiltZone = whereToBuild } });
 			prefab.AddComponent<BehaviorTree>().RootTask = turn;
 			player.brain = Asset<BehaviourTreeAiPlayerBrain>("treebrain", b => { });
 
@@ -73,6 +94,14 @@ namespace Start
 			next.AddComponent<NextArrow>();
 		}
 
+		// The company row's shares part is bound to the row's CompanySharesViewModel, as the engine's scene binds a nested view model.
+		class SharesBinding : DataBinding
+		{
+			public override SerializableType targetType => SerializableType.Get(typeof(CompanySharesViewModel));
+			public override string dataBindingName => "Company shares";
+			protected override object targetObject => (GetComponentInParent<DataBindingListElement>().element as PlayerInfoViewModel)?.companySharesViewModel;
+		}
+
 		class NextArrow : MonoBehaviour, IPointerClickHandler
 		{
 			void Start() => name = GetComponentInParent<OptionUI>().label.text + " Next";
@@ -80,11 +109,51 @@ namespace Start
 			public void OnPointerClick(PointerEventData eventData) => GetComponentInParent<EnumSelectionControl>().Next();
 		}
 
-		/// <summary>The game scene's part: a rival takes its turn every day; the player's shares are paid for under the shares' bill category.</summary>
+		/// <summary>
+		/// The game scene's part: a rival takes its turn every day; the player's shares are paid for under the shares' bill category. The
+		/// HUD's Companies button opens the companies' overview (PlayersInfoUIPanel): a row a company with its name, its headquarters'
+		/// region, its regions, its cashflow and its company value, and the share bundles with their owners.
+		/// </summary>
 		public static void Setup(GameObject managers, GameObject actors)
 		{
+			GameObject hud = UnityEngine.Object.FindObjectOfType<UIManager>(true).uiRoot.transform.Find("HUD").gameObject;
+			GameObject panel = Child("CompaniesPanel", hud, false);
+			PlayersInfoUIPanel companies = panel.AddComponent<PlayersInfoUIPanel>();
+			companies.buildingCountInfo = new PlayerInfoViewModel.PlayerBuildingsCountInfo[0];
+			companies.cashflowLabels = new List<string> { "Bleeding", "Losing", "Gaining", "Prospering" };
+			companies.cahsflowColors = new[] { Color.red, Color.yellow, Color.green, Color.cyan };
+			panel.AddComponent<DataBindingStaticRoot>().boundObject = companies;
+			GameObject row = EngineLoop.NewPrefab("Company");
+			row.AddComponent<DataBindingListElement>();
+			foreach (string member in new[] { nameof(PlayerInfoViewModel.actorName), nameof(PlayerInfoViewModel.hqRegion), nameof(PlayerInfoViewModel.regionCount), nameof(PlayerInfoViewModel.cashflow) })
+				Tools.Text(row, member, typeof(PlayerInfoViewModel), member);
+			GameObject shares = Child("Shares", row);
+			shares.AddComponent<SharesBinding>();
+			Tools.Text(shares, "Value", typeof(CompanySharesViewModel), nameof(CompanySharesViewModel.companyValueCurrencyString), "Value ");
+			GameObject bundle = EngineLoop.NewPrefab("Bundle");
+			bundle.AddComponent<DataBindingListElement>();
+			Tools.Text(bundle, "Owner", typeof(SharesBundleViewModel), nameof(SharesBundleViewModel.owner), "Share of ");
+			Tools.List(shares, "Bundles", typeof(CompanySharesViewModel), nameof(CompanySharesViewModel.bundles), bundle);
+			DataBindingListLeaf list = Child("Companies", panel).AddComponent<DataBindingListLeaf>();
+			list.targetField = SerializableFieldPropertyInfo.Get(typeof(PlayersInfoUIPanel).GetField(nameof(PlayersInfoUIPanel.players)));
+			list.elementPrefab = row.GetComponent<DataBindingListElement>();
+			UIButton("Companies", hud, companies.TogglePanel);
+
+			// A rival's offer for one of the player's regions opens the offer window (PermitPurchaseOfferWindowViewModel): who offers
+			// how much for which region, with Accept and Reject.
+			GameObject offer = Child("PermitOffer", hud, false);
+			PermitPurchaseOfferWindowViewModel window = offer.AddComponent<PermitPurchaseOfferWindowViewModel>();
+			offer.AddComponent<DataBindingStaticRoot>().boundObject = window;
+			Tools.Text(offer, "Company", typeof(PermitPurchaseOfferWindowViewModel), nameof(PermitPurchaseOfferWindowViewModel.offeringActorName), "Offer from ");
+			Tools.Text(offer, "Region", typeof(PermitPurchaseOfferWindowViewModel), nameof(PermitPurchaseOfferWindowViewModel.regionName), "For the permit of ");
+			Tools.Text(offer, "Amount", typeof(PermitPurchaseOfferWindowViewModel), nameof(PermitPurchaseOfferWindowViewModel.offeredAmountCurrencyString), "Price ");
+			UIButton("AcceptOffer", offer, window.AcceptOffer);
+			UIButton("RejectOffer", offer, window.RejectOffer);
+
 			((RoundRobinAiSchedulingStrategy)managers.GetComponentInChildren<AiPlayerManager>(true).schedulingStrategy).interval = 1;
 			actors.transform.Find("Player").GetComponent<CompanySharesAgent>().bundlePurchaseBillCategory = Data<MoneyBillCategory>("shares");
+			// The world's bridges and tunnels, which the rivals' road planning looks up.
+			UnityEngine.Object.FindObjectOfType<World>(true).gameObject.AddComponent<WormholeManager>();
 		}
 	}
 }

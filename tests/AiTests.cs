@@ -9,7 +9,9 @@ namespace Tests
 	{
 		/// <summary>
 		/// A career game with the rivals option at "Some": the computer players are created with their brains, their trees run the
-		/// game's tasks over the days, and the console's force_purchase_shares has the first rival buy a share bundle of the player.
+		/// game's tasks over the days, and the console's force_purchase_shares has the first rival buy a share bundle of the player;
+		/// past its headquarters the rival's tree asks for its zone's warehouse; the rival's offer for a region of the player's is
+		/// answered in the offer window.
 		/// </summary>
 		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
@@ -25,7 +27,8 @@ namespace Tests
 				GameStart.Click("Speed1");
 				GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
 				GameStart.Click("Headquarters");
-				int hq = Enumerable.Range(0, World.Size * World.Size).First(t => t % World.Size > 20 && t / World.Size > 20 && t % World.Size < World.Size - 20 && Enumerable.Range(-2, 5).All(d => Free(t + d) && Free(t + d * World.Size)));
+				// The headquarters go to Harrow: in this world the rival then starts in a region wide enough for its two zones.
+				int hq = Enumerable.Range(0, World.Size * World.Size).First(t => RegionManager.instance.GetRegionByTile(t)?.settlement?.settlementName == "Harrow" && t % World.Size > 4 && t / World.Size > 20 && t % World.Size < World.Size - 20 && Enumerable.Range(-2, 5).All(d => Free(t + d) && Free(t + d * World.Size)));
 				Start.Program.PointAtTile(hq % World.Size, hq / World.Size);
 				EngineLoop.RunFrames(3);
 				GameStart.Press(KeyCode.Mouse0);
@@ -42,6 +45,25 @@ namespace Tests
 				int before = Player.localPlayer.Get<CompanySharesAgent>().bundles.Count(b => b.owner == ai);
 				Start.Scenes.Console("force_purchase_shares");
 				Assert.True(Player.localPlayer.Get<CompanySharesAgent>().bundles.Count(b => b.owner == ai) > before);
+				// Past its headquarters the tree sets up its goal's zone: a shop's product to deliver, and the zone's warehouse asked for.
+				BehaviourTreeAiPlayerBrainState brain = ai.GetState<BehaviourTreeAiPlayerBrainState>();
+				GameStart.RunUntil(() => ai.buildingQueue.HasRequestForBuilding(ai.buildingQueue.warehouse), 600);
+				Assert.Contains(brain.productGoals, g => g.product.name == "bread");
+				Assert.True(ai.buildingQueue.HasRequestForBuilding(ai.buildingQueue.warehouse));
+
+				// An offer for a region of the player's (one the player holds besides its headquarters' region) opens the offer window,
+				// whose AcceptOffer sells the region's permit to the rival.
+				Region region = RegionManager.instance.regions.First(r => PermitManager.instance.GetPermitOwner(r, null) == null && r.settlement != null);
+				PermitManager.instance.GrantPermitToActor(region, PermitManager.instance.fullPermit, Player.localPlayer);
+				Start.Scenes.Console("force_permit_offer");
+				EngineLoop.RunFrames(2);
+				PermitPurchaseOfferWindowViewModel window = Object.FindObjectOfType<PermitPurchaseOfferWindowViewModel>(true);
+				Assert.True(window.isOpen);
+				Assert.Equal(ai.actorName, window.offeringActorName);
+				GameStart.Click("AcceptOffer");
+				Assert.Same(ai, PermitManager.instance.GetPermitOwner(region, null));
+				GameStart.RunUntil(() => ai.zones.TryGetZones(region, out _), 60);
+				Assert.True(ai.zones.TryGetZones(region, out _));
 			}
 			finally
 			{
