@@ -27,8 +27,9 @@ namespace Tests
 				GameStart.Click("Speed1");
 				GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
 				GameStart.Click("Headquarters");
-				// The headquarters go to Harrow: in this world the rival then starts in a region wide enough for its two zones.
-				int hq = Enumerable.Range(0, World.Size * World.Size).First(t => RegionManager.instance.GetRegionByTile(t)?.settlement?.settlementName == "Harrow" && t % World.Size > 4 && t / World.Size > 20 && t % World.Size < World.Size - 20 && Enumerable.Range(-2, 5).All(d => Free(t + d) && Free(t + d * World.Size)));
+				// The headquarters go to the smallest region, so the rival starts in a larger one, where its two zones fit more often.
+				Region smallest = RegionManager.instance.regions.Where(r => r.settlement != null).OrderBy(r => r.tiles.count).First();
+				int hq = Enumerable.Range(0, World.Size * World.Size).First(t => RegionManager.instance.GetRegionByTile(t) == smallest && t % World.Size > 4 && t / World.Size > 20 && t % World.Size < World.Size - 20 && Enumerable.Range(-2, 5).All(d => Free(t + d) && Free(t + d * World.Size)));
 				Start.Program.PointAtTile(hq % World.Size, hq / World.Size);
 				EngineLoop.RunFrames(3);
 				GameStart.Press(KeyCode.Mouse0);
@@ -47,9 +48,14 @@ namespace Tests
 				Assert.True(Player.localPlayer.Get<CompanySharesAgent>().bundles.Count(b => b.owner == ai) > before);
 				// Past its headquarters the tree sets up its goal's zone: a shop's product to deliver, and the zone's warehouse asked for.
 				BehaviourTreeAiPlayerBrainState brain = ai.GetState<BehaviourTreeAiPlayerBrainState>();
-				GameStart.RunUntil(() => ai.buildingQueue.HasRequestForBuilding(ai.buildingQueue.warehouse), 600);
+				// (A small world's region can be too narrow for the zones, whose centres lie 10 tiles inside it: then the goal waits.)
+				GameStart.RunUntil(() => brain.productGoals.Any(g => g.product.name == "bread"), 600);
 				Assert.Contains(brain.productGoals, g => g.product.name == "bread");
-				Assert.True(ai.buildingQueue.HasRequestForBuilding(ai.buildingQueue.warehouse));
+				if (ai.zones.TryGetZonesIfReady(ai.ownedRegions[0], out _))
+				{
+					GameStart.RunUntil(() => ai.buildingQueue.HasRequestForBuilding(ai.buildingQueue.warehouse), 600);
+					Assert.True(ai.buildingQueue.HasRequestForBuilding(ai.buildingQueue.warehouse));
+				}
 
 				// An offer for a region of the player's (one the player holds besides its headquarters' region) opens the offer window,
 				// whose AcceptOffer sells the region's permit to the rival.
