@@ -31,6 +31,13 @@ namespace Start
 				typeof(LogisticNetworkAgent), typeof(AiPlayerRegionPurchaseAgent), typeof(BankruptcyAgent), typeof(AuctionsAgent), typeof(AiPlayerCompanySharesAgent),
 				typeof(PollutionEffectsHandler), typeof(TransportPriorityOverride), typeof(ActorPlacementFinder), typeof(AiPlayerZoneManager) })
 				prefab.AddComponent(part);
+			// Its logistics rules from its tech tree, as the player's: no unlocks, tunnels and bridges open from the start.
+			TechTreeLogistics logistics = prefab.AddComponent<TechTreeLogistics>();
+			logistics.networkTierUnlocks = new TechTreeLogistics.ConnectivityNetworkTierUnlock[0];
+			logistics.networkSpeedUnlocks = new TechTreeLogistics.ConnectivityNetworkTierSpeedUnlock[0];
+			logistics.networkCostUnlocks = new TechTreeLogistics.ConnectivityNetworkTierCostUnlock[0];
+			logistics.vehicleCapacityUnlocks = new List<TechTreeLogistics.VehicleCapacityUnlock>();
+			logistics.tunnelsBridgesCostUnlockMultiplier = logistics.tunnelsBridgesSpeedUnlockMultiplier = 1f;
 			prefab.GetComponent<LogisticNetworkAgent>().resolver = ScriptableObject.CreateInstance<SmartRequestResolver>();
 			LoansAgent loans = prefab.AddComponent<LoansAgent>();
 			loans.starterLoan = Data<LoanInfo>("starterloan");
@@ -51,9 +58,12 @@ namespace Start
 			queue.warehouse.gameObject.AddComponent<BuildingDiscoverer>().baseRadius = 8;
 			queue.warehouse.gameObject.AddComponent<TransportPriorityResolver>();
 			queue.warehouse.GetComponent<Warehouse>().shopTag = Data<BuildingTag>("shop");
+			queue.warehouse.GetComponent<Warehouse>().clientsStat = Asset<Stat>("warehouseclients", c => { });
 			// The content's products are all made by a recipe: none is a raw resource gathered from the region; they are made in the industrial zone.
 			AiPlayerZoneManager zones = prefab.GetComponent<AiPlayerZoneManager>();
 			zones.rawResourceCategory = Asset<ProductCategory>("rawresources", c => c.categoryName = "Raw resources");
+			// The state's depot sells the raw resources.
+			Data<ProjectAutomata.Building>("statedepot").GetComponent<StateTradingHandler>().rawResourcesCategory = zones.rawResourceCategory;
 			zones.producerCategories = new List<BuildingCategory>();
 			zones.industrialProducts = new List<ProductCategory> { Data<ProductCategory>("products") };
 			zones.ruralProducts = new List<ProductCategory>();
@@ -152,6 +162,9 @@ namespace Start
 
 			((RoundRobinAiSchedulingStrategy)managers.GetComponentInChildren<AiPlayerManager>(true).schedulingStrategy).interval = 1;
 			actors.transform.Find("Player").GetComponent<CompanySharesAgent>().bundlePurchaseBillCategory = Data<MoneyBillCategory>("shares");
+			// The state's road connections between the regions, kept and rebuilt by its pathfinder.
+			State state = actors.GetComponentInChildren<State>(true);
+			state.pathfinder = state.gameObject.AddComponent<StatePathfinder>();
 			// The world's bridges and tunnels, which the rivals' road planning looks up.
 			UnityEngine.Object.FindObjectOfType<World>(true).gameObject.AddComponent<WormholeManager>();
 		}

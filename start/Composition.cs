@@ -62,6 +62,11 @@ namespace Start
 			};
 			resources.resourceFrequency = new[] { new RangedInt(3, 4), new RangedInt(2, 3), new RangedInt(1, 2) };
 
+			// The state's roads between the region centres and to the map's borders, with the state's depot.
+			WGRegionConnections connections = composition.AddComponent<WGRegionConnections>();
+			connections.queue = 5;
+			connections._statePrefab = GameData.instance.GetAsset<Building>("statedepot");
+
 			WGSettlements settlements = composition.AddComponent<WGSettlements>();
 			settlements.queue = 6;
 			SettlementGeneratorConfig generator = Scenes.Asset<SettlementGeneratorConfig>("SettlementGenerator", c => Set(c, "_initialPopulation", new[]

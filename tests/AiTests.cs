@@ -10,8 +10,8 @@ namespace Tests
 		/// <summary>
 		/// A career game with the rivals option at "Some": the computer players are created with their brains, their trees run the
 		/// game's tasks over the days, and the console's force_purchase_shares has the first rival buy a share bundle of the player;
-		/// past its headquarters the rival's tree asks for its zone's warehouse; the rival's offer for a region of the player's is
-		/// answered in the offer window.
+		/// past its headquarters the rival builds its warehouse and a producer and earns from its sales; the rival's offer for a
+		/// region of the player's is answered in the offer window.
 		/// </summary>
 		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
@@ -46,15 +46,20 @@ namespace Tests
 				int before = Player.localPlayer.Get<CompanySharesAgent>().bundles.Count(b => b.owner == ai);
 				Start.Scenes.Console("force_purchase_shares");
 				Assert.True(Player.localPlayer.Get<CompanySharesAgent>().bundles.Count(b => b.owner == ai) > before);
-				// Past its headquarters the tree sets up its goal's zone: a shop's product to deliver, and the zone's warehouse asked for.
+				// Past its headquarters the tree picks a town's shop product as its goal; where its zones are laid out (a small world's
+				// region can be too narrow for them, their centres 10 tiles inside it), it builds its warehouse and a bakery, whose bread
+				// its trucks carry to the shop, which pays for it.
 				BehaviourTreeAiPlayerBrainState brain = ai.GetState<BehaviourTreeAiPlayerBrainState>();
-				// (A small world's region can be too narrow for the zones, whose centres lie 10 tiles inside it: then the goal waits.)
 				GameStart.RunUntil(() => brain.productGoals.Any(g => g.product.name == "bread"), 600);
 				Assert.Contains(brain.productGoals, g => g.product.name == "bread");
 				if (ai.zones.TryGetZonesIfReady(ai.ownedRegions[0], out _))
 				{
-					GameStart.RunUntil(() => ai.buildingQueue.HasRequestForBuilding(ai.buildingQueue.warehouse), 600);
-					Assert.True(ai.buildingQueue.HasRequestForBuilding(ai.buildingQueue.warehouse));
+					GameStart.RunUntil(() => ai.buildings.Any(b => b.GetComponent<Factory>()), 3000);
+					Assert.Contains(ai.buildings, b => b.GetComponent<Warehouse>());
+					Assert.Contains(ai.buildings, b => b.GetComponent<Factory>());
+					double spent = MoneyManager.instance.GetBalance(ai.money);
+					GameStart.RunUntil(() => MoneyManager.instance.GetBalance(ai.money) > spent, 6000);
+					Assert.True(MoneyManager.instance.GetBalance(ai.money) > spent);
 				}
 
 				// An offer for a region of the player's (one the player holds besides its headquarters' region) opens the offer window,

@@ -46,7 +46,8 @@ namespace Tests
 			GameStart.NewGame();
 			EngineLoop.RunFrames(120);
 			GameStart.Click("Query");
-			Building building = BuildingManager.instance.buildingsList.First();
+			// (The state's depot, at the map's corner, is left aside.)
+			Building building = BuildingManager.instance.buildingsList.First(b => !(b.GetOwner() is State));
 			Input.SetMousePosition(Camera.main.WorldToScreenPoint(building.transform.position));
 			EngineLoop.RunFrames(20);
 			Assert.Equal(building.buildingName, GameStart.Text("UI/QueryTool/QueryWindow/Title"));

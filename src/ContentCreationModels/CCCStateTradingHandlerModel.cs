@@ -8,7 +8,7 @@ namespace ProjectAutomata.ContentCreationModels
     [ContentCreationComponentModel(componentType = typeof(StateTradingHandler))]
     public class CCCStateTradingHandlerModel : ContentCreationComponentModel<StateTradingHandler>
     {
-        private CCProductSubModel[] initialProducts;
+        public CCProductSubModel[] initialProducts;
 
         /// <summary>
         /// Defaults of 1.25 and 0.75 apply when content omits these values.
