@@ -23,9 +23,9 @@ namespace ProjectAutomata {
 		void SetupContractDeliveries(AiPlayer player, Contract contract) {
 			foreach (var region in player.ownedRegions) {
 				RegionZones zones;
-				// The result of TryGetZones is not checked here, unlike ClearUnusedSlots, which
-				// uses TryGetZonesIfReady.
-				player.zones.TryGetZones(region, out zones);
+				if (!player.zones.TryGetZonesIfReady(region, out zones)) {
+					continue;
+				}
 				SetupContractDeliveries(contract, zones.industrialZone);
 				SetupContractDeliveries(contract, zones.ruralZone);
 			}
