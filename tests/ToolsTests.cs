@@ -126,11 +126,17 @@ namespace Tests
 			BuildingAnalysisUIViewModel.AnalysisItem[] items = Object.FindObjectOfType<BuildingAnalysisUIViewModel>().items;
 			Assert.Equal(farm.recipeUser.totalProduced, items.Single(i => i.label == "Produced").overall);
 			Assert.True(items.Single(i => i.label == "Upkeep").lastMonth > 0);
+			GameStart.Click("Pause");
 			GameStart.Click("Statistics");
 			EngineLoop.RunFrames(20);
-			int produced = ProductionStatsTracker.instance.GetProducedAmount(GameData.instance.GetAsset<ProductDefinition>("grain"));
+			ProductDefinition grain = GameData.instance.GetAsset<ProductDefinition>("grain");
+			int produced = ProductionStatsTracker.instance.GetProducedAmount(grain);
+			float cost = ProductionStatsTracker.instance.GetProductionCost(grain);
 			Assert.True(produced > 0);
-			Assert.Contains("produced: " + produced, GameObject.Find("ProductionStats").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+			Assert.True(cost > 0);
+			string[] texts = GameObject.Find("ProductionStats").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToArray();
+			Assert.Contains("produced: " + produced, texts);
+			Assert.Contains("production cost: " + Currency.ToString(cost, CurrencyFormat.AUTO), texts);
 		}
 
 		[Fact]
