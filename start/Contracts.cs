@@ -25,9 +25,9 @@ namespace Start
 		{
 			// Sound plays nothing here: one silent sound for every event.
 			silence = Asset<SimpleAudioEvent>("silence", a => { });
-			// The town center takes the contracts' deliveries.
+			// The town center takes the contracts' deliveries (its slots bound what a truck may reserve there).
 			GameObject center = Data<Building>("towncenter").gameObject;
-			center.AddComponent<ContractConsumeStorage>();
+			center.AddComponent<ContractConsumeStorage>().slots = 100;
 			center.AddComponent<ContractsTarget>();
 
 			// The town center's panel and its contracts tab: the offer, its reward and penalty, accept and reject.

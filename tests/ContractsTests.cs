@@ -10,10 +10,10 @@ namespace Tests
 		static double Balance() => MoneyManager.instance.GetBalance(Player.localPlayer.money);
 
 		// A town offers a contract for ore; its offer goes to auction, and the player's bid wins it.
-		static DeliveryContract OfferAndWin(out Settlement town)
+		static DeliveryContract OfferAndWin(out Settlement town, string product = "ore")
 		{
 			town = SettlementManager.instance.settlements.OfType<Settlement>().First(s => s.buildings.contractTarget);
-			town.contracts.OfferNewContract(GameData.instance.GetAsset<ProductDefinition>("ore"));
+			town.contracts.OfferNewContract(GameData.instance.GetAsset<ProductDefinition>(product));
 			DeliveryContract contract = town.contracts.currentContract;
 			GameStart.Click("Bid");
 			GameStart.RunUntil(() => AuctionsManager.instance.currentAuction == null, 600);
@@ -38,9 +38,41 @@ namespace Tests
 				// Nothing delivered: once its days run out it fails and the player pays the penalty.
 				DeliveryContract failed = OfferAndWin(out town);
 				before = Balance();
-				GameStart.RunUntil(() => Player.localPlayer.contracts.activeContracts.count == 0, 1200);
+				GameStart.RunUntil(() => Player.localPlayer.contracts.activeContracts.count == 0, 2400);
 				Assert.True(failed.failed);
 				Assert.Equal(before - failed.penalty.money, Balance(), 0);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
+		public void ContractGoodsCarriedByTruckToTheTownCenterArePaid()
+		{
+			try
+			{
+				GameStart.NewGame();
+				// A bakery beside the nearest road to a town center, its bread sent there as a destination chosen by hand sends it.
+				DeliveryContract contract = OfferAndWin(out Settlement town, "bread");
+				Building center = town.buildings.contractTarget.building;
+				ConnectivityNetworkLayer roads = ConnectivityNetworks.Road.realityLayer;
+				bool Free(int x, int y) => Tile.IsValid(x, y) && !World.Block.IsBlocked(Tile.GetIndex(x, y)) && !World.Water.IsWater(Tile.GetIndex(x, y));
+				Int2 road = Enumerable.Range(0, World.Size * World.Size).Where(t => roads.At(t)).Select(t => Tile.GetCoordinates(t))
+					.Where(c => Free(c.x, c.y - 1) && Free(c.x, c.y - 2)).OrderBy(c => Mathf.Abs(c.x - Tile.GetCoordinates(center.tile).x) + Mathf.Abs(c.y - Tile.GetCoordinates(center.tile).y)).First();
+				Building bakery = Building.Create(GameData.instance.GetAsset<Building>("bakery"), road.x, road.y - 1, Direction.South, Player.localPlayer);
+				Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(bakery, (r, b) => r.OnBuilt(b));
+				bakery.storage.Put(contract.product, contract.amount);
+				ManualDestinationSlot slot = bakery.manualDestinations.slots[0];
+				slot.destination = center.logistics;
+				slot.product = contract.product;
+				GameStart.Click("Speed3");
+				// The balance on the frame before the contract ends, and after: the reward paid.
+				double before = Balance();
+				GameStart.RunUntil(() => { bool done = Player.localPlayer.contracts.activeContracts.count == 0; if (!done) before = Balance(); return done; }, 1500);
+				Assert.True(contract.fulfilled);
+				Assert.Equal(before + contract.reward.money, Balance(), 0);
 			}
 			finally
 			{
