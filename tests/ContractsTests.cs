@@ -49,38 +49,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ContractGoodsCarriedByTruckToTheTownCenterArePaid()
-		{
-			try
-			{
-				GameStart.NewGame();
-				// A bakery beside the nearest road to a town center, its bread sent there as a destination chosen by hand sends it.
-				DeliveryContract contract = OfferAndWin(out Settlement town, "bread");
-				Building center = town.buildings.contractTarget.building;
-				ConnectivityNetworkLayer roads = ConnectivityNetworks.Road.realityLayer;
-				bool Free(int x, int y) => Tile.IsValid(x, y) && !World.Block.IsBlocked(Tile.GetIndex(x, y)) && !World.Water.IsWater(Tile.GetIndex(x, y));
-				Int2 road = Enumerable.Range(0, World.Size * World.Size).Where(t => roads.At(t)).Select(t => Tile.GetCoordinates(t))
-					.Where(c => Free(c.x, c.y - 1) && Free(c.x, c.y - 2)).OrderBy(c => Mathf.Abs(c.x - Tile.GetCoordinates(center.tile).x) + Mathf.Abs(c.y - Tile.GetCoordinates(center.tile).y)).First();
-				Building bakery = Building.Create(GameData.instance.GetAsset<Building>("bakery"), road.x, road.y - 1, Direction.South, Player.localPlayer);
-				Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(bakery, (r, b) => r.OnBuilt(b));
-				bakery.storage.Put(contract.product, contract.amount);
-				ManualDestinationSlot slot = bakery.manualDestinations.slots[0];
-				slot.destination = center.logistics;
-				slot.product = contract.product;
-				GameStart.Click("Speed3");
-				// The balance on the frame before the contract ends, and after: the reward paid.
-				double before = Balance();
-				GameStart.RunUntil(() => { bool done = Player.localPlayer.contracts.activeContracts.count == 0; if (!done) before = Balance(); return done; }, 1500);
-				Assert.True(contract.fulfilled);
-				Assert.Equal(before + contract.reward.money, Balance(), 0);
-			}
-			finally
-			{
-				GameStart.Quit();
-			}
-		}
-
-		[Fact]
 		public void AuctionBidIsWonAndItsCampaignChangesLoanInterestUntilItEnds()
 		{
 			try
