@@ -183,10 +183,10 @@ namespace Start
 
 		static void Set(object o, string field, object value) => GameScene.Set(o, field, value);
 
-		static SerializableFieldPropertyInfo Field(Type type, string member) =>
+		internal static SerializableFieldPropertyInfo Field(Type type, string member) =>
 			type.GetProperty(member) is PropertyInfo property ? SerializableFieldPropertyInfo.Get(property) : SerializableFieldPropertyInfo.Get(type.GetField(member));
 
-		static void Text(GameObject parent, string name, Type type, string member, string prefix = "")
+		internal static void Text(GameObject parent, string name, Type type, string member, string prefix = "")
 		{
 			GameObject go = Child(name, parent);
 			DataBindingTMProTextLeaf leaf = go.AddComponent<DataBindingTMProTextLeaf>();
@@ -195,7 +195,7 @@ namespace Start
 			leaf.preConcatText = prefix;
 		}
 
-		static void List(GameObject parent, string name, Type type, string member, GameObject element)
+		internal static void List(GameObject parent, string name, Type type, string member, GameObject element)
 		{
 			DataBindingListLeaf leaf = Child(name, parent).AddComponent<DataBindingListLeaf>();
 			leaf.targetField = Field(type, member);
@@ -213,7 +213,7 @@ namespace Start
 			go.AddComponent<ClickInvoke>().invoker = invoker;
 		}
 
-		static GameObject Member(GameObject parent, string name, Type type, string member)
+		internal static GameObject Member(GameObject parent, string name, Type type, string member)
 		{
 			GameObject go = Child(name, parent);
 			MemberBinding binding = go.AddComponent<MemberBinding>();

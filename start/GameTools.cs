@@ -297,13 +297,8 @@ namespace Start
 					upkeep.upkeepAnalysisItemDef = GameData.instance.GetAsset<AnalysisItemDefinition>("BuildingUpkeep");
 					upkeep.uptimeAnalysisItemDef = GameData.instance.GetAsset<AnalysisItemDefinition>("BuildingUptime");
 				}
-			GameObject prefab = EngineLoop.NewPrefab("Analysis");
-			prefab.AddComponent<RectTransform>();
-			BuildingPanelModule module = prefab.AddComponent<BuildingPanelModule>();
-			module.moduleName = "Analysis";
-			module.uiOrder = 1;
-			module.typeRules = new System.Collections.Generic.List<BuildingPanelModule.ModuleTypeRule> { new BuildingPanelModule.ModuleTypeRule { typeName = typeof(BuildingAnalysis).AssemblyQualifiedName } };
-			module.prefabRules = new System.Collections.Generic.List<BuildingPanelModule.ModulePrefabRule>();
+			BuildingPanelModule module = Warehouses.Module("Analysis", 1, typeof(BuildingAnalysis));
+			GameObject prefab = module.gameObject;
 			prefab.AddComponent<DataBindingStaticRoot>().boundObject = prefab.AddComponent<BuildingAnalysisUIViewModel>();
 			GameObject item = EngineLoop.NewPrefab("AnalysisItem");
 			item.AddComponent<DataBindingListElement>();

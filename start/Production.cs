@@ -54,12 +54,8 @@ namespace Start
 
 		static BuildingPanelModule ProductionModule()
 		{
-			GameObject prefab = EngineLoop.NewPrefab("Production");
-			prefab.AddComponent<RectTransform>();
-			BuildingPanelModule module = prefab.AddComponent<BuildingPanelModule>();
-			module.moduleName = "Production";
-			module.typeRules = new List<BuildingPanelModule.ModuleTypeRule> { new BuildingPanelModule.ModuleTypeRule { typeName = typeof(RecipeUser).AssemblyQualifiedName } };
-			module.prefabRules = new List<BuildingPanelModule.ModulePrefabRule>();
+			BuildingPanelModule module = Warehouses.Module("Production", 0, typeof(RecipeUser));
+			GameObject prefab = module.gameObject;
 			RecipeUserUIView view = prefab.AddComponent<RecipeUserUIView>();
 			prefab.AddComponent<DataBindingStaticRoot>().boundObject = view;
 			Bound("Produced", prefab, typeof(RecipeUserUIView).GetProperty(nameof(RecipeUserUIView.lifetimeProduction)));

@@ -8,6 +8,7 @@ using UI.DataBindings;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using static Start.Scenes;
+using static Start.Contracts;
 
 namespace Start
 {
@@ -49,7 +50,7 @@ namespace Start
 			Text(Member(slot, "Destination", typeof(ManualDestinationSlot), nameof(ManualDestinationSlot.destination)), "Name", typeof(BuildingLogistics), nameof(BuildingLogistics.userName), "to ");
 			List(destinations.gameObject, "Slots", typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.slots), slot);
 			// While a destination is chosen: the buildings that can take the goods, one click picks one.
-			DataBindingToggleLeaf popup = Leaf<DataBindingToggleLeaf>(destinations.gameObject, typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.destinationSelectionPopupVisible));
+			DataBindingToggleLeaf popup = Tools.Leaf<DataBindingToggleLeaf>(destinations.gameObject, typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.destinationSelectionPopupVisible));
 			popup.enableDisableTarget = Child("DestinationChoice", destinations.gameObject, false);
 			popup.enableDisableTarget.AddComponent<DataBindingStaticRoot>().boundObject = view.destinationSelectionUi;
 			GameObject entry = EngineLoop.NewPrefab("Destination");
@@ -105,7 +106,8 @@ namespace Start
 			target.SetActive(true);
 		}
 
-		static BuildingPanelModule Module(string name, int order, params Type[] types)
+		/// <summary>A tab of the building panel, shown for the buildings that have one of the types.</summary>
+		internal static BuildingPanelModule Module(string name, int order, params Type[] types)
 		{
 			GameObject prefab = EngineLoop.NewPrefab(name);
 			prefab.AddComponent<RectTransform>();
@@ -115,36 +117,6 @@ namespace Start
 			module.typeRules = types.Select(t => new BuildingPanelModule.ModuleTypeRule { typeName = t.AssemblyQualifiedName }).ToList();
 			module.prefabRules = new List<BuildingPanelModule.ModulePrefabRule>();
 			return module;
-		}
-
-		static SerializableFieldPropertyInfo Field(Type type, string member) =>
-			type.GetProperty(member) is System.Reflection.PropertyInfo property ? SerializableFieldPropertyInfo.Get(property) : SerializableFieldPropertyInfo.Get(type.GetField(member));
-
-		static T Leaf<T>(GameObject go, Type type, string member) where T : DataBindingLeaf
-		{
-			T leaf = go.AddComponent<T>();
-			leaf.targetField = Field(type, member);
-			return leaf;
-		}
-
-		static void Text(GameObject parent, string name, Type type, string member, string prefix = "")
-		{
-			GameObject go = Child(name, parent);
-			DataBindingTMProTextLeaf leaf = Leaf<DataBindingTMProTextLeaf>(go, type, member);
-			leaf.text = go.AddComponent<TextMeshProUGUI>();
-			leaf.preConcatText = prefix;
-		}
-
-		static void List(GameObject parent, string name, Type type, string member, GameObject element) =>
-			Leaf<DataBindingListLeaf>(Child(name, parent), type, member).elementPrefab = element.GetComponent<DataBindingListElement>();
-
-		static GameObject Member(GameObject parent, string name, Type type, string member)
-		{
-			GameObject go = Child(name, parent);
-			MemberBinding binding = go.AddComponent<MemberBinding>();
-			binding.parent = parent.GetComponentInParent<DataBinding>(true);
-			binding.member = Field(type, member);
-			return go;
 		}
 	}
 
