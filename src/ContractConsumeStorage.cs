@@ -40,9 +40,9 @@ namespace ProjectAutomata
 
 		public override void ReleaseReservation(StorageReservationHandle reservation)
 		{
-			// A reservation with no matching contract anymore is released through the base
-			// storage.
-			if (this._contractTarget.TryGetContract(reservation.reserver, reservation.definition, out var _))
+			// A reservation made for a contract leaves the contract's cache, also once the delivery
+			// that it was made for has completed the contract; any other goes through the base storage.
+			if (this._contractReservations.ContainsReservation(reservation))
 			{
 				this._contractReservations.RemoveReservation(reservation);
 				this._contractTarget.OnReservationReleased(reservation);
