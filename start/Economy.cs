@@ -67,6 +67,7 @@ namespace Start
 			UnityEngine.Object[] assets = { income, expenses,
 				Entry("sales", "Sales", "trade", income, false, 0), Entry("loanstaken", "Loans taken", "loans", income, false, 1),
 				Entry("loanspaid", "Loans paid", "loans", expenses, true, 0),
+				Entry("contractsincome", "Contracts", "contracts", income, false, 2), Entry("contractspaid", "Contracts", "contracts", expenses, true, 2),
 				Asset<MoneyOverviewCategory>("salesoverview", c => { c.displayName = "Sales"; c.type = MoneyOverviewCategory.Type.REOCCURRING; c.billCategories = new List<MoneyBillCategory> { Data<MoneyBillCategory>("trade") }; }),
 				Asset<MoneyOverviewCategory>("loansoverview", c => { c.displayName = "Loans"; c.type = MoneyOverviewCategory.Type.ONE_TIME; c.billCategories = new List<MoneyBillCategory> { Data<MoneyBillCategory>("loans") }; }) };
 			foreach (UnityEngine.Object asset in assets)

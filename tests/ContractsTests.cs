@@ -27,20 +27,38 @@ namespace Tests
 			try
 			{
 				GameStart.NewGame();
-				// Delivered in full before the end date: the town pays the reward.
-				DeliveryContract paid = OfferAndWin(out Settlement town);
-				double before = Balance();
-				town.buildings.contractTarget.storage.Put(paid.product, paid.amount, Player.localPlayer);
-				GameStart.RunUntil(() => Player.localPlayer.contracts.activeContracts.count == 0, 600);
+				IMoneyAgent money = Player.localPlayer.Get<IMoneyAgent>();
+				// A contract for bread: a bakery beside the road nearest to the town center makes it, and its panel chooses the town center
+				// among the contracts' destinations; its trucks carry the loaves there, and with all delivered before the end date the
+				// town pays the reward.
+				DeliveryContract paid = OfferAndWin(out Settlement town, "bread");
+				Building center = town.buildings.contractTarget.building;
+				Int2 at = Tile.GetCoordinates(center.tile);
+				ConnectivityNetworkLayer roads = ConnectivityNetworks.Road.realityLayer;
+				bool Free(int x, int y) => Tile.IsValid(x, y) && !World.Block.IsBlocked(Tile.GetIndex(x, y)) && !World.Water.IsWater(Tile.GetIndex(x, y));
+				Int2 road = Enumerable.Range(0, World.Size * World.Size).Where(t => roads.At(t)).Select(t => Tile.GetCoordinates(t))
+					.Where(c => Free(c.x, c.y - 1) && Free(c.x, c.y - 2)).OrderBy(c => Mathf.Abs(c.x - at.x) + Mathf.Abs(c.y - at.y)).First();
+				Building bakery = Building.Create(GameData.instance.GetAsset<Building>("bakery"), road.x, road.y - 1, Direction.South, Player.localPlayer);
+				Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(bakery, (r, b) => r.OnBuilt(b));
+				GameStart.Click("Speed3");
+				GameStart.RunUntil(() => bakery.storage.Count(paid.product) > 0, 1000);
+				foreach (string name in new[] { "Bakery", "Storage", "ChooseDestination", "Group Contracts", "To " + center.buildingName })
+				{
+					GameStart.Click(name);
+					EngineLoop.RunFrames(10);
+				}
+				Assert.Equal(center.logistics, bakery.manualDestinations.slots[0].destination);
+				GameDate start = TimeManager.instance.today;
+				GameStart.RunUntil(() => Player.localPlayer.contracts.activeContracts.count == 0, 1500);
 				Assert.True(paid.fulfilled);
-				Assert.Equal(before + paid.reward.money, Balance(), 0);
+				Assert.Equal(paid.reward.money, money.GetIncome(start, TimeManager.instance.today, MoneyManager.instance.contracts), 0);
 
 				// Nothing delivered: once its days run out it fails and the player pays the penalty.
 				DeliveryContract failed = OfferAndWin(out town);
-				before = Balance();
-				GameStart.RunUntil(() => Player.localPlayer.contracts.activeContracts.count == 0, 2400);
+				start = TimeManager.instance.today;
+				GameStart.RunUntil(() => Player.localPlayer.contracts.activeContracts.count == 0, 1500);
 				Assert.True(failed.failed);
-				Assert.Equal(before - failed.penalty.money, Balance(), 0);
+				Assert.Equal(failed.penalty.money, money.GetExpenses(start, TimeManager.instance.today, MoneyManager.instance.contracts), 0);
 			}
 			finally
 			{
