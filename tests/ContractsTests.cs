@@ -9,7 +9,7 @@ namespace Tests
 	{
 		static double Balance() => MoneyManager.instance.GetBalance(Player.localPlayer.money);
 
-		// A town offers a contract for ore; its offer goes to auction, and the player's bid wins it.
+		// A town offers a contract for the product (ore unless named); its offer goes to auction, and the player's bid wins it.
 		static DeliveryContract OfferAndWin(out Settlement town, string product = "ore")
 		{
 			town = SettlementManager.instance.settlements.OfType<Settlement>().First(s => s.buildings.contractTarget);
