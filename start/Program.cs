@@ -69,7 +69,8 @@ namespace Start
 						else Debug.Log("click " + arg + ": shown " + Names(Shown().Except(before)) + ", hidden " + Names(before.Except(Shown())));
 						break;
 					case "console":
-						Scenes.Console(arg);
+						// {NAME} stands for the first text shown under the object NAME, as a user reads it off the screen and types it.
+						Scenes.Console(System.Text.RegularExpressions.Regex.Replace(arg, @"\{(.+?)\}", m => Texts(m.Groups[1].Value).FirstOrDefault() ?? ""));
 						break;
 					case "type":
 						Tools.Type(arg);
@@ -114,12 +115,17 @@ namespace Start
 		// The texts of the active labels under the active object of that name, in hierarchy order: how a run reads the screen.
 		static string Show(string name)
 		{
+			if (GameObject.Find(name) == null) return "show: no active object named " + name;
+			return "show " + name + ": [" + string.Join(" | ", Texts(name)) + "]";
+		}
+
+		static IEnumerable<string> Texts(string name)
+		{
 			GameObject target = GameObject.Find(name);
-			if (target == null) return "show: no active object named " + name;
-			IEnumerable<string> texts = target.GetComponentsInChildren<Graphic>().Where(g => g.isActiveAndEnabled)
+			if (target == null) return new string[0];
+			return target.GetComponentsInChildren<Graphic>().Where(g => g.isActiveAndEnabled)
 				.Select(g => g is TMP_Text tmp ? tmp.text : g is Text text ? text.text : null)
 				.Where(t => !string.IsNullOrEmpty(t)).Select(t => t.Replace("\n", " "));
-			return "show " + name + ": [" + string.Join(" | ", texts) + "]";
 		}
 
 		static int Run(int run, int count)
