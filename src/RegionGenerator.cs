@@ -41,10 +41,9 @@ namespace ProjectAutomata {
 
 			var evaluations = new List<RegionEvaluation>();
 			
-			// Candidate centres lie on a 16-tile lattice. The x loop uses <= while y uses <, so
-			// the last column can sit on x == World.Size.
+			// Candidate centres lie on a 16-tile lattice inside the map.
 			for (var y = 16; y < World.Size; y += 16) {
-				for (var x = 16; x <= World.Size; x += 16) {
+				for (var x = 16; x < World.Size; x += 16) {
 					evaluations.Add(new RegionEvaluation(new Int2(x, y)));
 				}
 			}

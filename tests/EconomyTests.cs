@@ -34,6 +34,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EveryTownCenterStandsInsideTheMap()
+		{
+			int seed = GameStart.Seed;
+			try
+			{
+				// A world whose region centres once took the lattice's column at x == World.Size, a town at the west border.
+				GameStart.Seed = 17838825;
+				GameStart.NewGame();
+				Assert.All(SettlementManager.instance.settlements, s =>
+				{
+					Tile.GetCoordinates(s.region.regionalBuilding.tile, out int x, out int y);
+					Assert.InRange(x, 2, World.Size - 3);
+					Assert.InRange(y, 2, World.Size - 3);
+				});
+			}
+			finally
+			{
+				GameStart.Seed = seed;
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void BreadCarriedToTheStateIsBoughtAtTheMarketPrice()
 		{
 			try
