@@ -577,6 +577,8 @@ namespace ProjectAutomata
 		{
 			sources.Add(source);
 			source.transport.requestHandled += OnRequestHandled;
+			// A source sends only while it reaches this building by road (ValidateRequestForSlot): its path is looked for from now on.
+			source.transport.AddPath(logistics, ConnectivityNetworks.Road);
 		}
 
 		public void RemoveSource(ManualDestinationSource source)

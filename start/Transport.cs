@@ -36,14 +36,21 @@ namespace Start
 					network.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>();
 			// The terraforming menu's ore deposit: the player buys an ore node on a tile, as the ore that the world placed lies elsewhere in each new world.
 			GameData.instance.RegisterObject(Asset<TerraformingAction>("placeore", a => { a.name = "Ore deposit"; a.type = TerraformingAction.Type.ENABLE_RESOURCE_CREATION; a.node = GameData.instance.GetAsset<ResourceNode>("ore"); a.uiOrder = 2; }));
-			// Harbours and airports send their goods with their own fleet on its network (water, air): each is the manual destination
-			// source of its own slots. An airport's planes take off from its runway and are dispatched as air jobs.
+			// Harbours and airports are a warehouse's modules (placed in its range, sharing its storage): each sends the warehouse's
+			// goods with its own fleet on its network (water, air), as the source that the warehouse's destination slot chooses.
 			foreach (string name in new[] { "harbour", "airport" })
 			{
 				Building port = GameData.instance.GetAsset<Building>(name);
 				if (!port.GetComponent<ManualDestinationSource>())
+				{
+					port.gameObject.AddComponent<LogisticNetworkModule>();
+					port.gameObject.AddComponent<ModuleSharedProductStorage>();
 					GameScene.Set(port.gameObject.AddComponent<ManualDestinationSource>(), "_fleet", port.GetComponent<JITVehicleFleet>());
+				}
 			}
+			// A harbour stands on the coast: the tile at its water connection is water (its other tile, free land).
+			Building harbour = GameData.instance.GetAsset<Building>("harbour");
+			harbour.topology.affectedTiles = new[] { new BuildingTopologyEntry { offset = Vector2Int.zero }, new BuildingTopologyEntry { offset = new Vector2Int(0, -1), tags = new[] { "Water" } } };
 			Building airport = GameData.instance.GetAsset<Building>("airport");
 			if (!airport.GetComponent<AirTransportJobVehicleDispatcher>())
 			{

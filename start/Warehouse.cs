@@ -32,6 +32,14 @@ namespace Start
 				warehouse.gameObject.AddComponent<TransportPriorityResolver>();
 				warehouse.clientsStat = Asset<Stat>("clients", s => { });
 				warehouse.shopTag = Data<BuildingTag>("shop");
+				// Its modules, a harbour and an airport in its range (whose upkeep adds to its own), and its destination slots, whose
+				// source is one of its modules.
+				warehouse.gameObject.AddComponent<Upkeep>();
+				warehouse.gameObject.AddComponent<BuildingTransportManager>();
+				MultiModuleOwner modules = warehouse.gameObject.AddComponent<MultiModuleOwner>();
+				modules.radius = 6;
+				modules.prefabs = new[] { "harbour", "airport" }.Select(name => new MultiModuleOwner.ModulePrefab { prefab = Data<Building>(name), maxCount = 1 }).ToArray();
+				warehouse.gameObject.AddComponent<WarehouseManualDestinationManager>().pathingError = Data<TransportErrorType>("noroute-error");
 			}
 
 			BuildingPanelModule destinations = Module("Destinations", 2, typeof(ManualDestinationManager));
@@ -48,6 +56,14 @@ namespace Start
 			slot.AddComponent<DataBindingListElement>();
 			Text(Member(slot, "Product", typeof(ManualDestinationSlot), nameof(ManualDestinationSlot.product)), "Name", typeof(ProductDefinition), nameof(ProductDefinition.productName));
 			Text(Member(slot, "Destination", typeof(ManualDestinationSlot), nameof(ManualDestinationSlot.destination)), "Name", typeof(BuildingLogistics), nameof(BuildingLogistics.userName), "to ");
+			// A warehouse's slot chooses its source among the building itself and its modules ("Source Harbour"), as the slot's view model lists them.
+			slot.AddComponent<SlotSources>();
+			GameObject source = EngineLoop.NewPrefab("Source");
+			source.AddComponent<DataBindingListElement>();
+			Tools.Leaf<BoundName>(source, typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.sourceName)).prefix = "Source ";
+			Text(source, "Selected", typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.selected), "selected: ");
+			source.AddComponent<SourceEntry>();
+			List(Child("Sources", slot), "List", typeof(ManualDestinationSlotViewModel), nameof(ManualDestinationSlotViewModel.sources), source);
 			List(destinations.gameObject, "Slots", typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.slots), slot);
 			// While a destination is chosen: the buildings that can take the goods, one click picks one.
 			DataBindingToggleLeaf popup = Tools.Leaf<DataBindingToggleLeaf>(destinations.gameObject, typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.destinationSelectionPopupVisible));
@@ -74,6 +90,20 @@ namespace Start
 			invoker.method = SerializableMethodInfo.Get(typeof(ProductStorageUIView.ProductUIViewModel).GetMethod(nameof(ProductStorageUIView.ProductUIViewModel.BeginSelectingDestinationForProduct)));
 			invoker.gameObject.AddComponent<ClickInvoke>().invoker = invoker;
 			List(storage.gameObject, "Products", typeof(ProductStorageUIView), nameof(ProductStorageUIView.products), product);
+
+			// A module owner's tab: a button a module that it can build ("Harbour"), which starts placing it in the owner's range.
+			BuildingPanelModule owner = Module("Modules", 3, typeof(MultiModuleOwner));
+			owner.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = owner.gameObject.AddComponent<MultiModuleOwnerButtonsViewModel>();
+			GameObject button = EngineLoop.NewPrefab("Module");
+			button.AddComponent<DataBindingListElement>();
+			Tools.Leaf<BoundName>(button, typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel), nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.prefabName));
+			Text(button, "Cost", typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel), nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.cost));
+			DataBindingInvoker build = button.AddComponent<DataBindingInvoker>();
+			build.dataBinding = button.GetComponent<DataBindingListElement>();
+			build.method = SerializableMethodInfo.Get(typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel).GetMethod(nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.Build)));
+			button.AddComponent<ClickInvoke>().invoker = build;
+			List(owner.gameObject, "Buttons", typeof(MultiModuleOwnerButtonsViewModel), nameof(MultiModuleOwnerButtonsViewModel.modulePrefabs), button);
+			GameData.instance.RegisterObject(owner);
 
 			// The building panel's tabs, a click selects its module.
 			GameObject panel = Data<ContextBasedUI>("BuildingPanel").gameObject;
@@ -132,6 +162,43 @@ namespace Start
 		{
 			view.destinationSelectionUi.contextBuilding = view.building;
 			view.destinationSelectionUi.productOutputFilter = view.selectedSlot?.product;
+		}
+	}
+
+	/// <summary>
+	/// A destination slot's view model, made for the slot that its row stands for (its list of sources is read as it starts), and
+	/// bound to the row's list of sources.
+	/// </summary>
+	public class SlotSources : MonoBehaviour
+	{
+		void Start()
+		{
+			ManualDestinationSlotViewModel view = gameObject.AddComponent<ManualDestinationSlotViewModel>();
+			view.slot = (ManualDestinationSlot)GetComponent<DataBindingListElement>().element;
+			view.destinationsManager = view.slot.destinationManager;
+			transform.Find("Sources").gameObject.AddComponent<DataBindingStaticRoot>().boundObject = view;
+		}
+	}
+
+	/// <summary>A source in a slot's list; a click chooses it, where it can be chosen (the button is off otherwise).</summary>
+	public class SourceEntry : MonoBehaviour, IPointerClickHandler
+	{
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			ManualSlotDepotItemViewModel source = (ManualSlotDepotItemViewModel)GetComponent<DataBindingListElement>().element;
+			if (source.canSelect)
+				GetComponentInParent<ManualDestinationSlotViewModel>().SetSourcePrefab(source.sourcePrefab);
+		}
+	}
+
+	/// <summary>Names a list entry after a member of its bound value (and a prefix), so that the script can click that entry.</summary>
+	public class BoundName : DataBindingLeaf
+	{
+		public string prefix = "";
+
+		protected override void UpdateLeaf()
+		{
+			if (cachedObject != null) name = prefix + cachedObject;
 		}
 	}
 

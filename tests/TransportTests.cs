@@ -43,12 +43,44 @@ namespace Tests
 		{
 			origin.storage.Put(Ore, amount);
 			ManualDestinationSlot slot = origin.manualDestinations.slots[0];
-			// A harbour or an airport sends with its own fleet, as the source of its slot.
-			slot.source = origin.GetComponent<ManualDestinationSource>();
 			slot.destination = destination.logistics;
 			slot.product = Ore;
 			var handled = new List<VehicleDispatchTicketState>();
 			origin.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			return handled;
+		}
+
+		/// <summary>
+		/// A warehouse with its port (a harbour or an airport) built in its context, the port at x y facing the direction, the
+		/// warehouse two tiles on, facing it: both connect to the road tile between them.
+		/// </summary>
+		static Building Port(string port, int x, int y, Direction direction)
+		{
+			int road = GameData.instance.GetAsset<Building>(port).connectionManager.connections.Single(c => c.network == "Road").GetConnectionTile(x, y, direction);
+			Tile.GetCoordinates(road, out int rx, out int ry);
+			Building warehouse = Build("warehouse", 2 * rx - x, 2 * ry - y, null, direction);
+			Build(port, x, y, warehouse, direction);
+			Assert.True(ConnectivityNetworks.Road.realityLayer.PlacePathAndValidate(new List<int> { road }, Player.localPlayer));
+			return warehouse;
+		}
+
+		/// <summary>
+		/// Sends the first warehouse's goods to the second by its port: the slot's destination, then its source chosen among the
+		/// warehouse's modules as the slot's view model in the Destinations tab chooses it.
+		/// </summary>
+		static List<VehicleDispatchTicketState> SendByPort(Building from, Building to, int amount)
+		{
+			from.storage.Put(Ore, amount);
+			ManualDestinationSlot slot = from.manualDestinations.slots[0];
+			slot.destination = to.logistics;
+			slot.product = Ore;
+			ManualDestinationSlotViewModel view = new GameObject("Slot").AddComponent<ManualDestinationSlotViewModel>();
+			view.slot = slot;
+			view.destinationsManager = from.manualDestinations;
+			EngineLoop.RunFrame();
+			view.SetSourcePrefab(view.sources.Single(s => s.canSelect && !s.isDefault).sourcePrefab);
+			var handled = new List<VehicleDispatchTicketState>();
+			slot.source.transport.requestHandled += (t, request, state) => handled.Add(state);
 			return handled;
 		}
 
@@ -104,23 +136,30 @@ namespace Tests
 			Assert.Equal(12, to.storage.Count(Ore));
 		}
 
-		/// <summary>Two harbours on the coast, facing their water connections in the same sea some tiles apart.</summary>
+		/// <summary>Two warehouses on the coast, each with its harbour facing its water connection in the same sea some tiles apart.</summary>
 		static (Building from, Building to) Harbours()
 		{
 			GameStart.NewGame();
-			Connection water = GameData.instance.GetAsset<Building>("harbour").connectionManager.connections[0];
-			var shore = (from x in Enumerable.Range(2, World.Size - 4) from y in Enumerable.Range(2, World.Size - 4) from d in new[] { Direction.South, Direction.East, Direction.North, Direction.West }
-				where !World.Water.IsWater(Tile.GetIndex(x, y)) && World.Water.IsWater(water.GetConnectionTile(x, y, d)) select (x, y, d)).ToList();
+			Building harbour = GameData.instance.GetAsset<Building>("harbour");
+			bool Land(int t) => Tile.IsValid(t) && !World.Block.IsBlocked(t) && !World.Water.IsWater(t);
+			bool Fits(int x, int y, Direction d)
+			{
+				int road = harbour.connectionManager.connections[1].GetConnectionTile(x, y, d);
+				Tile.GetCoordinates(road, out int rx, out int ry);
+				return Land(Tile.GetIndex(x, y)) && Land(road) && Land(Tile.GetIndex(2 * rx - x, 2 * ry - y)) && World.Water.IsWater(harbour.connectionManager.connections[0].GetConnectionTile(x, y, d));
+			}
+			var shore = (from x in Enumerable.Range(3, World.Size - 6) from y in Enumerable.Range(3, World.Size - 6) from d in new[] { Direction.South, Direction.East, Direction.North, Direction.West }
+				where Fits(x, y, d) select (x, y, d)).ToList();
 			var a = shore[0];
 			var b = shore.Where(t => Mathf.Abs(t.x - a.x) + Mathf.Abs(t.y - a.y) >= 6).OrderBy(t => Mathf.Abs(t.x - a.x) + Mathf.Abs(t.y - a.y)).First();
-			return (Build("harbour", a.x, a.y, null, a.d), Build("harbour", b.x, b.y, null, b.d));
+			return (Port("harbour", a.x, a.y, a.d), Port("harbour", b.x, b.y, b.d));
 		}
 
 		[Fact]
 		public void BoatCarriesBetweenHarbours()
 		{
 			var (from, to) = Harbours();
-			var handled = Send(from, to, 8);
+			var handled = SendByPort(from, to, 8);
 			int sailing = 0;
 			GameStart.RunUntil(() => { if (Driving<Vehicle>(v => v.mover is BoatMover && v.productStorage.Count(Ore) > 0)) sailing++; return handled.Count > 0; }, 3000);
 
@@ -133,9 +172,9 @@ namespace Tests
 		public void PlaneCarriesBetweenAirports()
 		{
 			GameStart.NewGame();
-			var (x, y) = FreeLand(13, 3);
-			Building from = Build("airport", x + 1, y + 1), to = Build("airport", x + 11, y + 1);
-			var handled = Send(from, to, 8);
+			var (x, y) = FreeLand(13, 4);
+			Building from = Port("airport", x + 1, y + 1, Direction.South), to = Port("airport", x + 11, y + 1, Direction.South);
+			var handled = SendByPort(from, to, 8);
 			float height = 0f;
 			GameStart.RunUntil(() => { foreach (Vehicle v in Object.FindObjectsOfType<Vehicle>().Where(v => v.isActiveAndEnabled && v.mover is AircraftMover)) height = Mathf.Max(height, v.transform.position.y - World.Pos(Tile.GetIndex(v.transform.position)).y); return handled.Count > 0; }, 3000);
 
