@@ -60,6 +60,11 @@ namespace Start
 						int[] tile = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
 						PointAtTile(tile[0], tile[1]);
 						break;
+					case "coast":
+						int[] coast = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
+						var (cx, cy) = Transport.Coast(coast[0], coast[1], coast[2]);
+						PointAtTile(cx, cy);
+						break;
 					case "show":
 						Debug.Log(Show(arg));
 						break;

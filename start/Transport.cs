@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
 using static Start.Scenes;
@@ -50,13 +52,15 @@ namespace Start
 			}
 			// A harbour stands on the coast: the tile at its water connection is water (its other tile, free land).
 			Building harbour = GameData.instance.GetAsset<Building>("harbour");
-			harbour.topology.affectedTiles = new[] { new BuildingTopologyEntry { offset = Vector2Int.zero }, new BuildingTopologyEntry { offset = new Vector2Int(0, -1), tags = new[] { "Water" } } };
+			harbour.topology.affectedTiles = new[] { new BuildingTopologyEntry { offset = Vector2Int.zero, tags = new string[0] }, new BuildingTopologyEntry { offset = new Vector2Int(0, -1), tags = new[] { "Water" } } };
 			Building airport = GameData.instance.GetAsset<Building>("airport");
 			if (!airport.GetComponent<AirTransportJobVehicleDispatcher>())
 			{
 				airport.GetComponent<Airfield>().originPosition = Child("Runway", airport.gameObject).transform;
 				airport.gameObject.AddComponent<AirTransportJobVehicleDispatcher>().fleet = airport.GetComponent<JITVehicleFleet>();
 			}
+			// The build mode's R, that turns the building being placed (a module keeps the turn, a harbour must face the water).
+			GameData.instance.RegisterObject(rotate = Asset<InputButton>("RotateBuilding", b => { b.displayName = "Rotate"; b.keys = new[] { new Key { keyCode = KeyCode.R } }; }));
 			TransportErrorType noRoute = GameData.instance.GetAsset<TransportErrorType>("noroute-error");
 			foreach (Building building in GameData.instance.GetAssets<Building>())
 			{
@@ -73,12 +77,57 @@ namespace Start
 			}
 		}
 
+		static InputButton rotate;
+
+		/// <summary>
+		/// The script's `coast N ALONG INLAND`, the player's eye on the map: the tile ALONG tiles along and INLAND tiles in from the
+		/// shore at the Nth place on the map's first coastline where the shore is free flat land 3 tiles along and 6 in (the places 8
+		/// tiles apart at least); the shore is the first land from the map's edge, the tile before it water. Where the tile is off the
+		/// screen or at another place than the last, the camera looks at it, and the pointer is right on the next `coast` to it after a frame.
+		/// </summary>
+		public static (int x, int y) Coast(int n, int along, int inland)
+		{
+			Direction edge = WGCoastline.generatedCoastlines[0];
+			bool row = edge == Direction.West || edge == Direction.East, fromEnd = edge == Direction.East || edge == Direction.North;
+			int At(int a, int d) => row ? Tile.GetIndex(fromEnd ? World.Size - 1 - d : d, a) : Tile.GetIndex(a, fromEnd ? World.Size - 1 - d : d);
+			int Shore(int a)
+			{
+				int d = 0;
+				while (d < World.Size / 2 && World.Water.IsWater(At(a, d)))
+					d++;
+				return d;
+			}
+			if (places == null || placesWorld != World.instance)
+			{
+				placesWorld = World.instance;
+				lookedAt = -1;
+				places = new List<int>();
+				for (int a = 16; a < World.Size - 19; a++)
+					if ((places.Count == 0 || a >= places[^1] + 8) && Shore(a) > 0 && Enumerable.Range(a, 3).All(s => Shore(s) == Shore(a) && Enumerable.Range(Shore(a), 6).All(d => !World.Block.IsBlocked(At(s, d), BlockReason.CantBuild))))
+						places.Add(a);
+			}
+			int tile = At(places[n] + along, Shore(places[n] + along) + inland);
+			Tile.GetCoordinates(tile, out int x, out int y);
+			Debug.Log($"coast {n} {along} {inland}: tile {x} {y} ({edge} coast)");
+			// Off the screen, the camera goes there first (as the player scrolls to it): the pointer is right from the next frame on.
+			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
+			if (n != lookedAt || screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
+				CameraManager.instance.LookAt(tile);
+			lookedAt = n;
+			return (x, y);
+		}
+
+		static List<int> places;
+		static World placesWorld;
+		static int lookedAt = -1;
+
 		// Where a wagon couples, along the vehicle's length (the blank art has no anchors of its own).
 		static void Anchor(Transform anchor, float z) => anchor.localPosition = new Vector3(0f, 0f, z);
 
 		/// <summary>The managers that pool transport requests and dispatch tickets, the water and air networks, and the mode that places a bought resource node.</summary>
 		public static void Setup(GameObject managers)
 		{
+			GameScene.Set(managers.GetComponentInChildren<BuildBuildingMode>(true), "_rotateButton", rotate);
 			Child(nameof(BuildResourceNodeBuildMode), managers).AddComponent<BuildResourceNodeBuildMode>().resourcesToFade = new System.Collections.Generic.List<ResourceNode>();
 			foreach (System.Type manager in new[] { typeof(TransportRequestManager), typeof(VehicleDispatchTicketManager) })
 				Child(manager.Name, managers).AddComponent(manager);

@@ -40,12 +40,14 @@ namespace Start
 				modules.radius = 6;
 				modules.prefabs = new[] { "harbour", "airport" }.Select(name => new MultiModuleOwner.ModulePrefab { prefab = Data<Building>(name), maxCount = 1 }).ToArray();
 				warehouse.gameObject.AddComponent<WarehouseManualDestinationManager>().pathingError = Data<TransportErrorType>("noroute-error");
+				Child("NameLabel", warehouse.gameObject).AddComponent<NameLabel>();
 			}
 
 			BuildingPanelModule destinations = Module("Destinations", 2, typeof(ManualDestinationManager));
 			DestinationsPanelViewModel view = destinations.gameObject.AddComponent<DestinationsPanelViewModel>();
 			view.destinationSelectionUi = Child("DestinationList", destinations.gameObject).AddComponent<BuildingOverviewUI>();
-			view.warehouseSelectionUI = Child("WarehouseList", destinations.gameObject).AddComponent<BuildingOverviewUI>();
+			// (The list of warehouses to push to is shown only while one is chosen; it lists a warehouse client's warehouses.)
+			view.warehouseSelectionUI = Child("WarehouseList", destinations.gameObject, false).AddComponent<BuildingOverviewUI>();
 			view.warehousesGroup = Data<BuildingSelectionCategoryGroup>("warehouses");
 			destinations.gameObject.AddComponent<DestinationContext>().view = view;
 			destinations.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = view;
@@ -61,9 +63,13 @@ namespace Start
 			GameObject source = EngineLoop.NewPrefab("Source");
 			source.AddComponent<DataBindingListElement>();
 			Tools.Leaf<BoundName>(source, typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.sourceName)).prefix = "Source ";
+			Text(source, "Name", typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.sourceName), "by ");
 			Text(source, "Selected", typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.selected), "selected: ");
+			Text(source, "CanSelect", typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.canSelect), "can be chosen: ");
 			source.AddComponent<SourceEntry>();
-			List(Child("Sources", slot), "List", typeof(ManualDestinationSlotViewModel), nameof(ManualDestinationSlotViewModel.sources), source);
+			GameObject sources = Child("Sources", slot);
+			sources.AddComponent<DataBindingStaticRoot>();
+			List(sources, "List", typeof(ManualDestinationSlotViewModel), nameof(ManualDestinationSlotViewModel.sources), source);
 			List(destinations.gameObject, "Slots", typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.slots), slot);
 			// While a destination is chosen: the buildings that can take the goods, one click picks one.
 			DataBindingToggleLeaf popup = Tools.Leaf<DataBindingToggleLeaf>(destinations.gameObject, typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.destinationSelectionPopupVisible));
@@ -91,12 +97,12 @@ namespace Start
 			invoker.gameObject.AddComponent<ClickInvoke>().invoker = invoker;
 			List(storage.gameObject, "Products", typeof(ProductStorageUIView), nameof(ProductStorageUIView.products), product);
 
-			// A module owner's tab: a button a module that it can build ("Harbour"), which starts placing it in the owner's range.
+			// A module owner's tab: a button a module that it can build ("Build Harbour"), which starts placing it in the owner's range.
 			BuildingPanelModule owner = Module("Modules", 3, typeof(MultiModuleOwner));
 			owner.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = owner.gameObject.AddComponent<MultiModuleOwnerButtonsViewModel>();
 			GameObject button = EngineLoop.NewPrefab("Module");
 			button.AddComponent<DataBindingListElement>();
-			Tools.Leaf<BoundName>(button, typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel), nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.prefabName));
+			Tools.Leaf<BoundName>(button, typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel), nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.prefabName)).prefix = "Build ";
 			Text(button, "Cost", typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel), nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.cost));
 			DataBindingInvoker build = button.AddComponent<DataBindingInvoker>();
 			build.dataBinding = button.GetComponent<DataBindingListElement>();
@@ -176,7 +182,7 @@ namespace Start
 			ManualDestinationSlotViewModel view = gameObject.AddComponent<ManualDestinationSlotViewModel>();
 			view.slot = (ManualDestinationSlot)GetComponent<DataBindingListElement>().element;
 			view.destinationsManager = view.slot.destinationManager;
-			transform.Find("Sources").gameObject.AddComponent<DataBindingStaticRoot>().boundObject = view;
+			transform.Find("Sources").GetComponent<DataBindingStaticRoot>().boundObject = view;
 		}
 	}
 
@@ -188,6 +194,27 @@ namespace Start
 			ManualSlotDepotItemViewModel source = (ManualSlotDepotItemViewModel)GetComponent<DataBindingListElement>().element;
 			if (source.canSelect)
 				GetComponentInParent<ManualDestinationSlotViewModel>().SetSourcePrefab(source.sourcePrefab);
+		}
+	}
+
+	/// <summary>
+	/// The building's name over it ("WAREHOUSE 2", as the player named it or the game numbered it); a click on it is a click on the
+	/// building, so that the script can open the panel of one of several buildings of a kind (the stand-in has no click in the world).
+	/// </summary>
+	public class NameLabel : MonoBehaviour, IPointerClickHandler
+	{
+		Building building => GetComponentInParent<Building>();
+
+		void Update()
+		{
+			// (The placement's preview copies the label, with no building.)
+			if (building) name = building.buildingName;
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			foreach (IPointerClickHandler click in building.GetComponents<IPointerClickHandler>())
+				click.OnPointerClick(eventData);
 		}
 	}
 
