@@ -103,7 +103,7 @@ namespace Start
 				lookedAt = -1;
 				places = new List<int>();
 				for (int a = 16; a < World.Size - 19; a++)
-					if ((places.Count == 0 || a >= places[^1] + 8) && Shore(a) > 0 && Enumerable.Range(a, 3).All(s => Shore(s) == Shore(a) && Enumerable.Range(Shore(a), 6).All(d => !World.Block.IsBlocked(At(s, d), BlockReason.CantBuild))))
+					if ((places.Count == 0 || a >= places[^1] + 8) && Shore(a) > 0 && Enumerable.Range(a, 3).All(s => Shore(s) == Shore(a) && Enumerable.Range(Shore(a), 8).All(d => !World.Block.IsBlocked(At(s, d), BlockReason.CantBuild))))
 						places.Add(a);
 			}
 			int tile = At(places[n] + along, Shore(places[n] + along) + inland);
