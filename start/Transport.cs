@@ -81,7 +81,7 @@ namespace Start
 
 		/// <summary>
 		/// The script's `coast N ALONG INLAND`, the player's eye on the map: the tile ALONG tiles along and INLAND tiles in from the
-		/// shore at the Nth place on the map's first coastline where the shore is free flat land 3 tiles along and 6 in (the places 8
+		/// shore at the Nth place on the map's first coastline where the shore is free flat land 3 tiles along and 8 in (the places 8
 		/// tiles apart at least); the shore is the first land from the map's edge, the tile before it water. Where the tile is off the
 		/// screen or at another place than the last, the camera looks at it, and the pointer is right on the next `coast` to it after a frame.
 		/// </summary>
