@@ -10,7 +10,8 @@ namespace Start
 	/// Carrying goods: the parts of the content's vehicles, networks and logistic buildings that have no content model, put on their
 	/// prefabs once the base content is read: a truck's lock override (its mover reads it) and the anchor of its load, the couplings
 	/// of trains and wagons, the networks' one-way rules, and where a building dispatches vehicles, its transport manager, a
-	/// harvester's deliveries to its hub and the requirement that shows its transport errors; and the terraforming menu's ore deposit.
+	/// harvester's deliveries to its hub and the requirement that shows its transport errors; harbours and airports as warehouse
+	/// modules; the build mode's rotate key; the terraforming menu's ore deposit; and the script's `coast` verb.
 	/// </summary>
 	public static class Transport
 	{

@@ -14,9 +14,9 @@ namespace Start
 {
 	/// <summary>
 	/// Warehouses and destinations chosen by hand: the parts of the content's warehouse that have no content model (the discoverer
-	/// that finds its clients in range, its transport priorities, its clients' count), the building panel's Storage tab (the
-	/// products stored, each with its choice of a destination) and Destinations tab (the destination slots and the list of
-	/// destinations to pick from), and in the game scene the warehouses' distribution, the choose-destination overlay and the line
+	/// that finds its clients in range, its transport priorities, its clients' count, its modules and destination slots), the
+	/// building panel's Storage tab (the products stored, each with its choice of a destination), Destinations tab (the destination
+	/// slots, each with its choice of a source, and the list of destinations to pick from) and Modules tab (the modules to build), and in the game scene the warehouses' distribution, the choose-destination overlay and the line
 	/// from a building to its destination.
 	/// </summary>
 	public static class Warehouses
