@@ -14,9 +14,9 @@ namespace Start
 {
 	/// <summary>
 	/// Warehouses and destinations chosen by hand: the parts of the content's warehouse that have no content model (the discoverer
-	/// that finds its clients in range, its transport priorities, its clients' count), the building panel's Storage tab (the
-	/// products stored, each with its choice of a destination) and Destinations tab (the destination slots and the list of
-	/// destinations to pick from), and in the game scene the warehouses' distribution, the choose-destination overlay and the line
+	/// that finds its clients in range, its transport priorities, its clients' count, its modules and destination slots), the
+	/// building panel's Storage tab (the products stored, each with its choice of a destination), Destinations tab (the destination
+	/// slots, each with its choice of a source, and the list of destinations to pick from) and Modules tab (the modules to build), and in the game scene the warehouses' distribution, the choose-destination overlay and the line
 	/// from a building to its destination.
 	/// </summary>
 	public static class Warehouses
@@ -32,12 +32,22 @@ namespace Start
 				warehouse.gameObject.AddComponent<TransportPriorityResolver>();
 				warehouse.clientsStat = Asset<Stat>("clients", s => { });
 				warehouse.shopTag = Data<BuildingTag>("shop");
+				// Its modules, a harbour and an airport in its range (whose upkeep adds to its own), and its destination slots, whose
+				// source is one of its modules.
+				warehouse.gameObject.AddComponent<Upkeep>();
+				warehouse.gameObject.AddComponent<BuildingTransportManager>();
+				MultiModuleOwner modules = warehouse.gameObject.AddComponent<MultiModuleOwner>();
+				modules.radius = 6;
+				modules.prefabs = new[] { "harbour", "airport" }.Select(name => new MultiModuleOwner.ModulePrefab { prefab = Data<Building>(name), maxCount = 1 }).ToArray();
+				warehouse.gameObject.AddComponent<WarehouseManualDestinationManager>().pathingError = Data<TransportErrorType>("noroute-error");
+				Child("NameLabel", warehouse.gameObject).AddComponent<NameLabel>();
 			}
 
 			BuildingPanelModule destinations = Module("Destinations", 2, typeof(ManualDestinationManager));
 			DestinationsPanelViewModel view = destinations.gameObject.AddComponent<DestinationsPanelViewModel>();
 			view.destinationSelectionUi = Child("DestinationList", destinations.gameObject).AddComponent<BuildingOverviewUI>();
-			view.warehouseSelectionUI = Child("WarehouseList", destinations.gameObject).AddComponent<BuildingOverviewUI>();
+			// (The list of warehouses to push to is shown only while one is chosen; it lists a warehouse client's warehouses.)
+			view.warehouseSelectionUI = Child("WarehouseList", destinations.gameObject, false).AddComponent<BuildingOverviewUI>();
 			view.warehousesGroup = Data<BuildingSelectionCategoryGroup>("warehouses");
 			destinations.gameObject.AddComponent<DestinationContext>().view = view;
 			destinations.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = view;
@@ -48,6 +58,18 @@ namespace Start
 			slot.AddComponent<DataBindingListElement>();
 			Text(Member(slot, "Product", typeof(ManualDestinationSlot), nameof(ManualDestinationSlot.product)), "Name", typeof(ProductDefinition), nameof(ProductDefinition.productName));
 			Text(Member(slot, "Destination", typeof(ManualDestinationSlot), nameof(ManualDestinationSlot.destination)), "Name", typeof(BuildingLogistics), nameof(BuildingLogistics.userName), "to ");
+			// A warehouse's slot chooses its source among the building itself and its modules ("Source Harbour"), as the slot's view model lists them.
+			slot.AddComponent<SlotSources>();
+			GameObject source = EngineLoop.NewPrefab("Source");
+			source.AddComponent<DataBindingListElement>();
+			Tools.Leaf<BoundName>(source, typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.sourceName)).prefix = "Source ";
+			Text(source, "Name", typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.sourceName), "by ");
+			Text(source, "Selected", typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.selected), "selected: ");
+			Text(source, "CanSelect", typeof(ManualSlotDepotItemViewModel), nameof(ManualSlotDepotItemViewModel.canSelect), "can be chosen: ");
+			source.AddComponent<SourceEntry>();
+			GameObject sources = Child("Sources", slot);
+			sources.AddComponent<DataBindingStaticRoot>();
+			List(sources, "List", typeof(ManualDestinationSlotViewModel), nameof(ManualDestinationSlotViewModel.sources), source);
 			List(destinations.gameObject, "Slots", typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.slots), slot);
 			// While a destination is chosen: the buildings that can take the goods, one click picks one.
 			DataBindingToggleLeaf popup = Tools.Leaf<DataBindingToggleLeaf>(destinations.gameObject, typeof(DestinationsPanelViewModel), nameof(DestinationsPanelViewModel.destinationSelectionPopupVisible));
@@ -74,6 +96,20 @@ namespace Start
 			invoker.method = SerializableMethodInfo.Get(typeof(ProductStorageUIView.ProductUIViewModel).GetMethod(nameof(ProductStorageUIView.ProductUIViewModel.BeginSelectingDestinationForProduct)));
 			invoker.gameObject.AddComponent<ClickInvoke>().invoker = invoker;
 			List(storage.gameObject, "Products", typeof(ProductStorageUIView), nameof(ProductStorageUIView.products), product);
+
+			// A module owner's tab: a button a module that it can build ("Build Harbour"), which starts placing it in the owner's range.
+			BuildingPanelModule owner = Module("Modules", 3, typeof(MultiModuleOwner));
+			owner.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = owner.gameObject.AddComponent<MultiModuleOwnerButtonsViewModel>();
+			GameObject button = EngineLoop.NewPrefab("Module");
+			button.AddComponent<DataBindingListElement>();
+			Tools.Leaf<BoundName>(button, typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel), nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.prefabName)).prefix = "Build ";
+			Text(button, "Cost", typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel), nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.cost));
+			DataBindingInvoker build = button.AddComponent<DataBindingInvoker>();
+			build.dataBinding = button.GetComponent<DataBindingListElement>();
+			build.method = SerializableMethodInfo.Get(typeof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel).GetMethod(nameof(MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel.Build)));
+			button.AddComponent<ClickInvoke>().invoker = build;
+			List(owner.gameObject, "Buttons", typeof(MultiModuleOwnerButtonsViewModel), nameof(MultiModuleOwnerButtonsViewModel.modulePrefabs), button);
+			GameData.instance.RegisterObject(owner);
 
 			// The building panel's tabs, a click selects its module.
 			GameObject panel = Data<ContextBasedUI>("BuildingPanel").gameObject;
@@ -132,6 +168,64 @@ namespace Start
 		{
 			view.destinationSelectionUi.contextBuilding = view.building;
 			view.destinationSelectionUi.productOutputFilter = view.selectedSlot?.product;
+		}
+	}
+
+	/// <summary>
+	/// A destination slot's view model, made for the slot that its row stands for (its list of sources is read as it starts), and
+	/// bound to the row's list of sources.
+	/// </summary>
+	public class SlotSources : MonoBehaviour
+	{
+		void Start()
+		{
+			ManualDestinationSlotViewModel view = gameObject.AddComponent<ManualDestinationSlotViewModel>();
+			view.slot = (ManualDestinationSlot)GetComponent<DataBindingListElement>().element;
+			view.destinationsManager = view.slot.destinationManager;
+			transform.Find("Sources").GetComponent<DataBindingStaticRoot>().boundObject = view;
+		}
+	}
+
+	/// <summary>A source in a slot's list; a click chooses it, where it can be chosen (the button is off otherwise).</summary>
+	public class SourceEntry : MonoBehaviour, IPointerClickHandler
+	{
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			ManualSlotDepotItemViewModel source = (ManualSlotDepotItemViewModel)GetComponent<DataBindingListElement>().element;
+			if (source.canSelect)
+				GetComponentInParent<ManualDestinationSlotViewModel>().SetSourcePrefab(source.sourcePrefab);
+		}
+	}
+
+	/// <summary>
+	/// The building's name over it ("WAREHOUSE 2", as the player named it or the game numbered it); a click on it is a click on the
+	/// building, so that the script can open the panel of one of several buildings of a kind (the stand-in has no click in the world).
+	/// </summary>
+	public class NameLabel : MonoBehaviour, IPointerClickHandler
+	{
+		Building building => GetComponentInParent<Building>();
+
+		void Update()
+		{
+			// (The placement's preview copies the label, with no building.)
+			if (building) name = building.buildingName;
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			foreach (IPointerClickHandler click in building.GetComponents<IPointerClickHandler>())
+				click.OnPointerClick(eventData);
+		}
+	}
+
+	/// <summary>Names a list entry after a member of its bound value (and a prefix), so that the script can click that entry.</summary>
+	public class BoundName : DataBindingLeaf
+	{
+		public string prefix = "";
+
+		protected override void UpdateLeaf()
+		{
+			if (cachedObject != null) name = prefix + cachedObject;
 		}
 	}
 
