@@ -42,7 +42,10 @@ namespace ProjectAutomata
             var aiPlayer = (AiPlayer) actor;
             foreach (Region region in aiPlayer.ownedRegions)
             {
-                aiPlayer.zones.TryGetZones(region, out var zones);
+                if (!aiPlayer.zones.TryGetZonesIfReady(region, out var zones))
+                {
+                    continue;
+                }
                 ClearContractDestinations(contract, zones.industrialZone);
                 ClearContractDestinations(contract, zones.ruralZone);
             }

@@ -210,7 +210,10 @@ namespace ProjectAutomata
             foreach (Region region in regions)
             {
                 RegionZones zones;
-                player.zones.TryGetZones(region, out zones);
+                if (!player.zones.TryGetZonesIfReady(region, out zones))
+                {
+                    continue;
+                }
 
                 if (zones.industrialZone.CanBuild(building) || zones.ruralZone.CanBuild(building))
                 {
@@ -234,7 +237,10 @@ namespace ProjectAutomata
         {
             foreach (Region region in player.ownedRegions)
             {
-                player.zones.TryGetZones(region, out RegionZones zones);
+                if (!player.zones.TryGetZonesIfReady(region, out RegionZones zones))
+                {
+                    continue;
+                }
                 RegionZone zone = resolveZoneFunc(zones);
                 if (!zone.NeedsMoreSpace())
                 {

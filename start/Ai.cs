@@ -14,7 +14,8 @@ namespace Start
 	/// <summary>
 	/// The computer players' part of the game scene: the AI player prefab (the human player's actor parts, with the AI's own agents,
 	/// building queue, zones and behaviour tree), its personality, its name list and its behaviour tree brain. The tree is assembled
-	/// from the game's own tasks: free unlocks, a product goal, its zone, the next product towards it, and building for it.
+	/// from the game's own tasks: free unlocks, a product goal, its zone, the next product towards it, and building for it. Its
+	/// expansion agent offers to buy the player's regions or auctions free ones.
 	/// </summary>
 	public static class Ai
 	{
@@ -45,7 +46,7 @@ namespace Start
 			AiPlayerCompanySharesAgent shares = prefab.GetComponent<AiPlayerCompanySharesAgent>();
 			shares.bundlePurchaseBillCategory = Data<MoneyBillCategory>("shares");
 			prefab.GetComponent<AiPlayerRegionPurchaseAgent>().billCategory = Data<MoneyBillCategory>("regions");
-			shares.purchaseInitialCooldownInMonths = shares.purchaseCooldownInMonths = new RangedInt(1, 2);
+			shares.purchaseInitialCooldownInMonths = shares.purchaseCooldownInMonths = new RangedInt(3, 6);
 			PlacementFinder finder = prefab.GetComponent<ActorPlacementFinder>().placementFinder = ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>();
 			finder.validator = ScriptableObject.CreateInstance<PlacementValidator>();
 			finder.validator.network = Data<ConnectivityNetwork>("Road");
@@ -62,6 +63,12 @@ namespace Start
 			// The content's products are all made by a recipe: none is a raw resource gathered from the region; they are made in the industrial zone.
 			AiPlayerZoneManager zones = prefab.GetComponent<AiPlayerZoneManager>();
 			zones.rawResourceCategory = Asset<ProductCategory>("rawresources", c => c.categoryName = "Raw resources");
+			// Its expansion: a month or two after it starts, and as often after each try, it offers to buy a region of the player's
+			// that it wants (one with a resource it lacks, or room when its zones are full) or else auctions a free one.
+			ExpansionAgent expansion = prefab.AddComponent<ExpansionAgent>();
+			expansion.rawResourceCategory = zones.rawResourceCategory;
+			expansion.fullPermitType = Data<PermitType>("full");
+			expansion.initialCooldown = expansion.cooldown = new RangedInt(30, 60);
 			// The state sells the raw resources.
 			Data<ProjectAutomata.Building>("state").GetComponent<StateTradingHandler>().rawResourcesCategory = zones.rawResourceCategory;
 			zones.producerCategories = new List<BuildingCategory>();
