@@ -11,7 +11,7 @@ namespace Tests
 		/// A career game with the rivals option at "Some": the computer players are created with their brains, their trees run the
 		/// game's tasks over the days, and the console's force_purchase_shares has the first rival buy a share bundle of the player;
 		/// past its headquarters the rival builds its warehouse and a producer and earns from its sales; the rival's offer for a
-		/// region of the player's is answered in the offer window.
+		/// region of the player's, made by its expansion agent and by the console, is answered in the offer window.
 		/// </summary>
 		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
@@ -62,13 +62,19 @@ namespace Tests
 					Assert.True(MoneyManager.instance.GetBalance(ai.money) > spent);
 				}
 
-				// An offer for a region of the player's (one the player holds besides its headquarters' region) opens the offer window,
-				// whose AcceptOffer sells the region's permit to the rival.
-				Region region = RegionManager.instance.regions.First(r => PermitManager.instance.GetPermitOwner(r, null) == null && r.settlement != null);
+				// A region of the player's (one it holds besides its headquarters' region) that the rival wants: its expansion agent
+				// offers for it by itself on one of its days; the offer window shows the offer, and RejectOffer leaves the region with the
+				// player. The console's force_permit_offer then has the rival offer again, and AcceptOffer sells the region's permit.
+				Region region = RegionManager.instance.regions.First(r => PermitManager.instance.GetPermitOwner(r, null) == null && r.settlement != null && ai.Get<ExpansionAgent>().IsInterestedIntoRegion(r));
 				PermitManager.instance.GrantPermitToActor(region, PermitManager.instance.fullPermit, Player.localPlayer);
+				PermitPurchaseOfferWindowViewModel window = Object.FindObjectOfType<PermitPurchaseOfferWindowViewModel>(true);
+				GameStart.RunUntil(() => window.isOpen, 6000);
+				Assert.Equal(ai.actorName, window.offeringActorName);
+				Assert.Same(region, window.region);
+				GameStart.Click("RejectOffer");
+				Assert.Same(Player.localPlayer, PermitManager.instance.GetPermitOwner(region, null));
 				Start.Scenes.Console("force_permit_offer");
 				EngineLoop.RunFrames(2);
-				PermitPurchaseOfferWindowViewModel window = Object.FindObjectOfType<PermitPurchaseOfferWindowViewModel>(true);
 				Assert.True(window.isOpen);
 				Assert.Equal(ai.actorName, window.offeringActorName);
 				GameStart.Click("AcceptOffer");
