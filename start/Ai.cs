@@ -63,12 +63,14 @@ namespace Start
 			// The content's products are all made by a recipe: none is a raw resource gathered from the region; they are made in the industrial zone.
 			AiPlayerZoneManager zones = prefab.GetComponent<AiPlayerZoneManager>();
 			zones.rawResourceCategory = Asset<ProductCategory>("rawresources", c => c.categoryName = "Raw resources");
-			// Its expansion: a month or two after it starts, and as often after each try, it offers to buy a region of the player's
-			// that it wants (one with a resource it lacks, or room when its zones are full) or else auctions a free one.
+			// Its expansion: a year after it starts, when it has grown in its first region, and every month or two after each try, it
+			// offers to buy a region of the player's that it wants (one with a resource it lacks, or room when its zones are full) or
+			// else auctions a free one.
 			ExpansionAgent expansion = prefab.AddComponent<ExpansionAgent>();
 			expansion.rawResourceCategory = zones.rawResourceCategory;
 			expansion.fullPermitType = Data<PermitType>("full");
-			expansion.initialCooldown = expansion.cooldown = new RangedInt(30, 60);
+			expansion.initialCooldown = new RangedInt(360, 420);
+			expansion.cooldown = new RangedInt(30, 60);
 			// The state sells the raw resources.
 			Data<ProjectAutomata.Building>("state").GetComponent<StateTradingHandler>().rawResourcesCategory = zones.rawResourceCategory;
 			zones.producerCategories = new List<BuildingCategory>();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
@@ -62,21 +63,26 @@ namespace Tests
 					Assert.True(MoneyManager.instance.GetBalance(ai.money) > spent);
 				}
 
-				// A region of the player's (one it holds besides its headquarters' region) that the rival wants: its expansion agent
-				// offers for it by itself on one of its days; the offer window shows the offer, and RejectOffer leaves the region with the
+				// The regions that the rival wants go to the player (besides its headquarters' region): the rival's expansion agent offers
+				// for one of them by itself on one of its days; the offer window shows the offer, and RejectOffer leaves the region with the
 				// player. The console's force_permit_offer then has the rival offer again, and AcceptOffer sells the region's permit.
-				Region region = RegionManager.instance.regions.First(r => PermitManager.instance.GetPermitOwner(r, null) == null && r.settlement != null && ai.Get<ExpansionAgent>().IsInterestedIntoRegion(r));
-				PermitManager.instance.GrantPermitToActor(region, PermitManager.instance.fullPermit, Player.localPlayer);
+				List<Region> wanted = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r, null) == null && r.settlement != null && ai.Get<ExpansionAgent>().IsInterestedIntoRegion(r)).ToList();
+				foreach (Region free in wanted)
+					PermitManager.instance.GrantPermitToActor(free, PermitManager.instance.fullPermit, Player.localPlayer);
 				PermitPurchaseOfferWindowViewModel window = Object.FindObjectOfType<PermitPurchaseOfferWindowViewModel>(true);
-				GameStart.RunUntil(() => window.isOpen, 6000);
+				// Its first try comes a year into the game; the test brings it to the next day.
+				typeof(ExpansionAgent).GetField("_cooldownTimer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ai.Get<ExpansionAgent>(), 0);
+				GameStart.RunUntil(() => window.isOpen, 3000);
 				Assert.Equal(ai.actorName, window.offeringActorName);
-				Assert.Same(region, window.region);
+				Region region = window.region;
+				Assert.Contains(region, wanted);
 				GameStart.Click("RejectOffer");
 				Assert.Same(Player.localPlayer, PermitManager.instance.GetPermitOwner(region, null));
 				Start.Scenes.Console("force_permit_offer");
 				EngineLoop.RunFrames(2);
 				Assert.True(window.isOpen);
 				Assert.Equal(ai.actorName, window.offeringActorName);
+				region = window.region;
 				GameStart.Click("AcceptOffer");
 				Assert.Same(ai, PermitManager.instance.GetPermitOwner(region, null));
 				GameStart.RunUntil(() => ai.zones.TryGetZones(region, out _), 60);
