@@ -46,6 +46,7 @@ namespace Start
 			AiPlayerCompanySharesAgent shares = prefab.GetComponent<AiPlayerCompanySharesAgent>();
 			shares.bundlePurchaseBillCategory = Data<MoneyBillCategory>("shares");
 			prefab.GetComponent<AiPlayerRegionPurchaseAgent>().billCategory = Data<MoneyBillCategory>("regions");
+			// A share bundle of another company every three to five months: all ten take it over, so the player outlasts the rival's first years.
 			shares.purchaseInitialCooldownInMonths = shares.purchaseCooldownInMonths = new RangedInt(3, 6);
 			PlacementFinder finder = prefab.GetComponent<ActorPlacementFinder>().placementFinder = ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>();
 			finder.validator = ScriptableObject.CreateInstance<PlacementValidator>();
