@@ -65,11 +65,19 @@ namespace ProjectAutomata
 		}
 
 		/// <summary>
-		/// The lock entries follow the tile path; the waypoints and wormholes do not change them.
+		/// The lock entries follow the tiles that the waypoints pass, the leaving and parking paths' tiles included, one to one with
+		/// the mover's tile lengths; wormholes do not change them.
 		/// </summary>
 		public void CalculatePathQuadrants(WaypointPath waypointPath, List<int> tilePath, TunnelBridgeModule tunnelBridgeModule, List<LockInfo> lockInfo)
 		{
-			CalculatePathQuadrants(tilePath, lockInfo);
+			List<Vector3> positions = ListPool<Vector3>.Get();
+			for (int i = 0; i < waypointPath.count; i++)
+			{
+				waypointPath.GetWaypoint(i, out Vector3 position, out _);
+				positions.Add(position);
+			}
+			CalculatePathQuadrants(new ReadOnlyList<Vector3>(positions), lockInfo);
+			ListPool<Vector3>.Return(positions);
 		}
 
 		private static void CalculatePathQuadrants(List<int> tiles, List<LockInfo> lockInfo)

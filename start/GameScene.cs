@@ -85,6 +85,8 @@ namespace Start
 			Systems.Register();
 			Production.Register();
 			LoadBaseContent();
+			// The leaving and parking path nodes that the editor's Initialize Additiona Paths command bakes into a building prefab.
+			foreach (BuildingConnectionManager connections in basePrefabs.GetComponentsInChildren<BuildingConnectionManager>(true)) connections.InitializeAdditionaPaths();
 			// What refers to the base content: the town's (so far empty) house collection, the ore's product, the road that settlements build on.
 			GameData.instance.RegisterObject(Asset<SettlementResidentialPrefabCollection>("houses", c => { c.type = Data<SettlementType>("town"); c.tiers = tiers.ToList(); c.prefabs = new List<Building>(); }));
 			node.resourceProduct = Data<ProductDefinition>("ore");

@@ -162,5 +162,25 @@ namespace Tests
 			Assert.Equal(0, hub.storage.Count(Ore));
 			Assert.False(Driving<Vehicle>(v => true));
 		}
+
+		/// <summary>The hub across the road from its harvester, both connections on one road tile: the truck's road path is that one
+		/// tile, and it drives out of the harvester and into the hub by their leaving and parking paths.</summary>
+		[Fact]
+		public void TruckCarriesAcrossOneRoadTile()
+		{
+			GameStart.NewGame();
+			bool Free(int x, int y) => !World.Block.IsBlocked(Tile.GetIndex(x, y)) && !World.Water.IsWater(Tile.GetIndex(x, y));
+			ResourceNode node = Object.FindObjectsOfType<ResourceNode>().First(n => { Tile.GetCoordinates(Tile.GetIndex(n.transform.position), out int nx, out int ny);
+				return n.resourceAmount > 0 && Enumerable.Range(nx + 1, 2).All(tx => Enumerable.Range(ny, 3).All(ty => Free(tx, ty))); });
+			Tile.GetCoordinates(Tile.GetIndex(node.transform.position), out int x, out int y);
+			Building hub = Build("orehub", x + 1, y + 2, null, Direction.North), harvester = Build("oreharvester", x + 1, y, hub);
+			Lay(ConnectivityNetworks.Road, x + 1, x + 2, y + 1);
+			var handled = new List<VehicleDispatchTicketState>();
+			harvester.GetComponent<BuildingTransportManager>().requestHandled += (t, request, state) => handled.Add(state);
+			GameStart.RunUntil(() => handled.Count > 0, 3000);
+
+			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
+			Assert.True(hub.storage.Count(Ore) > 0);
+		}
 	}
 }
