@@ -339,6 +339,8 @@ namespace ProjectAutomata
         protected override void UpdateInput()
         {
            _pointerDown = Input.GetMouseButton(0) && !Utils.IsPointerOverUI();
+            // Past the map's edge the pointer's water-plane hit names no tile; the drag stays at its last one.
+            if (!Tile.IsValid(MousePos.tileX, MousePos.tileY)) return;
 
             bool updatePath = false;
             if (InputManager.GetButtonDown(reverseRoadIterationButton))

@@ -97,6 +97,29 @@ namespace Tests
 			Assert.Equal(before, Balance);
 		}
 
+		// The camera on the map's corner tile and the pointer past the edge, where the ray meets only the water plane: the road mode takes no
+		// tile there and throws nothing, hovering or pressed.
+		[Fact]
+		public void PointerPastTheEdgeTakesNoTile()
+		{
+			NewGame("NETWORKS");
+			GameStart.Click("Road");
+			ManagerBehaviour<CameraManager>.instance.LookAt(0);
+			EngineLoop.RunFrames(2);
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(-8f, World.Water.waterLevel, -8f)));
+			string exception = null;
+			Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
+			Application.logMessageReceived += log;
+			EngineLoop.RunFrames(2);
+			Input.SetKey(KeyCode.Mouse0, true);
+			EngineLoop.RunFrames(2);
+			Input.SetKey(KeyCode.Mouse0, false);
+			EngineLoop.RunFrames(2);
+			Application.logMessageReceived -= log;
+			Assert.Equal(-8, MousePos.tileY);
+			Assert.Null(exception);
+		}
+
 		[Fact]
 		public void TerraformRaisesFlattensAndPays()
 		{
