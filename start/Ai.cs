@@ -19,8 +19,6 @@ namespace Start
 	/// </summary>
 	public static class Ai
 	{
-		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
-
 		/// <summary>Once a process, after the base content.</summary>
 		public static void Register()
 		{

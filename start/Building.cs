@@ -34,8 +34,6 @@ namespace Start
 			GameData.instance.RegisterObject(Asset<InputButton>("Undo", b => { b.displayName = "Undo"; b.keys = new[] { new Key { keyCode = KeyCode.Backspace } }; }));
 		}
 
-		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
-
 		public static void Setup(GameObject managers, GameObject ui)
 		{
 			MoneyManager money = managers.GetComponentInChildren<MoneyManager>(true);

@@ -179,8 +179,6 @@ namespace Start
 			Text(parent, "EndDate", typeof(ContractUIView), nameof(ContractUIView.endDateString), "until ");
 		}
 
-		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
-
 		static void Set(object o, string field, object value) => GameScene.Set(o, field, value);
 
 		internal static SerializableFieldPropertyInfo Field(Type type, string member) =>

@@ -16,8 +16,6 @@ namespace Start
 	{
 		static UIGraphLine linePrefab;
 
-		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
-
 		/// <summary>Once a process, after the base content: what refers to it and has no content model.</summary>
 		public static void Register()
 		{

@@ -132,8 +132,6 @@ namespace Start
 			type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).SetValue(o, value);
 		}
 
-		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
-
 		static GameObject MeshPrefab(string name, bool collider)
 		{
 			GameObject prefab = EngineLoop.NewPrefab(name);

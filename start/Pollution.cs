@@ -1,5 +1,6 @@
 using ProjectAutomata;
 using UnityEngine;
+using static Start.Scenes;
 
 namespace Start
 {
@@ -11,8 +12,6 @@ namespace Start
 	/// </summary>
 	public static class Pollution
 	{
-		static T Data<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
-
 		/// <summary>Once per process, after the base content is loaded.</summary>
 		public static void Register()
 		{

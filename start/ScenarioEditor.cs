@@ -16,8 +16,6 @@ namespace Start
 	/// </summary>
 	public static class ScenarioEditor
 	{
-		static T Data<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
-
 		/// <summary>Once a process, after the scenario content: what the objectives list gives a product, and the exported scenarios' category.</summary>
 		public static void Register()
 		{

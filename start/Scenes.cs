@@ -123,6 +123,9 @@ namespace Start
 			return asset;
 		}
 
+		// A content asset by its name.
+		internal static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
+
 		static InputButton KeyAction(string name, KeyCode key) => Asset<InputButton>(name, b => { b.displayName = name; b.keys = new[] { new Key { keyCode = key } }; });
 
 		// A scene's objects are made inactive and filled in first; Activate then wakes them, as a scene load does.

@@ -14,8 +14,6 @@ namespace Start
 	/// </summary>
 	public static class Trade
 	{
-		static T Data<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
-
 		/// <summary>Once a process, after the base content: the parts of the state's building that have no content model.</summary>
 		public static void Register()
 		{

@@ -24,8 +24,6 @@ namespace Start
 		const int Size = 256;
 		public static readonly (int x, int y) headquarters = (128, 128), roadFrom = (125, 131), roadTo = (133, 131), hub = (124, 131), harvester = (124, 134);
 
-		static T Data<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
-
 		static T Objective<T>(string name, string description, int tile, System.Action<T> set) where T : TutorialObjective => Asset<T>(name, o =>
 		{
 			o.description = description;

@@ -14,8 +14,6 @@ namespace Start
 	/// </summary>
 	public static class WorldScene
 	{
-		static T Data<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
-
 		/// <summary>The assets without a content model, once per process, after the base content is loaded.</summary>
 		public static void Register()
 		{
