@@ -35,7 +35,8 @@ namespace Start
 				// Its modules, a harbour and an airport in its range (whose upkeep adds to its own), and its destination slots, whose
 				// source is one of its modules.
 				warehouse.gameObject.AddComponent<Upkeep>();
-				warehouse.gameObject.AddComponent<BuildingTransportManager>();
+				if (!warehouse.GetComponent<BuildingTransportManager>())
+					warehouse.gameObject.AddComponent<BuildingTransportManager>();
 				MultiModuleOwner modules = warehouse.gameObject.AddComponent<MultiModuleOwner>();
 				modules.radius = 6;
 				modules.prefabs = new[] { "harbour", "airport" }.Select(name => new MultiModuleOwner.ModulePrefab { prefab = Data<Building>(name), maxCount = 1 }).ToArray();
