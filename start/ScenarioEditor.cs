@@ -83,7 +83,7 @@ namespace Start
 			scenarios.worldDataComposition.AddComponent<WGImportTerrain>();
 			scenarios.worldDataComposition.AddComponent<WGWorldFinish>().queue = 1;
 			scenarios.worldDataComposition.AddComponent<WGImportWorld>().queue = 2;
-			modLoader.onContentLoaded.AddListener(() => editor.standardComposition = Composition.Standard());
+			modLoader.onContentLoaded.AddListener(() => Data<WorldOptionGameObject>("composition").values = new[] { editor.standardComposition = Composition.Standard() });
 
 			UIButton("ScenarioEditor", modesView, () =>
 			{

@@ -80,6 +80,8 @@ namespace Start
 			Option<WorldOptionBool>("staticBatching", 0, "Static batching", new string[0], all, o => { o.hidden = true; o.values = Composition.mapSizes.Select(s => false).ToArray(); });
 			Option<WorldOptionInt>("roadOrientation", 1, "Traffic drives on the", new[] { "Right", "Left" }, all, o => o.values = new[] { (int)DriveLaneSide.RIGHT_HANDED, (int)DriveLaneSide.LEFT_HANDED });
 			Option<DynamicWorldOption>("aiPlayers", 2, "Rivals", new string[0], careerOnly, o => { o.typeFullName = typeof(AINumberGenerator).FullName; o.nameField = "displayName"; o.uiOrderField = "uiOrder"; });
+			// The world composition, no choice on the panel: its one value, the standard composition, is set once the content has loaded (ScenarioEditor).
+			Option<WorldOptionGameObject>("composition", 0, "Composition", new string[0], all, o => o.hidden = true);
 			Option<DynamicWorldOption>("townNameGenerator", 3, "Town names", new string[0], all, o => { o.typeFullName = typeof(SettlementNameList).FullName; o.nameField = "displayName"; o.uiOrderField = "uiOrder"; });
 			assets.Add(Asset<AINumberGenerator>("noRivals", g => { g.displayName = "None"; g.uiOrder = 0; g.sizeMappings = Composition.mapSizes.Select(s => new AINumberGenerator.AINumberSizeMapping { mapSize = s, aiCount = 0 }).ToArray(); }));
 			assets.Add(Asset<AINumberGenerator>("someRivals", g => { g.displayName = "Some"; g.uiOrder = 1; g.sizeMappings = Composition.mapSizes.Select((s, i) => new AINumberGenerator.AINumberSizeMapping { mapSize = s, aiCount = i + 1 }).ToArray(); }));
