@@ -42,7 +42,7 @@ namespace Start
 			Child("RectTransformMouseTrack", ui).AddComponent<RectTransform>().gameObject.AddComponent<RectTransformMouseTrack>();
 			AudioManager audio = managers.GetComponentInChildren<AudioManager>(true);
 			SimpleAudioEvent silence = Asset<SimpleAudioEvent>("silence", e => { });
-			audio.defaultPlacementEvent = audio.demolishBuildingEvent = silence;
+			audio.defaultPlacementEvent = audio.demolishBuildingEvent = audio.rotateBuildingEvent = silence;
 			// The menu's sound manager, kept over the scenes, plays the demolition sounds.
 			SoundManager.Instance.clipSetBuildMode = Asset<SoundManagerClipSetBuildMode>("BuildModeClipSet", c => c.demolishRoad = c.demolishRail = c.demolishTree = c.demolishBuilding = silence);
 			Child(nameof(BuildModeUndo), managers).AddComponent<BuildModeUndo>().undoButton = Data<InputButton>("Undo");
