@@ -99,8 +99,10 @@ namespace Start
 		/// <summary>The scene's parts: the objective's checker and, in each entry of the events list, its effects, objective and outcomes.</summary>
 		public static void Setup(GameObject managers, GameObject ui)
 		{
-			managers.GetComponentInChildren<WolrdEventObjectiveManager>(true).gameObject.AddComponent<WorldEventObjectiveCheckerProductGeneration>().supportedEvents =
-				new[] { Data<DynamicWorldEventData>("oreDrive") };
+			WolrdEventObjectiveManager objectives = managers.GetComponentInChildren<WolrdEventObjectiveManager>(true);
+			objectives.gameObject.AddComponent<WorldEventObjectiveCheckerProductGeneration>().supportedEvents = new[] { Data<DynamicWorldEventData>("oreDrive") };
+			// The manager maps the events to their checkers in its ready call, before the actors (under ActorManager) restart a save's events in theirs.
+			objectives.transform.SetAsFirstSibling();
 
 			// Pollution computed on the CPU: the game's compute-shader strategy runs its shader on the graphics device, which the stand-in
 			// has not, so the scene takes the game's plain strategy, which paints the polluters' tiles into its texture each day.

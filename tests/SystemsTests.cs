@@ -200,6 +200,37 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SaveWithADynamicEventActiveChecksItsObjectiveAfterLoad()
+		{
+			var log = new List<string>();
+			Application.LogCallback record = (text, stack, type) => { if (type == LogType.Error) log.Add(text); };
+			Application.logMessageReceived += record;
+			try
+			{
+				File.Delete(SavegameStorage.GetSavegamePath("OreDrive"));
+				GameStart.NewGame();
+				DevConsole.Console.ExecuteCommand("trigger_dynamic_event Ore drive");
+				SavegameStorage.SaveSavegame("OreDrive", SavegameManager.instance.CreateSavegame(), SavegameHeader.Create("OreDrive"));
+				SavegameStorage.WaitSavingCompleted();
+
+				PauseMenu();
+				ListedSaves();
+				GameStart.RunUntil(() => GameObject.Find("OreDrive"), 60);
+				GameStart.Click("OreDrive");
+				GameStart.Click("OreDrive");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && World.instance.isLoadedFromSavegame, 600);
+				GameStart.RunUntil(() => false, 5);
+				Assert.NotNull(Player.localPlayer.worldEvents.GetActiveDynamicEvents().Single().objectiveChecker);
+				Assert.DoesNotContain(log, l => l.StartsWith("Could not find event checker"));
+			}
+			finally
+			{
+				Application.logMessageReceived -= record;
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void DamagedSaveIsRefusedWithTheGamesMessage()
 		{
 			var log = new List<string>();
