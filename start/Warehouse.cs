@@ -112,13 +112,7 @@ namespace Start
 
 			// The building panel's tabs, a click selects its module.
 			GameObject panel = Data<ContextBasedUI>("BuildingPanel").gameObject;
-			GameObject tabs = Child("Tabs", panel);
-			tabs.AddComponent<DataBindingStaticRoot>().boundObject = panel.GetComponent<BuildingPanelViewModel>();
-			GameObject tab = EngineLoop.NewPrefab("Tab");
-			tab.AddComponent<DataBindingListElement>();
-			Tools.Leaf<EntryName>(tab, typeof(BuildingPanelTabViewModel), nameof(BuildingPanelTabViewModel.name));
-			tab.AddComponent<TabClick>();
-			List(tabs, "List", typeof(BuildingPanelViewModel), nameof(BuildingPanelViewModel.tabs), tab);
+			WorldScene.Tabs(panel);
 			GameData.instance.RegisterObject(storage);
 			GameData.instance.RegisterObject(destinations);
 		}

@@ -77,13 +77,7 @@ namespace Start
 			Tools.Leaf<DataBindingToggleLeaf>(tab, typeof(RegionTabViewModel), nameof(RegionTabViewModel.startAuctionUiVisible)).enableDisableTarget = Child("CanAuction", tab);
 			Tools.Button(tab.transform.Find("CanAuction").gameObject, "AuctionPermit", regionTab.AuctionPermit);
 			GameObject panel = Data<ProjectAutomata.Building>("towncenter").GetComponent<OpenContextBasedUIOnClick>().ui.gameObject;
-			GameObject tabs = Child("Tabs", panel);
-			tabs.AddComponent<DataBindingStaticRoot>().boundObject = panel.GetComponent<BuildingPanelViewModel>();
-			GameObject tabEntry = EngineLoop.NewPrefab("Tab");
-			tabEntry.AddComponent<DataBindingListElement>();
-			Tools.Leaf<EntryName>(tabEntry, typeof(BuildingPanelTabViewModel), nameof(BuildingPanelTabViewModel.name));
-			tabEntry.AddComponent<TabClick>();
-			Tools.List(tabs, "List", typeof(BuildingPanelViewModel), nameof(BuildingPanelViewModel.tabs), tabEntry);
+			Tabs(panel);
 
 			// The mine pollutes the tiles that it stands on while it works.
 			PolluterBuilding polluter = Data<ProjectAutomata.Building>("mine").gameObject.AddComponent<PolluterBuilding>();
@@ -155,6 +149,18 @@ namespace Start
 			binding.member = SerializableFieldPropertyInfo.Get(typeof(WorldEventViewModel).GetProperty(member));
 			Tools.Leaf<DataBindingToggleLeaf>(row, typeof(WorldEventViewModel), nameof(WorldEventViewModel.hasResults)).enableDisableTarget = go;
 			Tools.Text(go, "Text", type, text, prefix);
+		}
+
+		/// <summary>A building panel's tabs, each named after its tab; a click selects it (the warehouse's panel has them too).</summary>
+		internal static void Tabs(GameObject panel)
+		{
+			GameObject tabs = Child("Tabs", panel);
+			tabs.AddComponent<DataBindingStaticRoot>().boundObject = panel.GetComponent<BuildingPanelViewModel>();
+			GameObject tabEntry = EngineLoop.NewPrefab("Tab");
+			tabEntry.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(tabEntry, typeof(BuildingPanelTabViewModel), nameof(BuildingPanelTabViewModel.name));
+			tabEntry.AddComponent<TabClick>();
+			Tools.List(tabs, "List", typeof(BuildingPanelViewModel), nameof(BuildingPanelViewModel.tabs), tabEntry);
 		}
 	}
 

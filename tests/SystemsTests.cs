@@ -166,6 +166,19 @@ namespace Tests
 			}
 		}
 
+		/// <summary>Saves the game under the name, then loads it back from the main menu's load view, as the player does.</summary>
+		static void SaveAndLoadFromTheMenu(string name)
+		{
+			SavegameStorage.SaveSavegame(name, SavegameManager.instance.CreateSavegame(), SavegameHeader.Create(name));
+			SavegameStorage.WaitSavingCompleted();
+			PauseMenu();
+			ListedSaves();
+			GameStart.RunUntil(() => GameObject.Find(name), 60);
+			GameStart.Click(name);
+			GameStart.Click(name);
+			GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && World.instance.isLoadedFromSavegame, 600);
+		}
+
 		[Fact]
 		public void SaveWithAGlobalEventActiveLoadsItBack()
 		{
@@ -179,15 +192,7 @@ namespace Tests
 				// With no buildings of the player the event lands in no region: its effect is global.
 				Start.Scenes.Console("trigger_static_event Export boom");
 				Assert.Null(Player.localPlayer.worldEvents.GetActiveStaticEvents().Single().region);
-				SavegameStorage.SaveSavegame("GlobalEvent", SavegameManager.instance.CreateSavegame(), SavegameHeader.Create("GlobalEvent"));
-				SavegameStorage.WaitSavingCompleted();
-
-				PauseMenu();
-				ListedSaves();
-				GameStart.RunUntil(() => GameObject.Find("GlobalEvent"), 60);
-				GameStart.Click("GlobalEvent");
-				GameStart.Click("GlobalEvent");
-				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && World.instance.isLoadedFromSavegame, 600);
+				SaveAndLoadFromTheMenu("GlobalEvent");
 				Assert.True(World.instance.isLoadedFromSavegame);
 				Assert.Equal("exportBoom", Player.localPlayer.worldEvents.GetActiveStaticEvents().Single().data.name);
 				Assert.DoesNotContain(log, l => l.StartsWith("Exception catched while saving"));
@@ -210,15 +215,7 @@ namespace Tests
 				File.Delete(SavegameStorage.GetSavegamePath("OreDrive"));
 				GameStart.NewGame();
 				DevConsole.Console.ExecuteCommand("trigger_dynamic_event Ore drive");
-				SavegameStorage.SaveSavegame("OreDrive", SavegameManager.instance.CreateSavegame(), SavegameHeader.Create("OreDrive"));
-				SavegameStorage.WaitSavingCompleted();
-
-				PauseMenu();
-				ListedSaves();
-				GameStart.RunUntil(() => GameObject.Find("OreDrive"), 60);
-				GameStart.Click("OreDrive");
-				GameStart.Click("OreDrive");
-				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && World.instance.isLoadedFromSavegame, 600);
+				SaveAndLoadFromTheMenu("OreDrive");
 				GameStart.RunUntil(() => false, 5);
 				Assert.NotNull(Player.localPlayer.worldEvents.GetActiveDynamicEvents().Single().objectiveChecker);
 				Assert.DoesNotContain(log, l => l.StartsWith("Could not find event checker"));
