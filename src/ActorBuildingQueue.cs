@@ -140,7 +140,7 @@ namespace ProjectAutomata
                 // there most likely isn't enough space to continue here
                 if (isHandlingAnyRequest)
                 {
-                    // An idle finder without a success for the current request counts as a
+                    // A stopped finder without a success for the current request counts as a
                     // failure, reported once before the request is cleared.
                     if (!_lastRequestSucceeded)
                         OnRequestFailed(currentRequest);

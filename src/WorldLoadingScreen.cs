@@ -30,10 +30,7 @@ namespace ProjectAutomata
 				{
 					// A step that yields no state only asks for a frame; the last state stays shown.
 					if (step.Current != null)
-					{
 						state = step.Current;
-						Debug.Log(string.Format("Loading {0:0%}: {1}", state.percentage, state.stateText));
-					}
 					yield return null;
 				}
 		}

@@ -336,6 +336,7 @@ namespace Start
 
 			GameObject loading = Root("LoadingScreen");
 			loading.AddComponent<WorldLoadingScreen>();
+			loading.AddComponent<LoadingLog>();
 			GameObject init = Root("WorldInitializer");
 			init.AddComponent<WorldInitializer>();
 
@@ -352,6 +353,20 @@ namespace Start
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
+		}
+	}
+
+	/// <summary>Logs the loading screen's state as it changes, so that a run's output shows the world loading.</summary>
+	public class LoadingLog : MonoBehaviour
+	{
+		WorldLoadState shown;
+
+		void Update()
+		{
+			WorldLoadState state = GetComponent<WorldLoadingScreen>().state;
+			if (state == shown) return;
+			shown = state;
+			Debug.Log(string.Format("Loading {0:0%}: {1}", state.percentage, state.stateText));
 		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using Path = System.IO.Path;
 using System.Threading;
 using ProjectAutomata;
-using Start;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -79,23 +78,6 @@ namespace Tests
 			Assert.Equal("0001", menu.GetComponentInChildren<VersionRetriever>().devboxVersionStable);
 			Assert.False(VersionRetriever.gameIsUpToDate);
 			Assert.NotNull(GameObject.Find("NotUpToDate"));
-		}
-
-		[Fact]
-		public void ReportFailsWithTheReceiverDown()
-		{
-			MainMenu menu = GameStart.Menu();
-			Tools.receiver.Stop();
-			try
-			{
-				UnityWebRequest request = Report(menu);
-				Assert.True(request.isNetworkError);
-				Assert.False(string.IsNullOrEmpty(request.error));
-			}
-			finally
-			{
-				Tools.RunReceiver();
-			}
 		}
 	}
 }

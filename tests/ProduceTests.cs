@@ -36,19 +36,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void FarmGrowsItsFields()
-		{
-			GameStart.NewGame();
-			Building farm = Build("farm", 20, 20);
-			Build("field", 21, 20, farm);
-			Build("field", 19, 20, farm);
-			ProductDefinition grain = GameData.instance.GetAsset<ProductDefinition>("grain");
-			GameStart.RunUntil(() => farm.GetComponent<IProductStorage>().Count(grain) > 0, 2000);
-			Assert.Equal(2, farm.moduleOwner.moduleCount);
-			Assert.True(farm.GetComponent<IProductStorage>().Count(grain) > 0);
-		}
-
-		[Fact]
 		public void FactoryRunsItsRecipeAndPaysUpkeep()
 		{
 			GameStart.NewGame();

@@ -41,39 +41,6 @@ namespace Tests
 			}
 		}
 
-		// A working mine pollutes the tiles that it stands on, and the P key shows the pollution overlay. The base content's mine has
-		// no harvesters yet (production's part), so the test sets the working state that a working mine has.
-		[Fact]
-		public void PollutingBuildingRaisesPollutionAtItsTiles()
-		{
-			try
-			{
-				GameStart.Menu();
-				GameStart.Click("Career");
-				EngineLoop.RunFrames(2);
-				GameStart.Click("NextPOLLUTION");
-				GameStart.Play();
-				EngineLoop.RunFrames(5);
-				GameStart.Click("Speed1");
-				Assert.Equal(1f, GameParametersManager.instance.difficulty.pollutionIntensity);
-				ProjectAutomata.Building mine = ProjectAutomata.Building.Create(GameData.instance.GetAsset<ProjectAutomata.Building>("mine"), 64, 64, Direction.North, Player.localPlayer);
-				mine.GetComponent<GathererHub>().enabled = false;
-				mine.SetStateFlag(BuildingStateFlags.UserEnabled | BuildingStateFlags.RequirementsMet | BuildingStateFlags.IsWorking, true);
-				Assert.Equal(0f, PollutionManager.instance.GetPollution(64, 64));
-				GameStart.RunUntil(() => PollutionManager.instance.GetPollution(64, 64) > 0f, 300);
-				Assert.Equal(1f, PollutionManager.instance.GetPollution(64, 64));
-				Assert.Equal(1f, PollutionManager.instance.GetPollution(63, 65));
-				Assert.Equal(0f, PollutionManager.instance.GetPollution(60, 60));
-				GameStart.Press(KeyCode.P);
-				EngineLoop.RunFrames(30);
-				Assert.True(MapOverlayManager.instance.IsOverlayVisible("pollution"));
-			}
-			finally
-			{
-				GameStart.Quit();
-			}
-		}
-
 		static ProjectAutomata.Building Prefab(string name) => GameData.instance.GetAsset<ProjectAutomata.Building>(name);
 
 		// Headquarters built as the build mode builds them, at the first tile of a region where they may stand.

@@ -27,19 +27,13 @@ namespace CrashReceiver
 
 		public string url => "http://" + IPAddress.Loopback + ":" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
 
-		/// <summary>Starts listening, if it is not (again, after Stop, on a new port).</summary>
+		/// <summary>Starts listening, if it is not.</summary>
 		public void Start()
 		{
 			if (listening) return;
 			listening = true;
 			listener.Start();
 			new Thread(Accept) { IsBackground = true, Name = "Crash receiver" }.Start();
-		}
-
-		public void Stop()
-		{
-			listening = false;
-			listener.Stop();
 		}
 
 		// A connection that breaks off, or the listener stopping, ends that connection or the wait for one.
