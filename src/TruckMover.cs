@@ -112,6 +112,12 @@ namespace ProjectAutomata
             }
             lock (_updateLock)
             {
+                // stopped by the main thread while this waited for the lock (the lock info is cleared then)
+                if (!_isMoving)
+                {
+                    return;
+                }
+
                 #region Lock influence check
 
                 int lockTileIndex, tile;

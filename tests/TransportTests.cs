@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using ProjectAutomata;
 using UnityEngine;
 using Xunit;
@@ -220,6 +222,31 @@ namespace Tests
 
 			Assert.Equal(new[] { VehicleDispatchTicketState.DONE }, handled);
 			Assert.True(hub.storage.Count(Ore) > 0);
+		}
+
+		/// <summary>A truck stopped on the main thread (as a cancelled job stops it) while its update on a movement worker thread waits
+		/// for the mover's lock: the update finds it stopped and moves it no more.</summary>
+		[Fact]
+		public void TruckStoppedWhileItsUpdateWaitsIsNotMoved()
+		{
+			HarvesterAndHub(road: true);
+			GameStart.RunUntil(() => Driving<Vehicle>(v => v.mover.isMoving), 3000);
+			VehicleMovementManager.instance.WaitParallelUpdate();
+			IMover mover = Object.FindObjectsOfType<Vehicle>().First(v => v.mover.isMoving).mover;
+			object updateLock = typeof(WaypointMover).GetField("_updateLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mover);
+			System.Exception thrown = null;
+			Thread worker = new Thread(() => { try { mover.ParallelFixedUpdate(); } catch (System.Exception e) { thrown = e; } });
+			lock (updateLock)
+			{
+				worker.Start();
+				while ((worker.ThreadState & ThreadState.WaitSleepJoin) == 0)
+					Thread.Yield();
+				mover.Stop();
+			}
+			worker.Join();
+
+			Assert.Null(thrown);
+			Assert.False(mover.isMoving);
 		}
 	}
 }
