@@ -72,10 +72,21 @@ namespace Start
 				// A harvester's trucks carry its harvest to its hub.
 				if (building.GetComponent<Harvester>() && !building.GetComponent<HarvesterTransportManagerUser>())
 					building.gameObject.AddComponent<HarvesterTransportManagerUser>().pathingError = noRoute;
-				// Where the building checks its requirements, its transport errors are one of them (shown, the building keeps working).
-				if (building.GetComponent<BuildingRequirementController>() && !building.GetComponent<BuildingRequirementTransportError>())
-					building.gameObject.AddComponent<BuildingRequirementTransportError>().causesBuildingDeactivation = false;
+				ShowErrors(building.gameObject);
 			}
+		}
+
+		/// <summary>
+		/// A building's transport errors are one of its requirements (shown, the building keeps working); the requirement brings
+		/// the controller that checks them where the content has none, with the content's alert icon.
+		/// </summary>
+		internal static void ShowErrors(GameObject building)
+		{
+			if (!building.GetComponent<BuildingRequirementTransportError>())
+				building.AddComponent<BuildingRequirementTransportError>().causesBuildingDeactivation = false;
+			BuildingRequirementController requirements = building.GetComponent<BuildingRequirementController>();
+			if (!requirements.alertIconPrefab)
+				requirements.alertIconPrefab = Data<BuildingRequirementAlertIcon>("AlertIcon");
 		}
 
 		static InputButton rotate;

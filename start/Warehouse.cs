@@ -39,6 +39,7 @@ namespace Start
 				modules.radius = 6;
 				modules.prefabs = new[] { "harbour", "airport" }.Select(name => new MultiModuleOwner.ModulePrefab { prefab = Data<Building>(name), maxCount = 1 }).ToArray();
 				warehouse.gameObject.AddComponent<WarehouseManualDestinationManager>().pathingError = Data<TransportErrorType>("noroute-error");
+				Transport.ShowErrors(warehouse.gameObject);
 				Child("NameLabel", warehouse.gameObject).AddComponent<NameLabel>();
 			}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
@@ -72,21 +73,27 @@ namespace Tests
 			Assert.True(factory.storage.Count(Grain) > 0);
 		}
 
+		/// <summary>The farm's and the train station's grain chosen for the factory, which no road or rail reaches: each posts No route.</summary>
 		[Fact]
 		public void ChosenDestinationWithNoRouteIsNotServed()
 		{
-			Building[] b = Row(false, "grainfarm", "breadfactory");
-			Building farm = b[0], factory = b[1];
-			ManualDestinationSlot slot = farm.GetComponent<ManualDestinationManager>().slots[0];
-			slot.product = Grain;
-			slot.destination = factory.logistics;
-			Notification shown = null;
-			NotificationManager.instance.notificationAdded += (category, notification) => shown = notification.target == farm ? notification : shown;
-			GameStart.RunUntil(() => shown != null, 1000);
+			Building[] b = Row(false, "grainfarm", "trainstation", "breadfactory");
+			Building[] senders = { b[0], b[1] };
+			Building factory = b[2];
+			b[1].storage.Put(Grain, 4);
+			ManualDestinationSlot[] slots = senders.Select(s => s.GetComponent<ManualDestinationManager>().slots[0]).ToArray();
+			foreach (ManualDestinationSlot slot in slots)
+			{
+				slot.product = Grain;
+				slot.destination = factory.logistics;
+			}
+			var shown = new Dictionary<Building, Notification>();
+			NotificationManager.instance.notificationAdded += (category, notification) => { if (notification.target) shown[notification.target] = notification; };
+			GameStart.RunUntil(() => senders.All(shown.ContainsKey), 3000);
 
-			Assert.Equal("No route to the destination", shown?.specification.message);
-			Assert.True(slot.hasError);
-			Assert.True(farm.storage.Count(Grain) >= 4, "the grain stays at the farm");
+			Assert.All(senders, s => Assert.Equal("No route to the destination", shown.GetValueOrDefault(s)?.specification.message));
+			Assert.All(slots, slot => Assert.True(slot.hasError));
+			Assert.All(senders, s => Assert.True(s.storage.Count(Grain) >= 4, "the grain stays where it is"));
 			Assert.Equal(0, factory.storage.Count(Grain));
 		}
 	}
