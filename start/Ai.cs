@@ -54,11 +54,7 @@ namespace Start
 			queue.hq = Data<ProjectAutomata.Building>("headquarters");
 			queue.network = Data<ConnectivityNetwork>("Road");
 			queue.warehouse = Data<ProjectAutomata.Building>("aiwarehouse");
-			// The warehouse's parts that have no content model: the area it serves and the priorities of its transport.
-			queue.warehouse.gameObject.AddComponent<BuildingDiscoverer>().baseRadius = 8;
-			queue.warehouse.gameObject.AddComponent<TransportPriorityResolver>();
-			queue.warehouse.GetComponent<Warehouse>().shopTag = Data<BuildingTag>("shop");
-			queue.warehouse.GetComponent<Warehouse>().clientsStat = Asset<Stat>("warehouseclients", c => { });
+			// (The warehouse's parts that have no content model are put on it with the player's, start/Warehouse.cs.)
 			// The content's products are all made by a recipe: none is a raw resource gathered from the region; they are made in the industrial zone.
 			AiPlayerZoneManager zones = prefab.GetComponent<AiPlayerZoneManager>();
 			zones.rawResourceCategory = Asset<ProductCategory>("rawresources", c => c.categoryName = "Raw resources");
