@@ -62,8 +62,8 @@ namespace Start
 						break;
 					case "coast":
 						int[] coast = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
-						var (cx, cy) = Transport.Coast(coast[0], coast[1], coast[2]);
-						PointAtTile(cx, cy);
+						if (Transport.Coast(coast[0], coast[1], coast[2]) is (int cx, int cy))
+							PointAtTile(cx, cy);
 						break;
 					case "show":
 						Debug.Log(Show(arg));

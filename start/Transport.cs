@@ -96,8 +96,9 @@ namespace Start
 		/// shore at the Nth place on the map's first coastline where the shore is free flat land 3 tiles along and 8 in (the places 8
 		/// tiles apart at least); the shore is the first land from the map's edge, the tile before it water. Where the tile is off the
 		/// screen or at another place than the last, the camera looks at it, and the pointer is right on the next `coast` to it after a frame.
+		/// Past the map's last place it warns and gives no tile.
 		/// </summary>
-		public static (int x, int y) Coast(int n, int along, int inland)
+		public static (int x, int y)? Coast(int n, int along, int inland)
 		{
 			Direction edge = WGCoastline.generatedCoastlines[0];
 			bool row = edge == Direction.West || edge == Direction.East, fromEnd = edge == Direction.East || edge == Direction.North;
@@ -117,6 +118,11 @@ namespace Start
 				for (int a = 16; a < World.Size - 19; a++)
 					if ((places.Count == 0 || a >= places[^1] + 8) && Shore(a) > 0 && Enumerable.Range(a, 3).All(s => Shore(s) == Shore(a) && Enumerable.Range(Shore(a), 8).All(d => !World.Block.IsBlocked(At(s, d), BlockReason.CantBuild))))
 						places.Add(a);
+			}
+			if (n >= places.Count)
+			{
+				Debug.LogWarning($"coast: no place {n} on the map's coast, which has {places.Count}");
+				return null;
 			}
 			int tile = At(places[n] + along, Shore(places[n] + along) + inland);
 			Tile.GetCoordinates(tile, out int x, out int y);
