@@ -66,7 +66,7 @@ public class ScenarioProductObjective
 
 	public override SVGImporter.SVGAsset GetIcon(Data data)
 	{
-		return data?.targetProduct?.svgIcon ?? base.GetIcon();
+		return data?.targetProduct?.svgIcon ?? base.GetIcon(data);
 	}
 
 	public override IScenarioObjectiveData CreateData()

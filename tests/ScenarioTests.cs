@@ -91,6 +91,7 @@ namespace Tests
 				GameObject.Find("SEED").GetComponent<TMP_InputField>().text = GameStart.Seed.ToString();
 				GameStart.Click("SelectObjectives");
 				GameStart.Click("Money");
+				GameStart.Click("Bread");
 				GameStart.Click("Generate");
 				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && GameObject.Find("ExportScenario"), 600);
 				Assert.True(ScenarioManager.instance.isEditing);
@@ -103,7 +104,10 @@ namespace Tests
 				ScenarioDefinition scenario = GameData.instance.GetAssets<ScenarioDefinition>().Single(s => s.scenarioParameters.scenarioName == "Test valley");
 				Assert.True(GameObject.Find("Test valley"));
 				Assert.NotEmpty(scenario.worldData.height);
-				Assert.Equal(10000000, ((ScenarioProfitObjective.Data)scenario.scenarioData.objectivesData.Single()).targetMoney);
+				Assert.Equal(10000000, scenario.scenarioData.objectivesData.OfType<ScenarioProfitObjective.Data>().Single().targetMoney);
+				// Selected, the view lists its objectives; the product objective's icon, as no product has one, is its category's.
+				GameStart.Click("Test valley");
+				Assert.Equal(new[] { "Money", "Products" }, Object.FindObjectOfType<ScenarioLoadUIViewModel>().selectedObjectiveCategories.Select(c => c.name));
 			}
 			finally
 			{
