@@ -51,9 +51,13 @@ namespace ProjectAutomata
 			heights[TileEdge.GetIndex(x, y)] = height;
 		}
 
+		/// <summary>
+		/// A corner off the map (a footprint held over the map's border) takes the height of the nearest corner on it.
+		/// </summary>
 		public float GetHeightFloat(int edge)
 		{
-			return heights[edge] * levelHeight;
+			TileEdge.GetCoordinates(edge, out var x, out var y);
+			return GetHeight(Mathf.Clamp(x, 0, World.Size), Mathf.Clamp(y, 0, World.Size)) * levelHeight;
 		}
 
 		public float GetHeightFloat(int x, int y)

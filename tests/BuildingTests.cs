@@ -98,10 +98,14 @@ namespace Tests
 				int hq = NewGameWithHeadquarters();
 				Open("GATHERERS", "Mine");
 				int count = BuildingManager.instance.buildingsList.Count;
-				foreach (int tile in new[] { Tile(true), hq })
+				// The map's corner too, where the footprint reaches off the map; the held mine follows the pointer there.
+				foreach (int tile in new[] { Tile(true), hq, 0 })
 				{
 					ClickAt(tile);
 					Assert.Equal("Invalid placement: The ground must be free, flat land", Tooltip);
+					Vector3 held = Object.FindObjectOfType<BuildBuildingMode>().currentVisual.transform.position;
+					Assert.Equal(World.Pos(tile).x, held.x);
+					Assert.Equal(World.Pos(tile).z, held.z);
 				}
 				MoneyManager.instance.SetBalance(Player.localPlayer.money, 10000);
 				ClickAt(Tile(false));
