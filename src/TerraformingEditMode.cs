@@ -192,10 +192,10 @@ namespace ProjectAutomata
 
         private void UpdateInputSelecting()
         {
-            if (!isPaused && Input.GetMouseButton(0))
+            if (!isPaused && (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0)))
             {
-                // The start edge is fixed on the first held frame; only the end edge follows the
-                // cursor.
+                // The start edge is fixed on the first held frame (or on the release, for a press
+                // released on the next frame); only the end edge follows the cursor.
                 if (!_startEdge.HasValue)
                     _startEdge = GetCurrentTileEdge();
 

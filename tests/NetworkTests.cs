@@ -152,6 +152,22 @@ namespace Tests
 			Confirm();
 			Assert.True(Corners(start) < raised);
 			Assert.True(Balance < paid);
+
+			// Raise again: a press released on the next frame selects the corner under the pointer, which the pointer going up raises.
+			int flat = Corners(start);
+			GameStart.Press(KeyCode.Mouse1);
+			GameStart.Click("TERRAFORMING");
+			GameStart.RunUntil(() => GameObject.Find("Raise or Lower"), 30);
+			GameStart.Click("Raise or Lower");
+			Tile.GetCoordinates(start, out int x, out int y);
+			Start.Program.PointAtTile(x, y);
+			EngineLoop.RunFrames(2);
+			GameStart.Press(KeyCode.Mouse0);
+			Input.SetMousePosition(Input.mousePosition + Vector3.up * 40f);
+			EngineLoop.RunFrames(3);
+			GameStart.Press(KeyCode.Mouse0);
+			Confirm();
+			Assert.True(Corners(start) > flat);
 		}
 
 		static void Confirm()
