@@ -62,6 +62,13 @@ namespace ProjectAutomata
 			e.actor = actor;
 			if (e is StaticWorldEvent staticWorldEvent)
 			{
+				// One event of a name runs at a time (see StaticWorldEvent.Equals): a second start of a running one is dropped, as
+				// the random trigger drops it, so its effect is not applied again with no end.
+				if (HasEvent(staticWorldEvent))
+				{
+					WorldEventCreator.RecycleEvent(staticWorldEvent);
+					return;
+				}
 				// Opposite events end before this one is added, so their long-term modifiers are
 				// reversed before the new ones stack on top.
 				CancelOpposite(staticWorldEvent.GetData<StaticWorldEventData>());

@@ -19,7 +19,7 @@ namespace Tests
 			{
 				GameStart.NewGame();
 				ActorModifiers modifiers = Player.localPlayer.GetComponent<ActorModifiers>();
-				float before = modifiers.GetStateBoughtProductsPriceModifier();
+				float before = modifiers.GetStateBoughtProductsPriceModifier(), none = before;
 				DevConsole.Console.ExecuteCommand("trigger_static_event Export boom");
 				Assert.Equal(before + 0.2f, modifiers.GetStateBoughtProductsPriceModifier(), 3);
 				EngineLoop.RunFrames(60);
@@ -34,6 +34,17 @@ namespace Tests
 				Assert.Equal(before - 0.2f, modifiers.GetStateBoughtProductsPriceModifier(), 3);
 				EngineLoop.RunFrames(60);
 				Assert.Contains("Export slump | The state pays less for what it buys | State Export -20%", Events());
+
+				// Started again while it runs (one event of a name at a time), the slump is not applied twice, and once the events
+				// have ended all that they applied is taken back; no random event comes in between.
+				GameParametersManager.instance.difficulty.eventChanceModifier = 0f;
+				float slumped = modifiers.GetStateBoughtProductsPriceModifier();
+				DevConsole.Console.ExecuteCommand("trigger_static_event Export slump");
+				Assert.Equal(slumped, modifiers.GetStateBoughtProductsPriceModifier(), 3);
+				GameStart.Click("Speed3");
+				GameStart.RunUntil(() => !Player.localPlayer.worldEvents.GetActiveStaticEvents().Any(), 1500);
+				Assert.Empty(Player.localPlayer.worldEvents.GetActiveStaticEvents());
+				Assert.Equal(none, modifiers.GetStateBoughtProductsPriceModifier(), 3);
 			}
 			finally
 			{
