@@ -8,7 +8,7 @@ namespace ProjectAutomata
     /// Tracks all buildings, which tile each occupies, and per-owner counts per prefab.
     /// </summary>
     [SavegameManagerObject]
-    public class BuildingManager : ManagerBehaviour<BuildingManager>, IDemolishableProvider
+    public class BuildingManager : ManagerBehaviour<BuildingManager>, IDemolishableProvider, IWorldPreparedListener
     {
         /// <summary>
         /// Per owner, maps a prefab to the number the next placed copy of it will get.
@@ -30,12 +30,18 @@ namespace ProjectAutomata
         public void Awake()
         {
             buildings = new List<Building>();
-            // One bit per tile, set while a building occupies it; HasBuilding reads this instead
-            // of the dictionary.
-            blockMap = new NBitDataMap(1);
             tileBuildingsMapping = new Dictionary<int, Building>();
             buildingCounters = new Dictionary<IActor, Dictionary<Building, int>>();
             ManagerBehaviour<DemolishManager>.instance.RegisterProvider(this);
+        }
+
+        /// <summary>
+        /// One bit per tile, set while a building occupies it; HasBuilding reads this instead of
+        /// the dictionary. Made once the world's size is known.
+        /// </summary>
+        public void OnWorldPrepared(bool isLoadedFromSavegame)
+        {
+            blockMap = new NBitDataMap(1);
         }
 
         public void Register(Building building)

@@ -8,7 +8,7 @@ namespace ProjectAutomata
 {
 
     [SavegameEntityComponent]
-    public class BuildingTransportManager : BuildingBehaviour, ICustomLateUpdatable
+    public class BuildingTransportManager : BuildingBehaviour, ICustomLateUpdatable, IPathfindingDebuggable
     {
         private const string INVALID_TICKET_TO_REQUEST_MAPPING_ERROR = "Invalid Dispatch Ticket to Transport Request mapping.";
 
@@ -449,6 +449,29 @@ namespace ProjectAutomata
             {
                 paidForDispatch?.Invoke(this, request, vehicle, amount);
             }
+        }
+
+        /// <summary>
+        /// The path query debugger's view of this building: the road's vehicle pathfinder and the
+        /// road paths that its requests' trucks drive, from origin to destination tile.
+        /// </summary>
+        public PathfinderInstance GetPathfinderInstance()
+        {
+            return ConnectivityNetworks.Road.vehiclePathfinder;
+        }
+
+        public DebugPathQuery[] GetPathQueries()
+        {
+            List<CachedPath> paths = _pathCache.GetPaths(null);
+            DebugPathQuery[] queries = paths.Where(p => p.network == ConnectivityNetworks.Road).Select(p => new DebugPathQuery
+            {
+                name = Tile.GetCoordinates(p.origin) + " to " + Tile.GetCoordinates(p.destination),
+                start = p.origin,
+                end = p.destination,
+                args = _pathCache.pathfinderArguments,
+            }).ToArray();
+            ListPool<CachedPath>.Return(paths);
+            return queries;
         }
 
         private void Awake()

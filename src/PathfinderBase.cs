@@ -592,6 +592,7 @@ namespace ProjectAutomata
                         if (building != null)
                         {
                             debuggable = building.GetComponent<IPathfindingDebuggable>();
+                            currentQuery = null;
 
                             UpdateDebuggable();
                         }
@@ -611,8 +612,6 @@ namespace ProjectAutomata
                 {
                     pathQuery = pq,
                 }).ToArray();
-
-            currentQuery = null;
         }
 
         public void StartSelecting()

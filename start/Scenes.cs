@@ -113,6 +113,8 @@ namespace Start
 			Debug.Log("console> " + text);
 			int from = DevConsole.Console.lines.Count;
 			DevConsole.Console.ExecuteCommand(text);
+			// The game's console runs a line within a frame, whose end destroys what the command let go (a window closed with its building).
+			EngineLoop.FlushDestroyed();
 			foreach (string line in DevConsole.Console.lines.Skip(from).ToArray())
 				if (!System.Text.RegularExpressions.Regex.IsMatch(line, @"^\[[^\]]*\] \[\w+\]: ")) System.Console.WriteLine("console: " + line);
 		}

@@ -83,7 +83,8 @@ namespace UnityEngine
 			for (int i = 0; i < count && !QuitRequested; i++) RunFrame();
 		}
 
-		internal static void FlushDestroyed()
+		/// <summary>Destroys what Destroy queued, as the engine does at the end of the frame in which it was called.</summary>
+		public static void FlushDestroyed()
 		{
 			foreach (var d in destroyLater.Where(d => d.at <= Time.time).ToArray())
 			{

@@ -158,7 +158,15 @@ namespace UnityEngine
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => all.FirstOrDefault(g => g && g.activeInHierarchy && g.tag == tag);
 		public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => g && g.activeInHierarchy && g.tag == tag).ToArray();
-		public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
+		// As the engine makes it: a mesh, its renderer and, for a cube, its box collider.
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			GameObject go = new GameObject(type.ToString());
+			go.AddComponent<MeshFilter>();
+			go.AddComponent<MeshRenderer>();
+			if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+			return go;
+		}
 
 		internal override void DestroyNow() => Lifecycle.DestroyGameObject(this);
 	}
