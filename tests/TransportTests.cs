@@ -87,7 +87,7 @@ namespace Tests
 		static bool Driving<T>(System.Func<T, bool> loaded) where T : Vehicle => Object.FindObjectsOfType<T>().Any(v => v.isActiveAndEnabled && loaded(v));
 
 		/// <summary>A new game with an ore harvester next to an ore node and its hub two tiles on, joined by a road along their connections or not.</summary>
-		static (Building harvester, Building hub) HarvesterAndHub(bool road)
+		internal static (Building harvester, Building hub) HarvesterAndHub(bool road)
 		{
 			GameStart.NewGame();
 			bool Free(int x, int y) => !World.Block.IsBlocked(Tile.GetIndex(x, y)) && !World.Water.IsWater(Tile.GetIndex(x, y));
