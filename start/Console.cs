@@ -21,7 +21,8 @@ namespace Start
 		{
 			managers.GetComponentInChildren<MoneyManager>(true).cheatCategory = Data<MoneyBillCategory>("cheat");
 			Settlement town = Data<Settlement>("settlement");
-			if (!town.GetComponent<SettlementDeathManager>()) town.gameObject.AddComponent<SettlementDeathManager>();
+			// A killed town's center gives way to the abandoned one of the content.
+			if (!town.GetComponent<SettlementDeathManager>()) town.gameObject.AddComponent<SettlementDeathManager>().deadTownCenterPrefab = Data<Building>("deadtowncenter");
 
 			GameObject console = Child("Console", ui);
 			PAConsole paConsole = console.AddComponent<PAConsole>();

@@ -118,7 +118,7 @@ namespace Tests
 				Assert.False(panel);
 				EngineLoop.RunFrame();
 				Assert.True(town.isDead);
-				Assert.False(town.region.regionalBuilding);
+				Assert.Equal("deadtowncenter", town.region.regionalBuilding.prefab.name);
 				Assert.All(town.buildings.houses, h => Assert.True(h.GetComponent<ResidentialBuilding>().isDead));
 			}
 			finally
