@@ -99,6 +99,7 @@ namespace Start
 			GameData.instance.RegisterObject(player);
 			GameData.instance.RegisterObject(Asset<AiPlayerPersonality>("rival", p => p.freeUnlocks = new List<TechTreeUnlock>()));
 			GameData.instance.RegisterObject(Asset<AiPlayerNameList>("rivalnames", l => { l.names = new List<string> { "Acme", "Globex", "Initech" }; l.suffixes = new List<string> { "Industries", "Corp" }; }));
+			Bankruptcy.Register(prefab);
 		}
 
 		/// <summary>

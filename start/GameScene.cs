@@ -351,6 +351,7 @@ namespace Start
 			Warehouses.Setup(managers, ui);
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
+			Bankruptcy.Setup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
