@@ -47,6 +47,8 @@ namespace Start
 		{
 			// The console's smallloan books its money under the cheats' bill category.
 			managers.GetComponentInChildren<MoneyManager>(true).cheatCategory = Data<MoneyBillCategory>("cheats");
+			// The player's loans other than the starter loan are counted in the loans' statistic.
+			Object.FindObjectOfType<HumanPlayer>(true).GetComponent<LoansAgent>().loanStat = Asset<Stat>("loanstaken", s => { });
 			GameObject screen = Child("Bankruptcy", ui, false);
 			screen.AddComponent<RectTransform>();
 			BankruptcyUI view = screen.AddComponent<BankruptcyUI>();

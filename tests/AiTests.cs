@@ -14,7 +14,7 @@ namespace Tests
 		/// past its headquarters the rival builds its warehouse and a producer and earns from its sales; the rival's offer for a
 		/// region of the player's, made by its expansion agent and by the console, is answered in the offer window.
 		/// </summary>
-		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
+		internal static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
 		[Fact]
 		public void RivalsAreCreatedThinkAndBuyShares()

@@ -39,6 +39,7 @@ namespace ProjectAutomata.ContentCreationModels
         
         public override void LoadData()
         {
+            obj.type = type;
             obj.title = displayName;
             obj.icon = ContentCreationUtil.ResolveAsset<SVGImporter.SVGAsset>(svgIcon);
             obj.amount = amount;

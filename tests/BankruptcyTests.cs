@@ -1,0 +1,153 @@
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// A company that fails: the player's bankruptcy screen with its loan and its game over, a bankrupt rival's assets at auction, and
+	/// the hostile takeover of the player's company.
+	/// </summary>
+	public class BankruptcyTests
+	{
+		static IMoneyAgent money => Player.localPlayer.money;
+
+		static bool Shown(string name) => Object.FindObjectsOfType<Transform>(true).Any(t => t.name == name && t.gameObject.activeInHierarchy);
+
+		// In the red until the month's end, when the bankruptcy screen shows (its toggles follow a moment later).
+		static void GoBankrupt(IMoneyAgent agent, string shown)
+		{
+			MoneyManager.instance.SetBalance(agent, -1000);
+			GameStart.Click("Speed3");
+			GameStart.RunUntil(() => Shown(shown), 3000);
+			Assert.True(Shown(shown), shown);
+		}
+
+		[Fact]
+		public void TheBankruptcyLoanLetsPlayGoOnAndGivingUpEndsTheGame()
+		{
+			try
+			{
+				GameStart.NewGame();
+				GoBankrupt(money, "TakeLoan");
+				EngineLoop.RunFrames(2);
+				Assert.Equal(SpeedControls.PAUSE_SPEED_LEVEL, SpeedControls.instance.level);
+				GameStart.Click("TakeLoan");
+				Assert.Contains(Player.localPlayer.loans.loans, l => l.type == LoanType.BANKRUPTCY);
+				Assert.True(MoneyManager.instance.GetBalance(money) > 0);
+				Assert.False(Shown("Bankruptcy"));
+
+				GoBankrupt(money, "GiveUp");
+				GameStart.Click("GiveUp");
+				GameStart.RunUntil(() => Shown("ReturnToMainMenu"), 300);
+				Assert.False(Shown("TakeLoan"));
+				GameStart.Click("ReturnToMainMenu");
+				GameStart.RunUntil(() => MainMenu.IsShown, 300);
+				Assert.True(MainMenu.IsShown);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
+		public void WithNoLoanSlotLeftTheBankruptcyLoanIsRefused()
+		{
+			try
+			{
+				GameStart.NewGame();
+				// The starter loan and two town loans fill the three loan slots.
+				GameStart.Click("Loans");
+				for (int i = 0; i < 2; i++)
+				{
+					GameStart.Click("Offers");
+					GameStart.Click("Offer1");
+					GameStart.Click("TakeLoan");
+				}
+				GameStart.Click("Loans");
+				Assert.Equal(3, Player.localPlayer.loans.loans.Count);
+				GoBankrupt(money, "ReturnToMainMenu");
+				Assert.False(Shown("TakeLoan"));
+				double balance = MoneyManager.instance.GetBalance(money);
+				Object.FindObjectOfType<BankruptcyUI>().TakeLoan();
+				Assert.DoesNotContain(Player.localPlayer.loans.loans, l => l.type == LoanType.BANKRUPTCY);
+				Assert.Equal(balance, MoneyManager.instance.GetBalance(money));
+				Assert.True(Shown("Bankruptcy"));
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		/// <summary>A career game with a rival, whose headquarters stand once the player's do.</summary>
+		static AiPlayer NewGameWithRival()
+		{
+			GameStart.Menu();
+			GameStart.Click("Career");
+			GameStart.Click("RIVALS Next");
+			GameStart.Play();
+			GameStart.Click("Speed1");
+			GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
+			GameStart.Click("Headquarters");
+			int hq = Enumerable.Range(0, World.Size * World.Size).First(t => t % World.Size > 4 && t / World.Size > 4 && t % World.Size < World.Size - 4 && RegionManager.instance.GetRegionByTile(t)?.settlement != null
+				&& Enumerable.Range(-2, 5).All(d => AiTests.Free(t + d) && AiTests.Free(t + d * World.Size)));
+			Start.Program.PointAtTile(hq % World.Size, hq / World.Size);
+			EngineLoop.RunFrames(3);
+			GameStart.Press(KeyCode.Mouse0);
+			GameStart.RunUntil(() => Player.localPlayer.hqBuilt, 120);
+			Assert.True(Player.localPlayer.hqBuilt);
+			AiPlayer ai = AiPlayerManager.instance.aiPlayers.First();
+			GameStart.RunUntil(() => ai.hqBuilt, 600);
+			Assert.True(ai.hqBuilt);
+			return ai;
+		}
+
+		[Fact]
+		public void ABankruptRivalsAssetsAreWonAtAuction()
+		{
+			try
+			{
+				AiPlayer ai = NewGameWithRival();
+				Region hqRegion = ai.hq.region;
+				GoBankrupt(ai.money, "Auction");
+				Assert.DoesNotContain(ai, AiPlayerManager.instance.aiPlayers);
+				AssetsAuctionInfoUI info = Object.FindObjectOfType<AssetsAuctionInfoUI>();
+				Assert.Equal(ai.actorName, info.sellerName);
+				Assert.Equal(1, info.regionCount);
+				GameStart.Click("Bid");
+				Assert.Same(Player.localPlayer, AuctionsManager.instance.currentAuction.highestBid.bidder);
+				GameStart.RunUntil(() => AuctionsManager.instance.currentAuction == null, 600);
+				Assert.Same(Player.localPlayer, PermitManager.instance.GetPermitOwner(hqRegion, PermitManager.instance.fullPermit));
+				Assert.False(ai);
+			}
+			finally
+			{
+				EngineLoop.RunFrames(60);
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
+		public void ARivalWithAllTheSharesTakesTheCompanyOver()
+		{
+			try
+			{
+				AiPlayer ai = NewGameWithRival();
+				for (int i = 0; i < 10; i++) Start.Scenes.Console("force_purchase_shares");
+				EngineLoop.RunFrames(60);
+				Assert.True(Shown("HostileTakeover"));
+				GameStart.Click("ReturnToMainMenu");
+				GameStart.RunUntil(() => MainMenu.IsShown, 300);
+				Assert.True(MainMenu.IsShown);
+			}
+			finally
+			{
+				EngineLoop.RunFrames(60);
+				GameStart.Quit();
+			}
+		}
+	}
+}
