@@ -16,18 +16,24 @@ namespace Tests
 		/// </summary>
 		internal static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
+		/// <summary>A career game with the rivals option at "Some", on to the headquarters' build mode.</summary>
+		internal static void NewGameWithRivals()
+		{
+			GameStart.Menu();
+			GameStart.Click("Career");
+			GameStart.Click("RIVALS Next");
+			GameStart.Play();
+			GameStart.Click("Speed1");
+			GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
+			GameStart.Click("Headquarters");
+		}
+
 		[Fact]
 		public void RivalsAreCreatedThinkAndBuyShares()
 		{
 			try
 			{
-				GameStart.Menu();
-				GameStart.Click("Career");
-				GameStart.Click("RIVALS Next");
-				GameStart.Play();
-				GameStart.Click("Speed1");
-				GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
-				GameStart.Click("Headquarters");
+				NewGameWithRivals();
 				// The headquarters go to the smallest region, so the rival starts in a larger one, where its two zones fit more often.
 				Region smallest = RegionManager.instance.regions.Where(r => r.settlement != null).OrderBy(r => r.tiles.count).First();
 				int hq = Enumerable.Range(0, World.Size * World.Size).First(t => RegionManager.instance.GetRegionByTile(t) == smallest && t % World.Size > 4 && t / World.Size > 20 && t % World.Size < World.Size - 20 && Enumerable.Range(-2, 5).All(d => Free(t + d) && Free(t + d * World.Size)));

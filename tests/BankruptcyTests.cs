@@ -85,13 +85,7 @@ namespace Tests
 		/// <summary>A career game with a rival, whose headquarters stand once the player's do.</summary>
 		static AiPlayer NewGameWithRival()
 		{
-			GameStart.Menu();
-			GameStart.Click("Career");
-			GameStart.Click("RIVALS Next");
-			GameStart.Play();
-			GameStart.Click("Speed1");
-			GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 300);
-			GameStart.Click("Headquarters");
+			AiTests.NewGameWithRivals();
 			int hq = Enumerable.Range(0, World.Size * World.Size).First(t => t % World.Size > 4 && t / World.Size > 4 && t % World.Size < World.Size - 4 && RegionManager.instance.GetRegionByTile(t)?.settlement != null
 				&& Enumerable.Range(-2, 5).All(d => AiTests.Free(t + d) && AiTests.Free(t + d * World.Size)));
 			Start.Program.PointAtTile(hq % World.Size, hq / World.Size);
