@@ -82,10 +82,38 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void NothingLeftAtTheMonthsEndIsNoBankruptcy()
+		{
+			try
+			{
+				GameStart.NewGame();
+				MoneyManager.instance.SetBalance(money, 0);
+				GameStart.Click("Speed3");
+				GameStart.RunUntil(() => TimeManager.instance.today.Month == 2, 3000);
+				EngineLoop.RunFrames(60);
+				Assert.Equal(2, TimeManager.instance.today.Month);
+				Assert.False(Shown("Bankruptcy"));
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
 		/// <summary>A career game with a rival, whose headquarters stand once the player's do.</summary>
 		static AiPlayer NewGameWithRival()
 		{
 			AiTests.NewGameWithRivals();
+			PlaceHeadquarters();
+			AiPlayer ai = AiPlayerManager.instance.aiPlayers.First();
+			GameStart.RunUntil(() => ai.hqBuilt, 600);
+			Assert.True(ai.hqBuilt);
+			return ai;
+		}
+
+		static void PlaceHeadquarters()
+		{
 			int hq = Enumerable.Range(0, World.Size * World.Size).First(t => t % World.Size > 4 && t / World.Size > 4 && t % World.Size < World.Size - 4 && RegionManager.instance.GetRegionByTile(t)?.settlement != null
 				&& Enumerable.Range(-2, 5).All(d => AiTests.Free(t + d) && AiTests.Free(t + d * World.Size)));
 			Start.Program.PointAtTile(hq % World.Size, hq / World.Size);
@@ -93,12 +121,9 @@ namespace Tests
 			GameStart.Press(KeyCode.Mouse0);
 			GameStart.RunUntil(() => Player.localPlayer.hqBuilt, 120);
 			Assert.True(Player.localPlayer.hqBuilt);
-			AiPlayer ai = AiPlayerManager.instance.aiPlayers.First();
-			GameStart.RunUntil(() => ai.hqBuilt, 600);
-			Assert.True(ai.hqBuilt);
-			return ai;
 		}
 
+		// The rival's headquarters are taken down; its region and any other building of its go to the auction's winner.
 		[Fact]
 		public void ABankruptRivalsAssetsAreWonAtAuction()
 		{
@@ -106,6 +131,7 @@ namespace Tests
 			{
 				AiPlayer ai = NewGameWithRival();
 				Region hqRegion = ai.hq.region;
+				System.Collections.Generic.List<Building> assets = ai.buildings.Where(b => b != ai.hq).ToList();
 				GoBankrupt(ai.money, "Auction");
 				Assert.DoesNotContain(ai, AiPlayerManager.instance.aiPlayers);
 				AssetsAuctionInfoUI info = Object.FindObjectOfType<AssetsAuctionInfoUI>();
@@ -115,6 +141,7 @@ namespace Tests
 				Assert.Same(Player.localPlayer, AuctionsManager.instance.currentAuction.highestBid.bidder);
 				GameStart.RunUntil(() => AuctionsManager.instance.currentAuction == null, 600);
 				Assert.Same(Player.localPlayer, PermitManager.instance.GetPermitOwner(hqRegion, PermitManager.instance.fullPermit));
+				Assert.All(assets, b => Assert.Same(Player.localPlayer, b.GetOwner()));
 				Assert.False(ai);
 			}
 			finally
@@ -136,6 +163,30 @@ namespace Tests
 				GameStart.Click("ReturnToMainMenu");
 				GameStart.RunUntil(() => MainMenu.IsShown, 300);
 				Assert.True(MainMenu.IsShown);
+			}
+			finally
+			{
+				EngineLoop.RunFrames(60);
+				GameStart.Quit();
+			}
+		}
+
+		// A share bundle is not sold while its company has no headquarters, nor to a buyer who cannot pay for it.
+		[Fact]
+		public void SharesAreNotSoldWithoutHeadquartersOrToABuyerWithoutMoney()
+		{
+			try
+			{
+				AiTests.NewGameWithRivals();
+				AiPlayer ai = AiPlayerManager.instance.aiPlayers.First();
+				Start.Scenes.Console("force_purchase_shares");
+				Assert.Equal(0, Player.localPlayer.Get<CompanySharesAgent>().CountBundlesOwnedByCompetition());
+				PlaceHeadquarters();
+				MoneyManager.instance.SetBalance(ai.money, 0);
+				double balance = MoneyManager.instance.GetBalance(money);
+				Start.Scenes.Console("force_purchase_shares");
+				Assert.Equal(0, Player.localPlayer.Get<CompanySharesAgent>().CountBundlesOwnedByCompetition());
+				Assert.Equal(balance, MoneyManager.instance.GetBalance(money));
 			}
 			finally
 			{
