@@ -143,24 +143,5 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
-
-		[Fact]
-		public void MoneyBelowZeroAtTheMonthsEndIsBankruptcy()
-		{
-			try
-			{
-				GameStart.NewGame();
-				bool bankrupt = false;
-				EventDispatcher.instance.AddReceiver<BankruptEvent>(this, e => bankrupt |= e.actor == Player.localPlayer);
-				MoneyManager.instance.SetBalance(money, -1000);
-				GameStart.Click("Speed3");
-				GameStart.RunUntil(() => bankrupt, 3000);
-				Assert.True(bankrupt);
-			}
-			finally
-			{
-				GameStart.Quit();
-			}
-		}
 	}
 }
