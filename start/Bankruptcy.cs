@@ -43,12 +43,12 @@ namespace Start
 		/// The scene's fullscreen panels: the bankruptcy screen (the loan's terms, TakeLoan and GiveUp while a bankruptcy loan may be
 		/// taken, else the game over with ReturnToMainMenu) and the hostile takeover's (ReturnToMainMenu). Both pause the game.
 		/// </summary>
-		public static void Setup(GameObject managers, GameObject ui)
+		public static void Setup(GameObject managers, GameObject actors, GameObject ui)
 		{
 			// The console's smallloan books its money under the cheats' bill category.
 			managers.GetComponentInChildren<MoneyManager>(true).cheatCategory = Data<MoneyBillCategory>("cheats");
 			// The player's loans other than the starter loan are counted in the loans' statistic.
-			Object.FindObjectOfType<HumanPlayer>(true).GetComponent<LoansAgent>().loanStat = Asset<Stat>("loanstaken", s => { });
+			actors.transform.Find("Player").GetComponent<LoansAgent>().loanStat = Asset<Stat>("loanstaken", s => { });
 			GameObject screen = Child("Bankruptcy", ui, false);
 			screen.AddComponent<RectTransform>();
 			BankruptcyUI view = screen.AddComponent<BankruptcyUI>();

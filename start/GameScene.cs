@@ -351,7 +351,7 @@ namespace Start
 			Warehouses.Setup(managers, ui);
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
-			Bankruptcy.Setup(managers, ui);
+			Bankruptcy.Setup(managers, actors, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
