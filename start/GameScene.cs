@@ -353,6 +353,7 @@ namespace Start
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
 			GameConsole.Setup(managers, ui);
+			Bankruptcy.Setup(managers, actors, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
