@@ -281,12 +281,13 @@ namespace ProjectAutomata
             }
 
             var intermediateTiles = ListPool<int>.Get();
-            // Every tile the span passes over must be unblocked. The pooled list is returned on
-            // every exit path.
+            // Every tile the span passes over must be free of buildings and resources; the networks
+            // that it crosses (the OverpassManager's check) may lie under it. The pooled list is
+            // returned on every exit path.
             PathHelper.GetTilesInbetweenWormhole(entrance, exit, false, intermediateTiles);
             for (int i = 0; i < intermediateTiles.Count; i++)
             {
-                if (World.Block.IsBlocked(intermediateTiles[i]))
+                if (World.Block.IsBlocked(intermediateTiles[i], BlockReason.Building | BlockReason.ResourceNode))
                 {
                     str = LocalizedTextTable.instance.cannotBuildHereError;
                     ListPool<int>.Return(intermediateTiles);

@@ -21,7 +21,7 @@ namespace Start
 			("Farms", ConstructionBarCommandBehaviour.OPEN_FARMS_MENU), ("Factories", ConstructionBarCommandBehaviour.OPEN_FACTORIES_MENU),
 			("Logistics", ConstructionBarCommandBehaviour.OPEN_LOGISTICS_MENU), ("Networks", ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU),
 			("Terraforming", ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU), ("Demolish", ConstructionBarCommandBehaviour.START_DEMOLISH_MODE),
-			("Undo", ConstructionBarCommandBehaviour.UNDO) };
+			("Undo", ConstructionBarCommandBehaviour.UNDO), ("Overpasses", ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU) };
 
 		/// <summary>The bar's commands and the undo key (Backspace), assets without a content model.</summary>
 		public static void Register()
@@ -78,6 +78,7 @@ namespace Start
 			ConfirmationPopup terraformPopup = Child("TerraformPopup", ui).AddComponent<ConfirmationPopup>();
 			Child(nameof(BuildModeConnectivityNetwork), modes).AddComponent<BuildModeConnectivityNetwork>().resourcesToFade = build.resourcesToFade;
 			Child(nameof(TerraformingEditMode), modes).AddComponent<TerraformingEditMode>().confirmationPopup = terraformPopup;
+			BarCommands.Setup(modes, ui);
 
 			// The bar: a button a command, and the open menu, a group a category with an entry a building.
 			GameObject bar = Child("ConstructionBar", ui);

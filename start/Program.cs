@@ -65,6 +65,9 @@ namespace Start
 						var (cx, cy) = Transport.Coast(coast[0], coast[1], coast[2]);
 						PointAtTile(cx, cy);
 						break;
+					case "spot":
+						BarCommands.Spot(arg);
+						break;
 					case "show":
 						Debug.Log(Show(arg));
 						break;

@@ -154,6 +154,75 @@ namespace Tests
 			Assert.True(Balance < paid);
 		}
 
+		// A road laid north to south across the middle of a flat square, and the bridges and tunnels menu opened.
+		static int RoadAcrossFlatSquare()
+		{
+			NewGame("NETWORKS");
+			int c = Start.BarCommands.FlatSquare();
+			ManagerBehaviour<CameraManager>.instance.LookAt(c);
+			GameStart.Click("Road");
+			Drag(c - 2 * World.Size, c + 2 * World.Size);
+			GameStart.Press(KeyCode.Mouse1);
+			GameStart.Click("OVERPASSES");
+			GameStart.RunUntil(() => GameObject.Find("Road overpass"), 30);
+			return c;
+		}
+
+		// The road's bridges and tunnels after an overpass dragged from one tile to another.
+		static TunnelBridgeModule Overpass(int from, int to)
+		{
+			GameStart.Click("Road overpass");
+			Drag(from, to);
+			return ConnectivityNetworks.Road.realityLayer.GetModule<TunnelBridgeModule>();
+		}
+
+		static void ClickTile(int tile)
+		{
+			ManagerBehaviour<CameraManager>.instance.LookAt(tile);
+			EngineLoop.RunFrames(2);
+			Tile.GetCoordinates(tile, out int x, out int y);
+			Start.Program.PointAtTile(x, y);
+			EngineLoop.RunFrames(2);
+			GameStart.Press(KeyCode.Mouse0);
+		}
+
+		// An overpass from the bridges and tunnels menu over a road (a piece on ramps: approach, ramp, ramp, departure) and a road tunnel
+		// through a hill (a click on its mouth), each built and paid for.
+		[Fact]
+		public void OverpassAndTunnelBuiltAndPaid()
+		{
+			int c = RoadAcrossFlatSquare();
+			double before = Balance;
+			TunnelBridgeModule bridges = Overpass(c - 2, c + 2);
+			Assert.True(bridges.TryGetBridgeExit(c - 1, out int exit) && exit == c + 1);
+			Assert.True(ConnectivityNetworks.Road.realityLayer.At(c - 2) && ConnectivityNetworks.Road.realityLayer.At(c + 2));
+			Assert.Equal(10000.0, before - Balance, 1);
+
+			var (mouth, end) = Start.BarCommands.Tunnel(t => !World.Water.IsWater(t) && !World.Block.IsBlocked(t, BlockReason.CantBuildNetwork | BlockReason.NonFlat));
+			before = Balance;
+			GameStart.Click("Road tunnel");
+			ClickTile(mouth);
+			Assert.True(bridges.TryGetBridgeOrTunnelExit(mouth, out exit) && exit == end);
+			Assert.True(Balance < before);
+		}
+
+		// An overpass whose ramp would stand on the road is refused, as is a tunnel whose way in lies in the water; neither costs anything.
+		[Fact]
+		public void OverpassOnTheRoadAndTunnelFromTheWaterRefused()
+		{
+			int c = RoadAcrossFlatSquare();
+			double before = Balance;
+			TunnelBridgeModule bridges = Overpass(c - 1, c + 3);
+			Assert.False(bridges.TryGetBridgeExit(c, out _));
+			Assert.False(ConnectivityNetworks.Road.realityLayer.At(c + 3));
+
+			int mouth = Start.BarCommands.Tunnel(World.Water.IsWater).mouth;
+			GameStart.Click("Road tunnel");
+			ClickTile(mouth);
+			Assert.False(bridges.TryGetBridgeOrTunnelExit(mouth, out _));
+			Assert.Equal(before, Balance);
+		}
+
 		static void Confirm()
 		{
 			EngineLoop.RunFrames(20);

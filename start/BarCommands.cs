@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using static Start.Scenes;
+
+namespace Start
+{
+	/// <summary>
+	/// The construction bar's other commands (start/Building.cs registers them): Overpasses opens the bridges and tunnels menu (the
+	/// networks' bridge and tunnel tiers, data/base/content/net-*-ui.json), whose entries start the overpass mode (a piece of network
+	/// dragged over another, on ramps) and the tunnel mode (a click on a tunnel's mouth, which the wormhole manager finds under hills).
+	/// </summary>
+	public static class BarCommands
+	{
+		public static void Setup(GameObject modes, GameObject ui)
+		{
+			Child(nameof(BuildModeOverPasses), modes).AddComponent<BuildModeOverPasses>();
+			BuildModeConnectivityWormholes tunnels = Child(nameof(BuildModeConnectivityWormholes), modes).AddComponent<BuildModeConnectivityWormholes>();
+			tunnels.highlightMaterial = new Material((Shader)null) { name = "TunnelHighlight" };
+		}
+
+		/// <summary>
+		/// The script's `spot` verb, the player's eye on a random world: `spot flat DX DY` moves the pointer DX, DY tiles off the centre
+		/// of the first square of free land at one height (2 tiles around it), `spot tunnel` onto the mouth of the first tunnel that the
+		/// wormhole manager found with free land before it and past its other end, `spot shoretunnel` of the first with water before it;
+		/// where the tile is off the screen, the camera looks at it first.
+		/// </summary>
+		public static void Spot(string arg)
+		{
+			string[] args = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (spotWorld != World.instance)
+			{
+				// Found once a world, before the player builds on it.
+				spotWorld = World.instance;
+				flat = FlatSquare();
+			}
+			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : Tunnel(args[0] == "tunnel" ? Free : World.Water.IsWater).mouth;
+			Tile.GetCoordinates(tile, out int x, out int y);
+			Debug.Log("spot " + arg + ": tile " + x + " " + y);
+			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
+			if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
+				CameraManager.instance.LookAt(tile);
+			Program.PointAtTile(x, y);
+		}
+
+		static World spotWorld;
+		static int flat;
+
+		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
+
+		/// <summary>The centre of the first square of free land at one height, 2 tiles around it, 20 tiles off the map's edges.</summary>
+		public static int FlatSquare()
+		{
+			for (int y = 20; y < World.Size - 20; y++)
+				for (int x = 20; x < World.Size - 20; x++)
+				{
+					int height = World.Height.GetMaxHeight(Tile.GetIndex(x, y));
+					if (Enumerable.Range(-2, 5).All(i => Enumerable.Range(-2, 5).All(j => Free(Tile.GetIndex(x + i, y + j)) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
+						return Tile.GetIndex(x, y);
+				}
+			return -1;
+		}
+
+		/// <summary>The first tunnel (its mouth and its other end) that the wormhole manager found whose tile before it passes the test, with free land past its other end, 10 tiles off the map's edges.</summary>
+		public static (int mouth, int exit) Tunnel(Func<int, bool> before)
+		{
+			foreach (var (mouth, exit) in WormholeManager.instance.wormholes.GetSafe(WormholeType.TUNNEL).OrderBy(w => w.Key))
+			{
+				byte dir = Tile.GetDirectionNonAdjacent(mouth, exit);
+				int ahead = Tile.Move(mouth, Tile.InvertDirection(dir)), past = Tile.Move(exit, dir);
+				Tile.GetCoordinates(mouth, out int x, out int y);
+				if (x > 10 && y > 10 && x < World.Size - 10 && y < World.Size - 10 && Tile.IsValid(ahead) && Tile.IsValid(past) && before(ahead) && Free(past))
+					return (mouth, exit);
+			}
+			return (-1, -1);
+		}
+	}
+}
