@@ -134,6 +134,18 @@ namespace ProjectAutomata
 			return (_directions[to] & (1 << back)) == 0;
 		}
 
+		/// <summary>
+		/// A truck's way takes no step that the tiles' directions forbid.
+		/// </summary>
+		public override int OnVehiclePathfinderGetCost(int from, int to, int currentCost)
+		{
+			if (currentCost == int.MaxValue || !Tile.IsAdjacent(from, to))
+				return currentCost;
+			Tile.GetCoordinates(from, out int fromX, out int fromY);
+			Tile.GetCoordinates(to, out int toX, out int toY);
+			return IsTraversable(fromX, fromY, toX, toY) ? currentCost : int.MaxValue;
+		}
+
 		public override void OnPreRemove(int tile)
 		{
 			_oneWay[tile] = 0;

@@ -10,9 +10,20 @@ namespace Start
 	/// The construction bar's other commands (start/Building.cs registers them): Overpasses opens the bridges and tunnels menu (the
 	/// networks' bridge and tunnel tiers, data/base/content/net-*-ui.json), whose entries start the overpass mode (a piece of network
 	/// dragged over another, on ramps) and the tunnel mode (a click on a tunnel's mouth, which the wormhole manager finds under hills).
+	/// The road's one-way config adds a one-way entry to the Networks menu and to this one: a one-way road lets traffic go the way
+	/// that it was dragged only (the road's one-way module, start/Transport.cs).
 	/// </summary>
 	public static class BarCommands
 	{
+		/// <summary>The road's one-way config, a field that the content model leaves out.</summary>
+		public static void Register()
+		{
+			ConnectivityNetworkUiConfig roads = Data<ConnectivityNetworkUiConfig>("roads");
+			roads.oneWay = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road", description = "Traffic goes the way that the road was dragged." };
+			roads.oneWayBridges = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road overpass" };
+			roads.oneWayTunnels = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road tunnel" };
+		}
+
 		public static void Setup(GameObject modes, GameObject ui)
 		{
 			Child(nameof(BuildModeOverPasses), modes).AddComponent<BuildModeOverPasses>();

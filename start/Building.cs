@@ -31,6 +31,7 @@ namespace Start
 				var (name, behaviour) = commands[i];
 				GameData.instance.RegisterObject(Asset<ConstructionBarCommand>(name, c => { c.commandId = name; c.commandName = name; c.behaviour = behaviour; c.uiOrder = i; }));
 			}
+			BarCommands.Register();
 			GameData.instance.RegisterObject(Asset<InputButton>("Undo", b => { b.displayName = "Undo"; b.keys = new[] { new Key { keyCode = KeyCode.Backspace } }; }));
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using ProjectAutomata;
 using UnityEngine;
 using Xunit;
@@ -221,6 +222,30 @@ namespace Tests
 			ClickTile(mouth);
 			Assert.False(bridges.TryGetBridgeOrTunnelExit(mouth, out _));
 			Assert.Equal(before, Balance);
+		}
+
+		// The Networks menu's one-way entry (the road's one-way config) lays a road whose traffic goes the way that it was dragged: a truck's
+		// way finds it from its first tile to its last, not back.
+		[Fact]
+		public void OneWayRoadKeepsItsDirection()
+		{
+			NewGame("NETWORKS");
+			int c = Start.BarCommands.FlatSquare();
+			ManagerBehaviour<CameraManager>.instance.LookAt(c);
+			GameStart.Click("One-way road");
+			Drag(c - 2, c + 2);
+			ConnectivityNetworkLayer road = ConnectivityNetworks.Road.realityLayer;
+			Assert.True(road.GetModule<OneWayTraversabilityModule>().IsOneWayTile(c));
+			Assert.True(Route(c - 2, c + 2));
+			Assert.False(Route(c + 2, c - 2));
+		}
+
+		// Whether a truck finds a way on the roads (the search may run on another thread).
+		static bool Route(int from, int to)
+		{
+			Path path = ConnectivityNetworks.Road.vehiclePathfinder.FindPath(from, to);
+			SpinWait.SpinUntil(() => path.isReady, 5000);
+			return path.wasFound;
 		}
 
 		static void Confirm()
