@@ -11,7 +11,9 @@ namespace Start
 	/// networks' bridge and tunnel tiers, data/base/content/net-*-ui.json), whose entries start the overpass mode (a piece of network
 	/// dragged over another, on ramps) and the tunnel mode (a click on a tunnel's mouth, which the wormhole manager finds under hills).
 	/// The road's one-way config adds a one-way entry to the Networks menu and to this one: a one-way road lets traffic go the way
-	/// that it was dragged only (the road's one-way module, start/Transport.cs).
+	/// that it was dragged only (the road's one-way module, start/Transport.cs). Eyedropper: a click on one of the player's buildings
+	/// starts placing another of it, which takes its settings; with Left Ctrl held, a click on one and then on another of its kind
+	/// copies the first one's settings (its name, its destinations) to the second.
 	/// </summary>
 	public static class BarCommands
 	{
@@ -22,6 +24,7 @@ namespace Start
 			roads.oneWay = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road", description = "Traffic goes the way that the road was dragged." };
 			roads.oneWayBridges = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road overpass" };
 			roads.oneWayTunnels = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road tunnel" };
+			GameData.instance.RegisterObject(Asset<InputButton>("EyedropperSettings", b => { b.displayName = "Copy settings only"; b.keys = new[] { new Key { keyCode = KeyCode.LeftControl } }; }));
 		}
 
 		public static void Setup(GameObject modes, GameObject ui)
@@ -29,6 +32,9 @@ namespace Start
 			Child(nameof(BuildModeOverPasses), modes).AddComponent<BuildModeOverPasses>();
 			BuildModeConnectivityWormholes tunnels = Child(nameof(BuildModeConnectivityWormholes), modes).AddComponent<BuildModeConnectivityWormholes>();
 			tunnels.highlightMaterial = new Material((Shader)null) { name = "TunnelHighlight" };
+			BuildEyedropperMode eyedropper = Child(nameof(BuildEyedropperMode), modes).AddComponent<BuildEyedropperMode>();
+			GameScene.Set(eyedropper, "eyeDropperSettingsOnlyModeButton", Data<InputButton>("EyedropperSettings"));
+			eyedropper.replaceMaterial = new Material((Shader)null) { name = "Eyedropper" };
 		}
 
 		/// <summary>

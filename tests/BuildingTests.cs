@@ -163,5 +163,55 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
+
+		// The eyedropper: a click on the player's bakery starts placing another, which takes its settings (a destination slot paused);
+		// with the settings-only button held, a click on the first and then on the second copies the first's settings again. A click on a
+		// building that is not the player's (a town's) starts nothing.
+		[Fact]
+		public void EyedropperPlacesAnotherAndCopiesItsSettings()
+		{
+			try
+			{
+				NewGameWithHeadquarters();
+				Open("FACTORIES", "Bakery");
+				int first = Tile(false);
+				ClickAt(first);
+				GameStart.Press(KeyCode.Mouse1);
+				Building bakery = BuildingManager.instance.GetBuilding(first);
+				ManualDestinationSlot slot = bakery.GetComponent<ManualDestinationManager>().slots[0];
+				slot.paused = true;
+				GameStart.Click("EYEDROPPER");
+				ClickAt(first);
+				Assert.Equal(bakery.prefab, BuildBuildingMode.instance.currentPrefab);
+				double before = Balance;
+				int second = Tile(false);
+				ClickAt(second);
+				Building copy = BuildingManager.instance.GetBuilding(second);
+				Assert.Equal(bakery.prefab, copy.prefab);
+				Assert.Equal(before - 100000, Balance);
+				Assert.True(copy.GetComponent<ManualDestinationManager>().slots[0].paused);
+
+				GameStart.Press(KeyCode.Mouse1);
+				slot.paused = false;
+				GameStart.Click("EYEDROPPER");
+				Input.SetKey(KeyCode.LeftControl, true);
+				ClickAt(first);
+				ClickAt(second);
+				Input.SetKey(KeyCode.LeftControl, false);
+				Assert.False(copy.GetComponent<ManualDestinationManager>().slots[0].paused);
+				Assert.False(BuildBuildingMode.instance.enabled);
+
+				Building town = BuildingManager.instance.buildingsList.First(b => !(b.buildingOwner is Player));
+				CameraManager.instance.LookAt(town.tile);
+				EngineLoop.RunFrames(2);
+				ClickAt(town.tile);
+				Assert.Equal(town, BuildingManager.instance.GetBuilding(MousePos.tileIndex));
+				Assert.False(BuildBuildingMode.instance.enabled);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
 	}
 }
