@@ -22,7 +22,7 @@ namespace Start
 			("Logistics", ConstructionBarCommandBehaviour.OPEN_LOGISTICS_MENU), ("Networks", ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU),
 			("Terraforming", ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU), ("Demolish", ConstructionBarCommandBehaviour.START_DEMOLISH_MODE),
 			("Undo", ConstructionBarCommandBehaviour.UNDO), ("Overpasses", ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU),
-			("Eyedropper", ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE) };
+			("Eyedropper", ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE), ("Query", ConstructionBarCommandBehaviour.START_QUERY_TOOL) };
 
 		/// <summary>The bar's commands and the undo key (Backspace), assets without a content model.</summary>
 		public static void Register()

@@ -131,7 +131,7 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The query tool: its window (opened by the HUD's Query button) shows the title and the figures of what is under the pointer,
+		/// The query tool: its window (opened by the HUD's Query button or the bar's Query command) shows the title and the figures of what is under the pointer,
 		/// which the global query provider picks; the provider's figures are named after its fields.
 		/// </summary>
 		static void QueryTool(GameObject ui)
@@ -158,7 +158,8 @@ namespace Start
 			Tools.Text(row, "Name", typeof(IQueryParameter), "name");
 			Tools.Text(row, "Value", typeof(IQueryParameter), "value", " ");
 			query.listLeaf = List(Tools.Part("Parameters", query.window), typeof(QueryToolUI).GetField(nameof(QueryToolUI.parameters)), row.GetComponent<DataBindingListElement>());
-			UIButton("Query", ui.transform.Find("HUD").gameObject, query.Toggle);
+			// The HUD's Query button makes the bar's Query command's call.
+			UIButton("Query", ui.transform.Find("HUD").gameObject, () => Data<ConstructionBarCommand>("Query").Execute(false));
 		}
 
 		/// <summary>

@@ -213,5 +213,34 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
+
+		// The bar's Query command: it takes no click before the headquarters; after them it opens the query tool, which shows the building
+		// under the pointer, and closes it.
+		[Fact]
+		public void QueryCommandOpensAndClosesTheQueryTool()
+		{
+			try
+			{
+				GameStart.NewGame();
+				GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 200);
+				GameStart.Click("QUERY");
+				Assert.False(QueryToolUI.instance.active);
+				Open(null, "Headquarters");
+				int hq = Tile(false);
+				ClickAt(hq);
+				GameStart.Click("QUERY");
+				Assert.True(QueryToolUI.instance.active);
+				Building building = BuildingManager.instance.buildingsList.First(b => !(b.GetOwner() is State));
+				Input.SetMousePosition(Camera.main.WorldToScreenPoint(building.transform.position));
+				EngineLoop.RunFrames(20);
+				Assert.Equal(building.buildingName, GameStart.Text("UI/QueryTool/QueryWindow/Title"));
+				GameStart.Click("QUERY");
+				Assert.False(QueryToolUI.instance.active);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
 	}
 }
