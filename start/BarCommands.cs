@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ProjectAutomata;
+using UI.DataBindings;
 using UnityEngine;
 using static Start.Scenes;
 
@@ -13,7 +14,9 @@ namespace Start
 	/// The road's one-way config adds a one-way entry to the Networks menu and to this one: a one-way road lets traffic go the way
 	/// that it was dragged only (the road's one-way module, start/Transport.cs). Eyedropper: a click on one of the player's buildings
 	/// starts placing another of it, which takes its settings; with Left Ctrl held, a click on one and then on another of its kind
-	/// copies the first one's settings (its name, its destinations) to the second.
+	/// copies the first one's settings (its name, its destinations) to the second. Pollution (with pollution on) lists the buildings of
+	/// the pollution category: the soil cleaner takes a water a day and, while it has it, cleans the ground under it (the CPU strategy
+	/// paints its tiles clean each day); its panel's Cleaning tab (PollutionUIView) shows its water and its cleaning.
 	/// </summary>
 	public static class BarCommands
 	{
@@ -24,6 +27,15 @@ namespace Start
 			roads.oneWay = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road", description = "Traffic goes the way that the road was dragged." };
 			roads.oneWayBridges = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road overpass" };
 			roads.oneWayTunnels = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road tunnel" };
+			GameObject cleaner = Data<ProjectAutomata.Building>("cleaner").gameObject;
+			cleaner.AddComponent<BuildingEfficiency>();
+			PollutionManagementBuilding cleaning = cleaner.AddComponent<PollutionManagementBuilding>();
+			cleaning.products = new ProductList(new[] { new Product { _definition = Data<ProductDefinition>("water"), amount = 1 } });
+			cleaning.daysToCleanup = 1;
+			cleaning.terrain = PollutionManager.Terrain.GROUND;
+			GameScene.Set(cleaning, "cleanAmount", 1f);
+			cleaner.AddComponent<CleanerWarehouseClient>();
+			GameData.instance.RegisterObject(CleaningModule());
 			GameData.instance.RegisterObject(Asset<InputButton>("EyedropperSettings", b => { b.displayName = "Copy settings only"; b.keys = new[] { new Key { keyCode = KeyCode.LeftControl } }; }));
 		}
 
@@ -37,10 +49,21 @@ namespace Start
 			eyedropper.replaceMaterial = new Material((Shader)null) { name = "Eyedropper" };
 		}
 
+		// The building panel's Cleaning tab: the cleaner's water, its use a cleaning, the days that a cleaning takes and those left.
+		static BuildingPanelModule CleaningModule()
+		{
+			BuildingPanelModule module = Warehouses.Module("Cleaning", 3, typeof(PollutionManagementBuilding));
+			PollutionUIView view = module.gameObject.AddComponent<PollutionUIView>();
+			module.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = view;
+			foreach (string member in new[] { nameof(PollutionUIView.resourceAmount), nameof(PollutionUIView.resourceUsage), nameof(PollutionUIView.daysToCleanup), nameof(PollutionUIView.cleanDaysRemaining) })
+				Tools.Text(module.gameObject, member, typeof(PollutionUIView), member, member + ": ");
+			return module;
+		}
+
 		/// <summary>
 		/// The script's `spot` verb, the player's eye on a random world: `spot flat DX DY` moves the pointer DX, DY tiles off the centre
 		/// of the first square of free land at one height (2 tiles around it), `spot tunnel` onto the mouth of the first tunnel that the
-		/// wormhole manager found with free land before it and past its other end, `spot shoretunnel` of the first with water before it;
+		/// wormhole manager found with free land before it and past its other end, `spot shoretunnel` of the first with water before it, `spot hq` onto the centre of another such square, where the headquarters fit;
 		/// where the tile is off the screen, the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
@@ -51,8 +74,9 @@ namespace Start
 				// Found once a world, before the player builds on it.
 				spotWorld = World.instance;
 				flat = FlatSquare();
+				hq = FlatSquare(flat);
 			}
-			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : Tunnel(args[0] == "tunnel" ? Free : World.Water.IsWater).mouth;
+			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq : Tunnel(args[0] == "tunnel" ? Free : World.Water.IsWater).mouth;
 			Tile.GetCoordinates(tile, out int x, out int y);
 			Debug.Log("spot " + arg + ": tile " + x + " " + y);
 			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
@@ -62,16 +86,18 @@ namespace Start
 		}
 
 		static World spotWorld;
-		static int flat;
+		static int flat, hq;
 
 		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
-		/// <summary>The centre of the first square of free land at one height, 2 tiles around it, 20 tiles off the map's edges.</summary>
-		public static int FlatSquare()
+		/// <summary>The centre of the first square of free land at one height, 2 tiles around it, 20 tiles off the map's edges (and 8 off another's centre).</summary>
+		public static int FlatSquare(int other = -1)
 		{
 			for (int y = 20; y < World.Size - 20; y++)
 				for (int x = 20; x < World.Size - 20; x++)
 				{
+					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 8 && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 8)
+						continue;
 					int height = World.Height.GetMaxHeight(Tile.GetIndex(x, y));
 					if (Enumerable.Range(-2, 5).All(i => Enumerable.Range(-2, 5).All(j => Free(Tile.GetIndex(x + i, y + j)) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
 						return Tile.GetIndex(x, y);

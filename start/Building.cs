@@ -22,7 +22,8 @@ namespace Start
 			("Logistics", ConstructionBarCommandBehaviour.OPEN_LOGISTICS_MENU), ("Networks", ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU),
 			("Terraforming", ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU), ("Demolish", ConstructionBarCommandBehaviour.START_DEMOLISH_MODE),
 			("Undo", ConstructionBarCommandBehaviour.UNDO), ("Overpasses", ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU),
-			("Eyedropper", ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE), ("Query", ConstructionBarCommandBehaviour.START_QUERY_TOOL) };
+			("Eyedropper", ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE), ("Query", ConstructionBarCommandBehaviour.START_QUERY_TOOL),
+			("Pollution", ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU) };
 
 		/// <summary>The bar's commands and the undo key (Backspace), assets without a content model.</summary>
 		public static void Register()
@@ -94,6 +95,7 @@ namespace Start
 			behaviours.farmsCategory = Data<DataCategory>("farms");
 			behaviours.factoriesCategory = Data<DataCategory>("factories");
 			behaviours.logisticsCategory = Data<DataCategory>("logistics");
+			behaviours.pollutionCategory = Data<DataCategory>("pollution");
 			behaviours.hqBuilding = Data<ProjectAutomata.Building>("headquarters");
 			behaviours.openAdministrativeMenuCommand = behaviours.scenarioEditorOpenMenuCommand = Data<ConstructionBarCommand>("Administrative");
 			behaviours.standardNetworksMenuName = "Networks";
