@@ -188,7 +188,7 @@ namespace Tests
 		}
 
 		// An overpass from the bridges and tunnels menu over a road (a piece on ramps: approach, ramp, ramp, departure) and a road tunnel
-		// through a hill (a click on its mouth), each built and paid for.
+		// through a hill (a click on its mouth), each built and paid for; a truck's way goes over the one and through the other.
 		[Fact]
 		public void OverpassAndTunnelBuiltAndPaid()
 		{
@@ -198,6 +198,7 @@ namespace Tests
 			Assert.True(bridges.TryGetBridgeExit(c - 1, out int exit) && exit == c + 1);
 			Assert.True(ConnectivityNetworks.Road.realityLayer.At(c - 2) && ConnectivityNetworks.Road.realityLayer.At(c + 2));
 			Assert.Equal(10000.0, before - Balance, 1);
+			Assert.True(Route(c - 2, c + 2));
 
 			var (mouth, end) = Start.BarCommands.Tunnel(t => !World.Water.IsWater(t) && !World.Block.IsBlocked(t, BlockReason.CantBuildNetwork | BlockReason.NonFlat));
 			before = Balance;
@@ -205,6 +206,7 @@ namespace Tests
 			ClickTile(mouth);
 			Assert.True(bridges.TryGetBridgeOrTunnelExit(mouth, out exit) && exit == end);
 			Assert.True(Balance < before);
+			Assert.True(Route(mouth, end));
 		}
 
 		// An overpass whose ramp would stand on the road is refused, as is a tunnel whose way in lies in the water; neither costs anything.
