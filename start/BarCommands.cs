@@ -63,8 +63,9 @@ namespace Start
 		/// <summary>
 		/// The script's `spot` verb, the player's eye on a random world: `spot flat DX DY` moves the pointer DX, DY tiles off the centre
 		/// of the first square of free land at one height (2 tiles around it), `spot tunnel` onto the mouth of the first tunnel that the
-		/// wormhole manager found with free land before it and past its other end, `spot shoretunnel` of the first with water before it, `spot hq` onto the centre of another such square, where the headquarters fit;
-		/// where the tile is off the screen, the camera looks at it first.
+		/// wormhole manager found with free land before it and past its other end, `spot shoretunnel` of the first with water before it,
+		/// `spot hq` onto the centre of another square of flat land, where the headquarters fit; where the tile is off the screen, the
+		/// camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
 		{
