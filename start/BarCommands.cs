@@ -62,7 +62,7 @@ namespace Start
 
 		/// <summary>
 		/// The script's `spot` verb, the player's eye on a random world: `spot flat DX DY` moves the pointer DX, DY tiles off the centre
-		/// of the first square of free land at one height (2 tiles around it), `spot tunnel` onto the mouth of the first tunnel that the
+		/// of the first square of free land at one height (3 tiles around it), `spot tunnel` onto the mouth of the first tunnel that the
 		/// wormhole manager found with free land before it and past its other end, `spot shoretunnel` of the first with water before it,
 		/// `spot hq` onto the centre of another square of flat land, where the headquarters fit; where the tile is off the screen, the
 		/// camera looks at it first.
@@ -91,7 +91,7 @@ namespace Start
 
 		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
-		/// <summary>The centre of the first square of free land at one height, 2 tiles around it, 20 tiles off the map's edges (and 8 off another's centre).</summary>
+		/// <summary>The centre of the first square of free land at one height, 3 tiles around it, 20 tiles off the map's edges (and 8 off another's centre).</summary>
 		public static int FlatSquare(int other = -1)
 		{
 			for (int y = 20; y < World.Size - 20; y++)
@@ -100,7 +100,7 @@ namespace Start
 					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 8 && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 8)
 						continue;
 					int height = World.Height.GetMaxHeight(Tile.GetIndex(x, y));
-					if (Enumerable.Range(-2, 5).All(i => Enumerable.Range(-2, 5).All(j => Free(Tile.GetIndex(x + i, y + j)) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
+					if (Enumerable.Range(-3, 7).All(i => Enumerable.Range(-3, 7).All(j => Free(Tile.GetIndex(x + i, y + j)) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
 						return Tile.GetIndex(x, y);
 				}
 			return -1;
