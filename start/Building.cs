@@ -21,7 +21,9 @@ namespace Start
 			("Farms", ConstructionBarCommandBehaviour.OPEN_FARMS_MENU), ("Factories", ConstructionBarCommandBehaviour.OPEN_FACTORIES_MENU),
 			("Logistics", ConstructionBarCommandBehaviour.OPEN_LOGISTICS_MENU), ("Networks", ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU),
 			("Terraforming", ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU), ("Demolish", ConstructionBarCommandBehaviour.START_DEMOLISH_MODE),
-			("Undo", ConstructionBarCommandBehaviour.UNDO) };
+			("Undo", ConstructionBarCommandBehaviour.UNDO), ("Overpasses", ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU),
+			("Eyedropper", ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE), ("Query", ConstructionBarCommandBehaviour.START_QUERY_TOOL),
+			("Pollution", ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU) };
 
 		/// <summary>The bar's commands and the undo key (Backspace), assets without a content model.</summary>
 		public static void Register()
@@ -31,6 +33,7 @@ namespace Start
 				var (name, behaviour) = commands[i];
 				GameData.instance.RegisterObject(Asset<ConstructionBarCommand>(name, c => { c.commandId = name; c.commandName = name; c.behaviour = behaviour; c.uiOrder = i; }));
 			}
+			BarCommands.Register();
 			GameData.instance.RegisterObject(Asset<InputButton>("Undo", b => { b.displayName = "Undo"; b.keys = new[] { new Key { keyCode = KeyCode.Backspace } }; }));
 		}
 
@@ -78,6 +81,7 @@ namespace Start
 			ConfirmationPopup terraformPopup = Child("TerraformPopup", ui).AddComponent<ConfirmationPopup>();
 			Child(nameof(BuildModeConnectivityNetwork), modes).AddComponent<BuildModeConnectivityNetwork>().resourcesToFade = build.resourcesToFade;
 			Child(nameof(TerraformingEditMode), modes).AddComponent<TerraformingEditMode>().confirmationPopup = terraformPopup;
+			BarCommands.Setup(modes, ui);
 
 			// The bar: a button a command, and the open menu, a group a category with an entry a building.
 			GameObject bar = Child("ConstructionBar", ui);
@@ -91,6 +95,7 @@ namespace Start
 			behaviours.farmsCategory = Data<DataCategory>("farms");
 			behaviours.factoriesCategory = Data<DataCategory>("factories");
 			behaviours.logisticsCategory = Data<DataCategory>("logistics");
+			behaviours.pollutionCategory = Data<DataCategory>("pollution");
 			behaviours.hqBuilding = Data<ProjectAutomata.Building>("headquarters");
 			behaviours.openAdministrativeMenuCommand = behaviours.scenarioEditorOpenMenuCommand = Data<ConstructionBarCommand>("Administrative");
 			behaviours.standardNetworksMenuName = "Networks";

@@ -65,6 +65,9 @@ namespace Start
 						if (Transport.Coast(coast[0], coast[1], coast[2]) is (int cx, int cy))
 							PointAtTile(cx, cy);
 						break;
+					case "spot":
+						BarCommands.Spot(arg);
+						break;
 					case "show":
 						Debug.Log(Show(arg));
 						break;

@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using ProjectAutomata;
+using UI.DataBindings;
+using UnityEngine;
+using static Start.Scenes;
+
+namespace Start
+{
+	/// <summary>
+	/// The construction bar's other commands (start/Building.cs registers them): Overpasses opens the bridges and tunnels menu (the
+	/// networks' bridge and tunnel tiers, data/base/content/net-*-ui.json), whose entries start the overpass mode (a piece of network
+	/// dragged over another, on ramps) and the tunnel mode (a click on a tunnel's mouth, which the wormhole manager finds under hills).
+	/// The road's one-way config adds a one-way entry to the Networks menu and to this one: a one-way road lets traffic go the way
+	/// that it was dragged only (the road's one-way module, start/Transport.cs). Eyedropper: a click on one of the player's buildings
+	/// starts placing another of it, which takes its settings; with Left Ctrl held, a click on one and then on another of its kind
+	/// copies the first one's settings (its name, its destinations) to the second. Pollution (with pollution on) lists the buildings of
+	/// the pollution category: the soil cleaner takes a water a day and, while it has it, cleans the ground under it (the CPU strategy
+	/// paints its tiles clean each day); its panel's Cleaning tab (PollutionUIView) shows its water and its cleaning.
+	/// </summary>
+	public static class BarCommands
+	{
+		/// <summary>The road's one-way config, a field that the content model leaves out.</summary>
+		public static void Register()
+		{
+			ConnectivityNetworkUiConfig roads = Data<ConnectivityNetworkUiConfig>("roads");
+			roads.oneWay = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road", description = "Traffic goes the way that the road was dragged." };
+			roads.oneWayBridges = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road overpass" };
+			roads.oneWayTunnels = new ConnectivityNetworkUiConfig.OneWayConfig { enabled = true, displayName = "One-way road tunnel" };
+			GameObject cleaner = Data<ProjectAutomata.Building>("cleaner").gameObject;
+			cleaner.AddComponent<BuildingEfficiency>();
+			PollutionManagementBuilding cleaning = cleaner.AddComponent<PollutionManagementBuilding>();
+			cleaning.products = new ProductList(new[] { new Product { _definition = Data<ProductDefinition>("water"), amount = 1 } });
+			cleaning.daysToCleanup = 1;
+			cleaning.terrain = PollutionManager.Terrain.GROUND;
+			GameScene.Set(cleaning, "cleanAmount", 1f);
+			cleaner.AddComponent<CleanerWarehouseClient>();
+			GameData.instance.RegisterObject(CleaningModule());
+			GameData.instance.RegisterObject(Asset<InputButton>("EyedropperSettings", b => { b.displayName = "Copy settings only"; b.keys = new[] { new Key { keyCode = KeyCode.LeftControl } }; }));
+		}
+
+		public static void Setup(GameObject modes, GameObject ui)
+		{
+			Child(nameof(BuildModeOverPasses), modes).AddComponent<BuildModeOverPasses>();
+			BuildModeConnectivityWormholes tunnels = Child(nameof(BuildModeConnectivityWormholes), modes).AddComponent<BuildModeConnectivityWormholes>();
+			tunnels.highlightMaterial = new Material((Shader)null) { name = "TunnelHighlight" };
+			BuildEyedropperMode eyedropper = Child(nameof(BuildEyedropperMode), modes).AddComponent<BuildEyedropperMode>();
+			GameScene.Set(eyedropper, "eyeDropperSettingsOnlyModeButton", Data<InputButton>("EyedropperSettings"));
+			eyedropper.replaceMaterial = new Material((Shader)null) { name = "Eyedropper" };
+		}
+
+		// The building panel's Cleaning tab: the cleaner's water, its use a cleaning, the days that a cleaning takes and those left.
+		static BuildingPanelModule CleaningModule()
+		{
+			BuildingPanelModule module = Warehouses.Module("Cleaning", 3, typeof(PollutionManagementBuilding));
+			PollutionUIView view = module.gameObject.AddComponent<PollutionUIView>();
+			module.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = view;
+			foreach (string member in new[] { nameof(PollutionUIView.resourceAmount), nameof(PollutionUIView.resourceUsage), nameof(PollutionUIView.daysToCleanup), nameof(PollutionUIView.cleanDaysRemaining) })
+				Tools.Text(module.gameObject, member, typeof(PollutionUIView), member, member + ": ");
+			return module;
+		}
+
+		/// <summary>
+		/// The script's `spot` verb, the player's eye on a random world: `spot flat DX DY` moves the pointer DX, DY tiles off the centre
+		/// of the first square of free land at one height (3 tiles around it), `spot tunnel` onto the mouth of the first tunnel that the
+		/// wormhole manager found with free land before it and past its other end, `spot shoretunnel` of the first with water before it,
+		/// `spot hq` onto the centre of another square of flat land, where the headquarters fit; where the tile is off the screen, the
+		/// camera looks at it first.
+		/// </summary>
+		public static void Spot(string arg)
+		{
+			string[] args = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (spotWorld != World.instance)
+			{
+				// Found once a world, before the player builds on it.
+				spotWorld = World.instance;
+				flat = FlatSquare();
+				hq = FlatSquare(flat);
+			}
+			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq : Tunnel(args[0] == "tunnel" ? Free : World.Water.IsWater).mouth;
+			Tile.GetCoordinates(tile, out int x, out int y);
+			Debug.Log("spot " + arg + ": tile " + x + " " + y);
+			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
+			if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
+				CameraManager.instance.LookAt(tile);
+			Program.PointAtTile(x, y);
+		}
+
+		static World spotWorld;
+		static int flat, hq;
+
+		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
+
+		/// <summary>The centre of the first square of free land at one height, 3 tiles around it, 20 tiles off the map's edges (and 8 off another's centre).</summary>
+		public static int FlatSquare(int other = -1)
+		{
+			for (int y = 20; y < World.Size - 20; y++)
+				for (int x = 20; x < World.Size - 20; x++)
+				{
+					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 8 && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 8)
+						continue;
+					int height = World.Height.GetMaxHeight(Tile.GetIndex(x, y));
+					if (Enumerable.Range(-3, 7).All(i => Enumerable.Range(-3, 7).All(j => Free(Tile.GetIndex(x + i, y + j)) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
+						return Tile.GetIndex(x, y);
+				}
+			return -1;
+		}
+
+		/// <summary>The first tunnel (its mouth and its other end) that the wormhole manager found whose tile before it passes the test, with free land past its other end, 10 tiles off the map's edges.</summary>
+		public static (int mouth, int exit) Tunnel(Func<int, bool> before)
+		{
+			foreach (var (mouth, exit) in WormholeManager.instance.wormholes.GetSafe(WormholeType.TUNNEL).OrderBy(w => w.Key))
+			{
+				byte dir = Tile.GetDirectionNonAdjacent(mouth, exit);
+				int ahead = Tile.Move(mouth, Tile.InvertDirection(dir)), past = Tile.Move(exit, dir);
+				Tile.GetCoordinates(mouth, out int x, out int y);
+				if (x > 10 && y > 10 && x < World.Size - 10 && y < World.Size - 10 && Tile.IsValid(ahead) && Tile.IsValid(past) && before(ahead) && Free(past))
+					return (mouth, exit);
+			}
+			return (-1, -1);
+		}
+	}
+}
