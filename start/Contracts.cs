@@ -201,7 +201,7 @@ namespace Start
 		}
 
 		// A button (or, with no name, the object itself) that calls a method of the object bound above it.
-		static void Invoke(GameObject parent, string name, Type type, string method)
+		internal static void Invoke(GameObject parent, string name, Type type, string method)
 		{
 			GameObject go = name == null ? parent : Child(name, parent);
 			if (name != null) Label("Label", go).text = name;

@@ -106,6 +106,7 @@ namespace Start
 			Transport.Register();
 			Warehouses.Register();
 			Scenario.Register();
+			Choices.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}

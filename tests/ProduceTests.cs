@@ -13,7 +13,7 @@ namespace Tests
 		public void Dispose() => GameStart.Quit();
 
 		// A building placed as the build mode places it: created at the tile for the local player, then told it is built.
-		static Building Build(string prefab, int x, int y, Building hub = null)
+		internal static Building Build(string prefab, int x, int y, Building hub = null)
 		{
 			Building building = Building.Create(GameData.instance.GetAsset<Building>(prefab), x, y, Direction.South, Player.localPlayer, hub?.gameObject);
 			Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));

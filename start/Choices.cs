@@ -1,0 +1,63 @@
+using ProjectAutomata;
+using UI.DataBindings;
+using UnityEngine;
+using static Start.Scenes;
+using static Start.Contracts;
+using Level = ProjectAutomata.BuildingEfficiencyViewModel.BuildingEfficiencyValueViewModel;
+
+namespace Start
+{
+	/// <summary>
+	/// The player's production and trade choices: a producer's efficiency level (the building panel's Efficiency tab, for the
+	/// content's producers with a BuildingEfficiency: its upkeep and production time now, and a row a level, named after its
+	/// percentage, whose click chooses it; a level whose tech tree unlock is not yet researched is refused).
+	/// </summary>
+	public static class Choices
+	{
+		/// <summary>Once a process, after the base content.</summary>
+		public static void Register()
+		{
+			BuildingPanelModule module = Warehouses.Module("Efficiency", 3, typeof(BuildingEfficiency));
+			GameObject prefab = module.gameObject;
+			RecipeUserUIView production = prefab.AddComponent<RecipeUserUIView>();
+			prefab.AddComponent<DataBindingStaticRoot>().boundObject = production;
+			Text(prefab, "Efficiency", typeof(RecipeUserUIView), nameof(RecipeUserUIView.efficiencyPercentage), "efficiency: ");
+			Text(prefab, "Upkeep", typeof(RecipeUserUIView), nameof(RecipeUserUIView.upkeep), "upkeep: ");
+			Text(prefab, "ProductionTime", typeof(RecipeUserUIView), nameof(RecipeUserUIView.formattedProductionTime), "days: ");
+			GameObject levels = Child("Levels", prefab);
+			BuildingEfficiencyViewModel view = levels.AddComponent<BuildingEfficiencyViewModel>();
+			levels.AddComponent<DataBindingStaticRoot>().boundObject = view;
+			PanelBuilding.Add(levels, production, view);
+			GameObject level = EngineLoop.NewPrefab("Level");
+			level.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(level, typeof(Level), nameof(Level.value));
+			Text(level, "Value", typeof(Level), nameof(Level.value), "% ");
+			Text(level, "Upkeep", typeof(Level), nameof(Level.upkeepCost), "upkeep ");
+			Text(level, "Days", typeof(Level), nameof(Level.productionTime), "days ");
+			Text(level, "Unlocked", typeof(Level), nameof(Level.unlocked), "unlocked ");
+			Text(level, "Selected", typeof(Level), nameof(Level.isSelected), "selected ");
+			Invoke(level, null, typeof(Level), nameof(Level.Select));
+			List(levels, "Values", typeof(BuildingEfficiencyViewModel), nameof(BuildingEfficiencyViewModel.values), level);
+			GameData.instance.RegisterObject(module);
+		}
+	}
+
+	/// <summary>Hands a panel tab's building to a view model (its building property) that the panel does not know, as the tab's prefab binds it.</summary>
+	public class PanelBuilding : MonoBehaviour
+	{
+		public BuildingPanelModuleViewModel panel;
+		public MonoBehaviour target;
+
+		public static void Add(GameObject go, BuildingPanelModuleViewModel panel, MonoBehaviour target)
+		{
+			PanelBuilding hand = go.AddComponent<PanelBuilding>();
+			hand.panel = panel;
+			hand.target = target;
+		}
+
+		void Update()
+		{
+			if (panel.building) target.GetType().GetProperty("building").SetValue(target, panel.building);
+		}
+	}
+}
