@@ -1,4 +1,5 @@
 using ProjectAutomata;
+using ProjectAutomata.UI;
 using UI.DataBindings;
 using UnityEngine;
 using static Start.Scenes;
@@ -10,7 +11,9 @@ namespace Start
 	/// <summary>
 	/// The player's production and trade choices: a producer's efficiency level (the building panel's Efficiency tab, for the
 	/// content's producers with a BuildingEfficiency: its upkeep and production time now, and a row a level, named after its
-	/// percentage, whose click chooses it; a level whose tech tree unlock is not yet researched is refused).
+	/// percentage, whose click chooses it; a level whose tech tree unlock is not yet researched is refused); the research speed (the
+	/// tech tree panel's Research part: the research under way, its remaining days and cost, and a button a speed, ResearchSpeed1 for
+	/// stopped to ResearchSpeed6, whose unlock in the content, Research labs, must be researched first).
 	/// </summary>
 	public static class Choices
 	{
@@ -39,6 +42,32 @@ namespace Start
 			Invoke(level, null, typeof(Level), nameof(Level.Select));
 			List(levels, "Values", typeof(BuildingEfficiencyViewModel), nameof(BuildingEfficiencyViewModel.values), level);
 			GameData.instance.RegisterObject(module);
+			GameData.instance.RegisterObject(Economy.Entry("researchpaid", "Research", "research", Data<TotalBudgetCategoryInfo>("expenses"), true, 3));
+		}
+
+		/// <summary>The game scene's part, after the tech tree panel (start/Systems.cs).</summary>
+		public static void Setup(GameObject managers, GameObject ui)
+		{
+			TechTreeManagerConfig config = managers.GetComponentInChildren<TechTreeManager>(true).config;
+			config.efficiencyUnlocks = new System.Collections.Generic.List<TechTreeUnlock> { null, null, null, null, null, Data<TechTreeUnlock>("researchlabs") };
+			GameObject panel = ui.transform.Find("TechTreePanel").gameObject;
+			// A second column in the tree's grid, for Overtime beside the pumps.
+			GameScene.Set(panel.GetComponentInChildren<TechTreeUnlockGrid>(true), "_columnCount", 2);
+			GameObject research = Child("ResearchSpeed", panel);
+			research.AddComponent<DataBindingStaticRoot>().boundObject = research.AddComponent<ResearchUIViewModel>();
+			Text(research, "Speed", typeof(ResearchUIViewModel), nameof(ResearchUIViewModel.efficiency), "speed: ");
+			Text(research, "Stopped", typeof(ResearchUIViewModel), nameof(ResearchUIViewModel.isResearchStopped), "stopped: ");
+			Text(research, "Days", typeof(ResearchUIViewModel), nameof(ResearchUIViewModel.remainingTime), "days left: ");
+			Text(research, "Cost", typeof(ResearchUIViewModel), nameof(ResearchUIViewModel.remainingCost), "cost left: ");
+			GameObject slider = Child("Slider", research);
+			ResearchEfficiencySliderViewModel speeds = slider.AddComponent<ResearchEfficiencySliderViewModel>();
+			slider.AddComponent<DataBindingStaticRoot>().boundObject = speeds;
+			for (int i = 0; i < config.efficiencyValues.Length; i++)
+			{
+				int index = i;
+				UIButton("ResearchSpeed" + (i + 1), slider, () => speeds.SetEfficiency(index));
+				Text(slider, "Open" + (i + 1), typeof(ResearchEfficiencySliderViewModel), "value" + (i + 1) + "Unlocked", config.efficiencyValues[i] + "x open: ");
+			}
 		}
 	}
 

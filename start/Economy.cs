@@ -92,7 +92,7 @@ namespace Start
 			"Population " + town.population + " in " + town.settlement.buildings.houses.Count() + " houses", town.prosperity, "Needs " + string.Join(", ", town.seekedProduct.Select(p => p.productName)),
 			"Shops " + string.Join(", ", town.settlement.buildings.shops.Select(b => b.buildingName)) };
 
-		static TotalBudgetEntry Entry(string name, string title, string category, TotalBudgetCategoryInfo parent, bool expense, int order) =>
+		internal static TotalBudgetEntry Entry(string name, string title, string category, TotalBudgetCategoryInfo parent, bool expense, int order) =>
 			Asset<TotalBudgetEntry>(name, e => { e.entryName = title; e.category = Data<MoneyBillCategory>(category); e.parent = parent; e.isExpense = expense; e.orderIndex = order; e.color = expense ? Color.red : Color.green; });
 
 		/// <summary>The scene's economy: the bill categories of the money manager, the loans and budget panels opened from the HUD.</summary>

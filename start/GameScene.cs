@@ -352,6 +352,7 @@ namespace Start
 			Warehouses.Setup(managers, ui);
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
+			Choices.Setup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

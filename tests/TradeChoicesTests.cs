@@ -33,5 +33,34 @@ namespace Tests
 			Assert.Equal(3, efficiency.efficiencyIndex);
 			Assert.Equal(days / 2f, bakery.recipeUser.GetFinalProductionTime(ProductionSpeedModifierType.ALL), 3);
 		}
+
+		[Fact]
+		public void ResearchStopsAndRunsFasterAtItsSpeedAndALockedSpeedIsRefused()
+		{
+			GameStart.NewGame();
+			Player.localPlayer.hq = Building.Create(GameData.instance.GetAsset<Building>("headquarters"), 60, 60, Direction.North, Player.localPlayer);
+			GameStart.Click("TechTree");
+			GameStart.Click("pumps");
+			GameStart.Click("Research");
+			TechTreeAgentResearchState research = Player.localPlayer.GetComponent<TechTreeAgent>().research;
+			TechTreeUnlock pumps = GameData.instance.GetAsset<TechTreeUnlock>("pumps");
+			GameStart.Click("ResearchSpeed1");
+			// (What was researched today counts at the day's end.)
+			EngineLoop.RunFrames(100);
+			float progress = research.GetResearchProgress(pumps);
+			EngineLoop.RunFrames(300);
+			Assert.Equal(progress, research.GetResearchProgress(pumps));
+			Assert.Equal(0f, research.GetResearchDailyCost(pumps));
+
+			// The fastest speed needs Research labs: refused.
+			GameStart.Click("ResearchSpeed6");
+			Assert.Equal(0, research.efficiencyIndex);
+			GameStart.Click("ResearchSpeed4");
+			Assert.Equal(0.5f, research.GetResearchTime(pumps), 3);
+			Assert.Equal(10000f, research.GetResearchDailyCost(pumps));
+			TechTreeAgent agent = Player.localPlayer.GetComponent<TechTreeAgent>();
+			GameStart.RunUntil(() => agent.IsUnlocked(pumps), 200);
+			Assert.True(agent.IsUnlocked(pumps));
+		}
 	}
 }
