@@ -24,9 +24,7 @@ namespace Start
 			GameObject prefab = module.gameObject;
 			RecipeUserUIView production = prefab.AddComponent<RecipeUserUIView>();
 			prefab.AddComponent<DataBindingStaticRoot>().boundObject = production;
-			Text(prefab, "Efficiency", typeof(RecipeUserUIView), nameof(RecipeUserUIView.efficiencyPercentage), "efficiency: ");
-			Text(prefab, "Upkeep", typeof(RecipeUserUIView), nameof(RecipeUserUIView.upkeep), "upkeep: ");
-			Text(prefab, "ProductionTime", typeof(RecipeUserUIView), nameof(RecipeUserUIView.formattedProductionTime), "days: ");
+			Texts(prefab, typeof(RecipeUserUIView), "Efficiency", nameof(RecipeUserUIView.efficiencyPercentage), "efficiency: ", "Upkeep", nameof(RecipeUserUIView.upkeep), "upkeep: ", "ProductionTime", nameof(RecipeUserUIView.formattedProductionTime), "days: ");
 			GameObject levels = Child("Levels", prefab);
 			BuildingEfficiencyViewModel view = levels.AddComponent<BuildingEfficiencyViewModel>();
 			levels.AddComponent<DataBindingStaticRoot>().boundObject = view;
@@ -34,11 +32,7 @@ namespace Start
 			GameObject level = EngineLoop.NewPrefab("Level");
 			level.AddComponent<DataBindingListElement>();
 			Tools.Leaf<EntryName>(level, typeof(Level), nameof(Level.value));
-			Text(level, "Value", typeof(Level), nameof(Level.value), "% ");
-			Text(level, "Upkeep", typeof(Level), nameof(Level.upkeepCost), "upkeep ");
-			Text(level, "Days", typeof(Level), nameof(Level.productionTime), "days ");
-			Text(level, "Unlocked", typeof(Level), nameof(Level.unlocked), "unlocked ");
-			Text(level, "Selected", typeof(Level), nameof(Level.isSelected), "selected ");
+			Texts(level, typeof(Level), "Value", nameof(Level.value), "% ", "Upkeep", nameof(Level.upkeepCost), "upkeep ", "Days", nameof(Level.productionTime), "days ", "Unlocked", nameof(Level.unlocked), "unlocked ", "Selected", nameof(Level.isSelected), "selected ");
 			Invoke(level, null, typeof(Level), nameof(Level.Select));
 			List(levels, "Values", typeof(BuildingEfficiencyViewModel), nameof(BuildingEfficiencyViewModel.values), level);
 			GameData.instance.RegisterObject(module);
@@ -55,10 +49,7 @@ namespace Start
 			GameScene.Set(panel.GetComponentInChildren<TechTreeUnlockGrid>(true), "_columnCount", 2);
 			GameObject research = Child("ResearchSpeed", panel);
 			research.AddComponent<DataBindingStaticRoot>().boundObject = research.AddComponent<ResearchUIViewModel>();
-			Text(research, "Speed", typeof(ResearchUIViewModel), nameof(ResearchUIViewModel.efficiency), "speed: ");
-			Text(research, "Stopped", typeof(ResearchUIViewModel), nameof(ResearchUIViewModel.isResearchStopped), "stopped: ");
-			Text(research, "Days", typeof(ResearchUIViewModel), nameof(ResearchUIViewModel.remainingTime), "days left: ");
-			Text(research, "Cost", typeof(ResearchUIViewModel), nameof(ResearchUIViewModel.remainingCost), "cost left: ");
+			Texts(research, typeof(ResearchUIViewModel), "Speed", nameof(ResearchUIViewModel.efficiency), "speed: ", "Stopped", nameof(ResearchUIViewModel.isResearchStopped), "stopped: ", "Days", nameof(ResearchUIViewModel.remainingTime), "days left: ", "Cost", nameof(ResearchUIViewModel.remainingCost), "cost left: ");
 			GameObject slider = Child("Slider", research);
 			ResearchEfficiencySliderViewModel speeds = slider.AddComponent<ResearchEfficiencySliderViewModel>();
 			slider.AddComponent<DataBindingStaticRoot>().boundObject = speeds;
@@ -68,6 +59,13 @@ namespace Start
 				UIButton("ResearchSpeed" + (i + 1), slider, () => speeds.SetEfficiency(index));
 				Text(slider, "Open" + (i + 1), typeof(ResearchEfficiencySliderViewModel), "value" + (i + 1) + "Unlocked", config.efficiencyValues[i] + "x open: ");
 			}
+		}
+
+		/// <summary>Labels bound to members of the type, given as name, member and prefix in turn.</summary>
+		static void Texts(GameObject parent, System.Type type, params string[] labels)
+		{
+			for (int i = 0; i < labels.Length; i += 3)
+				Text(parent, labels[i], type, labels[i + 1], labels[i + 2]);
 		}
 	}
 
