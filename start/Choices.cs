@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ProjectAutomata;
 using ProjectAutomata.UI;
 using UI.DataBindings;
@@ -36,7 +37,63 @@ namespace Start
 			Invoke(level, null, typeof(Level), nameof(Level.Select));
 			List(levels, "Values", typeof(BuildingEfficiencyViewModel), nameof(BuildingEfficiencyViewModel.values), level);
 			GameData.instance.RegisterObject(module);
+			Distributor();
 			GameData.instance.RegisterObject(Economy.Entry("researchpaid", "Research", "research", Data<TotalBudgetCategoryInfo>("expenses"), true, 3));
+		}
+
+		/// <summary>
+		/// The grain distributor's parts that have no content model: its range (a discoverer, with three range levels, the widest after
+		/// the tech tree's Wide distribution), what it distributes (grain from the farms in range to the factories in range whose recipe
+		/// needs it) and its analysis; its panel's Distribution tab lists its sources and users and its range levels (a click on one,
+		/// named Range and the radius, chooses it).
+		/// </summary>
+		static void Distributor()
+		{
+			GameObject prefab = Data<Building>("graindistributor").gameObject;
+			prefab.AddComponent<BuildingDiscoverer>().baseRadius = 4f;
+			prefab.AddComponent<TransportPriorityResolver>();
+			prefab.AddComponent<BuildingAnalysis>();
+			BuildingAoEModifier range = prefab.AddComponent<BuildingAoEModifier>();
+			range.modifierValues = new List<float> { 0f, 2f, 4f };
+			range.unlocks = new List<TechTreeUnlock> { null, null, Data<TechTreeUnlock>("distribution") };
+			range.initialIndex = 1;
+			ProductDistributor distributor = prefab.AddComponent<ProductDistributor>();
+			distributor.distributedProducts = new List<ProductDefinition> { Data<ProductDefinition>("grain") };
+			distributor.sourceCategories = new List<DataCategory> { Data<DataCategory>("farms") };
+			distributor.targetCategories = new List<DataCategory> { Data<DataCategory>("factories") };
+			distributor.distributionAnalysisItemDef = Data<AnalysisItemDefinition>("Distributed");
+
+			BuildingPanelModule module = Warehouses.Module("Distribution", 3, typeof(ProductDistributor));
+			GameObject dispatch = EngineLoop.NewPrefab("Dispatch");
+			dispatch.AddComponent<DataBindingListElement>();
+			Texts(dispatch, typeof(DispatchViewModel), "Building", nameof(DispatchViewModel.targetBuildingName), "", "Product", nameof(DispatchViewModel.productName), " ",
+				"Amount", nameof(DispatchViewModel.estimatedAmount), " x", "Distance", nameof(DispatchViewModel.distance), " tiles ");
+			foreach (ProductDistributorViewModel.ContentType type in new[] { ProductDistributorViewModel.ContentType.SOURCES, ProductDistributorViewModel.ContentType.TARGETS })
+			{
+				GameObject part = Child(type == ProductDistributorViewModel.ContentType.SOURCES ? "Sources" : "Users", module.gameObject);
+				ProductDistributorViewModel view = part.AddComponent<ProductDistributorViewModel>();
+				view.contentType = type;
+				part.AddComponent<DataBindingStaticRoot>().boundObject = view;
+				Text(part, "Count", typeof(ProductDistributorViewModel), nameof(ProductDistributorViewModel.slotCount), part.name + ": ");
+				List(part, "List", typeof(ProductDistributorViewModel), nameof(ProductDistributorViewModel.dispatches), dispatch);
+			}
+			GameObject levels = Child("Range", module.gameObject);
+			UnlockableModifierViewModel ranges = levels.AddComponent<UnlockableModifierViewModel>();
+			levels.AddComponent<DataBindingStaticRoot>().boundObject = ranges;
+			AoESliderViewModel slider = levels.AddComponent<AoESliderViewModel>();
+			slider.labelFormat = "Range{0}";
+			slider.tooltipFormat = "{0} tiles";
+			RangeLevels hand = levels.AddComponent<RangeLevels>();
+			hand.panel = module.gameObject.GetComponentInChildren<ProductDistributorViewModel>(true);
+			hand.slider = slider;
+			hand.view = ranges;
+			GameObject level = EngineLoop.NewPrefab("RangeLevel");
+			level.AddComponent<DataBindingListElement>();
+			Tools.Leaf<EntryName>(level, typeof(UnlockableModifierViewModel.UnlockableModifierViewModelElement), "label");
+			Texts(level, typeof(UnlockableModifierViewModel.UnlockableModifierViewModelElement), "Tiles", "tooltip", "", "Unlocked", "unlocked", "unlocked ", "Selected", "selected", "selected ");
+			level.AddComponent<RangeLevel>();
+			List(levels, "Levels", typeof(UnlockableModifierViewModel), nameof(UnlockableModifierViewModel.elements), level);
+			GameData.instance.RegisterObject(module);
 		}
 
 		/// <summary>The game scene's part, after the tech tree panel (start/Systems.cs).</summary>
@@ -67,6 +124,29 @@ namespace Start
 			for (int i = 0; i < labels.Length; i += 3)
 				Text(parent, labels[i], type, labels[i + 1], labels[i + 2]);
 		}
+	}
+
+	/// <summary>Hands the panel's building to the range slider and its modifier and labels to the range levels, as the tab's prefab binds them.</summary>
+	public class RangeLevels : MonoBehaviour
+	{
+		public BuildingPanelModuleViewModel panel;
+		public AoESliderViewModel slider;
+		public UnlockableModifierViewModel view;
+
+		void Update()
+		{
+			slider.building = panel.building;
+			view.labelProvider = slider;
+			view.tooltipProvider = slider;
+			view.modifier = slider.modifier;
+		}
+	}
+
+	/// <summary>A range level: a click chooses it (a locked one is refused by the modifier).</summary>
+	public class RangeLevel : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+	{
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) =>
+			GetComponentInParent<UnlockableModifierViewModel>().SetIndex(((UnlockableModifierViewModel.UnlockableModifierViewModelElement)GetComponent<DataBindingListElement>().element).index);
 	}
 
 	/// <summary>Hands a panel tab's building to a view model (its building property) that the panel does not know, as the tab's prefab binds it.</summary>

@@ -62,5 +62,25 @@ namespace Tests
 			GameStart.RunUntil(() => agent.IsUnlocked(pumps), 200);
 			Assert.True(agent.IsUnlocked(pumps));
 		}
+
+		[Fact]
+		public void DistributorHandsTheFarmsGrainToTheFactoriesInRangeAndALockedRangeIsRefused()
+		{
+			GameStart.NewGame();
+			Building farm = ProduceTests.Build("grainfarm", 20, 20);
+			Building distributor = ProduceTests.Build("graindistributor", 20, 23);
+			Building[] users = { ProduceTests.Build("breadfactory", 23, 23), ProduceTests.Build("breadfactory", 17, 23) };
+			ProductDefinition grain = GameData.instance.GetAsset<ProductDefinition>("grain");
+			GameStart.RunUntil(() => System.Array.TrueForAll(users, u => u.storage.Count(grain) > 0), 4000);
+			Assert.All(users, u => Assert.True(u.storage.Count(grain) > 0));
+
+			// The widest range needs Wide distribution: refused.
+			GameStart.Click(distributor.name);
+			GameStart.RunUntil(() => GameObject.Find("Distribution"), 30);
+			GameStart.Click("Distribution");
+			GameStart.RunUntil(() => GameObject.Find("Range8"), 30);
+			GameStart.Click("Range8");
+			Assert.Equal(1, distributor.GetComponent<BuildingAoEModifier>().modifierValueIndex);
+		}
 	}
 }
