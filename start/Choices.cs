@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ProjectAutomata;
 using ProjectAutomata.UI;
+using UI;
 using UI.DataBindings;
 using UnityEngine;
 using static Start.Scenes;
@@ -38,6 +39,7 @@ namespace Start
 			List(levels, "Values", typeof(BuildingEfficiencyViewModel), nameof(BuildingEfficiencyViewModel.values), level);
 			GameData.instance.RegisterObject(module);
 			Distributor();
+			Wholesaler();
 			GameData.instance.RegisterObject(Economy.Entry("researchpaid", "Research", "research", Data<TotalBudgetCategoryInfo>("expenses"), true, 3));
 		}
 
@@ -96,11 +98,64 @@ namespace Start
 			GameData.instance.RegisterObject(module);
 		}
 
+		/// <summary>
+		/// The wholesaler's parts that have no content model: its bill category, its warehouse client and its panel's tabs. Its owner's
+		/// Buy requests tab lists the requests (product, price with the markup, stored and requested amounts; More and Less change the
+		/// amount) and a last, empty row whose Choose opens the product picker (start of the game scene) with the products it may buy,
+		/// one already requested refused with the reason; another company's players see its Wholesale tab instead: what it buys and
+		/// at what price.
+		/// </summary>
+		static void Wholesaler()
+		{
+			GameObject prefab = Data<Building>("wholesaler").gameObject;
+			prefab.AddComponent<WholesalerWarehouseClient>();
+			ProjectAutomata.Wholesaler wholesaler = prefab.GetComponent<ProjectAutomata.Wholesaler>();
+			wholesaler.buyBillCategory = Data<MoneyBillCategory>("wholesale");
+
+			BuildingPanelModule requests = Warehouses.Module("Buy requests", 3, typeof(ProjectAutomata.Wholesaler));
+			requests.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = requests.gameObject.AddComponent<BuyRequestsPanelViewModel>();
+			GameObject row = EngineLoop.NewPrefab("Request");
+			row.AddComponent<RectTransform>();
+			row.AddComponent<DataBindingListElement>();
+			Texts(row, typeof(BuyRequestViewModel), "Product", nameof(BuyRequestViewModel.requestName), "", "Price", nameof(BuyRequestViewModel.priceString), "price ",
+				"Markup", nameof(BuyRequestViewModel.markupString), "markup ", "Stored", nameof(BuyRequestViewModel.storedAmount), "stored ",
+				"Requested", nameof(BuyRequestViewModel.requestedAmount), "requested ", "Active", nameof(BuyRequestViewModel.isRequestActive), "active ");
+			RequestRow hand = row.AddComponent<RequestRow>();
+			hand.slot = row.AddComponent<ProductSelectionSlot>();
+			hand.slot.anchor = row.GetComponent<RectTransform>();
+			hand.slot.dontOpenIfOnlyOneSelectionAvailable = false;
+			hand.choice = row.AddComponent<BuyRequestProductSelectionSlotCustomBehaviour>();
+			hand.choice.disabledProductTooltip = "Already requested";
+			GameObject chosen = Child("Chosen", row);
+			chosen.AddComponent<DataBindingStaticRoot>().boundObject = hand;
+			hand.slot.invokeOnSelect = chosen.AddComponent<DataBindingInvoker>();
+			hand.slot.invokeOnSelect.dataBinding = chosen.GetComponent<DataBindingStaticRoot>();
+			hand.slot.invokeOnSelect.method = SerializableMethodInfo.Get(typeof(RequestRow).GetMethod(nameof(RequestRow.SetProduct)));
+			hand.choose = ClickCall.Add(row, "Choose", hand.slot, nameof(ProductSelectionSlot.StartSelection));
+			hand.more = ClickCall.Add(row, "More", hand, nameof(RequestRow.More));
+			hand.less = ClickCall.Add(row, "Less", hand, nameof(RequestRow.Less));
+			List(requests.gameObject, "Requests", typeof(BuyRequestsPanelViewModel), nameof(BuyRequestsPanelViewModel.requests), row);
+			GameData.instance.RegisterObject(requests);
+
+			BuildingPanelModule sale = Warehouses.Module("Wholesale", 3, typeof(ProjectAutomata.Wholesaler));
+			sale.typeRules[0].onlyPlayerOwned = false;
+			sale.gameObject.AddComponent<DataBindingStaticRoot>().boundObject = sale.gameObject.AddComponent<WholesalerUIViewHelper>();
+			GameObject product = EngineLoop.NewPrefab("Bought");
+			product.AddComponent<DataBindingListElement>();
+			Text(Member(product, "Product", typeof(WholesalerUIViewHelper.ProductViewModel), nameof(WholesalerUIViewHelper.ProductViewModel.product)), "Name", typeof(ProductDefinition), nameof(ProductDefinition.productName));
+			Texts(product, typeof(WholesalerUIViewHelper.ProductViewModel), "Price", nameof(WholesalerUIViewHelper.ProductViewModel.priceString), "price ",
+				"Markup", nameof(WholesalerUIViewHelper.ProductViewModel.priceModifierString), "markup ", "Stored", nameof(WholesalerUIViewHelper.ProductViewModel.storageTooltip), "stored ");
+			List(sale.gameObject, "Products", typeof(WholesalerUIViewHelper), nameof(WholesalerUIViewHelper.products), product);
+			GameData.instance.RegisterObject(sale);
+			wholesaler.wholesalerModule = sale;
+		}
+
 		/// <summary>The game scene's part, after the tech tree panel (start/Systems.cs).</summary>
 		public static void Setup(GameObject managers, GameObject ui)
 		{
 			TechTreeManagerConfig config = managers.GetComponentInChildren<TechTreeManager>(true).config;
 			config.efficiencyUnlocks = new System.Collections.Generic.List<TechTreeUnlock> { null, null, null, null, null, Data<TechTreeUnlock>("researchlabs") };
+			ProductPickers(ui);
 			GameObject panel = ui.transform.Find("TechTreePanel").gameObject;
 			// A second column in the tree's grid, for Overtime beside the pumps.
 			GameScene.Set(panel.GetComponentInChildren<TechTreeUnlockGrid>(true), "_columnCount", 2);
@@ -116,6 +171,20 @@ namespace Start
 				UIButton("ResearchSpeed" + (i + 1), slider, () => speeds.SetEfficiency(index));
 				Text(slider, "Open" + (i + 1), typeof(ResearchEfficiencySliderViewModel), "value" + (i + 1) + "Unlocked", config.efficiencyValues[i] + "x open: ");
 			}
+		}
+
+		/// <summary>The product pickers (a simple one, a list of products, and the advanced one by category), which hide once awake.</summary>
+		static void ProductPickers(GameObject ui)
+		{
+			GameObject picker = Child("ProductPicker", ui);
+			ProductSelectionTooltip simple = picker.AddComponent<ProductSelectionTooltip>();
+			picker.AddComponent<DataBindingStaticRoot>().boundObject = simple;
+			GameObject entry = EngineLoop.NewPrefab("Pick");
+			entry.AddComponent<DataBindingListElement>();
+			Texts(entry, typeof(ProductSelectionTooltip.ProductViewModel), "Tooltip", nameof(ProductSelectionTooltip.ProductViewModel.tooltip), "", "Enabled", nameof(ProductSelectionTooltip.ProductViewModel.enabled), "enabled ");
+			entry.AddComponent<PickerEntry>();
+			List(picker, "Products", typeof(ProductSelectionTooltip), nameof(ProductSelectionTooltip.currentProducts), entry);
+			Child("AdvancedProductPicker", ui).AddComponent<ProductSelectionTooltip>().type = ProductSelectionTooltipType.ADVANCED;
 		}
 
 		/// <summary>Labels bound to members of the type, given as name, member and prefix in turn.</summary>
@@ -147,6 +216,71 @@ namespace Start
 	{
 		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) =>
 			GetComponentInParent<UnlockableModifierViewModel>().SetIndex(((UnlockableModifierViewModel.UnlockableModifierViewModelElement)GetComponent<DataBindingListElement>().element).index);
+	}
+
+	/// <summary>
+	/// A buy request's row, as its prefab binds it: hands the wholesaler and the products it may buy to the row's product choice, and
+	/// sets the chosen product (the empty row's makes a new request) and the amount.
+	/// </summary>
+	public class RequestRow : MonoBehaviour
+	{
+		public ProductSelectionSlot slot;
+		public BuyRequestProductSelectionSlotCustomBehaviour choice;
+		public GameObject choose, more, less;
+
+		BuyRequestViewModel request => GetComponent<DataBindingListElement>().element as BuyRequestViewModel;
+
+		void Update()
+		{
+			if (request == null) return;
+			name = request.hasRequest ? "Request " + request.requestName : "New request";
+			// Its buttons named after it, so that a script clicks the row's own.
+			choose.name = "Choose " + name;
+			more.name = "More " + name;
+			less.name = "Less " + name;
+			choice.wholesaler = request.wholesaler;
+			slot.simpleSelections = request.selectableProducts;
+		}
+
+		public void SetProduct() => request.SetProduct(slot.justSelectedDefinition);
+		public void More() => request.IncrementRequestAmount(1);
+		public void Less() => request.DecrementRequestAmount(1);
+	}
+
+	/// <summary>A button in a list entry's prefab: a click calls a method of a part of the same entry (a reference that a copy of the entry keeps to its own).</summary>
+	public class ClickCall : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+	{
+		public MonoBehaviour target;
+		public string method;
+
+		public static GameObject Add(GameObject parent, string name, MonoBehaviour target, string method)
+		{
+			GameObject go = Child(name, parent);
+			Label("Label", go).text = name;
+			ClickCall click = go.AddComponent<ClickCall>();
+			click.target = target;
+			click.method = method;
+			return go;
+		}
+
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) => target.GetType().GetMethod(method).Invoke(target, null);
+	}
+
+	/// <summary>An entry of the product picker, named after its product: a click picks it, unless the picker's slot disables it (the reason logged).</summary>
+	public class PickerEntry : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+	{
+		ProductSelectionTooltip.ProductViewModel entry => GetComponent<DataBindingListElement>().element as ProductSelectionTooltip.ProductViewModel;
+
+		void Update()
+		{
+			if (entry != null) name = "Pick " + entry.product.productName;
+		}
+
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
+		{
+			if (entry.enabled) GetComponentInParent<ProductSelectionTooltip>().SelectProduct(entry.product);
+			else Debug.Log(entry.product.productName + " refused: " + entry.tooltip);
+		}
 	}
 
 	/// <summary>Hands a panel tab's building to a view model (its building property) that the panel does not know, as the tab's prefab binds it.</summary>

@@ -82,5 +82,35 @@ namespace Tests
 			GameStart.Click("Range8");
 			Assert.Equal(1, distributor.GetComponent<BuildingAoEModifier>().modifierValueIndex);
 		}
+
+		[Fact]
+		public void WholesalerBuysItsRequestsFromOthersAtTheMarkedUpPriceAndRefusesTheRest()
+		{
+			GameStart.NewGame();
+			Building building = ProduceTests.Build("wholesaler", 20, 20);
+			Wholesaler wholesaler = building.GetComponent<Wholesaler>();
+			GameStart.Click(building.name);
+			GameStart.RunUntil(() => GameObject.Find("Choose New request"), 30);
+			GameStart.Click("Choose New request");
+			GameStart.RunUntil(() => GameObject.Find("Pick Bread"), 30);
+			GameStart.Click("Pick Bread");
+			ProductDefinition bread = GameData.instance.GetAsset<ProductDefinition>("bread");
+			Assert.True(wholesaler.HasRequestForProduct(bread));
+			// Bread again: refused, already requested.
+			GameStart.RunUntil(() => GameObject.Find("Choose New request"), 30);
+			GameStart.Click("Choose New request");
+			GameStart.RunUntil(() => GameObject.Find("Pick Bread"), 30);
+			GameStart.Click("Pick Bread");
+			Assert.Single(wholesaler.requests);
+
+			// Another company's bread is paid at the market's price with the markup; its owner's, or what it has not asked for, it refuses.
+			Assert.True(building.logistics.Accepts(State.instance, bread));
+			Assert.False(building.logistics.Accepts(Player.localPlayer, bread));
+			Assert.False(building.logistics.Accepts(State.instance, GameData.instance.GetAsset<ProductDefinition>("grain")));
+			IMoneyAgent money = Player.localPlayer.Get<IMoneyAgent>();
+			double balance = MoneyManager.instance.GetBalance(money);
+			building.storage.Put(bread, 1, State.instance);
+			Assert.Equal(balance - GlobalMarket.instance.GetFinalPrice(bread) * 1.25, MoneyManager.instance.GetBalance(money), 0);
+		}
 	}
 }
