@@ -11,22 +11,34 @@ using Level = ProjectAutomata.BuildingEfficiencyViewModel.BuildingEfficiencyValu
 namespace Start
 {
 	/// <summary>
-	/// The player's production and trade choices: a producer's efficiency level (the building panel's Efficiency tab, for the
-	/// content's producers with a BuildingEfficiency: its upkeep and production time now, and a row a level, named after its
-	/// percentage, whose click chooses it; a level whose tech tree unlock is not yet researched is refused); the research speed (the
-	/// tech tree panel's Research part: the research under way, its remaining days and cost, and a button a speed, ResearchSpeed1 for
-	/// stopped to ResearchSpeed6, whose unlock in the content, Research labs, must be researched first).
+	/// The player's production and trade choices: a producer's efficiency level, the research speed, the grain distributor and the
+	/// wholesaler, each with its part of the panels.
 	/// </summary>
 	public static class Choices
 	{
 		/// <summary>Once a process, after the base content.</summary>
 		public static void Register()
 		{
+			Efficiency();
+			Distributor();
+			Wholesaler();
+			// The research's daily cost among the budget's expenses.
+			GameData.instance.RegisterObject(Economy.Entry("researchpaid", "Research", "research", Data<TotalBudgetCategoryInfo>("expenses"), true, 3));
+		}
+
+		/// <summary>
+		/// The building panel's Efficiency tab, for the content's producers with a BuildingEfficiency: its efficiency, upkeep and
+		/// production time now, and a row a level, named after its percentage, whose click chooses it (a level whose tech tree unlock
+		/// is not yet researched is refused).
+		/// </summary>
+		static void Efficiency()
+		{
 			BuildingPanelModule module = Warehouses.Module("Efficiency", 3, typeof(BuildingEfficiency));
 			GameObject prefab = module.gameObject;
 			RecipeUserUIView production = prefab.AddComponent<RecipeUserUIView>();
 			prefab.AddComponent<DataBindingStaticRoot>().boundObject = production;
-			Texts(prefab, typeof(RecipeUserUIView), "Efficiency", nameof(RecipeUserUIView.efficiencyPercentage), "efficiency: ", "Upkeep", nameof(RecipeUserUIView.upkeep), "upkeep: ", "ProductionTime", nameof(RecipeUserUIView.formattedProductionTime), "days: ");
+			Texts(prefab, typeof(RecipeUserUIView), "Efficiency", nameof(RecipeUserUIView.efficiencyPercentage), "efficiency: ", "Upkeep", nameof(RecipeUserUIView.upkeep), "upkeep: ",
+				"ProductionTime", nameof(RecipeUserUIView.formattedProductionTime), "days: ");
 			GameObject levels = Child("Levels", prefab);
 			BuildingEfficiencyViewModel view = levels.AddComponent<BuildingEfficiencyViewModel>();
 			levels.AddComponent<DataBindingStaticRoot>().boundObject = view;
@@ -34,13 +46,11 @@ namespace Start
 			GameObject level = EngineLoop.NewPrefab("Level");
 			level.AddComponent<DataBindingListElement>();
 			Tools.Leaf<EntryName>(level, typeof(Level), nameof(Level.value));
-			Texts(level, typeof(Level), "Value", nameof(Level.value), "% ", "Upkeep", nameof(Level.upkeepCost), "upkeep ", "Days", nameof(Level.productionTime), "days ", "Unlocked", nameof(Level.unlocked), "unlocked ", "Selected", nameof(Level.isSelected), "selected ");
+			Texts(level, typeof(Level), "Value", nameof(Level.value), "% ", "Upkeep", nameof(Level.upkeepCost), "upkeep ", "Days", nameof(Level.productionTime), "days ",
+				"Unlocked", nameof(Level.unlocked), "unlocked ", "Selected", nameof(Level.isSelected), "selected ");
 			Invoke(level, null, typeof(Level), nameof(Level.Select));
 			List(levels, "Values", typeof(BuildingEfficiencyViewModel), nameof(BuildingEfficiencyViewModel.values), level);
 			GameData.instance.RegisterObject(module);
-			Distributor();
-			Wholesaler();
-			GameData.instance.RegisterObject(Economy.Entry("researchpaid", "Research", "research", Data<TotalBudgetCategoryInfo>("expenses"), true, 3));
 		}
 
 		/// <summary>
@@ -150,18 +160,23 @@ namespace Start
 			wholesaler.wholesalerModule = sale;
 		}
 
-		/// <summary>The game scene's part, after the tech tree panel (start/Systems.cs).</summary>
+		/// <summary>
+		/// The game scene's part, after the tech tree panel (start/Systems.cs): the product pickers, and the research speed in the tech
+		/// tree panel (the speed, the research's remaining days and cost, and a button a speed, ResearchSpeed1 for stopped to
+		/// ResearchSpeed6, whose unlock in the content, Research labs, must be researched first).
+		/// </summary>
 		public static void Setup(GameObject managers, GameObject ui)
 		{
 			TechTreeManagerConfig config = managers.GetComponentInChildren<TechTreeManager>(true).config;
-			config.efficiencyUnlocks = new System.Collections.Generic.List<TechTreeUnlock> { null, null, null, null, null, Data<TechTreeUnlock>("researchlabs") };
+			config.efficiencyUnlocks = new List<TechTreeUnlock> { null, null, null, null, null, Data<TechTreeUnlock>("researchlabs") };
 			ProductPickers(ui);
 			GameObject panel = ui.transform.Find("TechTreePanel").gameObject;
 			// A second column in the tree's grid, for Overtime beside the pumps.
 			GameScene.Set(panel.GetComponentInChildren<TechTreeUnlockGrid>(true), "_columnCount", 2);
 			GameObject research = Child("ResearchSpeed", panel);
 			research.AddComponent<DataBindingStaticRoot>().boundObject = research.AddComponent<ResearchUIViewModel>();
-			Texts(research, typeof(ResearchUIViewModel), "Speed", nameof(ResearchUIViewModel.efficiency), "speed: ", "Stopped", nameof(ResearchUIViewModel.isResearchStopped), "stopped: ", "Days", nameof(ResearchUIViewModel.remainingTime), "days left: ", "Cost", nameof(ResearchUIViewModel.remainingCost), "cost left: ");
+			Texts(research, typeof(ResearchUIViewModel), "Speed", nameof(ResearchUIViewModel.efficiency), "speed: ", "Stopped", nameof(ResearchUIViewModel.isResearchStopped), "stopped: ",
+				"Days", nameof(ResearchUIViewModel.remainingTime), "days left: ", "Cost", nameof(ResearchUIViewModel.remainingCost), "cost left: ");
 			GameObject slider = Child("Slider", research);
 			ResearchEfficiencySliderViewModel speeds = slider.AddComponent<ResearchEfficiencySliderViewModel>();
 			slider.AddComponent<DataBindingStaticRoot>().boundObject = speeds;
@@ -181,7 +196,8 @@ namespace Start
 			picker.AddComponent<DataBindingStaticRoot>().boundObject = simple;
 			GameObject entry = EngineLoop.NewPrefab("Pick");
 			entry.AddComponent<DataBindingListElement>();
-			Texts(entry, typeof(ProductSelectionTooltip.ProductViewModel), "Tooltip", nameof(ProductSelectionTooltip.ProductViewModel.tooltip), "", "Enabled", nameof(ProductSelectionTooltip.ProductViewModel.enabled), "enabled ");
+			Texts(entry, typeof(ProductSelectionTooltip.ProductViewModel), "Tooltip", nameof(ProductSelectionTooltip.ProductViewModel.tooltip), "",
+				"Enabled", nameof(ProductSelectionTooltip.ProductViewModel.enabled), "enabled ");
 			entry.AddComponent<PickerEntry>();
 			List(picker, "Products", typeof(ProductSelectionTooltip), nameof(ProductSelectionTooltip.currentProducts), entry);
 			Child("AdvancedProductPicker", ui).AddComponent<ProductSelectionTooltip>().type = ProductSelectionTooltipType.ADVANCED;
