@@ -106,6 +106,7 @@ namespace Start
 			Transport.Register();
 			Warehouses.Register();
 			Scenario.Register();
+			Choices.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -354,6 +355,7 @@ namespace Start
 			Tutorials.Setup(managers, ui);
 			GameConsole.Setup(managers, ui);
 			Bankruptcy.Setup(managers, actors, ui);
+			Choices.Setup(managers, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}
