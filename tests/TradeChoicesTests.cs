@@ -26,6 +26,7 @@ namespace Tests
 			Assert.Equal(monthly * 1.5f, upkeep.totalMonthlyUpkeep, 3);
 
 			// 200% needs Overtime from the tech tree: refused until it is unlocked.
+			GameStart.RunUntil(() => GameObject.Find("200"), 30);
 			GameStart.Click("200");
 			Assert.Equal(2, efficiency.efficiencyIndex);
 			Player.localPlayer.GetComponent<TechTreeAgent>().Unlock(GameData.instance.GetAsset<TechTreeUnlock>("overtime"));
