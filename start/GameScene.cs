@@ -106,6 +106,7 @@ namespace Start
 			Transport.Register();
 			Warehouses.Register();
 			Scenario.Register();
+			Towns.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -351,6 +352,7 @@ namespace Start
 			Warehouses.Setup(managers, ui);
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
+			Towns.Setup(ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

@@ -1,0 +1,41 @@
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class TownsTests
+	{
+		[Fact]
+		public void ASponsoredTownPaidOutAdvancesWithTheChosenShop()
+		{
+			try
+			{
+				GameStart.NewGame();
+				Settlement town = SettlementManager.instance.settlements.OfType<Settlement>().First();
+				TownCenter center = town.region.regionalBuilding.GetComponent<TownCenter>();
+				// Not sponsored: the town's panel refuses its advancement tab.
+				Assert.False(center.ValidateModule(center.advancementModule));
+				// The player sponsors the town: its growth, at the population's limit, starts the advancement for the permit's owner.
+				PermitManager.instance.GrantPermitToActor(town.region, PermitManager.instance.fullPermit, Player.localPlayer);
+				town.advancement.StartAdvancement(Player.localPlayer);
+				Assert.True(town.advancement.isAdvancing);
+				// The contract's icon over the town center opens the panel on its advancement tab.
+				EngineLoop.RunFrames(2);
+				GameStart.Click("AdvancementContract(Clone)");
+				Assert.NotNull(Object.FindObjectOfType<SettlementAdvancementUIView>());
+				GameStart.Click("PayOut1");
+				Assert.Empty(town.advancement.contracts);
+				Assert.Equal("Village", town.tier.tierName);
+				GameStart.Click("Shop1");
+				Assert.Equal("Town", town.tier.tierName);
+				Assert.True(town.buildingQueue.HasRequestForBuilding(GameData.instance.GetAsset<Building>("market")) || town.buildings.shops.Any(s => s.building.buildingName.StartsWith("MARKET")));
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+	}
+}
