@@ -37,5 +37,33 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
+
+		[Fact]
+		public void TheSalesScreenBreaksABreadSaleDownByTownShopAndProduct()
+		{
+			try
+			{
+				GameStart.NewGame();
+				Shop shop = Object.FindObjectsOfType<Shop>().First();
+				ProductDefinition bread = GameData.instance.GetAsset<ProductDefinition>("bread");
+				shop.storage.Put(bread, 10, Player.localPlayer);
+				GameStart.Click("Speed3");
+				GameStart.RunUntil(() => shop.storage.Count(bread) < 10, 3000);
+				GameStart.Click("Sales");
+				GameStart.Click("SalesTown");
+				TotalSalesViewModel sales = Object.FindObjectOfType<TotalSalesViewModel>();
+				Assert.Same(shop.settlement, sales.settlements.Single(t => t.selected).model);
+				GameStart.Click("SalesShop");
+				GameStart.Click("SalesProduct");
+				EngineLoop.RunFrames(2);
+				string line = GameStart.Text("UI/HUD/SalesPanel/Lines/Line0");
+				Assert.StartsWith("Sales : Bread Sales: $", line);
+				Assert.NotEqual("Sales : Bread Sales: $0", line);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
 	}
 }
