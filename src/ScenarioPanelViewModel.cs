@@ -172,11 +172,12 @@ namespace ProjectAutomata
 
 		private void UpdateObjectiveView(ScenarioComponentEntryUIView view)
 		{
-			// Guards against indices left over from a scenario with more objectives.
-			if(view.index >= scenarioManager.ObjectivesCount)
+			view.completed = scenarioManager.IsCompleted(view.index);
+			// Guards against indices left over from a scenario with more objectives, and against a finished scenario, whose
+			// objectives and constraints are gone.
+			if(view.index >= scenarioManager.ObjectivesCount || !scenarioManager.isScenarioActive)
 				return;
 
-			view.completed = scenarioManager.IsCompleted(view.index);
 			view.progress = scenarioManager.GetProgress(view.index);
 			view.constraintProgress = scenarioManager.GetConstraintProgress(view.index);
 			view.status = scenarioManager.GetObjectiveStatus(view.index);

@@ -107,6 +107,7 @@ namespace Start
 			Warehouses.Register();
 			Scenario.Register();
 			Towns.Register();
+			Screens.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -353,6 +354,7 @@ namespace Start
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
 			Towns.Setup(ui);
+			Screens.Setup(ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

@@ -313,6 +313,7 @@ namespace Start
 			GameTools.MainMenuSetup(menu);
 			Scenario.MainMenuSetup(menu, modLoader);
 			Tutorials.MainMenuSetup(menu, modLoader);
+			Screens.MainMenuSetup(menu);
 
 			Activate(audio, init, menuRoot, events, console, loader);
 		}

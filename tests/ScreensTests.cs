@@ -1,0 +1,43 @@
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class ScreensTests
+	{
+		[Fact]
+		public void TheScenarioPanelListsTheObjectiveAndEventAndShowsTheObjectiveDone()
+		{
+			string exception = null;
+			Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
+			Application.logMessageReceived += log;
+			try
+			{
+				GameStart.Menu();
+				GameStart.Click("Scenario");
+				GameStart.Click("First million");
+				GameStart.Click("PlayScenario");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && ScenarioManager.instance.isScenarioActive, 600);
+				EngineLoop.RunFrames(5);
+				ScenarioPanelViewModel panel = Object.FindObjectOfType<ScenarioPanelViewModel>();
+				ScenarioComponentEntryUIView objective = panel.objectiveCategories.Single(c => c.name == "Money").elements.Single();
+				Assert.Equal("Hold $1,000,000 in assets", objective.description);
+				Assert.False(objective.completed);
+				Assert.Equal("Export boom", panel.eventCategories.Single(c => c.name == "Events").elements.Single().status);
+				GameStart.Click("Speed1");
+				GameStart.RunUntil(() => ScenarioManager.instance.hasScenarioCompleted, 1500);
+				EngineLoop.RunFrames(5);
+				// The finished scenario's panel keeps its rows, the objective done.
+				Assert.True(objective.completed);
+				Assert.Null(exception);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+				GameStart.Quit();
+			}
+		}
+	}
+}
