@@ -53,18 +53,24 @@ namespace Tests
 			}
 		}
 
+		// The content's scenario, from the main menu's scenario screen.
+		internal static void PlayFirstMillion()
+		{
+			GameStart.Menu();
+			GameStart.Click("Scenario");
+			GameStart.Click("First million");
+			GameStart.Click("PlayScenario");
+			GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && ScenarioManager.instance.isScenarioActive, 600);
+			Assert.True(ScenarioManager.instance.isScenarioActive);
+			EngineLoop.RunFrames(5);
+		}
+
 		[Fact]
 		public void ScenarioFromTheMenuCompletesItsObjectiveAndShowsTheScore()
 		{
 			try
 			{
-				GameStart.Menu();
-				GameStart.Click("Scenario");
-				GameStart.Click("First million");
-				GameStart.Click("PlayScenario");
-				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && ScenarioManager.instance.isScenarioActive, 600);
-				Assert.True(ScenarioManager.instance.isScenarioActive);
-				EngineLoop.RunFrames(5);
+				PlayFirstMillion();
 				GameStart.Click("Speed1");
 				GameStart.RunUntil(() => ScenarioManager.instance.hasScenarioCompleted, 1500);
 				Assert.True(ScenarioManager.instance.hasScenarioCompleted);

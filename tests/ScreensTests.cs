@@ -15,12 +15,7 @@ namespace Tests
 			Application.logMessageReceived += log;
 			try
 			{
-				GameStart.Menu();
-				GameStart.Click("Scenario");
-				GameStart.Click("First million");
-				GameStart.Click("PlayScenario");
-				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && ScenarioManager.instance.isScenarioActive, 600);
-				EngineLoop.RunFrames(5);
+				ScenarioTests.PlayFirstMillion();
 				ScenarioPanelViewModel panel = Object.FindObjectOfType<ScenarioPanelViewModel>();
 				ScenarioComponentEntryUIView objective = panel.objectiveCategories.Single(c => c.name == "Money").elements.Single();
 				Assert.Equal("Hold $1,000,000 in assets", objective.description);
