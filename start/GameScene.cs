@@ -354,7 +354,7 @@ namespace Start
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
 			Towns.Setup(ui);
-			Screens.Setup(ui);
+			Screens.Setup(camera, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

@@ -8,14 +8,22 @@ namespace Start
 {
 	/// <summary>
 	/// Screens of the game and the main menu: the running scenario's panel (ScenarioPanelViewModel: its objectives by category, its
-	/// permanent events, its rules).
+	/// permanent events, its rules); the flyby camera (FlybyCameraMode, switched to and back by its key, F).
 	/// </summary>
 	public static class Screens
 	{
+		static InputButton Key(string name, KeyCode key, AxisType axis = AxisType.None) =>
+			Asset<InputButton>(name, b => { b.displayName = name; b.keys = new[] { new ProjectAutomata.Key { keyCode = key, axisType = axis } }; });
+
 		/// <summary>Once a process, after the base content: the content's scenario holds the export boom for its whole run.</summary>
 		public static void Register()
 		{
 			Data<ScenarioDefinition>("firstmillion").scenarioParameters.permanentEvents = new[] { new ScenarioWorldEvent { data = Data<StaticWorldEventData>("exportBoom") } };
+			// The flyby camera's keys: F switches to it and back; the camera keys move it, E and Q fly up and down, Shift runs, the mouse
+			// looks around.
+			foreach (InputButton button in new[] { Key("ToggleFlyby", KeyCode.F), Key("FlyUp", KeyCode.E), Key("FlyDown", KeyCode.Q), Key("FlybyRun", KeyCode.LeftShift),
+				Key("LookYaw", KeyCode.None, AxisType.MouseX), Key("LookPitch", KeyCode.None, AxisType.MouseY) })
+				GameData.instance.RegisterObject(button);
 			GameData.instance.RegisterObject(Asset<ScenarioCategory>("scenarioevents", c => c.categoryName = "Events"));
 			GameData.instance.RegisterObject(Asset<ScenarioCategory>("optional", c => c.categoryName = "Optional"));
 			// The texts of its objective (its assets of its target) and of its time limit (the time left), in a category of its own.
@@ -35,8 +43,20 @@ namespace Start
 		}
 
 		/// <summary>The game scene's parts.</summary>
-		public static void Setup(GameObject ui)
+		public static void Setup(GameObject camera, GameObject ui)
 		{
+			GameScene.Set(camera.GetComponent<CameraManager>(), "_toggleFlyby", Data<InputButton>("ToggleFlyby"));
+			FlybyCameraMode flyby = camera.GetComponentInChildren<FlybyCameraMode>(true);
+			GameScene.Set(flyby, "_input", new FlybyCameraMode.InputSettings { moveLeftButton = Data<InputButton>("CameraLeft"), moveRightButton = Data<InputButton>("CameraRight"),
+				moveForwardButton = Data<InputButton>("CameraUp"), moveBackButton = Data<InputButton>("CameraDown"), flyUpButton = Data<InputButton>("FlyUp"),
+				flyDownButton = Data<InputButton>("FlyDown"), runButton = Data<InputButton>("FlybyRun"), yawAxis = Data<InputButton>("LookYaw"), pitchAxis = Data<InputButton>("LookPitch") });
+			GameScene.Set(flyby, "_physicsRaycaster", camera.AddComponent<UnityEngine.EventSystems.PhysicsRaycaster>());
+			GameScene.Set(flyby, "_fov", new FlybyCameraMode.LerpSettings { min = 30f, max = 60f });
+			// The HUD shows the camera's mode (CameraModeViewModel) and where it is.
+			GameObject mode = Child("CameraMode", ui.transform.Find("HUD").gameObject);
+			CameraModeViewModel modeView = mode.AddComponent<CameraModeViewModel>();
+			Economy.Lines(mode, _ => new[] { (modeView.isFlybyModeActive ? "Flyby" : "Locked") + $" camera at {camera.transform.position.x:0.0}, {camera.transform.position.y:0.0}, {camera.transform.position.z:0.0}" });
+
 			GameObject panel = Child("ScenarioPanel", ui, false);
 			ScenarioPanelViewModel scenario = panel.AddComponent<ScenarioPanelViewModel>();
 			scenario.optionalCategory = Data<ScenarioCategory>("optional");

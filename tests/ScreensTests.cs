@@ -34,5 +34,25 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
+
+		[Fact]
+		public void TheFlybyKeySwitchesTheCameraToFlybyAndBack()
+		{
+			try
+			{
+				GameStart.NewGame();
+				Assert.Equal(CameraModeType.LOCKED, CameraManager.instance.activeMode.type);
+				GameStart.Press(KeyCode.F);
+				Assert.True(Object.FindObjectOfType<CameraModeViewModel>().isFlybyModeActive);
+				// It flies from just above the water, in front of where the locked camera looked.
+				Assert.InRange(Camera.main.transform.position.y, World.instance.water.waterLevel, World.instance.water.waterLevel + 30f);
+				GameStart.Press(KeyCode.F);
+				Assert.Equal(CameraModeType.LOCKED, CameraManager.instance.activeMode.type);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
 	}
 }
