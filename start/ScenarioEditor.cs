@@ -173,8 +173,9 @@ namespace Start
 				Object.DestroyImmediate(root.gameObject);
 			Object.DestroyImmediate(GameData.instance);
 			ModLoader.instance = null;
-			foreach ((System.Type type, string field) in new[] { (typeof(I18n), "_quittingApp"), (typeof(InputManager), "_hasInstance"), (typeof(MainMenu), "returnedFromGame") })
+			foreach ((System.Type type, string field) in new[] { (typeof(I18n), "_quittingApp"), (typeof(InputManager), "_hasInstance"), (typeof(MainMenu), "returnedFromGame"), (typeof(MainMenuReviewPopup), "popupDisplayed") })
 				type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			typeof(MainMenuPopupController).GetProperty("playedOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			Time.timeScale = 1f;
 			SceneManager.LoadScene(0);
 		}

@@ -8,7 +8,8 @@ namespace Start
 {
 	/// <summary>
 	/// Screens of the game and the main menu: the running scenario's panel (ScenarioPanelViewModel: its objectives by category, its
-	/// permanent events, its rules); the flyby camera (FlybyCameraMode, switched to and back by its key, F).
+	/// permanent events, its rules); the flyby camera (FlybyCameraMode, switched to and back by its key, F); the main menu's popups
+	/// (MainMenuTutorialPopup at the first start of a version, MainMenuReviewPopup once the playtime is reached).
 	/// </summary>
 	public static class Screens
 	{
@@ -34,12 +35,41 @@ namespace Start
 			GameData.instance.RegisterObject(time);
 		}
 
-		/// <summary>The main menu's parts: the scenario screen's category of permanent events and of optional objectives.</summary>
+		/// <summary>
+		/// The main menu's parts: the popups, and the scenario screen's category of permanent events and of optional objectives. The
+		/// review popup reads the playtime, whose recorder the menu starts (the one kept from a game, over scene loads, stays).
+		/// </summary>
 		public static void MainMenuSetup(MainMenu menu)
 		{
+			if (!PlaytimeRecorder.instance)
+			{
+				GameObject playtime = Root(nameof(PlaytimeRecorder));
+				playtime.AddComponent<PlaytimeRecorder>();
+				playtime.SetActive(true);
+			}
+			GameObject popups = Child("Popups", menu.mainMenuMainObject);
+			MainMenuTutorialPopup tutorial = Popup<MainMenuTutorialPopup>("TutorialPopup", popups, "Play the tutorial?");
+			UIButton("PlayTutorial", tutorial.popup, () => { tutorial.ClosePopup(); menu.StartTutorial(0); });
+			UIButton("NoThanks", tutorial.popup, tutorial.ClosePopup);
+			// The review is asked for after a few seconds of play (0.001 hours), as a run of the start is short.
+			MainMenuReviewPopup review = Popup<MainMenuReviewPopup>("ReviewPopup", popups, "Enjoying the game? Leave a review!");
+			GameScene.Set(review, "requiredPlayHours", 0.001f);
+			UIButton("Later", review.popup, review.ClosePopup);
+			UIButton("NeverAsk", review.popup, () => { review.neverShowAgain = true; review.ClosePopup(); });
+
 			ScenarioLoadUIViewModel scenarios = menu.GetComponentInChildren<ScenarioLoadUIViewModel>(true);
 			scenarios.eventsCategory = Data<ScenarioCategory>("scenarioevents");
 			scenarios.optionalObjectiveCategory = Data<ScenarioCategory>("optional");
+		}
+
+		static T Popup<T>(string name, GameObject parent, string text) where T : MainMenuPopupController
+		{
+			GameObject go = Child(name + "Controller", parent, false);
+			T controller = go.AddComponent<T>();
+			controller.popup = Child(name, go, false);
+			Label("Text", controller.popup).text = text;
+			go.SetActive(true);
+			return controller;
 		}
 
 		/// <summary>The game scene's parts.</summary>
@@ -52,8 +82,8 @@ namespace Start
 				flyDownButton = Data<InputButton>("FlyDown"), runButton = Data<InputButton>("FlybyRun"), yawAxis = Data<InputButton>("LookYaw"), pitchAxis = Data<InputButton>("LookPitch") });
 			GameScene.Set(flyby, "_physicsRaycaster", camera.AddComponent<UnityEngine.EventSystems.PhysicsRaycaster>());
 			GameScene.Set(flyby, "_fov", new FlybyCameraMode.LerpSettings { min = 30f, max = 60f });
-			// The HUD shows the camera's mode (CameraModeViewModel) and where it is.
-			GameObject mode = Child("CameraMode", ui.transform.Find("HUD").gameObject);
+			// The camera's mode (CameraModeViewModel) and where the camera is, over the HUD.
+			GameObject mode = Child("CameraMode", ui);
 			CameraModeViewModel modeView = mode.AddComponent<CameraModeViewModel>();
 			Economy.Lines(mode, _ => new[] { (modeView.isFlybyModeActive ? "Flyby" : "Locked") + $" camera at {camera.transform.position.x:0.0}, {camera.transform.position.y:0.0}, {camera.transform.position.z:0.0}" });
 

@@ -31,6 +31,9 @@ namespace Tests
 			typeof(InputManager).GetField("_hasInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			// nor a menu that the game returned to.
 			typeof(MainMenu).GetField("returnedFromGame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			// nor the main menu's popups of the session (a game played, the review asked for).
+			typeof(MainMenuPopupController).GetProperty("playedOnce", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			typeof(MainMenuReviewPopup).GetField("popupDisplayed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			Time.timeScale = 1f;
 		}
 

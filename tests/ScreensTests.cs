@@ -54,5 +54,24 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
+
+		[Fact]
+		public void TheTutorialIsOfferedAtTheFirstStartOfAVersionOnly()
+		{
+			try
+			{
+				GameStart.Menu();
+				Assert.NotNull(GameObject.Find("TutorialPopup"));
+				GameStart.Click("NoThanks");
+				Assert.Null(GameObject.Find("TutorialPopup"));
+				GameStart.Menu(keepPrefs: true);
+				Assert.NotNull(GameObject.Find("Popups"));
+				Assert.Null(GameObject.Find("TutorialPopup"));
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
 	}
 }
