@@ -313,7 +313,7 @@ namespace Start
 			GameTools.MainMenuSetup(menu);
 			Scenario.MainMenuSetup(menu, modLoader);
 			Tutorials.MainMenuSetup(menu, modLoader);
-			Screens.MainMenuSetup(menu);
+			Screens.MainMenuSetup(menu, modLoader);
 
 			Activate(audio, init, menuRoot, events, console, loader);
 		}

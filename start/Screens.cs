@@ -9,7 +9,9 @@ namespace Start
 	/// <summary>
 	/// Screens of the game and the main menu: the running scenario's panel (ScenarioPanelViewModel: its objectives by category, its
 	/// permanent events, its rules); the flyby camera (FlybyCameraMode, switched to and back by its key, F); the main menu's popups
-	/// (MainMenuTutorialPopup at the first start of a version, MainMenuReviewPopup once the playtime is reached).
+	/// (MainMenuTutorialPopup at the first start of a version, MainMenuReviewPopup once the playtime is reached); the career screen's
+	/// heightmap picker (HeightmapSelectionViewModel over the images in StreamingAssets/Heightmaps, data/StreamingAssets) and the
+	/// composition of a heightmap world (WGImportHeightMap in place of the standard composition's land, coast and smoothing).
 	/// </summary>
 	public static class Screens
 	{
@@ -39,8 +41,21 @@ namespace Start
 		/// The main menu's parts: the popups, and the scenario screen's category of permanent events and of optional objectives. The
 		/// review popup reads the playtime, whose recorder the menu starts (the one kept from a game, over scene loads, stays).
 		/// </summary>
-		public static void MainMenuSetup(MainMenu menu)
+		public static void MainMenuSetup(MainMenu menu, ModLoader modLoader)
 		{
+			DifficultyScreenViewModel career = menu.GetComponentsInChildren<DifficultyScreenViewModel>(true).First(s => s.name == "CareerGame");
+			GameObject picker = Child("HeightmapPicker", career.gameObject, false);
+			HeightmapSelectionViewModel heightmaps = picker.AddComponent<HeightmapSelectionViewModel>();
+			heightmaps.localizations = generalLocalizations;
+			heightmaps.worldOptions = career.worldOptions;
+			Child("Preview", picker).AddComponent<WorldOptionsHeightmapPreviewUI>();
+			UIButton("Heightmaps", career.gameObject, () => picker.SetActive(!picker.activeSelf));
+			UIButton("PrevHeightmap", picker, heightmaps.PrevHeightmap);
+			UIButton("NextHeightmap", picker, heightmaps.NextHeightmap);
+			Economy.Lines(picker, _ => new[] { "Heightmap " + heightmaps.selectedHeightmapName, heightmaps.isLoadingHeightmap ? "Loading" :
+				$"Preview {heightmaps.selectedHeightmapTexture.width}x{heightmaps.selectedHeightmapTexture.height}", "Water level " + heightmaps.waterLevel });
+			modLoader.onContentLoaded.AddListener(() => career.heightmapComposition = HeightmapComposition());
+
 			if (!PlaytimeRecorder.instance)
 			{
 				GameObject playtime = Root(nameof(PlaytimeRecorder));
@@ -62,6 +77,19 @@ namespace Start
 			scenarios.optionalObjectiveCategory = Data<ScenarioCategory>("optional");
 		}
 
+		/// <summary>The standard composition with the heights imported from the chosen image (its grey at the water level is the ground's height).</summary>
+		static GameObject HeightmapComposition()
+		{
+			GameObject composition = Composition.Standard();
+			composition.name = "HeightmapComposition";
+			foreach (WGBehaviour land in new WGBehaviour[] { composition.GetComponent<WGBaseLand>(), composition.GetComponent<WGCoastline>(), composition.GetComponent<WGSmooth>() })
+				Object.DestroyImmediate(land);
+			WGImportHeightMap import = composition.AddComponent<WGImportHeightMap>();
+			import.localizations = generalLocalizations;
+			GameScene.Set(import, "maxHeight", 8);
+			return composition;
+		}
+
 		static T Popup<T>(string name, GameObject parent, string text) where T : MainMenuPopupController
 		{
 			GameObject go = Child(name + "Controller", parent, false);
@@ -75,6 +103,8 @@ namespace Start
 		/// <summary>The game scene's parts.</summary>
 		public static void Setup(GameObject camera, GameObject ui)
 		{
+			// A world that fails to generate names its fault in the main menu's dialog.
+			Object.FindObjectOfType<World>(true).generalLocalizations = generalLocalizations;
 			GameScene.Set(camera.GetComponent<CameraManager>(), "_toggleFlyby", Data<InputButton>("ToggleFlyby"));
 			FlybyCameraMode flyby = camera.GetComponentInChildren<FlybyCameraMode>(true);
 			GameScene.Set(flyby, "_input", new FlybyCameraMode.InputSettings { moveLeftButton = Data<InputButton>("CameraLeft"), moveRightButton = Data<InputButton>("CameraRight"),

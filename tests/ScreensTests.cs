@@ -73,5 +73,36 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
+
+		[Fact]
+		public void AHeightmapThatIsNoImageIsRefusedAndTheWorldTakesItsHeightsFromTheImage()
+		{
+			try
+			{
+				GameStart.Menu();
+				GameStart.Click("Career");
+				GameStart.Click("Heightmaps");
+				HeightmapSelectionViewModel heightmaps = Object.FindObjectOfType<HeightmapSelectionViewModel>();
+				void Choose(string name)
+				{
+					while (heightmaps.selectedHeightmapName != name) GameStart.Click("NextHeightmap");
+				}
+				Choose("notes");
+				GameStart.Click("Play");
+				Assert.Equal("The heightmap could not be read", GameStart.Text("MainMenu/Dialog/Message"));
+				Assert.False(World.instance);
+				GameStart.Click("Option1");
+				Choose("hill");
+				GameStart.Play();
+				// data/StreamingAssets/Heightmaps/hill.png: a hill in the middle of flat land, a lake to the east.
+				Assert.True(World.Height.GetHeight(64, 64) > World.Height.GetHeight(40, 64));
+				Assert.True(World.Height.GetHeight(40, 64) >= WorldWater.WaterLevel);
+				Assert.True(World.Height.GetHeight(102, 64) < WorldWater.WaterLevel);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
 	}
 }
