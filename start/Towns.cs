@@ -32,6 +32,8 @@ namespace Start
 			module.prefabRules = new List<BuildingPanelModule.ModulePrefabRule>();
 			tab.AddComponent<SettlementAdvancementUIView>();
 			Economy.Lines(tab, go => AdvancementLines(go.GetComponent<SettlementAdvancementUIView>()));
+			// The next tier's shops to choose from, the contracts to pay out (a button finds the open panel's tab when clicked, as the
+			// prefab's copy keeps the prefab's listeners).
 			for (int i = 0; i < 2; i++)
 			{
 				int slot = i;
@@ -40,7 +42,6 @@ namespace Start
 			}
 			Data<Building>("towncenter").GetComponent<TownCenter>().advancementModule = module;
 
-			// (A button of the tab finds the panel's tab when clicked, as the prefab's copy keeps the prefab's listeners.)
 			// The advancement's contracts show their icons over the town center; a click opens its panel on the advancement tab.
 			GameObject iconObject = Object.Instantiate(Data<Settlement>("settlement").GetComponent<SettlementContractManager>().iconPrefab.gameObject, EngineLoop.NewPrefab("Icons").transform);
 			iconObject.name = "AdvancementContract";
