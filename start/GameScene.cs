@@ -107,6 +107,8 @@ namespace Start
 			Warehouses.Register();
 			Scenario.Register();
 			Choices.Register();
+			Towns.Register();
+			Screens.Register();
 			// The base content is the game's own, held by the game data asset as a built game holds it, so each start has it.
 			Resources.Load<GameData>("GDB").objects = GameData.instance.objects.ToList();
 		}
@@ -356,6 +358,8 @@ namespace Start
 			GameConsole.Setup(managers, ui);
 			Bankruptcy.Setup(managers, actors, ui);
 			Choices.Setup(managers, ui);
+			Towns.Setup(ui);
+			Screens.Setup(camera, ui);
 			Activate(texts, world, camera, managers, updates, playtime, actors, ui, loading, init);
 		}
 	}

@@ -315,6 +315,7 @@ namespace Start
 			GameTools.MainMenuSetup(menu);
 			Scenario.MainMenuSetup(menu, modLoader);
 			Tutorials.MainMenuSetup(menu, modLoader);
+			Screens.MainMenuSetup(menu, modLoader);
 
 			Activate(audio, init, menuRoot, events, console, loader);
 		}
