@@ -361,10 +361,10 @@ namespace ProjectAutomata
 
                     // Corner heights are raised by 0.01 so the quad sits just above the terrain
                     // instead of z-fighting with it.
-                    float height1 = 0.01f + World.Height.GetHeightFloatTile(Tile.GetIndex(x, y));
-                    float height2 = 0.01f + World.Height.GetHeightFloatTile(Tile.GetIndex(x, y + 1));
-                    float height3 = 0.01f + World.Height.GetHeightFloatTile(Tile.GetIndex(x + 1, y + 1));
-                    float height4 = 0.01f + World.Height.GetHeightFloatTile(Tile.GetIndex(x + 1, y));
+                    float height1 = 0.01f + World.Height.GetHeightFloat(x, y);
+                    float height2 = 0.01f + World.Height.GetHeightFloat(x, y + 1);
+                    float height3 = 0.01f + World.Height.GetHeightFloat(x + 1, y + 1);
+                    float height4 = 0.01f + World.Height.GetHeightFloat(x + 1, y);
 
                     float localMin = Mathf.Min(height1, height2, height3, height4);
                     float localMax = Mathf.Max(height1, height2, height3, height4);

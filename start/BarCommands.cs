@@ -63,7 +63,9 @@ namespace Start
 		/// <summary>
 		/// The script's `spot` verb, the player's eye on a random world: `spot flat DX DY` moves the pointer DX, DY tiles off the centre
 		/// of the first square of free land at one height (3 tiles around it), `spot tunnel` onto the mouth of the first tunnel that the
-		/// wormhole manager found with free land before it and past its other end, `spot shoretunnel` of the first with water before it,
+		/// wormhole manager found with free land before it and past its other end (a short one from west to east with room for buildings on both
+		/// sides, 8 tiles apart at most, where there is one; `spot tunnel west` and `spot tunnel east`: 2 tiles west of its mouth and east of its other end, where
+		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
 		/// `spot hq` onto the centre of another square of flat land, where the headquarters fit; where the tile is off the screen, the
 		/// camera looks at it first.
 		/// </summary>
@@ -76,8 +78,12 @@ namespace Start
 				spotWorld = World.instance;
 				flat = FlatSquare();
 				hq = FlatSquare(flat);
+				tunnel = Tunnel(Free, true);
+				if (tunnel.mouth < 0)
+					tunnel = Tunnel(Free);
 			}
-			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq : Tunnel(args[0] == "tunnel" ? Free : World.Water.IsWater).mouth;
+			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq : args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
+				: args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
 			Tile.GetCoordinates(tile, out int x, out int y);
 			Debug.Log("spot " + arg + ": tile " + x + " " + y);
 			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
@@ -88,6 +94,7 @@ namespace Start
 
 		static World spotWorld;
 		static int flat, hq;
+		static (int mouth, int exit) tunnel;
 
 		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
@@ -106,15 +113,18 @@ namespace Start
 			return -1;
 		}
 
-		/// <summary>The first tunnel (its mouth and its other end) that the wormhole manager found whose tile before it passes the test, with free land past its other end, 10 tiles off the map's edges.</summary>
-		public static (int mouth, int exit) Tunnel(Func<int, bool> before)
+		/// <summary>The first tunnel (its mouth and its other end) that the wormhole manager found whose tile before it passes the test, with free land past its other end, 10 tiles off the map's edges
+		/// (eastward: a short one from west to east, at most 4 tiles, no road yet before or past it, with room for a building on the tile before its way in and on the tile past its way out).</summary>
+		public static (int mouth, int exit) Tunnel(Func<int, bool> before, bool eastward = false)
 		{
 			foreach (var (mouth, exit) in WormholeManager.instance.wormholes.GetSafe(WormholeType.TUNNEL).OrderBy(w => w.Key))
 			{
 				byte dir = Tile.GetDirectionNonAdjacent(mouth, exit);
 				int ahead = Tile.Move(mouth, Tile.InvertDirection(dir)), past = Tile.Move(exit, dir);
 				Tile.GetCoordinates(mouth, out int x, out int y);
-				if (x > 10 && y > 10 && x < World.Size - 10 && y < World.Size - 10 && Tile.IsValid(ahead) && Tile.IsValid(past) && before(ahead) && Free(past))
+				if (x > 10 && y > 10 && x < World.Size - 10 && y < World.Size - 10 && Tile.IsValid(ahead) && Tile.IsValid(past) && before(ahead) && Free(past)
+					&& (!eastward || dir == (byte)Direction.East && exit - mouth <= 4 && !World.Block.IsBlocked(ahead, BlockReason.Road) && !World.Block.IsBlocked(past, BlockReason.Road)
+					&& !World.Block.IsBlocked(ahead - 1, BlockReason.CantBuild) && !World.Block.IsBlocked(past + 1, BlockReason.CantBuild)))
 					return (mouth, exit);
 			}
 			return (-1, -1);

@@ -225,6 +225,22 @@ namespace Tests
 			Assert.True(Route(mouth, end));
 		}
 
+		// The tunnel mode on a tunnel along the map's top row: its highlight takes the tiles' corners there and throws nothing.
+		[Fact]
+		public void TunnelHighlightAtTheMapsEdge()
+		{
+			RoadAcrossFlatSquare();
+			int mouth = WormholeManager.instance.wormholes.GetSafe(WormholeType.TUNNEL)
+				.First(w => Tile.GetCoordinates(w.Key).y == World.Size - 1 && Tile.GetCoordinates(w.Value).y == World.Size - 1).Key;
+			string exception = null;
+			Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
+			Application.logMessageReceived += log;
+			GameStart.Click("Road tunnel");
+			ClickTile(mouth);
+			Application.logMessageReceived -= log;
+			Assert.Null(exception);
+		}
+
 		// An overpass whose ramp would stand on the road is refused, as is a tunnel whose way in lies in the water; neither costs anything.
 		[Fact]
 		public void OverpassOnTheRoadAndTunnelFromTheWaterRefused()
