@@ -66,8 +66,8 @@ namespace Start
 		/// wormhole manager found with free land before it and past its other end (a short one from west to east with room for buildings on both
 		/// sides, 8 tiles apart at most, where there is one; `spot tunnel west` and `spot tunnel east`: 2 tiles west of its mouth and east of its other end, where
 		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
-		/// `spot hq` onto the centre of another square of flat land, where the headquarters fit; where the tile is off the screen, the
-		/// camera looks at it first.
+		/// `spot hq` onto the centre of another square of flat land, where the headquarters fit (where the world has none, onto the map's
+		/// corner tile); where the tile is off the screen, the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
 		{
@@ -84,6 +84,11 @@ namespace Start
 			}
 			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq : args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
 				: args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
+			if (tile < 0 || args[0] == "tunnel" && tunnel.mouth < 0)
+			{
+				Debug.Log("spot " + arg + ": none in this world, the map's corner instead");
+				tile = 0;
+			}
 			Tile.GetCoordinates(tile, out int x, out int y);
 			Debug.Log("spot " + arg + ": tile " + x + " " + y);
 			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
