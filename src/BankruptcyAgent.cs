@@ -77,5 +77,16 @@ namespace ProjectAutomata
 
             ManagerBehaviour<TimeManager>.instance.onMonthEnd += OnMonthEnd;
         }
+
+        /// <summary>
+        /// A bankrupt rival is killed once its assets are sold, so its month-end check goes with it.
+        /// </summary>
+        private void OnDestroy()
+        {
+            if (ManagerBehaviour<TimeManager>.instance != null)
+            {
+                ManagerBehaviour<TimeManager>.instance.onMonthEnd -= OnMonthEnd;
+            }
+        }
     }
 }

@@ -16,9 +16,9 @@ namespace Tests
 		static bool Shown(string name) => Object.FindObjectsOfType<Transform>(true).Any(t => t.name == name && t.gameObject.activeInHierarchy);
 
 		// In the red until the month's end, when the bankruptcy screen shows (its toggles follow a moment later).
-		static void GoBankrupt(IMoneyAgent agent, string shown)
+		static void GoBankrupt(IMoneyAgent agent, string shown, double balance = -1000)
 		{
-			MoneyManager.instance.SetBalance(agent, -1000);
+			MoneyManager.instance.SetBalance(agent, balance);
 			GameStart.Click("Speed3");
 			GameStart.RunUntil(() => Shown(shown), 3000);
 			Assert.True(Shown(shown), shown);
@@ -132,7 +132,8 @@ namespace Tests
 				AiPlayer ai = NewGameWithRival();
 				Region hqRegion = ai.hq.region;
 				System.Collections.Generic.List<Building> assets = ai.buildings.Where(b => b != ai.hq).ToList();
-				GoBankrupt(ai.money, "Auction");
+				// Deep in the red, so that what its assets fetch does not pay it off.
+				GoBankrupt(ai.money, "Auction", -1000000);
 				Assert.DoesNotContain(ai, AiPlayerManager.instance.aiPlayers);
 				AssetsAuctionInfoUI info = Object.FindObjectOfType<AssetsAuctionInfoUI>();
 				Assert.Equal(ai.actorName, info.sellerName);
@@ -143,6 +144,16 @@ namespace Tests
 				Assert.Same(Player.localPlayer, PermitManager.instance.GetPermitOwner(hqRegion, PermitManager.instance.fullPermit));
 				Assert.All(assets, b => Assert.Same(Player.localPlayer, b.GetOwner()));
 				Assert.False(ai);
+				// Gone with its company, its bankruptcy check no longer runs at the next month's end (it threw there, its headquarters demolished).
+				string exception = null;
+				Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
+				Application.logMessageReceived += log;
+				int month = TimeManager.instance.today.Month;
+				GameStart.Click("Speed3");
+				GameStart.RunUntil(() => TimeManager.instance.today.Month != month, 3000);
+				Application.logMessageReceived -= log;
+				Assert.NotEqual(month, TimeManager.instance.today.Month);
+				Assert.Null(exception);
 			}
 			finally
 			{
