@@ -152,6 +152,17 @@ namespace ProjectAutomata
             }
         }
 
+        /// <summary>
+        /// A bankrupt rival is killed once its assets are sold; its loans are not paid on after it.
+        /// </summary>
+        private void OnDestroy()
+        {
+            if (ManagerBehaviour<TimeManager>.instance != null)
+            {
+                ManagerBehaviour<TimeManager>.instance.onMonthStart -= OnMonthStart;
+            }
+        }
+
         private void OnMonthStart(GameDate gd)
         {
             PayForMonth();

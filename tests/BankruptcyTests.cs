@@ -144,13 +144,15 @@ namespace Tests
 				Assert.Same(Player.localPlayer, PermitManager.instance.GetPermitOwner(hqRegion, PermitManager.instance.fullPermit));
 				Assert.All(assets, b => Assert.Same(Player.localPlayer, b.GetOwner()));
 				Assert.False(ai);
-				// Gone with its company, its bankruptcy check no longer runs at the next month's end (it threw there, its headquarters demolished).
+				// Gone with its company, its bankruptcy check no longer runs at the next month's end (it threw there, its headquarters
+				// demolished), nor are its loans paid at the month's start (each payment logged that it could not be paid).
 				string exception = null;
-				Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
+				Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception || text.StartsWith("Cannot pay bill")) exception = text; };
 				Application.logMessageReceived += log;
 				int month = TimeManager.instance.today.Month;
 				GameStart.Click("Speed3");
 				GameStart.RunUntil(() => TimeManager.instance.today.Month != month, 3000);
+				EngineLoop.RunFrames(30);
 				Application.logMessageReceived -= log;
 				Assert.NotEqual(month, TimeManager.instance.today.Month);
 				Assert.Null(exception);
