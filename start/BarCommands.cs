@@ -77,7 +77,7 @@ namespace Start
 				flat = FlatSquare();
 				hq = FlatSquare(flat);
 			}
-			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq : Tunnel(args[0] == "tunnel" ? Free : World.Water.IsWater).mouth;
+			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0) : Tunnel(args[0] == "tunnel" ? Free : World.Water.IsWater).mouth;
 			Tile.GetCoordinates(tile, out int x, out int y);
 			Debug.Log("spot " + arg + ": tile " + x + " " + y);
 			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
