@@ -76,8 +76,10 @@ namespace Tests
 				foreach (Region free in wanted)
 					PermitManager.instance.GrantPermitToActor(free, PermitManager.instance.fullPermit, Player.localPlayer);
 				PermitPurchaseOfferWindowViewModel window = Object.FindObjectOfType<PermitPurchaseOfferWindowViewModel>(true);
-				// Its first try comes a year into the game; the test brings it to the next day.
+				// Its first try comes a year into the game, a try in two offers (and a month or two between tries); the test brings it to
+				// the next day and has it offer then.
 				typeof(ExpansionAgent).GetField("_cooldownTimer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ai.Get<ExpansionAgent>(), 0);
+				ai.Get<ExpansionAgent>().expansionChance = ai.Get<ExpansionAgent>().purchasePermitChance = 1f;
 				GameStart.RunUntil(() => window.isOpen, 3000);
 				Assert.Equal(ai.actorName, window.offeringActorName);
 				Region region = window.region;
@@ -91,7 +93,8 @@ namespace Tests
 				region = window.region;
 				GameStart.Click("AcceptOffer");
 				Assert.Same(ai, PermitManager.instance.GetPermitOwner(region, null));
-				GameStart.RunUntil(() => ai.zones.TryGetZones(region, out _), 60);
+				// The rival clears the region first, a frame each 100 of its tiles, twice over.
+				GameStart.RunUntil(() => ai.zones.TryGetZones(region, out _), 2 * region.tiles.count / 100 + 60);
 				Assert.True(ai.zones.TryGetZones(region, out _));
 			}
 			finally
