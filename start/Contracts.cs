@@ -158,7 +158,10 @@ namespace Start
 			row.AddComponent<DataBindingListElement>();
 			ContractTexts(row);
 			Text(row, "Progress", typeof(MainUIContractUIView), nameof(MainUIContractUIView.progressString));
+			// A click on a contract (its icon) opens its building's panel on the contract's tab.
+			Invoke(row, null, typeof(ContractUIView), nameof(ContractUIView.OpenBuildingPanelOnClick));
 			List(playerContracts, "List", typeof(MainContractsUIView), nameof(MainContractsUIView.regularContracts), row);
+			List(playerContracts, "Advancement", typeof(MainContractsUIView), nameof(MainContractsUIView.advancementContracts), row);
 
 			GameObject events = Child("Events", ui);
 			WorldEventManagerViewModel eventsView = events.AddComponent<WorldEventManagerViewModel>();

@@ -70,7 +70,7 @@ namespace Start
 			popupPrefab.text = popupPrefab.gameObject.AddComponent<UnityEngine.UI.Text>();
 
 			GameObject building = EngineLoop.NewPrefab("BuildingPrototype");
-			foreach (Type part in new[] { typeof(Building), typeof(BuildingTopology), typeof(BuildingConnectionManager), typeof(OpenContextBasedUIOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator) })
+			foreach (Type part in new[] { typeof(Building), typeof(BuildingTopology), typeof(BuildingConnectionManager), typeof(OpenBuildingPanelOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator) })
 				building.AddComponent(part);
 			building.GetComponent<Building>().tags = new BuildingTag[0];
 			// Inactive, as Building.Create activates each building it makes.

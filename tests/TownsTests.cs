@@ -21,8 +21,10 @@ namespace Tests
 				PermitManager.instance.GrantPermitToActor(town.region, PermitManager.instance.fullPermit, Player.localPlayer);
 				town.advancement.StartAdvancement(Player.localPlayer);
 				Assert.True(town.advancement.isAdvancing);
-				// The contract's icon over the town center opens the panel on its advancement tab.
-				EngineLoop.RunFrames(2);
+				// The contract in the player's contracts, and its icon over the town center, open the panel on its advancement tab.
+				EngineLoop.RunFrames(15);
+				GameStart.Click("UI/PlayerContracts/Advancement/Contract(Clone)");
+				Assert.NotNull(Object.FindObjectOfType<SettlementAdvancementUIView>());
 				GameStart.Click("AdvancementContract(Clone)");
 				Assert.NotNull(Object.FindObjectOfType<SettlementAdvancementUIView>());
 				GameStart.Click("PayOut1");
