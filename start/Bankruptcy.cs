@@ -43,7 +43,7 @@ namespace Start
 		/// The scene's fullscreen panels: the bankruptcy screen (the loan's terms, TakeLoan and GiveUp while a bankruptcy loan may be
 		/// taken, else the game over with ReturnToMainMenu) and the hostile takeover's (ReturnToMainMenu). Both pause the game.
 		/// </summary>
-		public static void Setup(GameObject managers, GameObject actors, GameObject ui)
+		public static void Setup(GameObject actors, GameObject ui)
 		{
 			// The player's loans other than the starter loan are counted in the loans' statistic.
 			actors.transform.Find("Player").GetComponent<LoansAgent>().loanStat = Asset<Stat>("loanstaken", s => { });

@@ -356,7 +356,7 @@ namespace Start
 			Scenario.Setup(managers, ui);
 			Tutorials.Setup(managers, ui);
 			GameConsole.Setup(managers, ui);
-			Bankruptcy.Setup(managers, actors, ui);
+			Bankruptcy.Setup(actors, ui);
 			Choices.Setup(managers, ui);
 			Towns.Setup(ui);
 			Screens.Setup(camera, ui);
