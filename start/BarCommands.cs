@@ -101,7 +101,7 @@ namespace Start
 		static int flat, hq;
 		static (int mouth, int exit) tunnel;
 
-		static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
+		public static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
 		/// <summary>The centre of the first square of free land at one height, 3 tiles around it, 20 tiles off the map's edges (and 8 off another's centre).</summary>
 		public static int FlatSquare(int other = -1)

@@ -8,14 +8,6 @@ namespace Tests
 {
 	public class AiTests
 	{
-		/// <summary>
-		/// A career game with the rivals option at "Some": the computer players are created with their brains, their trees run the
-		/// game's tasks over the days, and the console's force_purchase_shares has the first rival buy a share bundle of the player;
-		/// past its headquarters the rival builds its warehouse and a producer and earns from its sales; the rival's offer for a
-		/// region of the player's, made by its expansion agent and by the console, is answered in the offer window.
-		/// </summary>
-		internal static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
-
 		/// <summary>A career game with the rivals option at "Some", on to the headquarters' build mode.</summary>
 		internal static void NewGameWithRivals()
 		{
@@ -28,6 +20,12 @@ namespace Tests
 			GameStart.Click("Headquarters");
 		}
 
+		/// <summary>
+		/// A career game with the rivals option at "Some": the computer players are created with their brains, their trees run the
+		/// game's tasks over the days, and the console's force_purchase_shares has the first rival buy a share bundle of the player;
+		/// past its headquarters the rival builds its warehouse and a producer and earns from its sales; the rival's offer for a
+		/// region of the player's, made by its expansion agent and by the console, is answered in the offer window.
+		/// </summary>
 		[Fact]
 		public void RivalsAreCreatedThinkAndBuyShares()
 		{
@@ -36,7 +34,7 @@ namespace Tests
 				NewGameWithRivals();
 				// The headquarters go to the smallest region, so the rival starts in a larger one, where its two zones fit more often.
 				Region smallest = RegionManager.instance.regions.Where(r => r.settlement != null).OrderBy(r => r.tiles.count).First();
-				int hq = Enumerable.Range(0, World.Size * World.Size).First(t => RegionManager.instance.GetRegionByTile(t) == smallest && t % World.Size > 4 && t / World.Size > 20 && t % World.Size < World.Size - 20 && Enumerable.Range(-2, 5).All(d => Free(t + d) && Free(t + d * World.Size)));
+				int hq = Enumerable.Range(0, World.Size * World.Size).First(t => RegionManager.instance.GetRegionByTile(t) == smallest && t % World.Size > 4 && t / World.Size > 20 && t % World.Size < World.Size - 20 && Enumerable.Range(-2, 5).All(d => Start.BarCommands.Free(t + d) && Start.BarCommands.Free(t + d * World.Size)));
 				Start.Program.PointAtTile(hq % World.Size, hq / World.Size);
 				EngineLoop.RunFrames(3);
 				GameStart.Press(KeyCode.Mouse0);

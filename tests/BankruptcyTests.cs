@@ -115,7 +115,7 @@ namespace Tests
 		static void PlaceHeadquarters()
 		{
 			int hq = Enumerable.Range(0, World.Size * World.Size).First(t => t % World.Size > 4 && t / World.Size > 4 && t % World.Size < World.Size - 4 && RegionManager.instance.GetRegionByTile(t)?.settlement != null
-				&& Enumerable.Range(-2, 5).All(d => AiTests.Free(t + d) && AiTests.Free(t + d * World.Size)));
+				&& Enumerable.Range(-2, 5).All(d => Start.BarCommands.Free(t + d) && Start.BarCommands.Free(t + d * World.Size)));
 			Start.Program.PointAtTile(hq % World.Size, hq / World.Size);
 			EngineLoop.RunFrames(3);
 			GameStart.Press(KeyCode.Mouse0);
