@@ -127,7 +127,12 @@ namespace UnityEngine.EventSystems
 		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
 		{
 			List<T> handlers = Handlers<T>(target);
-			foreach (T h in handlers) functor(h, eventData);
+			foreach (T h in handlers)
+			{
+				// As the engine: a handler's exception is logged and the event goes on.
+				try { functor(h, eventData); }
+				catch (System.Exception e) { Debug.LogException(e, target); }
+			}
 			return handlers.Count > 0;
 		}
 
