@@ -67,7 +67,7 @@ namespace Start
 		/// sides, 8 tiles apart at most, where there is one; `spot tunnel west` and `spot tunnel east`: 2 tiles west of its mouth and east of its other end, where
 		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
 		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit (where the world has none, onto the map's
-		/// corner tile); where the tile is off the screen, the camera looks at it first.
+		/// corner tile); where the tile is off the screen (or at its edge, where the pointer scrolls), the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
 		{
@@ -92,7 +92,8 @@ namespace Start
 			Tile.GetCoordinates(tile, out int x, out int y);
 			Debug.Log("spot " + arg + ": tile " + x + " " + y);
 			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
-			if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
+			// Within the screen's edge border (8 pixels, start/GameTools.cs) the pointer would scroll the camera: off the screen too.
+			if (screen.z <= 0f || screen.x < 8f || screen.y < 8f || screen.x > Screen.width - 8 || screen.y > Screen.height - 8)
 				CameraManager.instance.LookAt(tile);
 			Program.PointAtTile(x, y);
 		}
