@@ -129,8 +129,10 @@ namespace Start
 			row.AddComponent<DataBindingListElement>();
 			Texts(row, typeof(BuyRequestViewModel), "Product", nameof(BuyRequestViewModel.requestName), "", "Price", nameof(BuyRequestViewModel.priceString), "price ",
 				"Markup", nameof(BuyRequestViewModel.markupString), "markup ", "Stored", nameof(BuyRequestViewModel.storedAmount), "stored ",
-				"Requested", nameof(BuyRequestViewModel.requestedAmount), "requested ", "Active", nameof(BuyRequestViewModel.isRequestActive), "active ");
+				"Requested", nameof(BuyRequestViewModel.requestedAmount), "requested ", "Unlimited", nameof(BuyRequestViewModel.infiniteAmount), "unlimited ",
+				"Active", nameof(BuyRequestViewModel.isRequestActive), "active ");
 			RequestRow hand = row.AddComponent<RequestRow>();
+			hand.requested = row.transform.Find("Requested").gameObject;
 			hand.slot = row.AddComponent<ProductSelectionSlot>();
 			hand.slot.anchor = row.GetComponent<RectTransform>();
 			hand.slot.dontOpenIfOnlyOneSelectionAvailable = false;
@@ -242,7 +244,7 @@ namespace Start
 	{
 		public ProductSelectionSlot slot;
 		public BuyRequestProductSelectionSlotCustomBehaviour choice;
-		public GameObject choose, more, less;
+		public GameObject choose, more, less, requested;
 
 		BuyRequestViewModel request => GetComponent<DataBindingListElement>().element as BuyRequestViewModel;
 
@@ -254,6 +256,10 @@ namespace Start
 			choose.name = "Choose " + name;
 			more.name = "More " + name;
 			less.name = "Less " + name;
+			// The amount buttons on a row that holds a request only (the empty row has none), the amount shown unless it is unlimited.
+			more.SetActive(request.hasRequest);
+			less.SetActive(request.hasRequest);
+			requested.SetActive(!request.infiniteAmount);
 			choice.wholesaler = request.wholesaler;
 			slot.simpleSelections = request.selectableProducts;
 		}
