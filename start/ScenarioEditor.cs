@@ -16,10 +16,11 @@ namespace Start
 	/// </summary>
 	public static class ScenarioEditor
 	{
-		/// <summary>Once a process, after the scenario content: what the objectives list gives a product, and the exported scenarios' category.</summary>
+		/// <summary>Once a process, after the scenario content: what the objectives list gives a product (with its texts in the scenario's panel: the product and amount, the count of the target), and the exported scenarios' category.</summary>
 		public static void Register()
 		{
-			ScenarioCategory products = Asset<ScenarioCategory>("productobjectives", c => { c.categoryName = "Products"; c.objectiveMeasure = "units"; });
+			ScenarioCategory products = Asset<ScenarioCategory>("productobjectives", c => { c.categoryName = "Products"; c.objectiveMeasure = "units";
+				c.uiDescriptionFormat = "Produce {1:N0} {0}"; c.uiStatusFormat = "{1:N0} of {2:N0}"; });
 			Data<ScenarioCategory>("money").objectiveMeasure = "$";
 			foreach (Object asset in new Object[] { products, Asset<ScenarioProductObjective>("produce", o => { o.category = products; o.maxScoreReward = 1000; }),
 				Asset<ScenarioCategory>("userscenarios", c => c.categoryName = "Your scenarios") })
