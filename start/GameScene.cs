@@ -237,6 +237,8 @@ namespace Start
 			state.AddComponent<State>();
 			state.AddComponent<MoneyAgent>().infiniteMoney = true;
 			state.AddComponent<DummyActorModifiers>();
+			// What the buildings that it gets (a bankrupt rival's unsold assets) read of their owner: its logistics rules, all open.
+			state.AddComponent<FullyUnlockedTechTreeLogistics>();
 			GameObject player = Child("Player", actors);
 			player.AddComponent<HumanPlayer>();
 			player.AddComponent<MoneyAgent>();
