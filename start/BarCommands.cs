@@ -66,8 +66,8 @@ namespace Start
 		/// wormhole manager found with free land before it and past its other end (a short one from west to east with room for buildings on both
 		/// sides, 8 tiles apart at most, where there is one; `spot tunnel west` and `spot tunnel east`: 2 tiles west of its mouth and east of its other end, where
 		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
-		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit (where the world has none, onto the map's
-		/// corner tile); where the tile is off the screen, the camera looks at it first.
+		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit, `spot nooffer` onto one in a region
+		/// whose town has no contract offer now (where the world has none, onto the map's corner tile); where the tile is off the screen, the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
 		{
@@ -82,7 +82,8 @@ namespace Start
 				if (tunnel.mouth < 0)
 					tunnel = Tunnel(Free);
 			}
-			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0) : args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
+			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0) : args[0] == "nooffer" ? FlatSquare(flat, t => RegionManager.instance.GetRegionByTile(t) is Region region && region.settlement && !region.settlement.contracts.hasContract)
+				: args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
 				: args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
 			if (tile < 0 || args[0] == "tunnel" && tunnel.mouth < 0)
 			{
@@ -103,13 +104,13 @@ namespace Start
 
 		public static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
-		/// <summary>The centre of the first square of free land at one height, 3 tiles around it, 20 tiles off the map's edges (and 8 off another's centre).</summary>
-		public static int FlatSquare(int other = -1)
+		/// <summary>The centre of the first square of free land at one height, 3 tiles around it, 20 tiles off the map's edges (and 8 off another's centre; where given, a centre that passes the test).</summary>
+		public static int FlatSquare(int other = -1, Func<int, bool> centre = null)
 		{
 			for (int y = 20; y < World.Size - 20; y++)
 				for (int x = 20; x < World.Size - 20; x++)
 				{
-					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 8 && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 8)
+					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 8 && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 8 || centre != null && !centre(Tile.GetIndex(x, y)))
 						continue;
 					int height = World.Height.GetMaxHeight(Tile.GetIndex(x, y));
 					if (Enumerable.Range(-3, 7).All(i => Enumerable.Range(-3, 7).All(j => Free(Tile.GetIndex(x + i, y + j)) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
