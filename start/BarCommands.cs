@@ -67,7 +67,8 @@ namespace Start
 		/// sides, 8 tiles apart at most, where there is one; `spot tunnel west` and `spot tunnel east`: 2 tiles west of its mouth and east of its other end, where
 		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
 		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit (where the world has none, onto the map's
-		/// corner tile), `spot bare DX DY` DX, DY tiles off the centre of a third, with no ore within a harvester's reach (2 tiles) of it; where the tile is off the screen (or at its edge, where the pointer scrolls), the camera looks at it first.
+		/// corner tile), `spot bare DX DY` DX, DY tiles off the centre of a third, with no ore within a harvester's reach (2 tiles) of it, `spot nooffer` onto one in a region
+		/// whose town has no contract offer now; where the tile is off the screen (or at its edge, where the pointer scrolls), the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
 		{
@@ -83,7 +84,9 @@ namespace Start
 				if (tunnel.mouth < 0)
 					tunnel = Tunnel(Free);
 			}
-			int tile = args[0] == "flat" || args[0] == "bare" ? (args[0] == "flat" ? flat : bare) + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0) : args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
+			int tile = args[0] == "flat" || args[0] == "bare" ? (args[0] == "flat" ? flat : bare) + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0)
+				: args[0] == "nooffer" ? FlatSquare(flat, t => RegionManager.instance.GetRegionByTile(t) is Region region && region.settlement && !region.settlement.contracts.hasContract)
+				: args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
 				: args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
 			if (tile < 0 || args[0] == "tunnel" && tunnel.mouth < 0)
 			{
