@@ -66,8 +66,8 @@ namespace Start
 		/// wormhole manager found with free land before it and past its other end (a short one from west to east with room for buildings on both
 		/// sides, 8 tiles apart at most, where there is one; `spot tunnel west` and `spot tunnel east`: 2 tiles west of its mouth and east of its other end, where
 		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
-		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit (where the world has none, onto the map's
-		/// corner tile), `spot bare DX DY` DX, DY tiles off the centre of a third, with no ore within a harvester's reach (2 tiles) of it, `spot nooffer` onto one in a region
+		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit, `spot hq away` onto one outside
+		/// the region of the town that `click Town center` opens (where the world has none, onto the map's corner tile), `spot bare DX DY` DX, DY tiles off the centre of a third, with no ore within a harvester's reach (2 tiles) of it, `spot nooffer` onto one in a region
 		/// whose town has no contract offer now; where the tile is off the screen (or at its edge, where the pointer scrolls), the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
@@ -80,11 +80,13 @@ namespace Start
 				flat = FlatSquare();
 				hq = FlatSquare(flat);
 				bare = FlatSquare(hq, t => Tile.Distance(t, flat) > 5f && !ResourceNode.All.Any(t, 2f));
+				Region town = GameObject.Find("Town center")?.GetComponent<ProjectAutomata.Building>().region;
+				away = FlatSquare(flat, t => town == null || !RegionManager.instance.TileBelongsToRegion(t, town));
 				tunnel = Tunnel(Free, true);
 				if (tunnel.mouth < 0)
 					tunnel = Tunnel(Free);
 			}
-			int tile = args[0] == "flat" || args[0] == "bare" ? (args[0] == "flat" ? flat : bare) + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0)
+			int tile = args[0] == "flat" || args[0] == "bare" ? (args[0] == "flat" ? flat : bare) + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? (args.Length == 2 ? away : hq) + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0)
 				: args[0] == "nooffer" ? FlatSquare(flat, t => RegionManager.instance.GetRegionByTile(t) is Region region && region.settlement && !region.settlement.contracts.hasContract)
 				: args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
 				: args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
@@ -103,7 +105,7 @@ namespace Start
 		}
 
 		static World spotWorld;
-		static int flat, hq, bare;
+		static int flat, hq, bare, away;
 		static (int mouth, int exit) tunnel;
 
 		public static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
