@@ -66,8 +66,9 @@ namespace Start
 		/// wormhole manager found with free land before it and past its other end (a short one from west to east with room for buildings on both
 		/// sides, 8 tiles apart at most, where there is one; `spot tunnel west` and `spot tunnel east`: 2 tiles west of its mouth and east of its other end, where
 		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
-		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit (where the world has none, onto the map's
-		/// corner tile); where the tile is off the screen, the camera looks at it first.
+		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit, `spot wide DX DY` DX, DY tiles
+		/// off the centre of a square of flat free land 6 tiles around, away from the headquarters' (where the world has none, onto the map's corner tile); where the tile is
+		/// off the screen, the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
 		{
@@ -78,11 +79,13 @@ namespace Start
 				spotWorld = World.instance;
 				flat = FlatSquare();
 				hq = FlatSquare(flat);
+				wide = FlatSquare(hq, 6);
 				tunnel = Tunnel(Free, true);
 				if (tunnel.mouth < 0)
 					tunnel = Tunnel(Free);
 			}
-			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0) : args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
+			int tile = args[0] == "flat" ? flat + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? hq + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0)
+				: args[0] == "wide" ? (wide < 0 ? -1 : wide + int.Parse(args[1]) + int.Parse(args[2]) * World.Size) : args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
 				: args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
 			if (tile < 0 || args[0] == "tunnel" && tunnel.mouth < 0)
 			{
@@ -98,21 +101,21 @@ namespace Start
 		}
 
 		static World spotWorld;
-		static int flat, hq;
+		static int flat, hq, wide;
 		static (int mouth, int exit) tunnel;
 
 		public static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
-		/// <summary>The centre of the first square of free land at one height, 3 tiles around it, 20 tiles off the map's edges (and 8 off another's centre).</summary>
-		public static int FlatSquare(int other = -1)
+		/// <summary>The centre of the first square of free land at one height, 3 tiles around it (or more), 20 tiles off the map's edges (and 5 more than that off another's centre).</summary>
+		public static int FlatSquare(int other = -1, int around = 3)
 		{
 			for (int y = 20; y < World.Size - 20; y++)
 				for (int x = 20; x < World.Size - 20; x++)
 				{
-					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 8 && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 8)
+					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 5 + around && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 5 + around)
 						continue;
 					int height = World.Height.GetMaxHeight(Tile.GetIndex(x, y));
-					if (Enumerable.Range(-3, 7).All(i => Enumerable.Range(-3, 7).All(j => Free(Tile.GetIndex(x + i, y + j)) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
+					if (Enumerable.Range(-around, 2 * around + 1).All(i => Enumerable.Range(-around, 2 * around + 1).All(j => Free(Tile.GetIndex(x + i, y + j)) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
 						return Tile.GetIndex(x, y);
 				}
 			return -1;
