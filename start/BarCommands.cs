@@ -68,7 +68,7 @@ namespace Start
 		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
 		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit, `spot hq away` onto one outside
 		/// the region of the town that `click Town center` opens (where the world has none, onto the map's corner tile), `spot bare DX DY` DX, DY tiles off the centre of a third, with no ore within a harvester's reach (2 tiles) of it, `spot nooffer` onto one in a region
-		/// whose town has no contract offer now; where the tile is off the screen (or at its edge, where the pointer scrolls), the camera looks at it first.
+		/// whose town has no contract offer now, `spot wide DX DY` DX, DY tiles off the centre of a square of flat free land 6 tiles around, away from the headquarters'; where the tile is off the screen (or at its edge, where the pointer scrolls), the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
 		{
@@ -82,12 +82,13 @@ namespace Start
 				bare = FlatSquare(hq, t => Tile.Distance(t, flat) > 5f && !ResourceNode.All.Any(t, 2f));
 				Region town = GameObject.Find("Town center")?.GetComponent<ProjectAutomata.Building>().region;
 				away = FlatSquare(flat, t => town == null || !RegionManager.instance.TileBelongsToRegion(t, town));
+				wide = FlatSquare(hq, around: 6);
 				tunnel = Tunnel(Free, true);
 				if (tunnel.mouth < 0)
 					tunnel = Tunnel(Free);
 			}
 			int tile = args[0] == "flat" || args[0] == "bare" ? (args[0] == "flat" ? flat : bare) + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? (args.Length == 2 ? away : hq) + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0)
-				: args[0] == "nooffer" ? FlatSquare(flat, t => RegionManager.instance.GetRegionByTile(t) is Region region && region.settlement && !region.settlement.contracts.hasContract)
+				: args[0] == "wide" ? (wide < 0 ? -1 : wide + int.Parse(args[1]) + int.Parse(args[2]) * World.Size) : args[0] == "nooffer" ? FlatSquare(flat, t => RegionManager.instance.GetRegionByTile(t) is Region region && region.settlement && !region.settlement.contracts.hasContract)
 				: args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
 				: args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
 			if (tile < 0 || args[0] == "tunnel" && tunnel.mouth < 0)
@@ -105,21 +106,21 @@ namespace Start
 		}
 
 		static World spotWorld;
-		static int flat, hq, bare, away;
+		static int flat, hq, bare, away, wide;
 		static (int mouth, int exit) tunnel;
 
 		public static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
-		/// <summary>The centre of the first square of free land at one height, 3 tiles around it, 20 tiles off the map's edges (and 8 off another's centre; each tile passing the test, where given).</summary>
-		public static int FlatSquare(int other = -1, Func<int, bool> test = null)
+		/// <summary>The centre of the first square of free land at one height, 3 tiles around it (or more), 20 tiles off the map's edges (and 5 more than that off another's centre; each tile passing the test, where given).</summary>
+		public static int FlatSquare(int other = -1, Func<int, bool> test = null, int around = 3)
 		{
 			for (int y = 20; y < World.Size - 20; y++)
 				for (int x = 20; x < World.Size - 20; x++)
 				{
-					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 8 && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 8)
+					if (other >= 0 && Mathf.Abs(x - Tile.GetCoordinates(other).x) <= 5 + around && Mathf.Abs(y - Tile.GetCoordinates(other).y) <= 5 + around)
 						continue;
 					int height = World.Height.GetMaxHeight(Tile.GetIndex(x, y));
-					if (Enumerable.Range(-3, 7).All(i => Enumerable.Range(-3, 7).All(j => Free(Tile.GetIndex(x + i, y + j)) && (test == null || test(Tile.GetIndex(x + i, y + j))) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
+					if (Enumerable.Range(-around, 2 * around + 1).All(i => Enumerable.Range(-around, 2 * around + 1).All(j => Free(Tile.GetIndex(x + i, y + j)) && (test == null || test(Tile.GetIndex(x + i, y + j))) && World.Height.GetMaxHeight(Tile.GetIndex(x + i, y + j)) == height)))
 						return Tile.GetIndex(x, y);
 				}
 			return -1;
