@@ -67,8 +67,10 @@ namespace Start
 		/// sides, 8 tiles apart at most, where there is one; `spot tunnel west` and `spot tunnel east`: 2 tiles west of its mouth and east of its other end, where
 		/// a building's road connection is on the tunnel's road), `spot shoretunnel` of the first with water before it,
 		/// `spot hq` (or `spot hq DX DY`, DX, DY tiles off it) onto the centre of another square of flat land, where the headquarters fit, `spot hq away` onto one outside
-		/// the region of the town that `click Town center` opens (where the world has none, onto the map's corner tile), `spot bare DX DY` DX, DY tiles off the centre of a third, with no ore within a harvester's reach (2 tiles) of it, `spot nooffer` onto one in a region
-		/// whose town has no contract offer now, `spot wide DX DY` DX, DY tiles off the centre of a square of flat free land 6 tiles around, away from the headquarters'; where the tile is off the screen (or at its edge, where the pointer scrolls), the camera looks at it first.
+		/// the region of the town that `click Town center` opens, `spot bare DX DY` DX, DY tiles off the centre of a third, with no ore within a harvester's reach (2 tiles)
+		/// of it, `spot nooffer` onto one in a region whose town has no contract offer now, `spot wide DX DY` DX, DY tiles off the centre of a square of flat free land
+		/// 6 tiles around, away from the headquarters' (where the world has none, onto the map's corner tile); where the tile is off the screen (or at its edge, where
+		/// the pointer scrolls), the camera looks at it first.
 		/// </summary>
 		public static void Spot(string arg)
 		{
