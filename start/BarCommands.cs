@@ -91,8 +91,7 @@ namespace Start
 			}
 			Tile.GetCoordinates(tile, out int x, out int y);
 			Debug.Log("spot " + arg + ": tile " + x + " " + y);
-			// Where the pointer goes: the tile's centre at its ground's height (Program.PointAtTile).
-			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile) + Vector3.up * World.Height.GetTileHeightFloat(tile, 0f, false));
+			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
 			if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
 				CameraManager.instance.LookAt(tile);
 			Program.PointAtTile(x, y);
