@@ -100,7 +100,7 @@ namespace Start
 			}
 			Tile.GetCoordinates(tile, out int x, out int y);
 			Debug.Log("spot " + arg + ": tile " + x + " " + y);
-			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile));
+			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile) + Vector3.up * World.Height.GetTileHeightFloat(tile, 0f, false));
 			// Within the screen's edge border (8 pixels, start/GameTools.cs) the pointer would scroll the camera: off the screen too.
 			if (screen.z <= 0f || screen.x < 8f || screen.y < 8f || screen.x > Screen.width - 8 || screen.y > Screen.height - 8)
 				CameraManager.instance.LookAt(tile);
