@@ -70,7 +70,7 @@ namespace Start
 		/// the region of the town that `click Town center` opens, `spot bare DX DY` DX, DY tiles off the centre of a third, with no ore within a harvester's reach (2 tiles)
 		/// of it, `spot nooffer` onto one in a region whose town has no contract offer now, `spot wide DX DY` DX, DY tiles off the centre of a square of flat free land
 		/// 6 tiles around, away from the headquarters' (where the world has none, onto the map's corner tile); where the tile is off the screen (or at its edge, where
-		/// the pointer scrolls), the camera looks at it first.
+		/// the pointer scrolls) or at another place than the last spot's, the camera looks at it first and the pointer is right on the next spot, as with `coast`.
 		/// </summary>
 		public static void Spot(string arg)
 		{
@@ -79,6 +79,7 @@ namespace Start
 			{
 				// Found once a world, before the player builds on it.
 				spotWorld = World.instance;
+				lastPlace = null;
 				flat = FlatSquare();
 				hq = FlatSquare(flat);
 				bare = FlatSquare(hq, t => Tile.Distance(t, flat) > 5f && !ResourceNode.All.Any(t, 2f));
@@ -102,14 +103,22 @@ namespace Start
 			Debug.Log("spot " + arg + ": tile " + x + " " + y);
 			Vector3 screen = Camera.main.WorldToScreenPoint(Tile.GetPositionTileCenter(tile) + Vector3.up * World.Height.GetTileHeightFloat(tile, 0f, false));
 			// Within the screen's edge border (8 pixels, start/GameTools.cs) the pointer would scroll the camera: off the screen too.
-			if (screen.z <= 0f || screen.x < 8f || screen.y < 8f || screen.x > Screen.width - 8 || screen.y > Screen.height - 8)
+			string place = args[0] == "hq" && args.Length == 2 ? arg : args[0];
+			if (place != lastPlace || screen.z <= 0f || screen.x < 8f || screen.y < 8f || screen.x > Screen.width - 8 || screen.y > Screen.height - 8)
+			{
+				// The camera looks at it, so that what is laid around it stays on the screen; the pointer waits in the middle, as the tile is there once the camera has moved.
 				CameraManager.instance.LookAt(tile);
-			Program.PointAtTile(x, y);
+				Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+			}
+			else
+				Program.PointAtTile(x, y);
+			lastPlace = place;
 		}
 
 		static World spotWorld;
 		static int flat, hq, bare, away, wide;
 		static (int mouth, int exit) tunnel;
+		static string lastPlace;
 
 		public static bool Free(int tile) => !World.Water.IsWater(tile) && !World.Block.IsBlocked(tile, BlockReason.CantBuildNetwork | BlockReason.CantTerraform | BlockReason.NonFlat);
 
