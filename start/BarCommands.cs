@@ -90,11 +90,12 @@ namespace Start
 				if (tunnel.mouth < 0)
 					tunnel = Tunnel(Free);
 			}
-			int tile = args[0] == "flat" || args[0] == "bare" ? (args[0] == "flat" ? flat : bare) + int.Parse(args[1]) + int.Parse(args[2]) * World.Size : args[0] == "hq" ? (args.Length == 2 ? away : hq) + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0)
-				: args[0] == "wide" ? (wide < 0 ? -1 : wide + int.Parse(args[1]) + int.Parse(args[2]) * World.Size) : args[0] == "nooffer" ? FlatSquare(flat, t => RegionManager.instance.GetRegionByTile(t) is Region region && region.settlement && !region.settlement.contracts.hasContract)
+			int centre = args[0] == "flat" ? flat : args[0] == "bare" ? bare : args[0] == "wide" ? wide : args[0] == "hq" ? (args.Length == 2 ? away : hq)
+				: args[0] == "nooffer" ? FlatSquare(flat, t => RegionManager.instance.GetRegionByTile(t) is Region region && region.settlement && !region.settlement.contracts.hasContract)
 				: args[0] == "shoretunnel" ? Tunnel(World.Water.IsWater).mouth
-				: args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
-			if (tile < 0 || args[0] == "tunnel" && tunnel.mouth < 0)
+				: tunnel.mouth < 0 ? -1 : args.Length == 1 ? tunnel.mouth : args[1] == "west" ? tunnel.mouth - 2 : tunnel.exit + 2;
+			int tile = centre < 0 ? -1 : centre + (args.Length > 2 ? int.Parse(args[1]) + int.Parse(args[2]) * World.Size : 0);
+			if (tile < 0)
 			{
 				Debug.Log("spot " + arg + ": none in this world, the map's corner instead");
 				tile = 0;
