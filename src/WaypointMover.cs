@@ -10,7 +10,7 @@ namespace ProjectAutomata
     [SavegameEntityComponent]
     public abstract class WaypointMover : MonoBehaviour, IMover
     {
-        [SavegameSerialized] protected bool _isInitializing;
+        [SavegameSerialized] protected volatile bool _isInitializing;
         [SavegameSerialized] protected bool _isMoving;
         [SavegameSerialized] protected bool _isBroken;
         /// <summary>
@@ -247,8 +247,6 @@ namespace ProjectAutomata
 
                     OnPrecomputeWaypointPath(waypointPath);
 
-                    _isInitializing = false;
-
                     // A path with fewer than two waypoints has no first segment, so the vehicle
                     // stays stopped and not broken.
                     if (waypointPath.count > 0 && waypointPath.ReadSegmentInfo(0, out waypoint, out nextWaypoint, out waypointOrientation, out nextWaypointOrientation, out segmentDistance))
@@ -257,6 +255,10 @@ namespace ProjectAutomata
                         waypointIndex = 0;
                         _isMoving = true;
                     }
+
+                    // Cleared only once _isMoving is set, and volatile, so that the main thread
+                    // never reads isInitializingOrMoving as false before the movement starts.
+                    _isInitializing = false;
                 }
                 catch (Exception e)
                 {
