@@ -161,7 +161,15 @@ namespace Start
 			// A click on a contract (its icon) opens its building's panel on the contract's tab.
 			Invoke(row, null, typeof(ContractUIView), nameof(ContractUIView.OpenBuildingPanelOnClick));
 			List(playerContracts, "List", typeof(MainContractsUIView), nameof(MainContractsUIView.regularContracts), row);
-			List(playerContracts, "Advancement", typeof(MainContractsUIView), nameof(MainContractsUIView.advancementContracts), row);
+			// An advancement's contract: its town, what it needs, how much is delivered and its pay out; a click opens the town's Advancement tab.
+			GameObject advancement = EngineLoop.NewPrefab("Contract");
+			advancement.AddComponent<DataBindingListElement>();
+			Text(advancement, "Destination", typeof(ContractUIView), nameof(ContractUIView.destination));
+			Text(advancement, "Amount", typeof(ContractUIView), nameof(ContractUIView.amountString));
+			Text(advancement, "Delivered", typeof(ContractUIView), nameof(ContractUIView.delivered), "delivered ");
+			Text(advancement, "PayOut", typeof(ContractUIView), nameof(ContractUIView.payoutSum), "pay out ");
+			Invoke(advancement, null, typeof(ContractUIView), nameof(ContractUIView.OpenBuildingPanelOnClick));
+			List(playerContracts, "Advancement", typeof(MainContractsUIView), nameof(MainContractsUIView.advancementContracts), advancement);
 
 			GameObject events = Child("Events", ui);
 			WorldEventManagerViewModel eventsView = events.AddComponent<WorldEventManagerViewModel>();

@@ -23,6 +23,7 @@ namespace Tests
 				Assert.True(town.advancement.isAdvancing);
 				// The contract in the player's contracts, and its icon over the town center, open the panel on its advancement tab.
 				EngineLoop.RunFrames(15);
+				Assert.Equal(town.actorName, GameStart.Text("UI/PlayerContracts/Advancement/Contract(Clone)/Destination"));
 				GameStart.Click("UI/PlayerContracts/Advancement/Contract(Clone)");
 				Assert.NotNull(Object.FindObjectOfType<SettlementAdvancementUIView>());
 				GameStart.Click("AdvancementContract(Clone)");
