@@ -202,9 +202,9 @@ namespace ProjectAutomata
         protected virtual void UpdateBuildingComponents<T>(Building building, ICollection<T> collection, bool isRemoving = false) where T : MonoBehaviour
         {
             T comp = building.GetComponent<T>();
-            // ReferenceEquals avoids Unity's overloaded null check, so only a truly missing
-            // component is skipped.
-            if (object.ReferenceEquals(comp, null))
+            // Unity's overloaded null check is used, so a missing component is skipped even when
+            // the editor returns a placeholder object for it.
+            if (!comp)
                 return;
 
             if (isRemoving)
