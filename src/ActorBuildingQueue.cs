@@ -170,6 +170,8 @@ namespace ProjectAutomata
             if (isBuildingGone)
             {
                 OnRequestFailed(request);
+                _placementFinder.Dispose(result);
+                _currentRequestNullable = null;
                 return;
             }
 
