@@ -44,8 +44,9 @@ namespace ProjectAutomata
         /// </summary>
         public float GetProductionEfficiencyModifier(Building building)
         {
+            var region = building.region;
             building = GetBuildingPrefab(building);
-            return GetModifier(_productionEfficiencyModifiers, building, building.region);
+            return GetModifier(_productionEfficiencyModifiers, building, region);
         }
         
         public float GetProductPriceModifier(ProductDefinition product, Region region = null)
@@ -60,8 +61,9 @@ namespace ProjectAutomata
         
         public float GetUpkeepModifier(Building building)
         {
+            var region = building.region;
             building = GetBuildingPrefab(building);
-            return GetModifier(_upkeepModifiers, building, building.region);
+            return GetModifier(_upkeepModifiers, building, region);
         }
         
         public void AddUpkeepModifier(float modifier, Building prefab, Region region = null)
