@@ -121,8 +121,8 @@ namespace ProjectAutomata
                 {
                     tiles.Add(tile);
                     // Tiles are batched, so demolishables are queried once per
-                    // scannedTilesPerFrame tiles; a final partial batch below that count is not
-                    // queried.
+                    // scannedTilesPerFrame tiles; a final partial batch below that count is
+                    // queried after the pass.
                     if (tiles.Count < scannedTilesPerFrame)
                     {
                         continue;
@@ -157,6 +157,23 @@ namespace ProjectAutomata
                     
                     yield return null;
                 }
+
+                if (tiles.Count > 0)
+                {
+                    ManagerBehaviour<DemolishManager>.instance.GetDemolishables(actor, tiles, demolishables);
+                    tiles.Clear();
+                }
+                demolishables.RemoveAll(d => d is ResourceNodeDemolishable);
+                while (ManagerBehaviour<SpeedControls>.instance.isPaused)
+                {
+                    yield return null;
+                }
+                if (demolishables.Count > 0)
+                {
+                    Demolish.All(demolishables, actor);
+                    demolishables.Clear();
+                }
+                yield return null;
 
                 iter++;
             }
