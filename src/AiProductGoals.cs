@@ -27,7 +27,7 @@ namespace ProjectAutomata
         
         /// <summary>
         /// Negative infinity when the contract is gone; otherwise outstanding amount per remaining
-        /// day, e.g. (100 - 40 + 0) over 12 days is 5 a day.
+        /// day, e.g. (100 - 40 - 0) over 12 days is 5 a day.
         /// </summary>
         public override float GetDailyNeed(AiPlayer player)
         {
@@ -37,7 +37,7 @@ namespace ProjectAutomata
                 return float.NegativeInfinity;
             }
 
-            var remainingAmount = contract.amount - contract.delivered + contract.reserved;
+            var remainingAmount = contract.amount - contract.delivered - contract.reserved;
             var remainingDays = GetContractRemainingTime(contract);
             
             // A delivery contract with zero remaining days gives infinity, or NaN when nothing
