@@ -23,8 +23,8 @@ namespace ProjectAutomata
                 return;
             }
 
-            _Initialize();
             _isInitialized = true;
+            _Initialize();
         }
 
         /// <summary>
@@ -39,6 +39,7 @@ namespace ProjectAutomata
 
         public static void ScanAssembly(Assembly asm)
         {
+            Initialize();
             foreach (var type in asm.GetTypes())
             {
                 if (typeof(IAssetLoader).IsAssignableFrom(type))
@@ -58,8 +59,12 @@ namespace ProjectAutomata
         {
             Initialize();
             // For example, "icon.PNG" becomes "PNG" and is looked up as "png". With an unknown
-            // extension the loader is null and GetType throws.
+            // extension the loader is null and the default order is returned.
             var loader = GetLoaderFor(System.IO.Path.GetExtension(file).Replace(".", string.Empty));
+            if (loader == null)
+            {
+                return 0;
+            }
             var loaderType = loader.GetType();
             var componentModelAttrib = ReflectionHelper.GetAttribute(loaderType, typeof(AssetLoaderAttribute), false) as AssetLoaderAttribute;
             return componentModelAttrib.order;
