@@ -106,6 +106,7 @@ namespace ProjectAutomata
             {
                 currentPeriod = period;
                 UpdateEntries();
+                OnModelSelected.Invoke(_collections);
             }
         }
 
@@ -451,7 +452,7 @@ namespace ProjectAutomata
             _selectedShop = ChangeSelection(_selectedShop, shop) as BudgetShopViewModel;
             // Shop view is only rebuilt when a product is also selected, since the collection name
             // and product filter both need it.
-            if (_selectedProduct != null)
+            if (_selectedProduct != null && _selectedShop != null)
             {
 
                 _collections.Clear();
