@@ -129,7 +129,7 @@ namespace ProjectAutomata
                 // Moves 5 units per second of scaled time. Rotation eases 10% toward the target
                 // each frame.
                 _arrows[i].position = Vector3.MoveTowards(_arrows[i].position, _points[_arrowIndex[i]], 5f * Time.deltaTime);
-                var direction = _arrows[i].position - _points[_arrowIndex[i]];
+                var direction = _points[_arrowIndex[i]] - _arrows[i].position;
                 if (direction != Vector3.zero)
                 {
                     var targetAngle = Quaternion.LookRotation(direction);
