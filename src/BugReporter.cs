@@ -136,9 +136,10 @@ namespace ProjectAutomata {
 			byte[] data, string fieldName, string mimeType, string filename = null) {
 			StringBuilder str = new StringBuilder();
 			str.Append(string.Format("Content-Disposition: form-data; name=\"{0}\"", fieldName));
-			if(!string.IsNullOrEmpty(fieldName)) {
-				str.Append(string.Format("; filename=\"{0}\"\r\n", filename));
+			if(!string.IsNullOrEmpty(filename)) {
+				str.Append(string.Format("; filename=\"{0}\"", filename));
 			}
+			str.Append("\r\n");
 
 			writer.Write(encoding.GetBytes(string.Format("\r\n--{0}\r\n", encoding.GetString(boundary))));
 			writer.Write(encoding.GetBytes(str.ToString()));
