@@ -34,6 +34,7 @@ namespace ProjectAutomata {
 		public float uploadProgress;
 
 		private UnityWebRequest _request;
+		private bool _sending;
 
 		public bool validation = true;
 
@@ -86,12 +87,13 @@ namespace ProjectAutomata {
 		}
 
 		/// <summary>
-		/// Ignored while a request exists, so repeated clicks do not start parallel uploads.
+		/// Ignored while a send is in progress, so repeated clicks do not start parallel uploads.
 		/// </summary>
 		public void Send() {
-			if(isUploading)
+			if(isUploading || _sending)
 				return;
 
+			_sending = true;
 			StartCoroutine(SendRoutine());
 		}
 
@@ -108,6 +110,7 @@ namespace ProjectAutomata {
 
 		private IEnumerator SendRoutine() {
 			if(validation && !Validate()) {
+				_sending = false;
 				yield break;
 			}
 
@@ -123,6 +126,7 @@ namespace ProjectAutomata {
 				}catch(Exception ex) {
 					Debug.LogException(ex);
 					ShowError(genericError);
+					_sending = false;
 					yield break;
 				}finally {
 					canvasGroup.alpha = 1;
@@ -149,6 +153,7 @@ namespace ProjectAutomata {
 			} catch(Exception ex) {
 				Debug.LogException(ex);
 				ShowError(genericError);
+				_sending = false;
 				yield break;
 			}
 
@@ -165,6 +170,7 @@ namespace ProjectAutomata {
 			// Cleared on success and on failure alike, which re-enables Send and hides the upload
 			// state.
 			_request = null;
+			_sending = false;
 			uploadState = string.Empty;
 		}
 
@@ -224,6 +230,7 @@ namespace ProjectAutomata {
 			// request object itself is not disposed here.
 			StopAllCoroutines(); // coroutines are bound to the dialog's lifetime not the gameobject's
 			_request = null;
+			_sending = false;
 		}
 
 		private void Update() {
