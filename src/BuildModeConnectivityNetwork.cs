@@ -364,13 +364,15 @@ namespace ProjectAutomata
             if (World.Block.IsBlocked(endTile, BlockReason.CantBuildNetworkOnWater))
             {
                 path?.ForceInvalidation();
+                _forceRepath = true;
             }
             else
             {
                 int start = startTile == -1 ? endTile : startTile;
 
-                if (path == null || path.start != start || path.target != endTile || updatePath)
+                if (path == null || path.start != start || path.target != endTile || updatePath || _forceRepath)
                 {
+                    _forceRepath = false;
                     bool tunnelsAndBridgesUnlocked = techTreeLogistics.tunnelsAndBridgesUnlocked;
 
                     if (tunnelsAndBridgesUnlocked)
@@ -543,6 +545,7 @@ namespace ProjectAutomata
         public bool oneWay;
 
         private Path path;
+        private bool _forceRepath;
         public bool debugUseAiPathfinder;
         private PathfinderInstance pathfinderWrap;
         private WorldJITPathfinderGraph pathfinderGraphWrap;
