@@ -122,15 +122,16 @@ namespace ProjectAutomata
 
         protected override void UpdatePreview(bool valid)
         {
-            // The tutorial colour override is only touched when a tutorial manager exists and
+            // The error colour is shown when the path is invalid or a tutorial manager
             // forbids this path.
-            if (ManagerBehaviour<TutorialManager>.instance &&
-                !ManagerBehaviour<TutorialManager>.instance.CanPlacePath(path))
+            if (valid && !(ManagerBehaviour<TutorialManager>.instance &&
+                !ManagerBehaviour<TutorialManager>.instance.CanPlacePath(path)))
             {
-                if (valid)
-                    network.previewLayer.viz.ResetColorOverride();
-                else
-                    network.previewLayer.viz.SetColorOverride(errorColor);
+                network.previewLayer.viz.ResetColorOverride();
+            }
+            else
+            {
+                network.previewLayer.viz.SetColorOverride(errorColor);
             }
             // The preview layer is cleared every frame and rebuilt only when a complete four-tile
             // path exists.
