@@ -62,10 +62,10 @@ namespace ProjectAutomata
 
         private bool CanHandleHotkeys()
         {
-            // TutorialManager is dereferenced without a null check here, unlike MainMenu.
+            // TutorialManager and MainMenu may be absent, so both are null-checked here.
             return !InputManager.instance.isInputLocked &&                      // input is not locked
                    (!ManagerBehaviour<MainMenu>.instance || !ManagerBehaviour<MainMenu>.instance.isActive) &&    // player is not in main menu
-                   !ManagerBehaviour<TutorialManager>.instance.isTutorialActive &&    // not in tutorial
+                   (!ManagerBehaviour<TutorialManager>.instance || !ManagerBehaviour<TutorialManager>.instance.isTutorialActive) &&    // not in tutorial
                    !Utils.IsInputtingTextToUI();                                // not inputting text
         }
         
