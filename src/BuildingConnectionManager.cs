@@ -112,7 +112,7 @@ namespace ProjectAutomata {
 				visited.Add(lst[i]);
 			}
 
-			var indices = GetConnectionIndices(x, y, rotation, includeInvisible).ToArray();
+			var indices = GetConnectionIndices(x, y, rotation, includeInvisible, onlyAdditional).ToArray();
 
 			foreach (var index in indices) {
 				if (connectivity == null || connectivity == index.network) {
