@@ -311,6 +311,9 @@ namespace ProjectAutomata {
 
 		private void OnOwnerChanged(IActorOwned obj, IActor oldOwner, IActor newOwner) {
 			// An owner change can change CanBeDiscovered results, so a full rescan runs.
+			for (int i = _knownBuildings.Count - 1; i >= 0; i--) {
+				UnregisterDiscoverables(_knownBuildings[i]);
+			}
 			FullScan();
 			discoverablesUpdated?.Invoke();
 		}
