@@ -139,7 +139,7 @@ namespace ProjectAutomata
             }
             _values.Clear();
 
-            _efficiency = building.GetComponent<BuildingEfficiency>();
+            _efficiency = building != null ? building.GetComponent<BuildingEfficiency>() : null;
             if (!_efficiency)
             {
                 return;
