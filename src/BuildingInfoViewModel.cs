@@ -201,7 +201,7 @@ namespace ProjectAutomata
             {
                 // IsInCategory decides membership, so one building may appear under more than one
                 // side-panel category.
-                var filterList = _playerBuildings.Where(b => b.category.IsInCategory(cat.category)).ToList();
+                var filterList = _playerBuildings.Where(b => b.category != null && b.category.IsInCategory(cat.category)).ToList();
                 sidePanelList.Add(new BuildingTypeVMCollection(filterList, cat.icon, cat.category));
             }
             ShowBuildingsData(_playerBuildings, mainCategoryName);
