@@ -22,10 +22,11 @@ namespace ProjectAutomata
         {
             var newHlList = go.GetComponentsInChildren<TileHighlight>();
             _tileHighlights.AddRange(newHlList);
-            // Loops over the whole list, not just new entries, so earlier highlights get the
-            // handler added again on each load.
+            // Loops over the whole list, so a highlight initialized since its load gets the current
+            // visibility; the handler is removed before it is added, so each highlight holds it once.
             foreach (var hl in _tileHighlights)
             {
+                hl.initialized -= UpdateHighlighedObjects;
                 hl.initialized += UpdateHighlighedObjects;
                 hl.ChangeVisibility(visualState.obj2);
                 if (hl.tilehightlightGo)
