@@ -164,6 +164,10 @@ namespace ProjectAutomata
                     // frame.
                     if (buildingCurrentlySnappedTo != building)
                     {
+                        if (buildingCurrentlySnappedTo != null)
+                        {
+                            buildingCurrentlySnappedTo.outline.SetObjectHighlightColorToDefault();
+                        }
                         buildingCurrentlySnappedTo = building;
                         building.outline.SetObjectHighlightColor(snappedColor);
                     }
