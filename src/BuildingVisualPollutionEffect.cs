@@ -55,7 +55,10 @@ namespace ProjectAutomata
         void OnPollutionInitialized()
         {
             ManagerBehaviour<PollutionManager>.instance.initialized -= OnPollutionInitialized;
-            UpdatePollutionEffect();
+            if (_killable != null && visualModifier != null)
+            {
+                UpdatePollutionEffect();
+            }
         }
 
         public void CustomUpdate()
