@@ -109,6 +109,7 @@ namespace ProjectAutomata
 			{
 				lock (_pathLock)
 				{
+					_path.WaitForReady(-1);
 					Pathfinding.pathPool.Return(_path);
 					_path = null;
 				}
