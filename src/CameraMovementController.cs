@@ -218,7 +218,7 @@ public class CameraMovementController : CameraController, ICameraMovement {
 
 		float animationDuration = (_targetPosition - position).magnitude / speed;
 		// A zero distance gives a zero duration, which would divide by zero in the loop; the
-		// target is then set directly.
+		// target is then set after one frame.
 		if (!Mathf.Approximately(animationDuration, 0)) {
 			Vector3 startingPosition = _targetPosition;
 			float t = 0;
@@ -230,10 +230,15 @@ public class CameraMovementController : CameraController, ICameraMovement {
 				t += Time.unscaledDeltaTime / animationDuration;
 				yield return null;
 			}
+		} else {
+			// Waits a frame, so the routine does not end inside StartCoroutine before LookAt
+			// stores the handle that is cleared below.
+			yield return null;
 		}
 
 		// The loop can stop with t just above 1, so the final position is set exactly.
 		_targetPosition = position;
+		animationCoroutine = null;
 	}
 
 	private void CancelMoveAnimation() {
