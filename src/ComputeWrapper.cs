@@ -233,6 +233,7 @@ namespace ProjectAutomata
                 // state.
                 _computeShader.SetTexture(importKernel, "ImportOutput", frontBuffer);
                 _computeShader.Dispatch(importKernel, _inputSize / _blockSize.x, _inputSize / _blockSize.y, 1);
+                UnityEngine.Object.Destroy(importTexture);
             }
             else
             {
