@@ -367,7 +367,7 @@ namespace ProjectAutomata
         {
             byte connectivity = GetConnectivity(x, y);
 
-            return _intersections[connectivity];
+            return connectivity < _intersections.Length ? _intersections[connectivity] : CountConnectedTiles(x, y) >= 3;
         }
 
         /// <summary>
@@ -948,7 +948,10 @@ namespace ProjectAutomata
 
             // At may be true through a module alone, in which case tiles may have no entry for
             // this index.
-            var state = tiles[tile];
+            if (!tiles.TryGetValue(tile, out var state))
+            {
+                return null;
+            }
 
             return this.viz.GetSpecialHeightPlane(state);
         }
