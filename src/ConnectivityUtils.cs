@@ -73,7 +73,7 @@ namespace ProjectAutomata
 
     /// <summary>
     /// Builds a per-tile tier array before placing. An existing tile is only downgraded when
-    /// replaceOnlyIfBetterTier is set, and that flag is forced on whenever the tile belongs to a
+    /// replaceOnlyIfBetterTier is clear, and that flag is forced on whenever the tile belongs to a
     /// different owner.
     /// </summary>
     public static void PlacePath(
@@ -100,7 +100,7 @@ namespace ProjectAutomata
             if ((object) owner != (object) layer.GetOwner(tile))
               replaceOnlyIfBetterTier = true;
             if (replaceOnlyIfBetterTier)
-              val1 = (byte) UnityEngine.Mathf.Min((int) val1, (int) component.GetTier(tile));
+              val1 = (byte) UnityEngine.Mathf.Max((int) val1, (int) component.GetTier(tile));
           }
           tiers[index] = val1;
         }
