@@ -88,6 +88,7 @@ namespace ProjectAutomata {
         /// </summary>
         public void Close() {
             isOpen = false;
+            _groupIndex = 0;
             ClearGroups();
         }
 
@@ -126,8 +127,8 @@ namespace ProjectAutomata {
                 groupModel.index = j;
             }
 
-            // Trims by total group count, not by how many were filled this pass.
-            for(int i = groups.Count - 1; i >= _allGroups.Count; --i)
+            // Trims by how many were filled this pass.
+            for(int i = groups.Count - 1; i >= Mathf.Max(Mathf.Min(maxGroupCount, _allGroups.Count - _groupIndex), 0); --i)
                 groups.RemoveAt(i);
 
             UpdateLayout();
