@@ -91,13 +91,14 @@ namespace ProjectAutomata {
 
         /// <summary>
         /// Non-executable entries are always listed and do not count toward maxCommandCount; hidden
-        /// executable ones are skipped. Starts at the first command and ignores _commandIndex.
+        /// executable ones are skipped. Starts at the command at _commandIndex.
         /// </summary>
         void UpdateVisibleCommands() {
             commands.Clear();
             int count = 0;
 
-            foreach(var commandModel in _allCommandModels) {
+            for(int i = _commandIndex; i < _allCommandModels.Count; i++) {
+                var commandModel = _allCommandModels[i];
                 if(commandModel.executable && !commandModel.command.IsVisible())
                     continue;
 
