@@ -62,6 +62,7 @@ namespace ProjectAutomata.ContentCreationModels
         {
             component.layerBlockReason = layerBlockReason;
             component.triggerTileUpdate = triggerTileUpdate;
+            component.doNotSaveData = doNotSaveData;
             component.hasPathfinding = hasPathfinding;
             component.hasBuildPathfinding = hasBuildPathfinding;
             component.pathfindingIndexing = pathfindingIndexing;
