@@ -19,6 +19,7 @@ namespace ProjectAutomata.ContentCreationModels
         {
             component.infiniteAmount = infiniteAmount;
             component.vehiclePrefab  = ContentCreationUtil.ResolveGameDataAsset<Vehicle>(vehiclePrefab);
+            component.initialAmount = initialVehicleAmount;
             component.maximumVehicleAmount = maximumVehicleAmount;
         }
     }
