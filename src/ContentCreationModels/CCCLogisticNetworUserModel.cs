@@ -26,7 +26,7 @@ namespace ProjectAutomata.ContentCreationModels
             base._LoadData(component);
             component.logisticPaymentHandler = GetComponentByIndex<TransportRequestPaymentHandlerBehaviour>(component, logisticPaymentHandler);
             component.logisticFleet          = component.GetComponents<JITVehicleFleet>()[logisticFleet];
-            component.logisticFleet          = component.GetComponents<JITVehicleFleet>()[endpointFleet];
+            component.endpointFleet          = component.GetComponents<JITVehicleFleet>()[endpointFleet];
             component.graphIcon              = ContentCreationUtil.ResolveAsset<SVGImporter.SVGAsset>(graphIcon);
         }
     }
