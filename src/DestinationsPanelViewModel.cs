@@ -352,7 +352,7 @@ namespace ProjectAutomata
     {
       // Clears any prior selection first so handlers, highlights and windows are never set up
       // twice.
-      CancelDestinationSelection();
+      CancelDestinationSelection(0f);
       selectedSlot = slot;
       destinationSelectionPopupVisible = true;
       if (canClickBuildingToSelectDestination)
