@@ -163,7 +163,7 @@ namespace ProjectAutomata
         {
             foreach (var option in optionList)
             {
-                if (_currentPreset < _presetValues.Count)
+                if (_currentPreset >= 0 && _currentPreset < _presetValues.Count)
                 {
                     var currentPreset = _presetValues[_currentPreset];
                     if (currentPreset.Value.TryGetValue(option, out var presetIndex))
