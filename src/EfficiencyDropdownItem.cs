@@ -20,8 +20,9 @@ namespace ProjectAutomata
             var index = transform.GetSiblingIndex() - 1;
             toggle.interactable = analysisView.efficiency.CanSetEfficiencyModifier(index);
             visualController.enabled = toggle.interactable;
-            // Every item gets the disabled color here, whether or not its toggle is interactable.
-            text.color = disabledColor;
+            // Only items whose toggle is not interactable get the disabled color.
+            if (!toggle.interactable)
+                text.color = disabledColor;
         }
     }
 
