@@ -35,8 +35,8 @@ namespace ProjectAutomata {
         private void OnModError(ModInstance mod, string path, Exception e) {
             _mod = mod;
             modPath = path;
-            // Preload failures are reported with a null exception, which makes this line throw.
-            error = e.Message + "\n" + e.StackTrace;
+            // Preload failures are reported with a null exception, which leaves no error text.
+            error = e != null ? e.Message + "\n" + e.StackTrace : null;
             visible = true;
         }
     }
