@@ -62,6 +62,19 @@ namespace ProjectAutomata
 
         public void RegisterHandler(EscapeHandler handler, int order)
         {
+            if (_toUnRegister.Contains(handler))
+            {
+                _handlers.RemoveAll((Handler h) => { return h.callback == handler; });
+                var pending = _toUnRegister.ToArray();
+                _toUnRegister.Clear();
+                for (int i = pending.Length - 1; i >= 0; i--)
+                {
+                    if (pending[i] != handler)
+                    {
+                        _toUnRegister.Push(pending[i]);
+                    }
+                }
+            }
             _handlers.Add(new Handler(handler, order));
             _handlers.Sort((Handler x, Handler y) => {
                 // Subtracting orders can overflow for extreme values like int.MaxValue against a
