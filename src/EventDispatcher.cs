@@ -20,9 +20,9 @@ namespace ProjectAutomata
             if (!_handlersByReceiverByEventType.TryGetValue(typeof(TEvent), out var handlersByReceiver))
                 return;
 
-            // Adding or removing a receiver for this event type from inside a handler changes the
-            // dictionary during enumeration and throws.
-            foreach (var handler in handlersByReceiver.Values)
+            // Handlers are copied first, so a handler may add or remove receivers for this event type
+            // during dispatch.
+            foreach (var handler in new List<Delegate>(handlersByReceiver.Values))
             {
                 ((Action<TEvent>) handler)(e);
             }
