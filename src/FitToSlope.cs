@@ -9,6 +9,9 @@ namespace ProjectAutomata
     {
         public float offset = 0.01f;
 
+        private bool hasBaseScale;
+        private Vector3 baseScale;
+
         public void OnNetworkVisualizationInit(ConnectivityNetworkLayer layer)
         {
             OnNetworkVisualizationInit();
@@ -31,7 +34,12 @@ namespace ProjectAutomata
 
             Vector3 euler = transform.rotation.eulerAngles;
             Vector3 position = transform.localPosition;
-            Vector3 scale = transform.lossyScale;
+            if (!hasBaseScale)
+            {
+                baseScale = transform.localScale;
+                hasBaseScale = true;
+            }
+            Vector3 scale = baseScale;
             // A tilt is applied only when exactly one axis changes. If both axes change, or
             // neither does, the rotation stays unchanged.
             if (centerHeight == xHeight && centerHeight != yHeight)
