@@ -111,7 +111,7 @@ namespace ProjectAutomata
         [SerializeField] private float _targetDofLength;
         [SerializeField] private float _targetDofDistance;
         [SerializeField] private Vehicle _lockedVehicle;
-        public override GameObject followingObject => _lockedVehicle?.gameObject;
+        public override GameObject followingObject => _lockedVehicle ? _lockedVehicle.gameObject : null;
         private readonly HashSet<Building> _clippedBuildings = new HashSet<Building>();
 
         #endregion
@@ -326,9 +326,9 @@ namespace ProjectAutomata
                     DispatchTutorialEvent(CameraManipulationType.FlybyFly);
                 }
 
-                // Any nonzero sum of the three inputs reports movement, and UpdateCamera then
+                // Any nonzero input of the three reports movement, and UpdateCamera then
                 // releases the followed vehicle.
-                return !Mathf.Approximately(horizontalInput + verticalInput + climbInput, 0.0f);
+                return !Mathf.Approximately(horizontalInput, 0.0f) || !Mathf.Approximately(verticalInput, 0.0f) || !Mathf.Approximately(climbInput, 0.0f);
             }
         }
 
@@ -352,7 +352,7 @@ namespace ProjectAutomata
             _targetAngles.x = _targetAngles.x - pitchInput * _rotation.speed * Time.unscaledDeltaTime;
             // Pitch stays within plus or minus _verticalViewRange degrees. The default of 90
             // allows looking straight up or down.
-            _targetAngles.x = Mathf.Clamp(_targetAngles.x, -_verticalViewRange, _verticalViewRange);
+            _targetAngles.x = Mathf.Clamp(Mathf.DeltaAngle(0.0f, _targetAngles.x), -_verticalViewRange, _verticalViewRange);
 
             float inverseInertia = 1.0f - _rotation.intertia;
             Vector3 currentAngles = targetCamera.transform.eulerAngles;
@@ -527,7 +527,7 @@ namespace ProjectAutomata
 
         public override GameObject GetFollowedGameObject()
         {
-            return _lockedVehicle?.gameObject;
+            return _lockedVehicle ? _lockedVehicle.gameObject : null;
         }
 
         #endregion
