@@ -294,9 +294,8 @@ public class GameData : ScriptableObject
         groupDict.GetSafe(type).Remove(obj);
       }
 
-      // An empty or null group name leaves the object in no group after the update.
-      if (!string.IsNullOrEmpty(obj.groupName))
-        groupMap.GetSafe(obj.groupName).GetSafe(type).Add(obj);
+      // A null group name files the object under the standard group, as registration does.
+      groupMap.GetSafe(obj.groupName ?? standardGroup).GetSafe(type).Add(obj);
     }
 
     ListPool<System.Type>.Return(types);
