@@ -182,7 +182,7 @@ public class GenericSelectionTooltip : MonoBehaviour
 		{
 			category = x
 		}).ToList();
-		currentCategories = obj;
+		currentCategories = obj ?? new List<CategoryViewModel>();
 		currentCategories?.Sort((CategoryViewModel x, CategoryViewModel y) => x.category.uiOrder.CompareTo(y.category.uiOrder));
 	}
 	private ObjectViewModel CreateObjectViewModel(object obj)
