@@ -265,9 +265,9 @@ namespace ProjectAutomata
             var owners = ListPool<string>.Get();
             foreach (ConnectivityNetwork networkEntity in ManagerBehaviour<ConnectivityNetworkManager>.instance.networkEntities)
             {
-                // Unlike NetworksParameter this does not skip tiles with no owner before reading
+                // Like NetworksParameter this skips tiles with no owner before reading
                 // actorName.
-                if (networkEntity.At(tileIndex))
+                if (networkEntity.At(tileIndex) && networkEntity.realityLayer.GetOwner(tileIndex) != null)
                     owners.Add(networkEntity.realityLayer.GetOwner(tileIndex).actorName);
             }
             var joinedNames = string.Join(",", owners);
