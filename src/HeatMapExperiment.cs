@@ -76,7 +76,7 @@ namespace ProjectAutomata
             // before the main thread touches either.
             handle.Complete();
 
-            if (Input.GetKeyDown(KeyCode.Space))
+            if (Input.GetKeyDown(KeyCode.Space) && transformArray.length < directions.Length)
                 transformArray.Add(Instantiate(transformArray[Random.Range(0, transformArray.length)].gameObject, transform).transform);
 
             if (handle.IsCompleted)
@@ -118,6 +118,7 @@ namespace ProjectAutomata
         void OnDestroy()
         {
             // Persistent allocations are never freed automatically.
+            handle.Complete();
             tiles.Dispose();
             directions.Dispose();
             transformArray.Dispose();
@@ -148,7 +149,7 @@ namespace ProjectAutomata
                 // Each axis is reflected once the marker passes plus or minus screenSize on that
                 // axis.
                 transform.localPosition += currentDir * speed;
-                if (!screenRect.Contains(currentDir))
+                if (Mathf.Abs(transform.localPosition.x) > screenSize.x || Mathf.Abs(transform.localPosition.y) > screenSize.y)
                 {
                     if (transform.localPosition.x > screenSize.x || transform.localPosition.x < -screenSize.x)
                         currentDir.x *= -1;
