@@ -55,8 +55,7 @@ namespace ProjectAutomata
 
 			// When no file is found, the output becomes a single white pixel so later sampling
 			// still works.
-			output.width = 1;
-			output.height = 1;
+			output.Resize(1, 1);
 			output.SetPixel(0, 0, Color.white);
 			return false;
 		}
