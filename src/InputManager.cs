@@ -150,7 +150,7 @@ namespace ProjectAutomata {
                         buttonAxisSum = Mathf.Max(buttonAxisSum, pair.Value.state.isDown ? 1 : 0);
                     } else {
                         //allow sensitivity-based small gradations from 0-1 to 1: this allows for sensitivity value logic
-                        buttonAxisSum = Mathf.Max(buttonAxisSum, pair.Value.state.isDown ? Mathf.Clamp01(pair.Value.state.buttonAxis + Time.deltaTime * pair.Key.sensitivity) : 0);
+                        buttonAxisSum = Mathf.Max(buttonAxisSum, pair.Value.state.isDown ? Mathf.Clamp01(pair.Value.state.buttonAxis + Time.unscaledDeltaTime * pair.Key.sensitivity) : 0);
                     }
                 }
             }
