@@ -68,10 +68,11 @@ namespace ProjectAutomata
 				{
 					return;
 				}
-				// Runs before removal, so an exception from a callback leaves the entry at the
-				// head and it is retried next frame.
-				this.RunInstantiation(this.instantiationQueue.First.Value);
+				// Removed before running, so an exception from a callback does not leave the
+				// entry at the head to be run again next frame.
+				InstantiationManager.InstantiationQueueEntry entry = this.instantiationQueue.First.Value;
 				this.instantiationQueue.RemoveFirst();
+				this.RunInstantiation(entry);
 			}
 		}
 
@@ -91,8 +92,9 @@ namespace ProjectAutomata
 		{
 			while (this.instantiationQueue.Count > 0)
 			{
-				this.RunInstantiation(this.instantiationQueue.First.Value);
+				InstantiationManager.InstantiationQueueEntry entry = this.instantiationQueue.First.Value;
 				this.instantiationQueue.RemoveFirst();
+				this.RunInstantiation(entry);
 			}
 		}
 
