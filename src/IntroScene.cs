@@ -37,6 +37,8 @@ namespace ProjectAutomata
             rt = new RenderTexture(Screen.width, Screen.height, 0);
             videoPlayer.targetTexture = rt;
             uiImage.texture = rt;
+            yield return new WaitForSeconds(delay);
+            OnDone();
 
         }
 

@@ -158,6 +158,7 @@ namespace Start
 			GameObject intro = Root("Intro");
 			IntroScene scene = intro.AddComponent<IntroScene>();
 			scene.sceneToLoad = MainMenuScene;
+			scene.delay = 3f;
 			scene.videoPlayer = intro.AddComponent<VideoPlayer>();
 			scene.uiImage = Child("Video", intro).AddComponent<RawImage>();
 			Activate(intro);
