@@ -55,6 +55,12 @@ namespace ProjectAutomata
 				{
 					taskCompleted?.Invoke(this, _currentTask);
 					_currentTask = null;
+					// Take the next task at once so a save never counts a finished task as running;
+					// one extra count marks that every task has finished.
+					if (!FetchNextTask())
+					{
+						_dequeuedTaskCount++;
+					}
 					return true;
 				}
 			}
@@ -96,7 +102,12 @@ namespace ProjectAutomata
 		public virtual void AfterSavegameLoad()
 		{
 			Initialize(vehicle);
-			if (_dequeuedTaskCount > 0)
+			if (_dequeuedTaskCount > tasks.Count)
+			{
+				// Every task had finished, so nothing resumes.
+				tasks.Clear();
+			}
+			else if (_dequeuedTaskCount > 0)
 			{
 				// With N dequeued, task N-1 was running; e.g. 2 dequeued means tasks[1] resumes
 				// and both leave the queue.
