@@ -76,7 +76,7 @@ namespace ProjectAutomata
             UnityEngine.Object unityObj = obj as UnityEngine.Object;
             // Destroyed Unity objects aren't C# null but compare equal to null through Unity's
             // operator, so they are caught here.
-            if (unityObj != null && !unityObj)
+            if (!ReferenceEquals(unityObj, null) && !unityObj)
             {
                 return null;
             }
