@@ -97,10 +97,11 @@ namespace ProjectAutomata
 
 			// Unsubscribes before cancelling, so the cancellation does not call back into this
 			// ticket.
+			TransportRequestHandle currentDelivery = _currentDelivery;
 			CleanUpCurrentDelivery();
-			if (_currentDelivery.IsValidHandle)
+			if (currentDelivery.IsValidHandle)
 			{
-				_currentDelivery.origin.transport.CancelRequest(_currentDelivery);
+				currentDelivery.origin.transport.CancelRequest(currentDelivery);
 			}
 		}
 
