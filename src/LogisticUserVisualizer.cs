@@ -10,6 +10,9 @@ namespace ProjectAutomata
 		{
 			get
 			{
+				if (_graph == null) {
+					return System.Linq.Enumerable.Empty<LogisticNetworkUser>();
+				}
 				return _graph.users;
 			}
 		}
