@@ -29,6 +29,8 @@ public class MainMenuAnimationController : MonoBehaviour
 
   public float backgroundCrossFadeTime = 1f;
 
+  private Vector2[] restAnchoredPositions;
+
   private void DisableAllContentViews()
   {
     foreach ( var view in contentViews )
@@ -40,11 +42,22 @@ public class MainMenuAnimationController : MonoBehaviour
   private void Awake()
   {
     currentContentView = contentViews[ 0 ];
+
+    restAnchoredPositions = new Vector2[ contentViews.Length ];
+    for ( int i = 0; i < contentViews.Length; i++ )
+    {
+      restAnchoredPositions[ i ] = contentViews[ i ].contentTransform.anchoredPosition;
+    }
   }
 
   public void ShowContentView( int index )
   {
     StopAllCoroutines();
+
+    for ( int i = 0; i < contentViews.Length; i++ )
+    {
+      contentViews[ i ].contentTransform.anchoredPosition = restAnchoredPositions[ i ];
+    }
 
     StartCoroutine( ChangeViewCoroutine( index ) );
   }
