@@ -17,7 +17,7 @@ namespace ProjectAutomata {
         private void Awake()
         {
             // Buttons are collected once in Awake. Buttons added later are not managed.
-            buttons = GetComponentsInChildren<MainUIToolButton>().ToList();
+            buttons = GetComponentsInChildren<MainUIToolButton>(true).ToList();
         }
 
         private void Update()
