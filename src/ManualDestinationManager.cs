@@ -197,8 +197,8 @@ namespace ProjectAutomata
 
 		/// <summary>
 		/// With no outgoing products the slot is cleared. Buildings that accept and provide
-		/// everything keep whatever was chosen. Otherwise a missing or out-of-stock product is
-		/// replaced with the first outgoing product.
+		/// everything keep whatever was chosen. Otherwise a missing product, or one no longer
+		/// outgoing, is replaced with the first outgoing product.
 		/// </summary>
 		private void SelectDefaultProductIfNeeded(ManualDestinationSlot slot)
 		{
@@ -211,7 +211,7 @@ namespace ProjectAutomata
 			{
 				return;
 			}
-			if (!slot.product || storage.Count(slot.product) == 0)
+			if (!slot.product || !logistics.outgoing.Contains(slot.product))
 			{
 				slot.Clear(true);
 				slot.product = logistics.outgoing[0];
