@@ -50,15 +50,19 @@ public class ManualSlotDepotItemViewModel
     public SVGAsset icon { get; set; }
 
     int _vehicleCapacity;
+    object _capacityProduct;
 
     /// <summary>
-    /// Capacity is cached on the first positive result; a result of zero is recomputed on every
-    /// read.
+    /// Capacity is cached on the first positive result for the slot's current product; a result
+    /// of zero is recomputed on every read.
     /// </summary>
     int GetCapacity()
     {
-        if (_vehicleCapacity > 0)
+        if (_vehicleCapacity > 0 && Equals(_capacityProduct, slot.product))
             return _vehicleCapacity;
+
+        _capacityProduct = slot.product;
+        _vehicleCapacity = 0;
 
         if (sourcePrefab != null)
         {
