@@ -19,10 +19,10 @@ namespace ProjectAutomata {
 
     public bool isActive {
       get {
-        return _manualEnabled
-          && _slot != null
+        return _slot != null
           && _slot.origin != null
-          && _slot.destination != null;
+          && _slot.destination != null
+          && _manualEnabled;
       }
     }
 
