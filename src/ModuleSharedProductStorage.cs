@@ -28,12 +28,12 @@ namespace ProjectAutomata
 
 			_ownerProductStorage = building.module.moduleOwner.storage;
 			
-			// Subscribes the owner's events to this class's own event fields, so only the handlers
-			// attached at this moment are forwarded; handlers added here later are not called.
-			_ownerProductStorage.onPull += onPull;
-			_ownerProductStorage.onPut += onPut;
-			_ownerProductStorage.onReserved += onReserved;
-			_ownerProductStorage.onReservationReleased += onReservationReleased;
+			// Subscribes the handlers attached so far to the owner's events; handlers added later
+			// are passed on to the owner by the event accessors.
+			_ownerProductStorage.onPull += _onPull;
+			_ownerProductStorage.onPut += _onPut;
+			_ownerProductStorage.onReserved += _onReserved;
+			_ownerProductStorage.onReservationReleased += _onReservationReleased;
 		}
 		
 		/// <summary>
@@ -43,10 +43,10 @@ namespace ProjectAutomata
 		{
 			if (_ownerProductStorage != null)
 			{
-				_ownerProductStorage.onPull -= onPull;
-				_ownerProductStorage.onPut -= onPut;
-				_ownerProductStorage.onReserved -= onReserved;
-				_ownerProductStorage.onReservationReleased -= onReservationReleased;
+				_ownerProductStorage.onPull -= _onPull;
+				_ownerProductStorage.onPut -= _onPut;
+				_ownerProductStorage.onReserved -= _onReserved;
+				_ownerProductStorage.onReservationReleased -= _onReservationReleased;
 			}
 		}
 		
@@ -81,13 +81,34 @@ namespace ProjectAutomata
 			Initialize();
 		}
 
-		public event StorageEvent onPull;
+		private StorageEvent _onPull;
+		private StorageEvent _onPut;
+		private ReservationEvent _onReserved;
+		private ReservationEvent _onReservationReleased;
 
-		public event StorageEvent onPut;
+		public event StorageEvent onPull
+		{
+			add { _onPull += value; if (_ownerProductStorage != null) _ownerProductStorage.onPull += value; }
+			remove { _onPull -= value; if (_ownerProductStorage != null) _ownerProductStorage.onPull -= value; }
+		}
+
+		public event StorageEvent onPut
+		{
+			add { _onPut += value; if (_ownerProductStorage != null) _ownerProductStorage.onPut += value; }
+			remove { _onPut -= value; if (_ownerProductStorage != null) _ownerProductStorage.onPut -= value; }
+		}
 		
-		public event ReservationEvent onReserved;
+		public event ReservationEvent onReserved
+		{
+			add { _onReserved += value; if (_ownerProductStorage != null) _ownerProductStorage.onReserved += value; }
+			remove { _onReserved -= value; if (_ownerProductStorage != null) _ownerProductStorage.onReserved -= value; }
+		}
 
-		public event ReservationEvent onReservationReleased;
+		public event ReservationEvent onReservationReleased
+		{
+			add { _onReservationReleased += value; if (_ownerProductStorage != null) _ownerProductStorage.onReservationReleased += value; }
+			remove { _onReservationReleased -= value; if (_ownerProductStorage != null) _ownerProductStorage.onReservationReleased -= value; }
+		}
 
 		public int GetSlots(ProductDefinition definition = null)
 		{
