@@ -141,7 +141,7 @@ namespace ProjectAutomata
                 var fieldName = reader.ReadString();
                 
                 // Get the field info using reflection.
-                var field = objectType.GetField(fieldName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                var field = objectType?.GetField(fieldName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                 
                 // Then read the serialized data (can by anything).
                 // (This data might get thrown away later, but we need it to construct the objects).
@@ -149,7 +149,7 @@ namespace ProjectAutomata
 
                 if (field == null)
                 {
-                    Debug.LogError("Error deserializing object save data, missing field " + fieldName + " on object of type " + this.objectType.AssemblyQualifiedName);
+                    Debug.LogError("Error deserializing object save data, missing field " + fieldName + " on object of type " + this.objectType?.AssemblyQualifiedName);
                     continue;
                 }
 
@@ -213,8 +213,8 @@ namespace ProjectAutomata
                 // Skip any types with special serialization, savegame entity data or other prefab related object data
                 // as those fields are handled elsewhere.
                 if (hasSpecialSerialization || (!serializationAttribute.isGameDataEntity && 
-                    SaveSystemReflection.GetEntityReflectionInfo(elementType) != null) || 
-                     SaveSystemReflection.GetEntityComponentReflectionInfo(elementType) != null)
+                    (SaveSystemReflection.GetEntityReflectionInfo(elementType) != null || 
+                     SaveSystemReflection.GetEntityComponentReflectionInfo(elementType) != null)))
                 {
                     continue;
                 }
@@ -299,6 +299,8 @@ namespace ProjectAutomata
                                     fieldType == FieldType.Array ? ((Array)value).GetValue(index) :
                                     ((IList)value)[index];
                                 
+                                if (Utils.IsNull(obj)) return null;
+
                                 // Retrieve the asset name from the object
                                 var prefabIdentifier = SavegamePrefabIdentifier.Create(elementType, ((UnityEngine.Object)obj).name);
 
