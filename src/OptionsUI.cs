@@ -137,14 +137,14 @@ namespace ProjectAutomata
         protected virtual void OnEnable() 
         {
             // A screen that clears on disable is rebuilt fresh from logic. Otherwise the existing
-            // rows push their current UI values into logic.
+            // rows are refreshed from the current logic values.
             if (clearOnDisable) 
             {
                 this.Rebuild();
             }
             else 
             {
-                this.SyncUIToLogic();
+                this.SyncLogicToUI();
             }
         }
 
