@@ -132,6 +132,8 @@ namespace ProjectAutomata
             // Immediate changes skip the animation and notify listeners at once.
             if (immediate)
             {
+                StopAllCoroutines();
+                transform.localScale = Vector3.one;
                 gameObject.SetActive(newState);
                 OnVisibilityChanged.Invoke(newState);
             }
