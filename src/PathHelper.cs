@@ -84,7 +84,7 @@ namespace ProjectAutomata
 			for (int iter = 0; iter < iterations; ++iter)
 			{
 				// Find nearest two positions and calculate the new tween point between the two
-				for (int i = 0; i < splitPath1.Count - 1; i += 2)
+				for (int i = 0; i < splitPath1.Count - 1; i++)
 				{
 					Vector3 point = splitPath1[i];
 					Vector3 midPoint = splitPath1[i + 1];
@@ -92,7 +92,10 @@ namespace ProjectAutomata
 					// Lerp point
 					splitPath2.Add(point);
 					splitPath2.Add(Vector3.Lerp(point, midPoint, 0.5f));
-					splitPath2.Add(midPoint);
+					if (i == splitPath1.Count - 2)
+					{
+						splitPath2.Add(midPoint);
+					}
 				}
 
 				// Clear current contents
@@ -414,7 +417,10 @@ namespace ProjectAutomata
 
 						// Add corner + next
 						preAlloc.Add(current);
-						preAlloc.Add(back);
+						if (i + 1 < path.Count - 1)
+						{
+							preAlloc.Add(back);
+						}
 
 						// Avoid duplicate positions
 						i++;
