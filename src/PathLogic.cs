@@ -28,9 +28,9 @@ namespace ProjectAutomata
 
         public virtual void UpdateGraphNode(int nodeIndex, List<int> connections, List<int> costs)
         {
-            // This uses a Monitor lock on the ReaderWriterLockSlim object, which is separate from
-            // its read lock.
-            lock (lockObject)
+            // This takes the write lock of the ReaderWriterLockSlim, which excludes its read lock.
+            lockObject.EnterWriteLock();
+            try
             {
                 var node = nodes[nodeIndex];
 
@@ -59,6 +59,10 @@ namespace ProjectAutomata
                 // costs[j].
                 node.connections.CopyFrom(connections);
                 node.costs.CopyFrom(costs);
+            }
+            finally
+            {
+                lockObject.ExitWriteLock();
             }
         }
 
@@ -106,15 +110,15 @@ namespace ProjectAutomata
 
         public virtual int GetIndex(int x, int y)
         {
-            // Rows are height wide, matching GetCoordinates; for example, with height 10, (3,2)
+            // Rows are width wide, matching GetCoordinates; for example, with width 10, (3,2)
             // gives 23 and 23 gives back (3,2).
-            return x + y * height;
+            return x + y * width;
         }
 
         public virtual void GetCoordinates(int index, out int x, out int y)
         {
-            x = index % height;
-            y = Mathf.FloorToInt((float) index / height);
+            x = index % width;
+            y = Mathf.FloorToInt((float) index / width);
         }
 
         public virtual void GetGraphDimensions(out int x, out int y)
