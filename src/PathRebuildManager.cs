@@ -38,8 +38,8 @@ namespace ProjectAutomata {
         private float _recalcTimer;
         private IRoadRebuildUpdateStrategy _rebuild;
         /// <summary>
-        /// One arguments object reused for every task, so each task's arguments are copied in
-        /// rather than kept.
+        /// Arguments object for the most recent task; each task gets a fresh one that its
+        /// arguments are copied into rather than kept.
         /// </summary>
         private PathfinderArguments _argumentsCache;
 
@@ -99,8 +99,9 @@ namespace ProjectAutomata {
                     // The caller's arguments or the instance defaults are never modified; the copy
                     // is forced to run in the background so Update never blocks on a search.
                     var args = _currentTask.arguments ?? _currentTask.pathfinder.standardArguments;
-                    // The copy overwrites every field the previous task set, so a search still in
-                    // the background may see these values change while it runs.
+                    // Each task gets its own copy, so a search still in the background keeps the
+                    // values it started with.
+                    _argumentsCache = new PathfinderArguments();
                     args.CopyTo(_argumentsCache);
                     _argumentsCache.options = _argumentsCache.options | PathfinderOptions.MULTITHREADED;
                     _currentTask.path = _currentTask.pathfinder.FindPath(_currentTask.start, _currentTask.target, _argumentsCache);
