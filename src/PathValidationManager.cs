@@ -80,6 +80,7 @@ namespace ProjectAutomata {
             _validationWaitHandle.WaitOne(1000);
             if(_runningThreadCount > 0) {
                 Debug.LogError("Validation threads took too long or stalled");
+                return;
             }
             
             _cachedPathsForValidation.Clear();
