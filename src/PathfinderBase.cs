@@ -325,13 +325,12 @@ namespace ProjectAutomata
                 var curTileX = graphNode.x;
                 var curTileY = graphNode.y;
 
-                // This is the parent tile, not the node's own approach field, so neighbour keys
-                // encode the tile being expanded from.
-                var approachedFrom = originNode.owner.tileIndex;
+                // Neighbour keys encode the tile being expanded from.
+                var approachedFrom = originNode.tileIndex;
 
                 //we do not need re-validation since we're inside read lock (no one can modify the graph now)
                 graph.GetCoordinates(originNode.tileIndex, out var prevTileX, out var prevTileY);
-                graph.GetCoordinates(approachedFrom, out var prevPrevTileX, out var prevPrevTileY);
+                graph.GetCoordinates(originNode.owner.tileIndex, out var prevPrevTileX, out var prevPrevTileY);
 
                 // A start node has no incoming direction, so 255 lets any first move through the
                 // turn check.
@@ -349,8 +348,7 @@ namespace ProjectAutomata
 
                     graph.GetCoordinates(connectionTile, out var connectionTileX, out var connectionTileY);
 
-                    // The key is built from the parent's parent tile rather than from originNode's
-                    // tile.
+                    // The key is built from originNode's tile.
                     var neighborNodeIndex = PackNodeIndex(connectionTile, approachedFrom, arguments.indexingMethod);
 
                     //if prohibited, check if it's turn/straight
@@ -383,15 +381,16 @@ namespace ProjectAutomata
                         continue;
 
                     //calculate path costs based on movement cost
+                    // The cost functions get the tile before originNode's, so they can tell a turn.
                     var additionalCost = additionalCostFunc?.Invoke(graphNode.index, connectionTile, 
-                                          approachedFrom, originNode) ?? 0;
+                                          originNode.owner.tileIndex, originNode) ?? 0;
 
                     // int.MaxValue from either cost function means the move is forbidden.
                     if (additionalCost == int.MaxValue)
                         continue;
 
                     var argumentsAdditionalCost = arguments.additionalCostFnc?.Invoke(graphNode.index, 
-                                         connectionTile, approachedFrom, originNode) ?? 0;
+                                         connectionTile, originNode.owner.tileIndex, originNode) ?? 0;
 
                     if (argumentsAdditionalCost == int.MaxValue)
                         continue;
