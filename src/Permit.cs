@@ -123,7 +123,7 @@ namespace ProjectAutomata
 			_auctionedRegions.Add(region);
 
 			var auction = permitAuction.GenerateAuction(State.instance, rewardGenerator.GenerateReward());
-			auction.SetDescription(region.settlement.settlementName);
+			auction.SetDescription(region.settlement ? region.settlement.settlementName : region.name);
 			// The starting actor opens with the start bid.
 			auction.MakeBid(new Bid(actor, auction.startBid));
 			AuctionsManager.instance.EnqueueAuction(auction);
