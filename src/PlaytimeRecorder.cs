@@ -14,7 +14,7 @@ namespace ProjectAutomata
 		/// Replaced in Start with UtcNow, since sessionTime subtracts from UtcNow; keeping the
 		/// local time would skew by the UTC offset.
 		/// </summary>
-		private DateTime _startTime = DateTime.Now;
+		private DateTime _startTime = DateTime.UtcNow;
 
 		// save time on application quit
 		public override void OnDestroy()
