@@ -72,7 +72,7 @@ namespace ProjectAutomata
                 var pollution = PollutionManager.instance.AsTexture();
                 if (!pollution)
                 {
-                    Graphics.CopyTexture(src, dest);
+                    Graphics.Blit(src, dest);
                     return;
                 }
 
@@ -100,7 +100,7 @@ namespace ProjectAutomata
             }
             else
             {
-                Graphics.CopyTexture(src, dest);
+                Graphics.Blit(src, dest);
             }
         }
     }
