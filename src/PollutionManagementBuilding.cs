@@ -80,15 +80,15 @@ namespace ProjectAutomata
             }
 
             // need to stop/start polution effect if efficiency changed
-            var efficiency = _efficiency.Get(this);
+            var efficiency = _efficiency.Get(this)?.efficiency ?? 1f;
             
             // Removing the registration forces it to be re-registered below with the new clean
             // amount. The amount removed is the one that was registered, because lastEfficiency is
             // still the old value here.
-            if (lastEfficiency != efficiency.efficiency)
+            if (lastEfficiency != efficiency)
             {
                 UpdatePollutionRegistration(false);
-                lastEfficiency = efficiency.efficiency;
+                lastEfficiency = efficiency;
             }
 
             var needsRegistration = building.IsStateFlagSet(BuildingStateFlags.CanWork);
