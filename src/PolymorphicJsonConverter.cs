@@ -23,7 +23,7 @@ public class PolymorphicJsonConverter : JsonConverter
 			var jsonArray = new JArray();
 			foreach (var obj in (IEnumerable)value)
 			{
-				jsonArray.Add(GetJObject(obj));
+				jsonArray.Add(obj == null ? (JToken)JValue.CreateNull() : GetJObject(obj));
 			}
 			t = jsonArray;
 		}
@@ -50,6 +50,11 @@ public class PolymorphicJsonConverter : JsonConverter
 			var deserialized = Array.CreateInstance(elementType, array.Count);
 			for (int i = 0; i < array.Count; i++)
 			{
+				if (array[i].Type == JTokenType.Null)
+				{
+					continue;
+				}
+
 				EnsureAssignableType(array[i], elementType);
 				var value = ReadObject(array[i], serializer);
 				deserialized.SetValue(value, i);
@@ -58,6 +63,11 @@ public class PolymorphicJsonConverter : JsonConverter
 		}
 		else
 		{
+			if (reader.TokenType == JsonToken.Null)
+			{
+				return null;
+			}
+
 			var token = JToken.Load(reader);
 			EnsureAssignableType(token, objectType);
 			target = ReadObject(token, serializer);
