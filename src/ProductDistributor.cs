@@ -224,6 +224,7 @@ namespace ProjectAutomata
         {
             // Product acquired this same tick is already included here.
             var availableProduct = storage.Count(product);
+            var startIndex = _lastTargetIndex;
 
             // Each target is visited at most once per call, starting just after the last target
             // that received goods, so supply rotates instead of always favouring the first list
@@ -235,7 +236,7 @@ namespace ProjectAutomata
                 // With _lastTargetIndex at -1 the first target is index 0. If the list shrank, the
                 // modulo keeps the index in range. Example: last 4, 3 targets, step 0 gives index
                 // 2.
-                var index = (_lastTargetIndex + 1 + steps) % _targets.Count;
+                var index = (startIndex + 1 + steps) % _targets.Count;
                 var target = _targets[index];
                 var needed = CountNeeded(product, target);
 
