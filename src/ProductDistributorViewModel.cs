@@ -45,9 +45,12 @@ public class ProductDistributorViewModel: BuildingPanelModuleViewModel<ProductDi
                 _dispatches.RemoveAt(index);
         }
 
+        int rowIndex = 0;
         for (int clientIndex = 0; clientIndex < dependents.Count; clientIndex++)
         {
             var recipeUser = dependents[clientIndex];
+            if (recipeUser.currentRecipe == null)
+                continue;
             var productList = contentType == ContentType.SOURCES
                 ? recipeUser.currentRecipe.result
                 : recipeUser.currentRecipe.ingredients;
@@ -59,11 +62,10 @@ public class ProductDistributorViewModel: BuildingPanelModuleViewModel<ProductDi
                     continue;
 
                 DispatchViewModel model;
-                // Rows are reused by client index, so a client with several distributed products
-                // overwrites the same row and only its last product remains shown.
-                if (clientIndex < _dispatches.Count)
+                // Rows are reused in order, one per shown client product.
+                if (rowIndex < _dispatches.Count)
                 {
-                    model = _dispatches[clientIndex];
+                    model = _dispatches[rowIndex];
                 }
                 else
                 {
@@ -87,8 +89,12 @@ public class ProductDistributorViewModel: BuildingPanelModuleViewModel<ProductDi
                 model.destination = contentType == ContentType.SOURCES
                     ? building
                     : recipeUser.building;
+                rowIndex++;
             }
         }
+
+        if (rowIndex < _dispatches.Count)
+            _dispatches.RemoveRange(rowIndex, _dispatches.Count - rowIndex);
 
         // The range list comes from a pool and must be returned once read.
         ListPool<RecipeUser>.Return(dependents);
