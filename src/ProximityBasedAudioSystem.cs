@@ -215,7 +215,7 @@ namespace ProjectAutomata {
 			entry.lastPitch = pitch;
 			
 			if (entry.audioSource != null) {
-				entry.audioSource.volume = volume * entry.lastVolume * volumeMultiplier * GameOptions.soundAmbianceVolume;
+				entry.audioSource.volume = volume * volumeMultiplier * GameOptions.soundAmbianceVolume;
 				// Maps viewport x from [0,1] to pan [-1,1]. For example 0.75 becomes 0.5 to the
 				// right. Off-screen positions clamp to full left or right.
 				entry.audioSource.panStereo = Mathf.Clamp01(screenSpacePosition.x) * 2f - 1f;
