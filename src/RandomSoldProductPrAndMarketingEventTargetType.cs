@@ -47,8 +47,13 @@ namespace ProjectAutomata
 					list.Add(productDefinition);
 				}
 			}
-			// Seed is non-negative, so the modulo gives a valid index; an empty list throws. The
+			// Seed is non-negative, so the modulo gives a valid index; an empty list gives null. The
 			// same seed gives the same product only while the shop list and order are unchanged.
+			if (list.Count == 0)
+			{
+				ListPool<ProductDefinition>.Return(list);
+				return null;
+			}
 			ProductDefinition productDefinition2 = list[seed % list.Count];
 			ListPool<ProductDefinition>.Return(list);
 			return productDefinition2;
@@ -92,7 +97,8 @@ namespace ProjectAutomata
 
 		public override string GetTargetObjectName(object targetObject)
 		{
-			return ((ProductDefinition)targetObject).productName;
+			// Empty text when no product was found.
+			return (targetObject as ProductDefinition)?.productName ?? string.Empty;
 		}
 	}
 }
