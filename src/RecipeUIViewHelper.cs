@@ -216,9 +216,9 @@ namespace ProjectAutomata {
 			_oldRecipe = recipe;
 			_oldProductionTime = time;
 
-			// UpdateRecipeUi reads recipe directly; a newly cleared recipe reaches it here because
-			// it differs from the old one.
-			if (different || speedChange)
+			// UpdateRecipeUi reads recipe directly, so it runs only while a recipe is set and
+			// it or the time differs from the old one.
+			if (recipe && (different || speedChange))
 			{
 				UpdateRecipeUi(time);
 			}
