@@ -24,7 +24,7 @@ namespace ProjectAutomata
             _icon = icon;
             this.products = new List<ProductDefinition>();
             // An explicit product list wins; only when it is null are products taken from what the
-            // shops sell. Duplicates are kept, so a product sold by two shops is counted twice.
+            // shops sell. A product sold by several shops is listed once.
             if (products != null)
             {
                 foreach (var pr in products)
@@ -38,7 +38,8 @@ namespace ProjectAutomata
                 {
                     foreach (var pr in sh.sold)
                     {
-						this.products.Add(pr);
+						if (!this.products.Contains(pr))
+							this.products.Add(pr);
                     }
                 }
             }
@@ -51,7 +52,7 @@ namespace ProjectAutomata
 			_aggregatedDataString = string.Empty;
             _historicalData.Clear();
 
-			// Per-day sums keyed by day number; filled here, but historicalData is left empty.
+			// Per-day sums keyed by day number; copied into historicalData in day order.
 			var dat = DictionaryPool<int, int>.Get();
             var saleInfoPreAlloc = ListPool<ProductInfoCollection.SaleInfo>.Get();
 			foreach (var pr in products)
@@ -75,6 +76,11 @@ namespace ProjectAutomata
 				}
 			}
 
+            foreach (var kv in dat)
+            {
+                _historicalData.Add(new Vector2(kv.Key, kv.Value));
+            }
+            _historicalData.Sort((a, b) => a.x.CompareTo(b.x));
             ListPool<ProductInfoCollection.SaleInfo>.Return(saleInfoPreAlloc);
             DictionaryPool<int, int>.Return(dat);
             _aggregatedDataString = FormatData((float)_aggregatedData);
