@@ -42,10 +42,10 @@ namespace ProjectAutomata
         public ProductDefinition currentOutputDefinition => currentOutput?.definition;
         public List<Product> currentOutputs => recipeUser?.currentRecipe?.result.entries;
         /// <summary>
-        /// Reads currentOutput.definition without a null check, so this assumes a recipe user
-        /// always has a current output.
+        /// Reads currentOutput.definition, and is 0 when there is no recipe user or no current
+        /// output.
         /// </summary>
-        public int productsInStorage => recipeUser == null ? 0 : recipeUser.productStorage.Count(currentOutput.definition);
+        public int productsInStorage => recipeUser == null || currentOutput == null ? 0 : recipeUser.productStorage.Count(currentOutput.definition);
 
         /// <summary>
         /// With no recipe user the time is positive infinity, which infiniteProductionTime reports
