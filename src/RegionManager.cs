@@ -83,14 +83,14 @@ namespace ProjectAutomata
 
         /// <summary>
         /// Only visual updates mark a border dirty, since border heights follow the terrain. A tile
-        /// outside every region makes GetRegionByTile return null, and MarkRegionBorderDirty then
-        /// dereferences that null.
+        /// outside every region makes GetRegionByTile return null, and no border is marked for it.
         /// </summary>
         void OnTileUpdate(int tile, WorldUpdateMask updateMask)
         {
             if ((updateMask & WorldUpdateMask.VISUALS) == 0) return;
 
             var region = GetRegionByTile(tile);
+            if (region == null) return;
             MarkRegionBorderDirty(region);
         }
 
