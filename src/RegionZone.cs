@@ -282,8 +282,12 @@ namespace ProjectAutomata
                 if (!ReferenceEquals(recipeUser.building.prefab, moduleOwnerPrefab))
                     continue;
                 
-                // Unlike producers, gatherers are added even with a null module owner.
-                moduleOwners.Add(recipeUser.building.moduleOwner);
+                // Like producers, gatherers are added only with a module owner.
+                var owner = recipeUser.building.moduleOwner;
+                if (!ReferenceEquals(owner, null))
+                {
+                    moduleOwners.Add(owner);
+                }
             }
 
             foreach (var recipeUser in _producers)
