@@ -169,9 +169,8 @@ public class RequestGroupViewModel : MonoBehaviour
         // Only one swap may run at a time, because AnimationData holds a single pair of rows.
         if (_animation.HasValue) return;
 
-        // The result of the Try call is ignored; if there is no predecessor, the dictionary lookup
-        // below throws.
-        Player.localPlayer.logisticNetwork.TryGetRequestPredecessor(viewModel.request, out LogisticRequest predecessor);
+        // If there is no predecessor, the request is already first and nothing moves.
+        if (!Player.localPlayer.logisticNetwork.TryGetRequestPredecessor(viewModel.request, out LogisticRequest predecessor)) return;
 
         // Moving up lowers the priority value, which matches the ascending sort by priority used
         // for display.
@@ -183,7 +182,7 @@ public class RequestGroupViewModel : MonoBehaviour
     {
         if (_animation.HasValue) return;
 
-        Player.localPlayer.logisticNetwork.TryGetRequestSuccessor(viewModel.request, out LogisticRequest predecessor);
+        if (!Player.localPlayer.logisticNetwork.TryGetRequestSuccessor(viewModel.request, out LogisticRequest predecessor)) return;
 
         AnimateViewModel(viewModel, _modelToViewModel[predecessor],
             x => { Player.localPlayer.logisticNetwork.IncreaseRequestPriority(x.request); });
