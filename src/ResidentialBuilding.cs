@@ -82,6 +82,10 @@ namespace ProjectAutomata
 
 		private void BuildingDemolished(Building building, IActor actor, IActor owner)
 		{
+			if (this._isDead)
+			{
+				return;
+			}
 			base.settlement.growth.ChangePopulation(-this.tier.houseCapacityPerTile * building.topology.area);
 		}
 
