@@ -5,7 +5,7 @@ namespace ProjectAutomata
 {
     /// <summary>
     /// Kills the residential building when any affected tile is above the threshold, and brings it
-    /// back once a tile is at or below it.
+    /// back once every tile is at or below it.
     /// </summary>
     public class ResidentialBuildingPollutionEffect : ThresholdBuildingPollutionEffect
     {
@@ -26,22 +26,26 @@ namespace ProjectAutomata
                 return; // fail fast
             }
 
-            // Returns at the first tile that triggers a change. A dead building is resurrected as
-            // soon as one tile is clean enough, even if other tiles are still polluted.
+            // The building is killed if any tile is above the threshold. A dead building is
+            // resurrected only once every tile is clean enough.
+            bool anyAbove = false;
             foreach (var coord in _affectedCoords)
             {
                 float currPollution = PollutionManager.instance.GetPollution(coord.x, coord.y);
-                if (!rb.isDead && currPollution > pollutionThreshold)
+                if (currPollution > pollutionThreshold)
                 {
-                    rb.Kill();
-                    return;
+                    anyAbove = true;
+                    break;
                 }
+            }
 
-                if (rb.isDead && currPollution <= pollutionThreshold)
-                {
-                    rb.Resurrect();
-                    return;
-                }
+            if (!rb.isDead && anyAbove)
+            {
+                rb.Kill();
+            }
+            else if (rb.isDead && !anyAbove)
+            {
+                rb.Resurrect();
             }
         }
         #endregion
