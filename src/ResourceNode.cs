@@ -100,7 +100,7 @@ namespace ProjectAutomata {
 		}
 
 		private void OnResourceAmountChanged() {
-			acs?.Invoke(this, _resourceAmount);
+			acs?.Invoke(this, resourceAmount);
 		}
 
 		private void OnSiteResourceAmountChanged(IMineable mineable, int amount) {
