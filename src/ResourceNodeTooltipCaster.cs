@@ -28,6 +28,8 @@ namespace ProjectAutomata {
 
 			//if mouse is over UI, forget the current node and return.
 			if(EventSystem.current.IsPointerOverGameObject()) {
+				if(_currentNode)
+					SimpleTooltip.CloseTooltip();
 				_currentNode = null;
 				return;
 			}
