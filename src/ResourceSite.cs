@@ -124,10 +124,11 @@ namespace ProjectAutomata
 			}
 			// Clamping keeps the amount between 0 and the initial amount, so a negative amount can
 			// raise it only up to that cap.
+			int previousAmount = _resourceAmount;
 			_resourceAmount = Mathf.Clamp(_resourceAmount - amount, 0, _initialAmount);
-			// Depletion fires on every call that leaves the amount at 0, including calls made
-			// after it is already empty.
-			if (_resourceAmount == 0)
+			// Depletion fires only on the call that brings the amount down to 0, not on calls
+			// made after it is already empty.
+			if (_resourceAmount == 0 && previousAmount != 0)
 			{
 				foreach (ResourceNode node in _nodes)
 				{
