@@ -39,11 +39,17 @@ namespace ProjectAutomata {
                     Destroy(monoBehaviour);
                 }
 
-                // Starting from an empty Bounds at the origin, so the origin is always included in
-                // the encapsulated box.
+                // Starting from the first renderer's bounds, so the origin is only included when a
+                // renderer covers it.
                 Bounds bounds = new Bounds();
+                bool hasBounds = false;
                 foreach(Renderer renderer in _drawnGo.GetComponentsInChildren<Renderer>()) {
-                    bounds.Encapsulate(renderer.bounds);
+                    if (hasBounds) {
+                        bounds.Encapsulate(renderer.bounds);
+                    } else {
+                        bounds = renderer.bounds;
+                        hasBounds = true;
+                    }
                 }
 
                 // Shifts the model so its bounds centre sits on the parent pivot, making rotation
