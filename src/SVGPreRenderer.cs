@@ -115,6 +115,7 @@ namespace ProjectAutomata
                 var result = new Texture2D(sizeX, sizeY, TextureFormat.ARGB32, false);
                 result.ReadPixels(new Rect(0, 0, sizeX, sizeY), 0, 0);
                 result.Apply();
+                assetPrerenders.Add(new Tuple<PreRenderParameters, Texture2D>(new PreRenderParameters(sizeX, sizeY, preserveAspect), result));
                 RenderTexture.active = null;
                 RenderTexture.ReleaseTemporary(renderTexture);
                 return result;
