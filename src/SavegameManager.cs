@@ -264,8 +264,7 @@ namespace ProjectAutomata
         {
             Stopwatch sw = Stopwatch.StartNew();
 
-            // Includes inactive objects and assets, so a manager attached to a prefab asset would
-            // be saved too.
+            // Includes inactive objects and assets; objects outside a scene are skipped below.
             MonoBehaviour[] behaviours = Resources.FindObjectsOfTypeAll<MonoBehaviour>();
 
             //Call attention to the gameobjects
@@ -306,6 +305,7 @@ namespace ProjectAutomata
                 Type objType = behaviour.GetType();
                 ManagerReflectionInfo managerReflectionInfo = SaveSystemReflection.GetManagerReflectionInfo(objType);
                 if (managerReflectionInfo == null) continue; //Not a serialized class
+                if (!behaviour.gameObject.scene.IsValid()) continue; //Asset or prefab, not a scene object
 
                 ManagerSaveData saveData = SaveManager(behaviour, managerReflectionInfo);
 
