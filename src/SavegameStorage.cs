@@ -134,7 +134,7 @@ namespace ProjectAutomata
             {
                 // WaitOne(0) returns true when the event is signalled, which means no write is
                 // pending.
-                return _waitFileWrite.WaitOne(0);
+                return !_waitFileWrite.WaitOne(0);
             }
         }
 
