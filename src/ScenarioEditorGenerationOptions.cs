@@ -62,18 +62,18 @@ namespace ProjectAutomata
 
         /// <summary>
         /// Checks run in a fixed order and only the first failure is reported. The id is compared
-        /// untrimmed here, but it is stored trimmed later.
+        /// trimmed here, matching how it is stored later.
         /// </summary>
         private bool ValidateStartGeneration(ref string message)
         {
             // The id must not clash with any loaded scenario asset.
-            if (GameData.instance.GetAssets<ScenarioDefinition>(null).Any((s) => s.id == this.scenarioOptionsUi.id))
+            if (GameData.instance.GetAssets<ScenarioDefinition>(null).Any((s) => s.id == this.scenarioOptionsUi.id.Trim()))
             {
                 message = this.localizations.duplicateId;
                 return false;
             }
 
-            if (this.scenarioExporter.CheckDuplicateScenarioFiles(this.scenarioOptionsUi.id))
+            if (this.scenarioExporter.CheckDuplicateScenarioFiles(this.scenarioOptionsUi.id.Trim()))
             {
                 message = this.localizations.duplicateIdFile;
                 return false;
