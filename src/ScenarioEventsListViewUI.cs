@@ -204,6 +204,8 @@ namespace ProjectAutomata
         private bool GetObjEnabled(ScenarioEventEntry entry, int tab, object obj)
         {
             var difficulty = difficultyOptionsUi.eventDifficulty.effect;
+            if (entry.settings[difficulty] != null && tab >= entry.settings[difficulty].Length)
+                return false;
             
             if (obj is ProductDefinition def)
                 return entry.settings[difficulty]?[tab].products?.Contains(def) ?? false;
