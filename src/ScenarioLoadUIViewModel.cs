@@ -119,7 +119,7 @@ namespace ProjectAutomata
                 var scenarioObjective = scenarioDefinition.scenarioParameters.objectives[i];
                 // Objectives without stored data fall back to fresh default data, so their
                 // description and icon can still be shown.
-                var objectiveData = scenarioDefinition.scenarioData.objectivesData?[i] ?? scenarioObjective.objective.CreateData();
+                var objectiveData = scenarioDefinition.scenarioData?.objectivesData?[i] ?? scenarioObjective.objective.CreateData();
 
                 var isOptional = scenarioObjective.objective.GetBoolLogic(objectiveData) == ScenarioObjectiveBoolLogicType.Optional;
                 // Optional objectives are grouped under one shared category whatever their own
@@ -141,7 +141,7 @@ namespace ProjectAutomata
                 var objDescription = scenarioObjective.objective.GetDescription(objectiveData);
                 // Constraint data is looked up with the same index as the objective, so the two
                 // arrays are read in step.
-                var constData = scenarioDefinition.scenarioData.constraintsData?[i] ?? scenarioObjective.constraint.CreateData();
+                var constData = scenarioDefinition.scenarioData?.constraintsData?[i] ?? scenarioObjective.constraint.CreateData();
                 var constraintDescription = scenarioObjective.constraint.GetDescription(constData);
                 cUIView.elements.Add(new ScenarioComponentEntryUIView
                 {
