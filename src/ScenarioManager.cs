@@ -163,9 +163,7 @@ namespace ProjectAutomata
 
 			for (var idx = 0; idx < globalConstraintInstances.Length; idx++)
 			{
-				// This test uses the objective completion array, not a global constraint's own
-				// state.
-				if (IsCompleted(idx)) continue;
+				// Global constraints are checked without regard to objective completion.
 				if (!globalConstraintInstances[idx].CheckFailed(e.action)) continue;
 				OnScenarioFail();
 				return;
@@ -276,7 +274,7 @@ namespace ProjectAutomata
 			constraintInstances?.DestroyAll();
 			globalConstraintInstances?.DestroyAll();
 
-			completedObjectives = new CompletedObjective[objsCount];
+			Array.Resize(ref completedObjectives, objsCount);
 			objectiveInstances = new ScenarioObjective[objsCount];
 			constraintInstances = new ScenarioConstraint[objsCount];
 			globalConstraintInstances = new ScenarioConstraint[constraintsCount];
@@ -284,9 +282,7 @@ namespace ProjectAutomata
 			ValidateScenarioData();
 			InstantiateElements();
 			
-			// Clears completion after instantiation; for a loaded game the saved completions were
-			// already replaced by the new array above.
-			Array.Clear(completedObjectives, 0, completedObjectives.Length);
+			// Saved completions from a loaded game are kept, resized to the objective count above.
 		}
 		
 		private void ValidateScenarioData()
