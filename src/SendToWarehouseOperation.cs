@@ -88,12 +88,11 @@ namespace ProjectAutomata
         }
 
 		/// <summary>
-		/// Dereferences targetWarehouse without a null check, so it relies on canSend being true
-		/// when a request is validated.
+		/// Rejects the request when no warehouse is currently available to receive it.
 		/// </summary>
 		public bool ValidateRequest(TransportRequestHandle request)
 		{
-			if (_transport.Get(building).HasPath(targetWarehouse.logistics, ConnectivityNetworks.Road)
+			if (canSend && _transport.Get(building).HasPath(targetWarehouse.logistics, ConnectivityNetworks.Road)
 			 && request.CanReserve(out var _, out var _))
 				return true;
 			else
