@@ -110,12 +110,12 @@ namespace ProjectAutomata {
 			{
 				//managersavedata
 				SerializeAction serAction = SerializeObjectSaveData;
-				DeserializeAction deserAction = DeserializeObjectSaveData;
+				DeserializeAction deserAction = DeserializeObjectSaveData<ManagerSaveData>;
 				SetupSerializers<ManagerSaveData>(serAction, deserAction);
 
 
 				serAction = SerializeObjectSaveData;
-				deserAction = DeserializeObjectSaveData;
+				deserAction = DeserializeObjectSaveData<EntitySaveData>;
 				SetupSerializers<EntitySaveData>(serAction, deserAction);
 
 				serAction = (writer, obj) => { writer.Write((uint) obj); };
@@ -381,6 +381,12 @@ namespace ProjectAutomata {
 		[DeserializerMethodAttribute(type = typeof(ObjectSaveData))]
 		public static object DeserializeObjectSaveData(BinaryReader reader) {
 			ObjectSaveData objSaveData = new ObjectSaveData();
+			objSaveData.Deserialize(reader);
+			return objSaveData;
+		}
+
+		private static object DeserializeObjectSaveData<T>(BinaryReader reader) where T : ObjectSaveData, new() {
+			T objSaveData = new T();
 			objSaveData.Deserialize(reader);
 			return objSaveData;
 		}
