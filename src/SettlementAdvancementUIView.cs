@@ -104,6 +104,7 @@ namespace ProjectAutomata
         private void UpdateUIView(SettlementAdvancement advancement)
         {
             _contracts.Clear();
+            selectedContract = null;
 
             foreach (AdvancementContract contract in advancement.contracts)
             {
