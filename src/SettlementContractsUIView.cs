@@ -22,8 +22,8 @@ namespace ProjectAutomata
 
         private ContractUIView _currentContractView;
         /// <summary>
-        /// The contract view is created once and bound to the first active contract seen, then
-        /// kept; it is not rebound if the contract later changes.
+        /// The contract view is created once and bound to the active contract seen, and is
+        /// rebound whenever a different active contract is seen.
         /// </summary>
         public ContractUIView currentContractView
         {
@@ -37,7 +37,7 @@ namespace ProjectAutomata
                     _currentContractView = new ContractUIView(null);
                 }
 
-                if(hasContract && _currentContractView.contract == null)
+                if(hasContract && _currentContractView.contract != contracts.currentContract)
                 {
                     _currentContractView.SetContract(contracts.currentContract);
                 }
