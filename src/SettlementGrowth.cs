@@ -210,6 +210,7 @@ namespace ProjectAutomata
 
             if ( isLoadedFromSavegame )
             {
+                InitializeTierThresholds();
                 // A loaded population is clamped to the current limit, and the desired value
                 // resets so no pending growth is left.
                 settlement.population = Mathf.Clamp( settlement.population, 0, populationLimit );
