@@ -146,11 +146,12 @@ namespace ProjectAutomata
 		}
 
 		/// <summary>
-		/// Maps each tier to shop components of buildings that list this type. The table is not
-		/// cleared here, so a repeat load appends duplicates.
+		/// Maps each tier to shop components of buildings that list this type. The table is
+		/// cleared first, so a repeat load rebuilds it.
 		/// </summary>
 		private void InitializeShops()
 		{
+			this._tierToShops.Clear();
 			foreach (Building building in GameData.instance.GetAssetsRO(typeof(Building)))
 			{
 				Shop component = building.GetComponent<Shop>();
