@@ -440,37 +440,44 @@ namespace ProjectAutomata
 		
 		private void InitializeTimeManagerCallbacks() 
 		{
-			ManagerBehaviour<TimeManager>.instance.onYearEnd += date =>
-			{
-				// At each year end, records from between two years and one year before today are
-				// dropped, keeping about the last year for charts.
-				var to = ManagerBehaviour<TimeManager>.instance.today - GamePeriod.year;
-				var from = to - GamePeriod.year;
-				_overallSales.Remove(from, to);
-				_demandFigures.Remove(from, to);
+			var timeManager = ManagerBehaviour<TimeManager>.instance;
+			timeManager.onYearEnd -= OnTimeManagerYearEnd;
+			timeManager.onYearEnd += OnTimeManagerYearEnd;
+			timeManager.onDayEnd -= OnTimeManagerDayEnd;
+			timeManager.onDayEnd += OnTimeManagerDayEnd;
+		}
 
-				foreach (var collection in _storageFigures)
-				{
-					collection.Value.Remove(from, to);
-				}
+		private void OnTimeManagerYearEnd(GameDate date)
+		{
+			// At each year end, records from between two years and one year before today are
+			// dropped, keeping about the last year for charts.
+			var to = ManagerBehaviour<TimeManager>.instance.today - GamePeriod.year;
+			var from = to - GamePeriod.year;
+			_overallSales.Remove(from, to);
+			_demandFigures.Remove(from, to);
 
-				foreach (var collection in _salesFigures)
-				{
-					collection.Value.Remove(from, to);
-				}
-				foreach (var collection in _sales)
-				{
-					collection.Value.Remove(from, to);
-				}
-			};
-			ManagerBehaviour<TimeManager>.instance.onDayEnd += date =>
+			foreach (var collection in _storageFigures)
 			{
-				// The countdown only moves while updatePriceModifiers is set.
-				if (updatePriceModifiers && --_daysToNextPricesUpdate <= 0)
-				{
-					UpdatePriceModifiers();
-				}
-			};
+				collection.Value.Remove(from, to);
+			}
+
+			foreach (var collection in _salesFigures)
+			{
+				collection.Value.Remove(from, to);
+			}
+			foreach (var collection in _sales)
+			{
+				collection.Value.Remove(from, to);
+			}
+		}
+
+		private void OnTimeManagerDayEnd(GameDate date)
+		{
+			// The countdown only moves while updatePriceModifiers is set.
+			if (updatePriceModifiers && --_daysToNextPricesUpdate <= 0)
+			{
+				UpdatePriceModifiers();
+			}
 		}
 
 		public void OnBuilt(Building building)
@@ -693,6 +700,12 @@ namespace ProjectAutomata
 		void OnDestroy()
 		{
 			storage.onPut -= OnPut;
+			var timeManager = ManagerBehaviour<TimeManager>.instance;
+			if (timeManager != null)
+			{
+				timeManager.onYearEnd -= OnTimeManagerYearEnd;
+				timeManager.onDayEnd -= OnTimeManagerDayEnd;
+			}
 		}
 
 		public void OnSavegameSerialize()
