@@ -58,12 +58,15 @@ namespace ProjectAutomata
             }
 
             int remaining = request.remainingAmount;
+            Dictionary<LogisticNetworkEndpoint, int> allocatedPerSender = new Dictionary<LogisticNetworkEndpoint, int>();
             // The same sender can appear once per receiver, each entry offering its full stock, so
             // nearest entries are served first.
             foreach (LogisticRequestAction actionDistance in _actionDistances.OrderBy(ad => ad.travelDistance))
             {
                 int vehicleCapacity = actionDistance.originUser.vehicleCapacity;
-                int amount = Mathf.Min(remaining, actionDistance.amount);
+                int allocated;
+                allocatedPerSender.TryGetValue(actionDistance.originUser.moduleOwnerEndpoint, out allocated);
+                int amount = Mathf.Min(remaining, actionDistance.amount - allocated);
                 if (request.useFullVehicles)
                 {
                     // Rounds down to whole vehicles: 27 units with capacity 10 becomes 20; below
@@ -76,6 +79,7 @@ namespace ProjectAutomata
                     action.amount = amount;
                     actions.Add(action);
                     remaining -= action.amount;
+                    allocatedPerSender[actionDistance.originUser.moduleOwnerEndpoint] = allocated + action.amount;
                     if (remaining <= 0) break;
                 }
             }
