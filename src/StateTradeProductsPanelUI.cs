@@ -138,6 +138,15 @@ namespace ProjectAutomata
 			UpdateProducts();
 		}
 
+		private void OnDestroy()
+		{
+			var market = ManagerBehaviour<GlobalMarket>.instance;
+			if (market != null)
+			{
+				market.pricesUpdated -= OnGlobalMarketPricesUpdated;
+			}
+		}
+
 		public class CategoryViewModel
 		{
 			public DataCategory category;
