@@ -99,6 +99,7 @@ namespace ProjectAutomata
             if (this.storage == null || this.wasHandled) 
             {
                 Debug.LogError("Keeping released reservation outside pool");
+                return;
             }
 
             this.onReleased += this.storage.ReleaseReservation;
