@@ -127,14 +127,14 @@ namespace ProjectAutomata
 		{
 			// Backup
 			var toRetain = ListPool<TechTreeGenericUnlockEffect>.Get();
-			// Every kept effect is reverted, then all are re-executed in order, so the removed
+			// Every executed effect is reverted, then the kept ones are re-executed in order, so the removed
 			// effects' changes drop out of the stacked result.
 			foreach (var effect in this._executedEffects)
 			{
+				effect.RevertAllAffectedFieldsAndProperties(this.prefab, this.gameObject);
 				if (!genericUnlocks.Contains(effect.genericUnlock))
 				{
 					toRetain.Add(effect);
-					effect.RevertAllAffectedFieldsAndProperties(this.prefab, this.gameObject);
 				}
 			}
 			
@@ -152,7 +152,8 @@ namespace ProjectAutomata
 		private void OnOwnerChanged(IActorOwned obj, IActor oldOwner, IActor newOwner)
 		{
 			// Deregister old
-			var techTreeAgent = oldOwner.Get<ITechTreeAgent>();
+			if (ReferenceEquals(oldOwner, null)) TechTreeManager.instance.DeregisterUser(this);
+			var techTreeAgent = ReferenceEquals(oldOwner, null) ? null : oldOwner.Get<ITechTreeAgent>();
 			// The old owner may not be an agent; effects are reverted before re-registration, and
 			// the new agent replays its own unlocks.
 			if (techTreeAgent != null) TechTreeManager.instance.DeregisterUser(this, techTreeAgent);
