@@ -181,6 +181,7 @@ namespace ProjectAutomata
             if (Input.GetMouseButtonDown(0))
             {
                 state = TerraformingState.SELECTING;
+                _startEdge = _endEdge = GetCurrentTileEdge();
             }
             else
             {
@@ -194,8 +195,7 @@ namespace ProjectAutomata
         {
             if (!isPaused && (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0)))
             {
-                // The start edge is fixed on the first held frame (or on the release, for a press
-                // released on the next frame); only the end edge follows the cursor.
+                // The start edge is fixed on the press; only the end edge follows the cursor.
                 if (!_startEdge.HasValue)
                     _startEdge = GetCurrentTileEdge();
 
