@@ -148,9 +148,12 @@ namespace ProjectAutomata
 				}
 				else
 				{
-					// Moves in a straight line from the start to start + targetOffset, worked out
+					// Moves from the start towards start + targetOffset along yPositionCurve, worked out
 					// again each frame so it follows camera moves.
-					Vector3 position = message.startPosition + this.targetOffset * message.state;
+					Vector3 position = message.startPosition + this.targetOffset * this.yPositionCurve.Evaluate (message.state);
+					Color color = message.text.color;
+					color.a = this.transparencyCurve.Evaluate (message.state);
+					message.text.color = color;
 					Vector3 screenPos = this._mainCamera.WorldToScreenPoint (position);
 					screenPos.z = 0;
 					message.transform.position = screenPos;
