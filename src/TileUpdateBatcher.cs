@@ -35,8 +35,10 @@ namespace ProjectAutomata
 
         public void Flush()
         {
-            // The set is not cleared, so later flushes resend every tile added since construction.
-            updateHandler(tiles);
+            // The set is cleared on each flush, so later flushes send only tiles added since the last one.
+            var batch = new List<int>(tiles);
+            tiles.Clear();
+            updateHandler(batch);
         }
     }
 }
