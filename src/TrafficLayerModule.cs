@@ -188,9 +188,12 @@ namespace ProjectAutomata
                     continue;
                 }
 
-                // A lock whose vehicle was destroyed is only logged here; the lock itself stays.
+                // A lock whose vehicle was destroyed is logged here and then released.
                 if (locker.vehicle == null)
+                {
                     Debug.LogError("Traffic deadlock detected! Trying to resolve the issue...");
+                    toRemove.Add(tile);
+                }
             }
 
             for (int i = 0; i < toRemove.Count; i++)
@@ -274,6 +277,8 @@ namespace ProjectAutomata
             var heatmapmTilesCount = reader.ReadInt32();
             var locksCount = reader.ReadInt32();
             gridLocks.Clear();
+            gridLockTiles.Clear();
+            heatmapTiles.Clear();
             heatedTiles.SetAll(false);
             // Locks are kept by vehicle GUID until AfterSavegameLoad, when vehicles can be
             // resolved into references.
