@@ -235,7 +235,7 @@ namespace ProjectAutomata
                             _waypointProgress -= waypointLength;
 
                             // dest point takes up no space; reached destination if current waypoint just became the dest point
-                            if (++_currentWaypoint == waypointPath.count)
+                            if (++_currentWaypoint == waypointPath.count - 1)
                             {
                                 Stop();
                                 return;
