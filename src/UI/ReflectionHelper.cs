@@ -232,7 +232,7 @@ public static class ReflectionHelper {
     FieldInfo field = null;
 
     if (!fields.TryGetValue(fieldName, out field)) {
-      field = GetTypeFast(typeName).GetField(fieldName, DEEP_FLAGS);
+      field = GetTypeFast(typeName)?.GetField(fieldName, DEEP_FLAGS);
       fields.Add(fieldName, field);
     }
 
@@ -246,7 +246,7 @@ public static class ReflectionHelper {
     PropertyInfo property = null;
 
     if (!properties.TryGetValue(propertyName, out property)) {
-      property = GetTypeFast(typeName).GetProperty(propertyName, DEEP_FLAGS);
+      property = GetTypeFast(typeName)?.GetProperty(propertyName, DEEP_FLAGS);
       properties.Add(propertyName, property);
     }
 
@@ -393,7 +393,9 @@ namespace UI {
 
     PropertyInfo propertyInfo {
       get {
-        if (_propertyInfo == null) {
+        if (_propertyInfo == null
+        && !string.IsNullOrEmpty(fqDeclaringTypeName)
+        && !string.IsNullOrEmpty(fieldPropertyName)) {
           _propertyInfo = ReflectionHelper.GetPropertyInfoFast(fqDeclaringTypeName, fieldPropertyName);
         }
         return _propertyInfo;
