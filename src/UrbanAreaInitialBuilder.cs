@@ -67,8 +67,8 @@ namespace ProjectAutomata
 				int houseCount = Mathf.CeilToInt((float)number / (float)number2);
 				// ExpandUrbanArea throws unless houseCount is positive.
 				this.urbanPlanner.ExpandUrbanArea(houseCount, setTier);
-				// Stops at the first tier whose upper threshold the population doesn't reach.
-				if (base.settlement.population < num)
+				// Stops at the first tier whose upper threshold the population doesn't exceed.
+				if (base.settlement.population <= num)
 				{
 					break;
 				}
