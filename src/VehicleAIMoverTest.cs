@@ -210,6 +210,8 @@ public class VehicleAIMoverTest : MonoBehaviour, IWorldReadyListener {
 
         var firstPath = network.realityLayer.buildPathfinder.FindPath (startTile, centerTile, pfArgs);
         var secondPath = network.realityLayer.buildPathfinder.FindPath (centerTile, endTile, pfArgs);
+        firstPath.WaitForReady ();
+        secondPath.WaitForReady ();
         ConnectivityUtils.PlacePath (network.realityLayer, firstPath.tiles, 0, Player.localPlayer != null);
         ConnectivityUtils.PlacePath (network.realityLayer, secondPath.tiles, 0, Player.localPlayer != null);
 
