@@ -25,6 +25,7 @@ namespace ProjectAutomata
 
 		private LazyComponentRef<Vehicle> _vehicle = new LazyComponentRef<Vehicle>();
 		private LazyComponentRef<IMover> _mover = new LazyComponentRef<IMover>();
+		private bool isDead;
 
 		public Vehicle vehicle { get { return this._vehicle.Get(this); } }
 		public IMover mover { get { return this._mover.Get(this.vehicle); } }
@@ -56,6 +57,8 @@ namespace ProjectAutomata
 
 		public void Die(bool callChilds = true)
 		{
+			if (this.isDead) return;
+			this.isDead = true;
 			Debug.Log("Dying! " + this.CanDie() + " - " + this.transform.position + " - " + Tile.GetIndex(this.transform.position));
 
 			if (callChilds)
