@@ -331,9 +331,13 @@ public abstract class VehicleDispatcher : BuildingBehaviour, IBuildingBuiltCallb
     {
         if (!_ready) return;
 
-        // The timer keeps running even while the vehicle queue is full, so a dispatch becomes due
-        // as soon as the queue has room.
-        if (UpdateDispatchTimer(Time.deltaTime) && !IsVehicleQueueFull())
+        // The timer keeps running while the vehicle queue is full, up to one interval, so a
+        // dispatch becomes due as soon as the queue has room.
+        if (IsVehicleQueueFull())
+        {
+            _dispatchTimer = Mathf.Min(_dispatchTimer + Time.deltaTime, dispatchInterval);
+        }
+        else if (UpdateDispatchTimer(Time.deltaTime))
         {
             DispatchNextVehicle();
         }
