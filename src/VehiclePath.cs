@@ -72,10 +72,9 @@ public class VehiclePath
             if (minDistance > distance)
             {
                 minDistance = distance;
-                // Gives the distance from the segment end back to the nearest point added to the
-                // prior length, which equals the forward distance only when the nearest point is
-                // the segment midpoint.
-                result = d + ((end - start).magnitude - (start - nearestPointOfSegment).magnitude);
+                // Gives the distance from the segment start to the nearest point added to the
+                // prior length.
+                result = d + (nearestPointOfSegment - start).magnitude;
             }
 
             d += (end - start).magnitude;
