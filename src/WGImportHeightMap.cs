@@ -46,10 +46,10 @@ namespace ProjectAutomata {
 			for (int i = 0; i < World.Size; i++) {
 				for (int j = 0; j < World.Size; j++) {
 					var color = heightmapTexture.GetPixelBilinear ((j) / (float) (World.Size), (i) / (float) (World.Size));
-					// Gray equal to waterLevel gives 12; the result is cast to byte without
-					// clamping, so values outside 0..255 wrap.
+					// Gray equal to waterLevel gives 12; the result is clamped to 0..255
+					// before the cast to byte.
 					int h = 12 + Mathf.RoundToInt ((color.grayscale * 255 - waterLevel) / 255 * maxHeight);
-					heightMap [j, i] = (byte)h;
+					heightMap [j, i] = (byte)Mathf.Clamp(h, 0, 255);
 				}
 			}
             
