@@ -143,7 +143,7 @@ namespace ProjectAutomata
 				resourceSpawner.Reset(regionBuildableTiles);
 
 				//sort ResourceSpawnInfo[] dependent on already spawned amount in ascending order
-				var regionResources = regionType.resources.Where(spawnInfo => AllowResourceNodePrefab(spawnInfo.resource.prefab)).OrderBy(spawnInfo => spawnInfo.amountSpawned);
+				var regionResources = regionType.resources.Where(spawnInfo => AllowResourceNodePrefab(spawnInfo.resource)).OrderBy(spawnInfo => spawnInfo.amountSpawned);
 				foreach (var spawnInfo in regionResources)
 				{
 					if (!spawnInfo.resource.generation.canSpawnOnLand) continue;
