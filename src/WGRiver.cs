@@ -123,6 +123,11 @@ namespace ProjectAutomata
 		
 			// Stopping at an earlier river keeps its lowered terrain from being lowered again.
 			pathExtended = TrimPathToRivers(pathExtended);
+			if(pathExtended.Count < 2)
+			{
+				Debug.LogError($"could not place river from {startTile} to {endTile}");
+				return new List<int>();
+			}
 			endTile = pathExtended.Last();
 			startTile = pathExtended[0];
 
@@ -468,7 +473,7 @@ namespace ProjectAutomata
 			firstTileInsideWorld = Mathf.Max(0, firstTileInsideWorld - 1);
 			lastTileInsideWorld = Mathf.Min(lastTileInsideWorld + 1, path.Count - 1);
 
-			return path.GetRange(firstTileInsideWorld, lastTileInsideWorld - firstTileInsideWorld - 1);
+			return path.GetRange(firstTileInsideWorld, lastTileInsideWorld - firstTileInsideWorld + 1);
 		}
 
 		private List<int> TrimPathToRivers(List<int> path)
