@@ -491,7 +491,7 @@ namespace ProjectAutomata
                     flag = false;
                 }
             }
-            if (flag)
+            if (flag && recipe)
             {
                 foreach (Product current2 in recipe.result.entries)
                 {
@@ -499,15 +499,17 @@ namespace ProjectAutomata
                 }
             }
             bool flag2 = true;
+            bool hadIngredients = false;
             foreach (Product current3 in oldRecipe.ingredients.entries)
             {
+                hadIngredients = true;
                 AutoWhOperationKey obj2 = new AutoWhOperationKey(recipeUser.building, current3.definition);
                 if (!_disabledPulls.Remove(obj2))
                 {
                     flag2 = false;
                 }
             }
-            if (flag2)
+            if (flag2 && hadIngredients && recipe)
             {
                 foreach (Product current4 in recipe.ingredients.entries)
                 {
