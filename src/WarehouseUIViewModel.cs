@@ -53,6 +53,8 @@ public class WarehouseUIViewModel : BuildingPanelModuleViewModel
                 _viewModelPool.Recycle(model);
 
             _dispatches.Clear();
+            dispatchCount = 0;
+            enabledDispatchCount = 0;
             return _dispatches;
         }
 
