@@ -46,7 +46,7 @@ namespace ProjectAutomata
         {
             get
             {
-                float p = waypointPath.count / waypointIndex;
+                float p = (float)waypointIndex / waypointPath.count;
                 p += waypointPath.GetSegmentLength(waypointIndex) / waypointPath.pathLength;
                 return p;
             }
@@ -304,13 +304,16 @@ namespace ProjectAutomata
 
         public virtual void ParallelFixedUpdate()
         {
-            // Checked outside the lock as a cheap early exit. The state is not re-checked once
+            // Checked outside the lock as a cheap early exit. The state is re-checked once
             // inside.
             if (!_isMoving || ReferenceEquals(waypointPath, null))
                 return;
 
             lock (_updateLock)
             {
+                if (!_isMoving || ReferenceEquals(waypointPath, null))
+                    return;
+
                 OnBeforeMovementUpdate();
 
                 float movementDelta = _currentMovementSpeed * _movementManager.deltaTime;
@@ -492,10 +495,13 @@ namespace ProjectAutomata
                 if (onlyDefaultQuaternions)
                 {
                     Waypoint w = waypoints[i];
-                    // Skips waypoints whose orientation is within 1 degree of the all-zero default
+                    // Skips waypoints whose orientation differs from the all-zero default
                     // quaternion. This leaves orientations that were explicitly set unchanged.
-                    if (Quaternion.Angle(w.orientation, default(Quaternion)) < 1)
+                    if (!w.orientation.Equals(default(Quaternion)))
+                    {
+                        previous = waypoints[i + 1];
                         continue;
+                    }
                 }
 
                 Waypoint current = waypoints[i + 1];
