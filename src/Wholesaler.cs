@@ -41,9 +41,9 @@ namespace ProjectAutomata
         }
         void OnStoragePut(ProductDefinition product, int amount, IActor deliverer)
         {
-            // Every delivery pays one unit's price regardless of the amount delivered, from the
+            // Every delivery pays the unit price times the amount delivered, from the
             // owner's money to the deliverer's.
-            ManagerBehaviour<MoneyManager>.instance.EasyMoneySend(building.GetOwner().money, deliverer.money, GetProductPrice(product), buyBillCategory, transform.position);
+            ManagerBehaviour<MoneyManager>.instance.EasyMoneySend(building.GetOwner().money, deliverer.money, GetProductPrice(product) * amount, buyBillCategory, transform.position);
         }
         public float GetMarkup()
         {
@@ -103,9 +103,9 @@ namespace ProjectAutomata
             if (actor == building.GetOwner()) return false;
             foreach (var r in requests)
             {
-                // Any request for the product allows delivery, whether active or not and whatever
-                // its amount.
-                if (r.product == product)
+                // An active request for the product allows delivery while stock is below its
+                // amount, or always when the request is endless.
+                if (r.product == product && r.active && (r.infinite || GetStoredAmount(product) < r.amount))
                 {
                     return true;
                 }

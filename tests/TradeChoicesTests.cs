@@ -103,6 +103,10 @@ namespace Tests
 			GameStart.RunUntil(() => GameObject.Find("Pick Bread"), 30);
 			GameStart.Click("Pick Bread");
 			Assert.Single(wholesaler.requests);
+			// A request takes deliveries up to its amount: More asks for one loaf.
+			GameStart.RunUntil(() => GameObject.Find("More Request Bread"), 30);
+			GameStart.Click("More Request Bread");
+			Assert.Equal(1, wholesaler.requests[0].amount);
 
 			// Another company's bread is paid at the market's price with the markup; its owner's, or what it has not asked for, it refuses.
 			Assert.True(building.logistics.Accepts(State.instance, bread));
