@@ -201,8 +201,10 @@ namespace ProjectAutomata
     {
       foreach (var road in roads)
       {
-        // Only the roads array is filtered; tiers and connectivity keep their old length and
-        // indices.
+        // Tiers and connectivity are filtered by the same indices as roads, before roads
+        // itself.
+        if (road.tiers != null) road.tiers = road.tiers.Where((t, i) => i >= road.roads.Length || road.roads[i] != removeNetworkTile).ToArray();
+        if (road.connectivity != null) road.connectivity = road.connectivity.Where((c, i) => i >= road.roads.Length || road.roads[i] != removeNetworkTile).ToArray();
         road.roads = road.roads.Where(x => x != removeNetworkTile).ToArray();
       }
     }
