@@ -156,7 +156,7 @@ namespace ProjectAutomata
 					_effectPool.Recycle(effect);
 				}
 
-				RecycleEvent(e);
+				_eventPool.Recycle(e);
 				return null;
 			}
 
