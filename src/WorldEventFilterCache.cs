@@ -134,6 +134,7 @@ namespace ProjectAutomata
 				
 				if (shouldAdd) {
 					cache.Add(product);
+					duplicateCheck.Add(product);
 				}
 			}
 
