@@ -106,7 +106,7 @@ public class WorldEventObjectiveCheckerBuildingEfficiency : WorldEventObjectiveC
           anyRemoved = true;
           item.Value.remainingBuildings.RemoveAt(index);
         }
-        else if (!targetFullfilled && index < 0)
+        else if (!targetFullfilled && index < 0 && item.Key.actor == efficiency.building.buildingOwner)
         {
           item.Value.remainingBuildings.Add(efficiency.building);
         }
