@@ -28,8 +28,9 @@ namespace ProjectAutomata
 		{
 			ReaderWriterLockSlim l = GetLockObject();
 			// Skips taking the write lock when this thread already holds it; the finally block
-			// still releases it, so a caller's held lock ends here.
-			if (!l.IsWriteLockHeld)
+			// releases only a lock taken here, so a caller's held lock stays held.
+			bool entered = !l.IsWriteLockHeld;
+			if (entered)
 				l.EnterWriteLock();
 			try
 			{
@@ -45,7 +46,7 @@ namespace ProjectAutomata
 			}
 			finally
 			{
-				if (l.IsWriteLockHeld)
+				if (entered)
 					l.ExitWriteLock();
 			}
 		}
