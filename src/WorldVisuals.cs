@@ -42,6 +42,7 @@ public class WorldVisuals : WorldComponent
 
 	[Header("Debug")]
 	List<int> cutouts = new List<int>();
+	List<int> pendingBuckets = new List<int>();
 
 	//Use this for initialization
 	public void Awake(){
@@ -116,7 +117,7 @@ public class WorldVisuals : WorldComponent
 
 	[System.Obsolete("Use Regenerate(rx, ry)")]
 	void RecreateBucketAt(List<int> affected){
-		List<int> affectedBuckets = new List<int>();
+		List<int> affectedBuckets = pendingBuckets;
 		for(int i=0;i<affected.Count;++i){
 			// Maps a tile index to its region index assuming 32-tile regions; with Size 256 and
 			// RegionCount 8, tile 1000 is x 232, y 3, giving region 7 + 0*8 = 7.
@@ -126,8 +127,8 @@ public class WorldVisuals : WorldComponent
 			}
 		}
 
-		// Stopping the pending coroutine first means several cutout changes in one frame only
-		// trigger the latest rebuild rather than stacking up.
+		// Stopping the pending coroutine first means several cutout changes in one frame
+		// trigger a single rebuild of all their regions rather than stacking up.
 		StopCoroutine("RecreateBucketAtLater");
 		StartCoroutine("RecreateBucketAtLater", affectedBuckets);
 	}
@@ -139,10 +140,11 @@ public class WorldVisuals : WorldComponent
 		for(int i=0;i<affectedBuckets.Count;++i){
 			int x = affectedBuckets[i] % World.RegionCount;
 			int y = (int)(affectedBuckets[i] / World.RegionCount);
-			// Only the land bucket is created here; the old objects in the bucket list are not
-			// destroyed, so each call adds another land mesh for the region.
-			CreateBucket(x, y, regionMeshPrefab);
+			// The whole region is regenerated, so its old objects are destroyed before the
+			// new meshes are added.
+			Regenerate(x, y);
 		}
+		affectedBuckets.Clear();
 	}
 
 	void CreateDrape(int rx, int ry, GameObject prefab, float heightClamp = float.NaN, System.Func<int, int, bool> tileValidator = null){
