@@ -483,6 +483,7 @@ namespace ProjectAutomata
             // synchronous.
             var import = _computeHandler.ReadLastFrame();
             var importData = import.GetPixels();
+            Destroy(import);
 
             _savegamePollution = new ushort[importData.Length * 4];
             for(int i = 0; i < importData.Length; i++)
