@@ -41,6 +41,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CameraRotatesByKeyAfterAnAnimatedLookAt()
+		{
+			GameStart.NewGame();
+			EngineLoop.RunFrames(120);
+			LockedCameraMode camera = Object.FindObjectOfType<LockedCameraMode>();
+			// An event's entry moves the camera to its town in an animation; once it has ended, E turns the camera.
+			Building town = SettlementManager.instance.settlements.First().region.regionalBuilding;
+			CameraManager.instance.LookAt(town, LookAtMovementType.ANIMATED);
+			EngineLoop.RunFrames(120);
+			Vector3 rotation = camera.rotationController.TargetRotation;
+			GameStart.Press(KeyCode.E);
+			Assert.NotEqual(rotation, camera.rotationController.TargetRotation);
+		}
+
+		[Fact]
 		public void QueryToolShowsTheBuildingUnderThePointer()
 		{
 			GameStart.NewGame();
