@@ -71,6 +71,36 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FormSentTwiceUploadsOneReport()
+		{
+			GameStart.NewGame();
+			GameStart.Press(KeyCode.Escape);
+			GameStart.Press(KeyCode.Escape);
+			GameStart.Click("ReportBug");
+			BugReporterUI form = Object.FindObjectOfType<BugReporterUI>();
+			form.titleField.text = "Trucks stop at the warehouse";
+			form.nameField.text = "A new player";
+			form.descriptionField.text = "The trucks wait at the warehouse and never unload.";
+			DirectoryInfo receiver = new DirectoryInfo(Path.Combine(Application.rootPath, "crash-receiver"));
+			int before = receiver.Exists ? receiver.GetDirectories().Length : 0;
+			// A second click while the first report is on its way sends nothing more.
+			GameStart.Click("Send");
+			GameStart.Click("Send");
+			for (int i = 0; i < 500 && !form.responseOkRect.gameObject.activeSelf; i++)
+			{
+				Thread.Sleep(10);
+				EngineLoop.RunFrame();
+			}
+			Assert.True(form.responseOkRect.gameObject.activeSelf);
+			for (int i = 0; i < 50; i++)
+			{
+				Thread.Sleep(10);
+				EngineLoop.RunFrame();
+			}
+			Assert.Equal(before + 1, receiver.GetDirectories().Length);
+		}
+
+		[Fact]
 		public void VersionCheckShowsThatANewerVersionIsOut()
 		{
 			VersionRetriever.gameIsUpToDate = true;
