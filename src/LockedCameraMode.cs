@@ -118,7 +118,7 @@ namespace ProjectAutomata
 		{
 			get
 			{
-				return movementController.targetObject?.gameObject;
+				return movementController.targetObject ? movementController.targetObject.gameObject : null;
 			}
 		}
 
@@ -379,7 +379,7 @@ namespace ProjectAutomata
 
 		public override GameObject GetFollowedGameObject()
 		{
-			return movementController.targetObject?.gameObject;
+			return movementController.targetObject ? movementController.targetObject.gameObject : null;
 		}
 	}
 }
