@@ -73,6 +73,30 @@ namespace Tests
 			Assert.True(factory.storage.Count(Grain) > 0);
 		}
 
+		/// <summary>
+		/// The grain's ChooseDestination clicked again, from the Storage tab, while a destination is being chosen: the choice goes on, so a click on the factory
+		/// opens no panel of its own, and Escape ends the choice, leaving the farm's panel open.
+		/// </summary>
+		[Fact]
+		public void ChoosingAgainKeepsTheChoiceUntilEscape()
+		{
+			Building[] b = Row(true, "grainfarm", "breadfactory");
+			Building farm = b[0], factory = b[1];
+			foreach (string name in new[] { "Grain farm", "Storage", "ChooseDestination", "Storage", "ChooseDestination" })
+			{
+				GameStart.Click(name);
+				EngineLoop.RunFrames(30);
+			}
+			int overlay = LayerMask.NameToLayer("TransportVisualisation");
+			Assert.Equal(overlay, farm.gameObject.layer);
+			GameStart.Click("Bread factory");
+			Assert.False(factory.GetComponent<OpenBuildingPanelOnClick>().alreadyExistingUI, "the factory's panel opened while choosing");
+			GameStart.Press(KeyCode.Escape);
+
+			Assert.NotEqual(overlay, farm.gameObject.layer);
+			Assert.True(farm.GetComponent<OpenBuildingPanelOnClick>().alreadyExistingUI, "the farm's panel stays open");
+		}
+
 		/// <summary>The farm's and the train station's grain chosen for the factory, which no road or rail reaches: each posts No route.</summary>
 		[Fact]
 		public void ChosenDestinationWithNoRouteIsNotServed()
