@@ -56,6 +56,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheIntroGoesOnToTheMainMenuByItself()
+		{
+			try
+			{
+				GameStart.Quit();
+				PlayerPrefs.DeleteAll();
+				UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+				// No key is pressed: the intro moves on once its delay has passed.
+				GameStart.RunUntil(() => MainMenu.IsShown, 600);
+				Assert.True(MainMenu.IsShown);
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void TheTutorialIsOfferedAtTheFirstStartOfAVersionOnly()
 		{
 			try
