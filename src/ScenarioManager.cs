@@ -264,7 +264,7 @@ namespace ProjectAutomata
 			// initialize storage that will be saved, validate and prepare scenario state.
 			if (scenarioData == null)
 			{
-				scenarioData = scenario.scenarioData.Clone();
+				scenarioData = scenario.scenarioData?.Clone() ?? new ScenarioData();
 			}
 
 			CacheScenarioProperties();
