@@ -86,6 +86,34 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ScenarioWithoutStoredDataIsListedAndPlayedWithItsDefaults()
+		{
+			ScenarioDefinition scenario = GameData.instance.GetAssets<ScenarioDefinition>().Single(s => s.id == "firstmillion");
+			ScenarioData data = scenario.scenarioData;
+			try
+			{
+				// As a scenario's content without its objectives' data reads: its objectives take their default data.
+				scenario.scenarioData = null;
+				GameStart.Menu();
+				GameStart.Click("Scenario");
+				GameStart.Click("First million");
+				Assert.Equal(new[] { "Money" }, Object.FindObjectOfType<ScenarioLoadUIViewModel>().selectedObjectiveCategories.Select(c => c.name));
+				GameStart.Click("PlayScenario");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && ScenarioManager.instance.hasScenario, 600);
+				EngineLoop.RunFrames(5);
+				// The objective's default data sets no amount to reach, so it is met at once.
+				GameStart.Click("Speed1");
+				GameStart.RunUntil(() => ScenarioManager.instance.hasScenarioCompleted, 300);
+				Assert.True(ScenarioManager.instance.hasScenarioCompleted);
+			}
+			finally
+			{
+				scenario.scenarioData = data;
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void ScenarioMadeInTheEditorIsExportedAndListedAtTheNextStart()
 		{
 			string mod = System.IO.Path.Combine(Application.persistentDataPath, "mods", "ExportedScenarios");
