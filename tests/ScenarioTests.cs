@@ -114,6 +114,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EditorRefusesAnIdThatMatchesAScenariosOnceTrimmed()
+		{
+			try
+			{
+				GameStart.Menu();
+				GameStart.Click("ScenarioEditor");
+				GameObject.Find("NAME").GetComponent<TMP_InputField>().text = "Test valley";
+				// The content's scenario has the id firstmillion; the editor stores the id trimmed.
+				GameObject.Find("UNIQUEID").GetComponent<TMP_InputField>().text = "firstmillion ";
+				GameStart.Click("SelectObjectives");
+				GameStart.Click("Money");
+				GameStart.Click("Generate");
+				Assert.True(GameObject.Find("MainMenu/Dialog"));
+				Assert.Equal("A scenario with this id exists.", GameStart.Text("MainMenu/Dialog/Message"));
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void ScenarioMadeInTheEditorIsExportedAndListedAtTheNextStart()
 		{
 			string mod = System.IO.Path.Combine(Application.persistentDataPath, "mods", "ExportedScenarios");
