@@ -117,5 +117,19 @@ namespace Tests
 			building.storage.Put(bread, 1, State.instance);
 			Assert.Equal(balance - GlobalMarket.instance.GetFinalPrice(bread) * 1.25, MoneyManager.instance.GetBalance(money), 0);
 		}
+
+		[Fact]
+		public void WholesalerPaysForEveryUnitOfADelivery()
+		{
+			GameStart.NewGame();
+			Wholesaler wholesaler = ProduceTests.Build("wholesaler", 20, 20).GetComponent<Wholesaler>();
+			ProductDefinition bread = GameData.instance.GetAsset<ProductDefinition>("bread");
+			wholesaler.MakeRequest(bread, 5);
+			IMoneyAgent money = Player.localPlayer.Get<IMoneyAgent>();
+			double balance = MoneyManager.instance.GetBalance(money);
+			// A truckload of three loaves is paid as three.
+			wholesaler.storage.Put(bread, 3, State.instance);
+			Assert.Equal(balance - wholesaler.GetProductPrice(bread) * 3, MoneyManager.instance.GetBalance(money), 0);
+		}
 	}
 }
