@@ -103,6 +103,10 @@ namespace Tests
 			GameStart.RunUntil(() => GameObject.Find("Pick Bread"), 30);
 			GameStart.Click("Pick Bread");
 			Assert.Single(wholesaler.requests);
+			// A request takes deliveries up to its amount: More asks for one loaf.
+			GameStart.RunUntil(() => GameObject.Find("More Request Bread"), 30);
+			GameStart.Click("More Request Bread");
+			Assert.Equal(1, wholesaler.requests[0].amount);
 
 			// Another company's bread is paid at the market's price with the markup; its owner's, or what it has not asked for, it refuses.
 			Assert.True(building.logistics.Accepts(State.instance, bread));
@@ -112,6 +116,20 @@ namespace Tests
 			double balance = MoneyManager.instance.GetBalance(money);
 			building.storage.Put(bread, 1, State.instance);
 			Assert.Equal(balance - GlobalMarket.instance.GetFinalPrice(bread) * 1.25, MoneyManager.instance.GetBalance(money), 0);
+		}
+
+		[Fact]
+		public void WholesalerPaysForEveryUnitOfADelivery()
+		{
+			GameStart.NewGame();
+			Wholesaler wholesaler = ProduceTests.Build("wholesaler", 20, 20).GetComponent<Wholesaler>();
+			ProductDefinition bread = GameData.instance.GetAsset<ProductDefinition>("bread");
+			wholesaler.MakeRequest(bread, 5);
+			IMoneyAgent money = Player.localPlayer.Get<IMoneyAgent>();
+			double balance = MoneyManager.instance.GetBalance(money);
+			// A truckload of three loaves is paid as three.
+			wholesaler.storage.Put(bread, 3, State.instance);
+			Assert.Equal(balance - wholesaler.GetProductPrice(bread) * 3, MoneyManager.instance.GetBalance(money), 0);
 		}
 	}
 }
