@@ -49,7 +49,7 @@ namespace ProjectAutomata
             EndGameScoreFormulaArguments vars = new EndGameScoreFormulaArguments(
                 GetFinalScoreTotalAssets(),
                 GameParametersManager.instance.difficulty.scoreModifier,
-                TimeManager.instance.today.CountDays() / 30
+                TimeManager.instance.today.CountDays() / GameDate.DAYS_IN_A_MONTH
             );
 
             return Mathf.RoundToInt((float)scoreFormula.Evaluate(vars));

@@ -43,7 +43,7 @@ namespace Tests
 				GameStart.RunUntil(() => GameStart.Text("UI/End Game/description") != "" && GameStart.Text("UI/End Game/scoreString") != "", 300);
 				Assert.Equal("Sell 10 Bread in a year", GameStart.Text("UI/End Game/description"));
 				EndGameManager endGame = EndGameManager.instance;
-				int months = TimeManager.instance.today.CountDays() / 30;
+				int months = TimeManager.instance.today.CountDays() / GameDate.DAYS_IN_A_MONTH;
 				int score = Mathf.RoundToInt(endGame.GetFinalScoreTotalAssets() * (1 + GameParametersManager.instance.difficulty.scoreModifier) / (1 + months));
 				Assert.Equal(score.ToString("N0"), GameStart.Text("UI/End Game/scoreString"));
 			}
