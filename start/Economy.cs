@@ -70,7 +70,7 @@ namespace Start
 				Asset<MoneyOverviewCategory>("loansoverview", c => { c.displayName = "Loans"; c.type = MoneyOverviewCategory.Type.ONE_TIME; c.billCategories = new List<MoneyBillCategory> { Data<MoneyBillCategory>("loans") }; }) };
 			foreach (UnityEngine.Object asset in assets)
 				GameData.instance.RegisterObject(asset);
-			// Upkeep, where the content has its category (the buildings' upkeep, of the production job).
+			// Upkeep, where the content has its category (the buildings' upkeep, data/base/content/prod-upkeep.json).
 			if (Data<MoneyBillCategory>("upkeep"))
 				GameData.instance.RegisterObject(Entry("upkeeppaid", "Upkeep", "upkeep", expenses, true, 1));
 			Trade.Register();
