@@ -28,17 +28,17 @@ namespace ProjectAutomata
 
 		public bool CanPlaceBlockAroundBuilding(Building prefab, int tile, Direction rotation)
 		{
-			int num;
-			int num2;
-			int num3;
-			int num4;
-			return this.IsResidentialBlockTile(tile) || this.FindBlockExtents(prefab, tile, rotation, out num, out num2, out num3, out num4);
+			int minX;
+			int maxX;
+			int minY;
+			int maxY;
+			return this.IsResidentialBlockTile(tile) || this.FindBlockExtents(prefab, tile, rotation, out minX, out maxX, out minY, out maxY);
 		}
 
 		public void TryPlaceBlockAroundBuilding(Building building)
 		{
-			List<int> list = ListPool<int>.Get();
-			building.topology.GetAffectedTiles(list);
+			List<int> buildingTiles = ListPool<int>.Get();
+			building.topology.GetAffectedTiles(buildingTiles);
 			List<int> residentialBlockTiles = this._residentialBlockTiles;
 			lock (residentialBlockTiles)
 			{
@@ -47,101 +47,101 @@ namespace ProjectAutomata
 				int count = this._residentialBlockTiles.Count;
 				for (int i = count - 1; i >= 0; i--)
 				{
-					int num = this._residentialBlockTiles[i];
-					if (list.Contains(num))
+					int blockTile = this._residentialBlockTiles[i];
+					if (buildingTiles.Contains(blockTile))
 					{
 						this._residentialBlockTiles.RemoveAt(i);
 					}
 				}
 				if (count != this._residentialBlockTiles.Count)
 				{
-					ListPool<int>.Return(list);
+					ListPool<int>.Return(buildingTiles);
 					return;
 				}
 			}
-			ListPool<int>.Return(list);
-			int num3;
-			int num4;
-			int num5;
-			int num6;
-			if (!this.FindBlockExtents(building, out num3, out num4, out num5, out num6))
+			ListPool<int>.Return(buildingTiles);
+			int minX;
+			int maxX;
+			int minY;
+			int maxY;
+			if (!this.FindBlockExtents(building, out minX, out maxX, out minY, out maxY))
 			{
 				return;
 			}
 			// The road ring is placed before its tiles are marked important and the interior
 			// becomes the block.
-			this.PlacePathAroundBlock(num3, num4, num5, num6);
+			this.PlacePathAroundBlock(minX, maxX, minY, maxY);
 			base.settlement.MakeTilesImportant(this._path);
-			this.AddBlock(num3, num4, num5, num6);
+			this.AddBlock(minX, maxX, minY, maxY);
 		}
 
 		private bool FindBlockExtents(Building prefab, int tile, Direction rotation, out int minX, out int maxX, out int minY, out int maxY)
 		{
 			// All four outputs stay zero when no block is found.
 			minX = (maxX = (minY = (maxY = 0)));
-			List<int> list = ListPool<int>.Get();
-			prefab.topology.GetPathAroundBuilding(tile, rotation, list, PathHelper.MakePathOptions.DO_NOT_INCLUDE_CORNERS);
-			int num = int.MaxValue;
-			int num2 = int.MinValue;
-			int num3 = int.MaxValue;
-			int num4 = int.MinValue;
-			foreach (int tile2 in list)
+			List<int> buildingRing = ListPool<int>.Get();
+			prefab.topology.GetPathAroundBuilding(tile, rotation, buildingRing, PathHelper.MakePathOptions.DO_NOT_INCLUDE_CORNERS);
+			int ringMinX = int.MaxValue;
+			int ringMaxX = int.MinValue;
+			int ringMinY = int.MaxValue;
+			int ringMaxY = int.MinValue;
+			foreach (int ringTile in buildingRing)
 			{
-				int num5;
-				int num6;
-				Tile.GetCoordinates(tile2, out num5, out num6);
-				num = Mathf.Min(num, num5);
-				num2 = Mathf.Max(num2, num5);
-				num3 = Mathf.Min(num3, num6);
-				num4 = Mathf.Max(num4, num6);
+				int x;
+				int y;
+				Tile.GetCoordinates(ringTile, out x, out y);
+				ringMinX = Mathf.Min(ringMinX, x);
+				ringMaxX = Mathf.Max(ringMaxX, x);
+				ringMinY = Mathf.Min(ringMinY, y);
+				ringMaxY = Mathf.Max(ringMaxY, y);
 			}
-			ListPool<int>.Return(list);
+			ListPool<int>.Return(buildingRing);
 			// The ring around the building excludes corners, so its extents minus one give the
 			// footprint size. For a footprint at x 5..6 the ring spans x 4..7, and 7 - 4 - 1 = 2.
-			int num7 = num2 - num - 1;
-			int num8 = num4 - num3 - 1;
-			int num9;
-			int num10;
-			Tile.GetCoordinates(tile, out num9, out num10);
+			int footprintWidth = ringMaxX - ringMinX - 1;
+			int footprintHeight = ringMaxY - ringMinY - 1;
+			int tileX;
+			int tileY;
+			Tile.GetCoordinates(tile, out tileX, out tileY);
 			// Using the tile coordinate modulo (maxBlockWidth + 1) varies block width by position.
 			// With x = 23 and max 5, 23 % 6 = 5. The clamp keeps the width at least the footprint
 			// and minBlockWidth, and at most maxBlockWidth.
-			int num11 = num9 % (this.urbanAreaConfig.maxBlockWidth + 1);
-			num11 = Mathf.Clamp(num11, Mathf.Max(num7, this.urbanAreaConfig.minBlockWidth), this.urbanAreaConfig.maxBlockWidth);
-			int num12 = num10 % (this.urbanAreaConfig.maxBlockHeight + 1);
-			int num13 = Mathf.Max(num8, this.urbanAreaConfig.minBlockHeight);
+			int blockWidth = tileX % (this.urbanAreaConfig.maxBlockWidth + 1);
+			blockWidth = Mathf.Clamp(blockWidth, Mathf.Max(footprintWidth, this.urbanAreaConfig.minBlockWidth), this.urbanAreaConfig.maxBlockWidth);
+			int blockHeight = tileY % (this.urbanAreaConfig.maxBlockHeight + 1);
+			int minHeight = Mathf.Max(footprintHeight, this.urbanAreaConfig.minBlockHeight);
 			// Height grows until the area reaches minBlockArea. That can exceed maxBlockHeight, so
 			// the upper clamp bound takes the larger of the two.
-			while (num11 * num13 < this.urbanAreaConfig.minBlockArea)
+			while (blockWidth * minHeight < this.urbanAreaConfig.minBlockArea)
 			{
-				num13++;
+				minHeight++;
 			}
-			int val = Mathf.Max(num13, this.urbanAreaConfig.maxBlockHeight);
-			num12 = Mathf.Clamp(num12, num13, val);
+			int maxHeight = Mathf.Max(minHeight, this.urbanAreaConfig.maxBlockHeight);
+			blockHeight = Mathf.Clamp(blockHeight, minHeight, maxHeight);
 			ConnectivityNetwork road = ConnectivityNetworks.Road;
 			ConnectivityNetworkLayer realityLayer = road.realityLayer;
 			// Tries every offset that still contains the building. The first offset whose ring
 			// validates and whose interior has no road wins.
-			for (int i = 0; i <= num11 - num7; i++)
+			for (int i = 0; i <= blockWidth - footprintWidth; i++)
 			{
-				for (int j = 0; j <= num12 - num8; j++)
+				for (int j = 0; j <= blockHeight - footprintHeight; j++)
 				{
-					minX = num - i;
-					minY = num3 - j;
-					// The +1 puts min and max on the road ring, leaving an interior of num11 by
-					// num12 tiles.
-					maxX = minX + num11 + 1;
-					maxY = minY + num12 + 1;
-					List<int> list2 = ListPool<int>.Get();
-					PathHelper.MakePath(minX, minY, maxX, maxY, list2, PathHelper.MakePathOptions.INCLUDE_CORNERS);
-					string text;
-					if (!realityLayer.ValidatePathPlacement(list2, out text))
+					minX = ringMinX - i;
+					minY = ringMinY - j;
+					// The +1 puts min and max on the road ring, leaving an interior of blockWidth by
+					// blockHeight tiles.
+					maxX = minX + blockWidth + 1;
+					maxY = minY + blockHeight + 1;
+					List<int> blockRing = ListPool<int>.Get();
+					PathHelper.MakePath(minX, minY, maxX, maxY, blockRing, PathHelper.MakePathOptions.INCLUDE_CORNERS);
+					string error;
+					if (!realityLayer.ValidatePathPlacement(blockRing, out error))
 					{
-						ListPool<int>.Return(list2);
+						ListPool<int>.Return(blockRing);
 					}
 					else
 					{
-						ListPool<int>.Return(list2);
+						ListPool<int>.Return(blockRing);
 						if (!this.BlockContainsRoads(road, minX, maxX, minY, maxY))
 						{
 							return true;
@@ -178,15 +178,15 @@ namespace ProjectAutomata
 		public List<int> TryGetBlockPath(Building prefab, int tile, Direction rotation, List<int> preAlloc = null)
 		{
 			ListPool<int>.GetIfNull(ref preAlloc);
-			int num;
-			int num2;
-			int num3;
-			int num4;
-			if (!this.FindBlockExtents(prefab, tile, rotation, out num, out num2, out num3, out num4))
+			int minX;
+			int maxX;
+			int minY;
+			int maxY;
+			if (!this.FindBlockExtents(prefab, tile, rotation, out minX, out maxX, out minY, out maxY))
 			{
 				return preAlloc;
 			}
-			PathHelper.MakePath(num, num3, num2, num4, preAlloc, PathHelper.MakePathOptions.INCLUDE_CORNERS);
+			PathHelper.MakePath(minX, minY, maxX, maxY, preAlloc, PathHelper.MakePathOptions.INCLUDE_CORNERS);
 			return preAlloc;
 		}
 
