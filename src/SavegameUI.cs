@@ -48,18 +48,18 @@ namespace ProjectAutomata
             loadingTask = SavegameStorage.GetAllSavegames().ContinueWith((task) => task.Result.Select((s) => { 
                     // The header timestamp is counted in seconds from the base date built here.
                     DateTime dateTime = DateTime.MinValue.AddYears(1970).AddSeconds(s.obj2.timestamp);
-                    DateTime dateTime2;
+                    DateTime localTime;
                     try
                     {
                         // If the conversion throws, the unconverted time is shown so the entry is
                         // still listed.
-                        dateTime2 = dateTime.ToLocalTime();
+                        localTime = dateTime.ToLocalTime();
                     }
                     catch
                     {
-                        dateTime2 = dateTime;
+                        localTime = dateTime;
                     }
-                    return new SavegameUIEntry { header = s.obj2, path = s.obj1, timeString = dateTime2.ToString("MMM dd, yyyy HH:mm") };
+                    return new SavegameUIEntry { header = s.obj2, path = s.obj1, timeString = localTime.ToString("MMM dd, yyyy HH:mm") };
                 }
             ).ToArray());
             // savegames was just emptied, so any selection is cleared on every refresh.
@@ -90,9 +90,9 @@ namespace ProjectAutomata
         {
             // Flags are reset every frame so that only the current selectedEntry is marked.
             SavegameUIEntry[] array = savegames;
-            foreach (SavegameUIEntry obj in array)
+            foreach (SavegameUIEntry entry in array)
             {
-                obj.isSelected = false;
+                entry.isSelected = false;
             }
             if (selectedEntry != null)
             {
@@ -118,9 +118,9 @@ namespace ProjectAutomata
             {
                 return;
             }
-            SavegameHeader item = tuple.obj2;
-            string item2 = tuple.obj1;
-            LoadGame(item, item2);
+            SavegameHeader header = tuple.obj2;
+            string savegamePath = tuple.obj1;
+            LoadGame(header, savegamePath);
         }
 
         public void LoadGame(SavegameUIEntry entry)
@@ -133,9 +133,9 @@ namespace ProjectAutomata
             // Only the tens of the format version are compared. For example, current 123 against a
             // save at 120 gives 12 and 12, with no warning, while a save at 110 gives 11 and gets
             // the outdated dialog. A newer save never warns here.
-            int num = Savegame.SaveformatVersion / 10;
-            int num2 = header.saveFormatVersion / 10;
-            if (num > num2)
+            int currentMajor = Savegame.SaveformatVersion / 10;
+            int savedMajor = header.saveFormatVersion / 10;
+            if (currentMajor > savedMajor)
             {
                 _LoadGameOutdated(savegamePath, dialogs.loadOutdatedSavegame, dialogs.loadOutdatedSavegame.body);
                 // An outdated format skips the mod checks, so only one dialog is shown.
@@ -148,13 +148,13 @@ namespace ProjectAutomata
             if (missingMods.Count > 0)
             {
                 // The dialog body is a format string whose {0} gets the list.
-                string text = string.Format(dialogs.loadedSavegameMissingMods.body, ModListToString(missingMods));
-                _LoadGameOutdated(savegamePath, dialogs.loadedSavegameMissingMods, text);
+                string body = string.Format(dialogs.loadedSavegameMissingMods.body, ModListToString(missingMods));
+                _LoadGameOutdated(savegamePath, dialogs.loadedSavegameMissingMods, body);
             }
             else if (outdatedMods.Count > 0)
             {
-                string text2 = string.Format(dialogs.loadedSavegameOutdatedMods.body, ModListToString(outdatedMods));
-                _LoadGameOutdated(savegamePath, dialogs.loadedSavegameOutdatedMods, text2);
+                string body = string.Format(dialogs.loadedSavegameOutdatedMods.body, ModListToString(outdatedMods));
+                _LoadGameOutdated(savegamePath, dialogs.loadedSavegameOutdatedMods, body);
             }
             else
             {
@@ -212,8 +212,8 @@ namespace ProjectAutomata
                 InGameOverwriteSavegame();
                 return;
             }
-            Savegame savegame2 = ManagerBehaviour<SavegameManager>.instance.CreateSavegame();
-            SavegameStorage.SaveSavegame(name, savegame2, SavegameHeader.Create(name));
+            Savegame savegame = ManagerBehaviour<SavegameManager>.instance.CreateSavegame();
+            SavegameStorage.SaveSavegame(name, savegame, SavegameHeader.Create(name));
             SavegameStorage.WaitSavingCompleted();
             OnEnable();
         }
