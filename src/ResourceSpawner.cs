@@ -34,19 +34,19 @@ namespace ProjectAutomata
 		{
 			List<int> possibleTiles = new List<int>();
 			List<int> centerTiles = new List<int>();
-			int num = -1;
+			int center = -1;
 			// The upper bound of Next is exclusive, so the +1 makes maxDensity reachable.
-			int num2 = World.instance.deterministicRandom.Next(site.resource.generation.minDensity, 1 + site.resource.generation.maxDensity);
-			int num3 = 0;
+			int density = World.instance.deterministicRandom.Next(site.resource.generation.minDensity, 1 + site.resource.generation.maxDensity);
+			int attempts = 0;
 			IEnumerator<int> enumerator = _tileRange.OrderBy((int t) => World.instance.deterministicRandom.NextDouble()).GetEnumerator();
-			while (num < 0 && num3 < _panic)
+			while (center < 0 && attempts < _panic)
 			{
 				if (enumerator.MoveNext())
 				{
-					num = enumerator.Current;
-					if (CanPlaceRecourceCenter(num, site.resource.generation.canSpawnOnWater, site.resource.generation.spawnRadius, _tileRange, out possibleTiles, out centerTiles) && possibleTiles.Count > num2)
+					center = enumerator.Current;
+					if (CanPlaceRecourceCenter(center, site.resource.generation.canSpawnOnWater, site.resource.generation.spawnRadius, _tileRange, out possibleTiles, out centerTiles) && possibleTiles.Count > density)
 					{
-						site.center = num;
+						site.center = center;
 						for (int i = 0; i < centerTiles.Count; i++)
 						{
 							// Used tiles leave _tileRange, so later sites placed by the same
@@ -54,26 +54,26 @@ namespace ProjectAutomata
 							_tileRange.Remove(centerTiles[i]);
 							World.instance.block.blocked[centerTiles[i]] |= BlockReason.ResorceSite;
 						}
-						for (int j = 0; j < num2; j++)
+						for (int j = 0; j < density; j++)
 						{
-							int num4 = Utils.RandomItem(possibleTiles, true);
-							_tileRange.Remove(num4);
-							site.AddNode(ResourceNode.Create(site.resource, num4));
-							possibleTiles.Remove(num4);
+							int nodeTile = Utils.RandomItem(possibleTiles, true);
+							_tileRange.Remove(nodeTile);
+							site.AddNode(ResourceNode.Create(site.resource, nodeTile));
+							possibleTiles.Remove(nodeTile);
 						}
 						possibleTiles.Clear();
 						continue;
 					}
 				}
-				num3++;
-				num = -1;
+				attempts++;
+				center = -1;
 			}
-			if (num < 0)
+			if (center < 0)
 			{
 				Debug.LogError($"Placing Recource {site.resource.resourceProduct.productName} panicked after {_panic} attempts");
 			}
 			// Returns false for a centre at tile 0.
-			return num > 0;
+			return center > 0;
 		}
 
 		private bool CanPlaceRecourceCenter(int tile, bool water, RangedInt radius, ICollection<int> tileRange, out List<int> possibleTiles, out List<int> centerTiles)
@@ -81,15 +81,15 @@ namespace ProjectAutomata
 			possibleTiles = new List<int>();
 			centerTiles = new List<int>();
 			Vector2Int coordinatesVector = Tile.GetCoordinatesVector(tile);
-			Vector2Int vector2Int = Vector2Int.zero;
-			for (vector2Int.x = -radius.max; vector2Int.x < radius.max; vector2Int.x++)
+			Vector2Int offset = Vector2Int.zero;
+			for (offset.x = -radius.max; offset.x < radius.max; offset.x++)
 			{
-				for (vector2Int.y = -radius.max; vector2Int.y < radius.max; vector2Int.y++)
+				for (offset.y = -radius.max; offset.y < radius.max; offset.y++)
 				{
-					int index = Tile.GetIndex(coordinatesVector + vector2Int);
+					int index = Tile.GetIndex(coordinatesVector + offset);
 					// Offsets beyond radius.min on either axis form the ring for nodes. Every core
 					// tile inside it must be a valid centre, or the whole centre is rejected.
-					if (Mathf.Abs(vector2Int.x) > radius.min || Mathf.Abs(vector2Int.y) > radius.min)
+					if (Mathf.Abs(offset.x) > radius.min || Mathf.Abs(offset.y) > radius.min)
 					{
 						if (Tile.Distance(tile, index) <= (float)radius.max && tileRange.Contains(index) && CanPlaceResource(index, needsSpaceAround: false, water))
 						{
