@@ -76,23 +76,23 @@ namespace ProjectAutomata
 				{
 					throw new InvalidOperationException();
 				}
-				int num = 0;
+				int existingDecorations = 0;
 				foreach (Building prefab in decorationConfig.prefabs)
 				{
-					num += base.settlement.buildings.Count(prefab);
+					existingDecorations += base.settlement.buildings.Count(prefab);
 				}
 				// The shortfall of decorations against density. With density 0.1, 40 planned
 				// houses and 1 existing decoration, 4 - 1 = 3 are needed. For a batch of 30, every
 				// 10th house index (9, 19, 29) requests one.
-				int num5 = Mathf.FloorToInt(decorationConfig.density * plannedHouseCount) - num;
-				if (num5 > 0)
+				int shortfall = Mathf.FloorToInt(decorationConfig.density * plannedHouseCount) - existingDecorations;
+				if (shortfall > 0)
 				{
 					// Max(1) keeps the interval nonzero when the shortfall exceeds the batch size.
-					int num6 = Mathf.Max(1, houseCount / num5);
-					if ((houseIndex + 1) % num6 == 0)
+					int interval = Mathf.Max(1, houseCount / shortfall);
+					if ((houseIndex + 1) % interval == 0)
 					{
-						Building prefab2 = decorationConfig.prefabs[UnityEngine.Random.Range(0, decorationConfig.prefabs.Length)];
-						this._buildingQueue.RequestBuilding(prefab2, base.settlement.placementContext, new BuildingQueueRequestHandledDelegate(this.OnBuilt));
+						Building decorationPrefab = decorationConfig.prefabs[UnityEngine.Random.Range(0, decorationConfig.prefabs.Length)];
+						this._buildingQueue.RequestBuilding(decorationPrefab, base.settlement.placementContext, new BuildingQueueRequestHandledDelegate(this.OnBuilt));
 					}
 				}
 			}
@@ -134,8 +134,8 @@ namespace ProjectAutomata
 		{
 			for (int i = 0; i < 4; i++)
 			{
-				int num = tile + Tile.dir4[i];
-				if (World.instance.block.IsBlocked(num, BlockReason.CantBuildNetwork) || this.IsRoadIntersection(num))
+				int neighbour = tile + Tile.dir4[i];
+				if (World.instance.block.IsBlocked(neighbour, BlockReason.CantBuildNetwork) || this.IsRoadIntersection(neighbour))
 				{
 					return true;
 				}
