@@ -25,13 +25,13 @@ public class VehiclePath
     /// </summary>
     public VehiclePath(IEnumerable<Vector3> path, bool isReversed = true)
     {
-        IEnumerable<Vector3> vector3s = path;
+        IEnumerable<Vector3> points = path;
         if (isReversed)
-            vector3s = vector3s.Reverse();
-        this.path = vector3s.ToList();
+            points = points.Reverse();
+        this.path = points.ToList();
 
         List<PathSegment> pathSegmentList = ListPool<PathSegment>.Get();
-        float num = 0.0f;
+        float distanceSoFar = 0.0f;
         // Each segment stores cumulative distances; for points 0,(3,0,0),(3,4,0) the segments
         // cover 0..3 and 3..7 and length is 7.
         for (int index = 0; index < this.path.Count - 1; ++index)
@@ -42,16 +42,16 @@ public class VehiclePath
             {
                 index1 = index,
                 index2 = segmentEnd = index + 1,
-                d1 = num,
-                d2 = num + (this.path[index] - this.path[segmentEnd]).magnitude,
+                d1 = distanceSoFar,
+                d2 = distanceSoFar + (this.path[index] - this.path[segmentEnd]).magnitude,
             };
             pathSegment = item;
             pathSegment.direction = (this.path[pathSegment.index2] - this.path[pathSegment.index1]).normalized;
             pathSegmentList.Add(pathSegment);
-            num = pathSegment.d2;
+            distanceSoFar = pathSegment.d2;
         }
         this.segments = pathSegmentList.ToArray();
-        this.length = num;
+        this.length = distanceSoFar;
         ListPool<PathSegment>.Return(pathSegmentList);
     }
 
@@ -127,13 +127,13 @@ public class VehiclePath
 
         // If p is out of the path's range the walk runs off the end and returns -1.
         int increment = p > start.d2 ? 1 : -1;
-        int num = searchHint + increment;
-        while (num >= 0 && num < this.segments.Length)
+        int i = searchHint + increment;
+        while (i >= 0 && i < this.segments.Length)
         {
-            PathSegment segment = this.segments[num];
+            PathSegment segment = this.segments[i];
             if (segment.d1 <= p && segment.d2 >= p)
-                return num;
-            num += increment;
+                return i;
+            i += increment;
         }
         return -1;
     }
@@ -158,7 +158,7 @@ public class VehiclePath
             return false;
         }
         segmentSearchIndexHint = index;
-        float num1 = this.segments[index].GetNormalizedPoint01(p);
+        float point01 = this.segments[index].GetNormalizedPoint01(p);
         // First and last segments have no neighbour to blend with, so they face their own
         // direction.
         if (index == 0 || index == this.segments.Length - 1)
@@ -167,27 +167,27 @@ public class VehiclePath
         }
         else
         {
-            Vector3 direction1 = this.segments[index - 1].direction;
-            Vector3 direction2 = this.segments[index].direction;
-            Vector3 direction3 = this.segments[index + 1].direction;
-            if (num1 < 0.1f)
+            Vector3 previousDirection = this.segments[index - 1].direction;
+            Vector3 currentDirection = this.segments[index].direction;
+            Vector3 nextDirection = this.segments[index + 1].direction;
+            if (point01 < 0.1f)
             {
                 // Near the start, blend from halfway between the previous and current directions
                 // to fully current: at 0 it is 0.5, at 0.1 it is 1.
-                rotation = Quaternion.LookRotation(Vector3.Lerp(direction1, direction2, 0.5f + FloatRemap.Remap(num1, 0.0f, 0.1f, 0.0f, 0.5f)), Vector3.up);
+                rotation = Quaternion.LookRotation(Vector3.Lerp(previousDirection, currentDirection, 0.5f + FloatRemap.Remap(point01, 0.0f, 0.1f, 0.0f, 0.5f)), Vector3.up);
             }
-            else if (num1 > 0.9f)
+            else if (point01 > 0.9f)
             {
                 // Near the end, blend toward halfway into the next direction, so turns meet at the
                 // shared point continuously.
-                rotation = Quaternion.LookRotation(Vector3.Lerp(direction2, direction3, FloatRemap.Remap(num1, 0.9f, 1f, 0.0f, 0.5f)), Vector3.up);
+                rotation = Quaternion.LookRotation(Vector3.Lerp(currentDirection, nextDirection, FloatRemap.Remap(point01, 0.9f, 1f, 0.0f, 0.5f)), Vector3.up);
             }
             else
             {
                 rotation = Quaternion.LookRotation(this.segments[index].direction);
             }
         }
-        position = Vector3.Lerp(this.path[this.segments[index].index1], this.path[this.segments[index].index2], num1);
+        position = Vector3.Lerp(this.path[this.segments[index].index1], this.path[this.segments[index].index2], point01);
         return true;
     }
 
