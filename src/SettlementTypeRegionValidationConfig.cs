@@ -19,17 +19,17 @@ namespace ProjectAutomata
 			{
 				throw new InvalidOperationException();
 			}
-			int num = region.CountResource(this.resource);
+			int count = region.CountResource(this.resource);
 			switch (this.validationType)
 			{
 			case SettlementTypeRegionValidationConfig.ValidationType.RESOURCE_COUNT:
-				return num >= this.resourceCount;
+				return count >= this.resourceCount;
 			case SettlementTypeRegionValidationConfig.ValidationType.RESOURCE_COVERAGE:
 			{
 				// Coverage is the resource count over the region tile count, e.g. 30 of 200 tiles
 				// gives 0.15.
-				float num2 = (float)num / (float)region.tiles.count;
-				return num2 >= this.resourceCoverage;
+				float coverage = (float)count / (float)region.tiles.count;
+				return coverage >= this.resourceCoverage;
 			}
 			default:
 				throw new InvalidOperationException();
