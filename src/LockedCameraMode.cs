@@ -193,9 +193,9 @@ namespace ProjectAutomata
 			// divided by the cosine of the angle to straight down. A camera 40 above water tilted
 			// 30 degrees below horizontal gives 40 / 0.5 = 80. A camera looking level or upward
 			// divides by zero or a negative value.
-			float num = targetCamera.transform.position.y - World.instance.water.waterLevel;
-			float num2 = Vector3.Dot(Vector3.down, targetCamera.transform.forward);
-			return targetCamera.transform.position + targetCamera.transform.forward * (num / num2);
+			float heightAboveWater = targetCamera.transform.position.y - World.instance.water.waterLevel;
+			float cosineToDown = Vector3.Dot(Vector3.down, targetCamera.transform.forward);
+			return targetCamera.transform.position + targetCamera.transform.forward * (heightAboveWater / cosineToDown);
 		}
 
 		protected void InstantTransition(Camera targetCamera)
@@ -234,10 +234,10 @@ namespace ProjectAutomata
 			UpdateShaking();
 			Vector3 position = movementController.targetPosition;
 			position.y = World.instance.water.waterLevel;
-			Vector3 vector = base.transform.right * shakeState.x + base.transform.up * shakeState.y;
+			Vector3 shakeOffset = base.transform.right * shakeState.x + base.transform.up * shakeState.y;
 			// The camera sits zoom units behind the pivot at water level along its own forward
 			// axis, offset sideways and upward by the shake.
-			targetCamera.transform.position = position - targetCamera.transform.forward * zoomController.zoom + vector;
+			targetCamera.transform.position = position - targetCamera.transform.forward * zoomController.zoom + shakeOffset;
 		}
 
 		public override SavegameCameraData GetSavegameData(Camera targetCamera)
@@ -287,12 +287,12 @@ namespace ProjectAutomata
 			hbaoAoSettings.radius = Mathf.Lerp(_hbaoMinRadius, _hbaoMaxRadius, normalizedZoom);
 			// The shadow cutoff maps the option from 0 to 1 onto the zoom range, so an option of
 			// 0.5 with zoom from 10 to 50 turns shadows off from zoom 30 outward.
-			float num = zoomController.minZoom + GameOptions.shadowDistance * (zoomController.maxZoom - zoomController.minZoom);
+			float shadowCutoff = zoomController.minZoom + GameOptions.shadowDistance * (zoomController.maxZoom - zoomController.minZoom);
 			settings.cameraNear = near;
 			settings.cameraFar = far;
 			settings.cameraFov = _fov;
-			settings.shadowsEnabled = zoom < num;
-			settings.shadowDistance = num;
+			settings.shadowsEnabled = zoom < shadowCutoff;
+			settings.shadowDistance = shadowCutoff;
 			settings.hbaoAoSettings = hbaoAoSettings;
 		}
 
@@ -318,24 +318,24 @@ namespace ProjectAutomata
 			// Near is set by the closest hit on the top plane and far by the farthest hit on the
 			// bottom plane, each padded, so all geometry between the two heights stays inside the
 			// frustum.
-			float num = float.MaxValue;
-			float num2 = float.MinValue;
+			float closestTopHit = float.MaxValue;
+			float farthestBottomHit = float.MinValue;
 			for (int j = 0; j < _topPlaneHitDistances.Length; j++)
 			{
-				if (num > _topPlaneHitDistances[j])
+				if (closestTopHit > _topPlaneHitDistances[j])
 				{
-					num = _topPlaneHitDistances[j];
+					closestTopHit = _topPlaneHitDistances[j];
 				}
 			}
 			for (int k = 0; k < _bottomPlaneHitDistances.Length; k++)
 			{
-				if (num2 < _bottomPlaneHitDistances[k])
+				if (farthestBottomHit < _bottomPlaneHitDistances[k])
 				{
-					num2 = _bottomPlaneHitDistances[k];
+					farthestBottomHit = _bottomPlaneHitDistances[k];
 				}
 			}
-			near = Mathf.Clamp(num - _clippingPadding, _nearClamp.x, _nearClamp.y);
-			far = Mathf.Clamp(num2 + _clippingPadding, _farClamp.x, _farClamp.y);
+			near = Mathf.Clamp(closestTopHit - _clippingPadding, _nearClamp.x, _nearClamp.y);
+			far = Mathf.Clamp(farthestBottomHit + _clippingPadding, _farClamp.x, _farClamp.y);
 		}
 
 		protected void AnimatedTransition(Camera targetCamera)
