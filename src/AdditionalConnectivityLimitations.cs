@@ -73,11 +73,11 @@ namespace ProjectAutomata
       }
       if (this.preventNetworkPerpendicularToSlope && tile1 != tile2 && (this.worldBlock.IsBlocked(tile1, BlockReason.Slope) && Tile.IsAdjacent(tile1, tile2)))
       {
-        Direction direction2 = ConnectivityUtils.SlopeDirection(tile1);
-        Direction direction3 = (Direction) Tile.GetDirection(tile1, tile2);
+        Direction slopeDirection = ConnectivityUtils.SlopeDirection(tile1);
+        Direction travelDirection = (Direction) Tile.GetDirection(tile1, tile2);
         // Adding 2 modulo 4 gives the opposite straight direction, e.g. North(0) pairs with 2, so
         // only travel up or down the slope is allowed.
-        if (direction3 != direction2 && (byte) direction3 != (byte) (byte) ((uint) (byte) ((uint) direction2 + 2U) % 4U))
+        if (travelDirection != slopeDirection && (byte) travelDirection != (byte) (byte) ((uint) (byte) ((uint) slopeDirection + 2U) % 4U))
           return false;
       }
       return base.CanConnect(tile1, tile2);
