@@ -154,8 +154,8 @@ namespace ProjectAutomata
             foreach (var kvp in coverages)
             {
                 SettlementPopulationRange range = kvp.Key;
-                int num = kvp.Value;
-                for (int i = 0; i < num; i++)
+                int count = kvp.Value;
+                for (int i = 0; i < count; i++)
                 {
                     EnqueuePopulationValue(range);
                 }
