@@ -55,9 +55,9 @@ public class TransportPriorityResolver : BuildingBehaviour, IBuildingCreatedCall
 		// still has work for this product blocks it. A type not in the order gives IndexOf -1, so
 		// nothing is checked and it is never blocked, as is every type while the order is still
 		// empty.
-		for (int num = _transportOrder.IndexOf(type) - 1; num >= 0; num--)
+		for (int i = _transportOrder.IndexOf(type) - 1; i >= 0; i--)
 		{
-			if (CheckTransportType(product, _transportOrder[num]))
+			if (CheckTransportType(product, _transportOrder[i]))
 			{
 				return true;
 			}
