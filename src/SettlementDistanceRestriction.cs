@@ -23,11 +23,11 @@ namespace ProjectAutomata
 			{
 				return true;
 			}
-			Tile.GetCoordinates(tile, out var outX, out var outY);
-			Tile.GetCoordinates(settlementBase.region.center, out var outX2, out var outY2);
-			SettlementDistanceRestrictionArguments arguments = new SettlementDistanceRestrictionArguments(outX, outY, outX2, outY2);
-			int num = Mathf.RoundToInt((float)distanceFormula.Evaluate(arguments));
-			if (num < minDistance || num > maxDistance)
+			Tile.GetCoordinates(tile, out var tileX, out var tileY);
+			Tile.GetCoordinates(settlementBase.region.center, out var centerX, out var centerY);
+			SettlementDistanceRestrictionArguments arguments = new SettlementDistanceRestrictionArguments(tileX, tileY, centerX, centerY);
+			int distance = Mathf.RoundToInt((float)distanceFormula.Evaluate(arguments));
+			if (distance < minDistance || distance > maxDistance)
 			{
 				return false;
 			}
