@@ -100,13 +100,13 @@ namespace ProjectAutomata
 		{
 			// Tiles are reduced to distinct regions, so a region is checked only once however many
 			// tiles it covers.
-			HashSet<Region> hashSet = HashSetPool<Region>.Get();
+			HashSet<Region> regions = HashSetPool<Region>.Get();
 			foreach (int tile in tiles)
 			{
-				hashSet.Add(ManagerBehaviour<RegionManager>.instance.GetRegionByTile(tile));
+				regions.Add(ManagerBehaviour<RegionManager>.instance.GetRegionByTile(tile));
 			}
-			bool result = ValidateRegions(hashSet, owner, prefab, requiredPermit);
-			HashSetPool<Region>.Return(hashSet);
+			bool result = ValidateRegions(regions, owner, prefab, requiredPermit);
+			HashSetPool<Region>.Return(regions);
 			return result;
 		}
 
@@ -125,7 +125,7 @@ namespace ProjectAutomata
 				{
 					return false;
 				}
-				int num = 0;
+				int countInRegion = 0;
 				foreach (Building item in owner.buildings.Filter(prefab))
 				{
 					if (!object.ReferenceEquals(item.region, region))
@@ -134,7 +134,7 @@ namespace ProjectAutomata
 					}
 					// Reaching the free allowance fails. With an allowance of 1, one existing
 					// building blocks a second, and the limit-exceeded message is chosen.
-					if (++num >= buildingCategory.allowedWithoutPermit)
+					if (++countInRegion >= buildingCategory.allowedWithoutPermit)
 					{
 						_limitExceeded = buildingCategory.allowedWithoutPermit > 0;
 						return false;
