@@ -83,26 +83,26 @@ public class LockingManager
 		}
 		_readWriteLock.EnterWriteLock();
 		int lockStateIndex = GetLockStateIndex(tile, layer);
-		LockState[] lockState = _lockState;
+		LockState[] states = _lockState;
 		// LockState is a struct, so the copy is changed and must be written back below.
-		LockState lockState2 = lockState[lockStateIndex];
+		LockState lockState = states[lockStateIndex];
 		if (GetBit(quadrant, 0))
 		{
-			lockState2.x = vehicle.id;
+			lockState.x = vehicle.id;
 		}
 		if (GetBit(quadrant, 1))
 		{
-			lockState2.y = vehicle.id;
+			lockState.y = vehicle.id;
 		}
 		if (GetBit(quadrant, 2))
 		{
-			lockState2.z = vehicle.id;
+			lockState.z = vehicle.id;
 		}
 		if (GetBit(quadrant, 3))
 		{
-			lockState2.w = vehicle.id;
+			lockState.w = vehicle.id;
 		}
-		lockState[lockStateIndex] = lockState2;
+		states[lockStateIndex] = lockState;
 		_readWriteLock.ExitWriteLock();
 	}
 
@@ -117,25 +117,25 @@ public class LockingManager
 		}
 		_readWriteLock.EnterWriteLock();
 		int lockStateIndex = GetLockStateIndex(tile, layer);
-		LockState[] lockState = _lockState;
-		LockState lockState2 = lockState[lockStateIndex];
-		if (lockState2.x == vehicle.id)
+		LockState[] states = _lockState;
+		LockState lockState = states[lockStateIndex];
+		if (lockState.x == vehicle.id)
 		{
-			lockState2.x = default(ushort);
+			lockState.x = default(ushort);
 		}
-		if (lockState2.y == vehicle.id)
+		if (lockState.y == vehicle.id)
 		{
-			lockState2.y = default(ushort);
+			lockState.y = default(ushort);
 		}
-		if (lockState2.z == vehicle.id)
+		if (lockState.z == vehicle.id)
 		{
-			lockState2.z = default(ushort);
+			lockState.z = default(ushort);
 		}
-		if (lockState2.w == vehicle.id)
+		if (lockState.w == vehicle.id)
 		{
-			lockState2.w = default(ushort);
+			lockState.w = default(ushort);
 		}
-		lockState[lockStateIndex] = lockState2;
+		states[lockStateIndex] = lockState;
 		_readWriteLock.ExitWriteLock();
 	}
 
@@ -204,46 +204,46 @@ public class LockingManager
 		}
 		_readWriteLock.EnterWriteLock();
 		int lockStateIndex = GetLockStateIndex(tile, layer);
-		LockState[] lockState = _lockState;
-		LockState lockState2 = lockState[lockStateIndex];
+		LockState[] states = _lockState;
+		LockState lockState = states[lockStateIndex];
 		ushort id = vehicle.id;
 		if (GetBit(quadrant, 0))
 		{
-			if (lockState2.x != 0 && lockState2.x != id)
+			if (lockState.x != 0 && lockState.x != id)
 			{
 				_readWriteLock.ExitWriteLock();
 				return false;
 			}
-			lockState2.x = id;
+			lockState.x = id;
 		}
 		if (GetBit(quadrant, 1))
 		{
-			if (lockState2.y != 0 && lockState2.y != id)
+			if (lockState.y != 0 && lockState.y != id)
 			{
 				_readWriteLock.ExitWriteLock();
 				return false;
 			}
-			lockState2.y = id;
+			lockState.y = id;
 		}
 		if (GetBit(quadrant, 2))
 		{
-			if (lockState2.z != 0 && lockState2.z != id)
+			if (lockState.z != 0 && lockState.z != id)
 			{
 				_readWriteLock.ExitWriteLock();
 				return false;
 			}
-			lockState2.z = id;
+			lockState.z = id;
 		}
 		if (GetBit(quadrant, 3))
 		{
-			if (lockState2.w != 0 && lockState2.w != id)
+			if (lockState.w != 0 && lockState.w != id)
 			{
 				_readWriteLock.ExitWriteLock();
 				return false;
 			}
-			lockState2.w = id;
+			lockState.w = id;
 		}
-		lockState[lockStateIndex] = lockState2;
+		states[lockStateIndex] = lockState;
 		_readWriteLock.ExitWriteLock();
 		return true;
 	}
@@ -421,20 +421,20 @@ public class LockingManager
 		AllocateLockState();
 		// Ids of vehicles that no longer exist are cleared so no quadrant stays held by a missing
 		// vehicle.
-		HashSet<ushort> hashSet = new HashSet<ushort>(ManagerBehaviour<VehicleManager>.instance.vehicles.Select((Vehicle v) => v.id));
+		HashSet<ushort> vehicleIds = new HashSet<ushort>(ManagerBehaviour<VehicleManager>.instance.vehicles.Select((Vehicle v) => v.id));
 		foreach (KeyValuePair<uint, LockState> item in _savegameLockState)
 		{
-			LockState value = new LockState
+			LockState lockState = new LockState
 			{
-				x = (hashSet.Contains(item.Value.x) ? item.Value.x : ((ushort)0)),
-				y = (hashSet.Contains(item.Value.y) ? item.Value.y : ((ushort)0)),
-				z = (hashSet.Contains(item.Value.z) ? item.Value.z : ((ushort)0)),
-				w = (hashSet.Contains(item.Value.w) ? item.Value.w : ((ushort)0))
+				x = (vehicleIds.Contains(item.Value.x) ? item.Value.x : ((ushort)0)),
+				y = (vehicleIds.Contains(item.Value.y) ? item.Value.y : ((ushort)0)),
+				z = (vehicleIds.Contains(item.Value.z) ? item.Value.z : ((ushort)0)),
+				w = (vehicleIds.Contains(item.Value.w) ? item.Value.w : ((ushort)0))
 			};
 			uint key = item.Key;
 			int tile = (int)key & 0xFFFFFF;
 			int layer = (int)(key >> 24);
-			_lockState[GetLockStateIndex(tile, layer)] = value;
+			_lockState[GetLockStateIndex(tile, layer)] = lockState;
 		}
 		// Released once restored, since the live array is the source of truth from now on.
 		_savegameLockState = null;
