@@ -91,11 +91,11 @@ public class GenericSelectionTooltip : MonoBehaviour
 	public void SelectTab(int index)
 	{
 		selectedTab = index;
-		int num = 0;
-		while (num < tabs.Count)
+		int i = 0;
+		while (i < tabs.Count)
 		{
-			tabs[num].isSelected = index == num;
-			num++;
+			tabs[i].isSelected = index == i;
+			i++;
 		}
 		// This is cleared first so the object list never shows the previous tab's category. The
 		// tab's first category is then selected, or the object list is emptied if the tab has
@@ -121,9 +121,9 @@ public class GenericSelectionTooltip : MonoBehaviour
 		selectedCategory = null;
 		foreach (CategoryViewModel currentCategory in currentCategories)
 		{
-			bool num = currentCategory == categoryToSelect;
-			currentCategory.isSelected = num;
-			if (num)
+			bool selected = currentCategory == categoryToSelect;
+			currentCategory.isSelected = selected;
+			if (selected)
 			{
 				selectedCategory = currentCategory;
 			}
@@ -178,11 +178,11 @@ public class GenericSelectionTooltip : MonoBehaviour
 	}
 	protected virtual void LoadCategories()
 	{
-		List<CategoryViewModel> obj = loadCategories(selectedTab)?.Select((DataCategory x) => new CategoryViewModel
+		List<CategoryViewModel> categories = loadCategories(selectedTab)?.Select((DataCategory x) => new CategoryViewModel
 		{
 			category = x
 		}).ToList();
-		currentCategories = obj ?? new List<CategoryViewModel>();
+		currentCategories = categories ?? new List<CategoryViewModel>();
 		currentCategories?.Sort((CategoryViewModel x, CategoryViewModel y) => x.category.uiOrder.CompareTo(y.category.uiOrder));
 	}
 	private ObjectViewModel CreateObjectViewModel(object obj)
