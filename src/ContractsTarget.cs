@@ -27,8 +27,7 @@ namespace ProjectAutomata
 			Contract contract;
 			if (this.TryGetContract(reservation.reserver, reservation.definition, out contract))
 			{
-				Contract contract2 = contract;
-				contract2.reserved -= reservation.amount;
+				contract.reserved -= reservation.amount;
 			}
 		}
 
@@ -37,8 +36,7 @@ namespace ProjectAutomata
 			Contract contract;
 			if (this.TryGetContract(reservation.reserver, reservation.definition, out contract))
 			{
-				Contract contract2 = contract;
-				contract2.reserved += reservation.amount;
+				contract.reserved += reservation.amount;
 			}
 		}
 
@@ -51,8 +49,7 @@ namespace ProjectAutomata
 			Contract contract;
 			if (this.TryGetContract(deliverer, definition, out contract))
 			{
-				Contract contract2 = contract;
-				contract2.delivered += amount;
+				contract.delivered += amount;
 			}
 		}
 
