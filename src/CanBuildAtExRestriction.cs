@@ -58,18 +58,18 @@ namespace ProjectAutomata
 		{
 			_tilesToValidate.Clear();
 			topology.GetConnectionTiles(_tilesToValidate, tile, rotation);
-			foreach (int item in _tilesToValidate)
+			foreach (int connectionTile in _tilesToValidate)
 			{
 				// A connection tile fails if it is blocked for networks or if any network already
 				// has a bridge or tunnel on it.
-				if (World.instance.block.IsBlocked(item, BlockReason.CantBuildNetwork))
+				if (World.instance.block.IsBlocked(connectionTile, BlockReason.CantBuildNetwork))
 				{
 					return false;
 				}
-				foreach (ConnectivityNetwork value in ManagerBehaviour<ConnectivityNetworkManager>.instance.networks.Values)
+				foreach (ConnectivityNetwork network in ManagerBehaviour<ConnectivityNetworkManager>.instance.networks.Values)
 				{
-					TunnelBridgeModule module = value.realityLayer.GetModule<TunnelBridgeModule>();
-					if ((bool)module && module.HasBridgeOrTunnel(item))
+					TunnelBridgeModule module = network.realityLayer.GetModule<TunnelBridgeModule>();
+					if ((bool)module && module.HasBridgeOrTunnel(connectionTile))
 					{
 						return false;
 					}
@@ -82,11 +82,11 @@ namespace ProjectAutomata
 		{
 			_tilesToValidate.Clear();
 			topology.GetAffectedTilesWithTag(tile, rotation, waterTag, _tilesToValidate);
-			foreach (int item in _tilesToValidate)
+			foreach (int waterTile in _tilesToValidate)
 			{
 				// Every water-tagged tile must be water, at least minimumWaterDepth deep, and not
 				// blocked for resources on water. With a depth of 2, a tile of depth 1 fails.
-				if (!World.Water.IsWater(item) || World.Water.GetWaterDepth(item) < minimumWaterDepth || World.Block.IsBlocked(item, BlockReason.CantBuildResourceOnWater))
+				if (!World.Water.IsWater(waterTile) || World.Water.GetWaterDepth(waterTile) < minimumWaterDepth || World.Block.IsBlocked(waterTile, BlockReason.CantBuildResourceOnWater))
 				{
 					return false;
 				}
@@ -96,9 +96,9 @@ namespace ProjectAutomata
 			{
 				_tilesToValidate.Clear();
 				topology.GetAffectedTilesWithNoTag(tile, rotation, _tilesToValidate);
-				foreach (int item2 in _tilesToValidate)
+				foreach (int untaggedTile in _tilesToValidate)
 				{
-					if (World.instance.block.IsBlocked(item2, BlockReason.CantBuild))
+					if (World.instance.block.IsBlocked(untaggedTile, BlockReason.CantBuild))
 					{
 						return false;
 					}
