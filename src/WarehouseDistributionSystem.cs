@@ -65,18 +65,18 @@ namespace ProjectAutomata
 
             public int Compare(ProductRequest request, ProductRequest otherRequest)
             {
-                int num = warehouse.ClientPullComparison(request.client, otherRequest.client);
-                if (num != 0)
+                int pullComparison = warehouse.ClientPullComparison(request.client, otherRequest.client);
+                if (pullComparison != 0)
                 {
-                    return num;
+                    return pullComparison;
                 }
                 bool hasAllNeededProducts = request.client.hasAllNeededProducts;
-                bool hasAllNeededProducts2 = otherRequest.client.hasAllNeededProducts;
-                if (hasAllNeededProducts && !hasAllNeededProducts2)
+                bool otherHasAllNeededProducts = otherRequest.client.hasAllNeededProducts;
+                if (hasAllNeededProducts && !otherHasAllNeededProducts)
                 {
                     return 1;
                 }
-                if (!hasAllNeededProducts && hasAllNeededProducts2)
+                if (!hasAllNeededProducts && otherHasAllNeededProducts)
                 {
                     return -1;
                 }
@@ -125,32 +125,32 @@ namespace ProjectAutomata
         /// </summary>
         private void OnBuildingRegistered(Building building)
         {
-            IWarehouseClient component = building.GetComponent<IWarehouseClient>();
+            IWarehouseClient client = building.GetComponent<IWarehouseClient>();
             // New clients start at timestamp 0, so they count as served longest ago.
-            if (component != null && !_clientTimestamp.ContainsKey(component))
+            if (client != null && !_clientTimestamp.ContainsKey(client))
             {
-                _clientTimestamp[component] = 0uL;
+                _clientTimestamp[client] = 0uL;
                 return;
             }
-            Warehouse component2 = building.GetComponent<Warehouse>();
-            if (component2)
+            Warehouse warehouse = building.GetComponent<Warehouse>();
+            if (warehouse)
             {
-                _warehouses.Add(component2);
+                _warehouses.Add(warehouse);
             }
         }
 
         private void OnBuildingDestroyed(Building building)
         {
-            IWarehouseClient component = building.GetComponent<IWarehouseClient>();
-            if (component != null)
+            IWarehouseClient client = building.GetComponent<IWarehouseClient>();
+            if (client != null)
             {
-                _clientTimestamp.Remove(component);
+                _clientTimestamp.Remove(client);
                 return;
             }
-            Warehouse component2 = building.GetComponent<Warehouse>();
-            if (component2)
+            Warehouse warehouse = building.GetComponent<Warehouse>();
+            if (warehouse)
             {
-                _warehouses.Remove(component2);
+                _warehouses.Remove(warehouse);
             }
         }
 
@@ -168,96 +168,96 @@ namespace ProjectAutomata
             ConnectivityNetwork roadNetwork = ConnectivityNetworks.Road;
             _productToRequests.Clear();
             _warehouseAmount.Clear();
-            List<IWarehouseClient> list = warehouse.GetClients(Warehouse.Operation.PULL, null);
-            foreach (IWarehouseClient current in list)
+            List<IWarehouseClient> clients = warehouse.GetClients(Warehouse.Operation.PULL, null);
+            foreach (IWarehouseClient client in clients)
             {
-                if (!current.building.IsStateFlagSet(BuildingStateFlags.UserEnabled))
+                if (!client.building.IsStateFlagSet(BuildingStateFlags.UserEnabled))
                 {
                     continue;
                 }
                 // An unreachable client gets a path added once and is skipped for this pass. A
                 // path that is pending but not usable yet is left alone.
-                if (!current.transport.HasPath(warehouse.logistics, (NetworkManager)roadNetwork))
+                if (!client.transport.HasPath(warehouse.logistics, (NetworkManager)roadNetwork))
                 {
-                    if (current.transport.ContainsPath(warehouse.logistics, roadNetwork))
+                    if (client.transport.ContainsPath(warehouse.logistics, roadNetwork))
                     {
                         continue;
                     }
-                    current.transport.AddPath(warehouse.logistics, roadNetwork);
+                    client.transport.AddPath(warehouse.logistics, roadNetwork);
                 }
                 else
                 {
-                    bool flag = current.building.HasTag(shopTag);
-                    using (List<Product>.Enumerator enumerator2 = current.GetNeededProducts().GetEnumerator())
+                    bool isShop = client.building.HasTag(shopTag);
+                    using (List<Product>.Enumerator productEnumerator = client.GetNeededProducts().GetEnumerator())
                     {
-                        while (enumerator2.MoveNext())
+                        while (productEnumerator.MoveNext())
                         {
-                            Product current2 = enumerator2.Current;
-                            if (!warehouse.AcceptsPull(current.building, current2.definition, Warehouse.AutoWhOperationValidation.USE_TRANSPORT_PRIORITY) || current.CountNeededAmount(current2) <= 0)
+                            Product product = productEnumerator.Current;
+                            if (!warehouse.AcceptsPull(client.building, product.definition, Warehouse.AutoWhOperationValidation.USE_TRANSPORT_PRIORITY) || client.CountNeededAmount(product) <= 0)
                             {
                                 continue;
                             }
-                            int num;
+                            int warehouseStock;
                             // The warehouse stock is counted once per product for each pass, and
                             // then decremented locally as units are handed out.
-                            if (!_warehouseAmount.TryGetValue(current2.definition, out num))
+                            if (!_warehouseAmount.TryGetValue(product.definition, out warehouseStock))
                             {
-                                num = warehouse.storage.Count(current2.definition);
-                                _warehouseAmount[current2.definition] = num;
+                                warehouseStock = warehouse.storage.Count(product.definition);
+                                _warehouseAmount[product.definition] = warehouseStock;
                             }
-                            if (num <= 0)
+                            if (warehouseStock <= 0)
                             {
                                 continue;
                             }
-                            int num2 = current.building.storage.Count(current2.definition, false, false);
-                            List<ProductRequest> list2;
-                            if (!_productToRequests.TryGetValue(current2.definition, out list2))
+                            int clientStock = client.building.storage.Count(product.definition, false, false);
+                            List<ProductRequest> requests;
+                            if (!_productToRequests.TryGetValue(product.definition, out requests))
                             {
-                                list2 = ListPool<ProductRequest>.Get();
-                                _productToRequests[current2.definition] = list2;
+                                requests = ListPool<ProductRequest>.Get();
+                                _productToRequests[product.definition] = requests;
                             }
                             // The client's saved timestamp is read with the indexer. A client that
                             // was never registered with this system would throw here.
-                            list2.Add(new ProductRequest(current, num2, _clientTimestamp[current], flag));
+                            requests.Add(new ProductRequest(client, clientStock, _clientTimestamp[client], isShop));
                         }
                     }
                 }
             }
-            ListPool<IWarehouseClient>.Return(list);
-            using (Dictionary<ProductDefinition, List<ProductRequest>>.Enumerator enumerator3 = _productToRequests.GetEnumerator())
+            ListPool<IWarehouseClient>.Return(clients);
+            using (Dictionary<ProductDefinition, List<ProductRequest>>.Enumerator requestListEnumerator = _productToRequests.GetEnumerator())
             {
-                while (enumerator3.MoveNext())
+                while (requestListEnumerator.MoveNext())
                 {
-                    KeyValuePair<ProductDefinition, List<ProductRequest>> current3 = enumerator3.Current;
-                    ProductDefinition key = current3.Key;
-                    List<ProductRequest> value = current3.Value;
-                    value.Sort(_comparer);
+                    KeyValuePair<ProductDefinition, List<ProductRequest>> entry = requestListEnumerator.Current;
+                    ProductDefinition definition = entry.Key;
+                    List<ProductRequest> requests = entry.Value;
+                    requests.Sort(_comparer);
                     // In SHOPS_PLUS or USERS_PLUS, favoured requests sort first. Once one of them
                     // has been served, the first unfavoured request ends the loop, so others get
                     // nothing while favoured clients are waiting.
-                    bool flag2 = false;
-                    foreach (ProductRequest current4 in value)
+                    bool favouredServed = false;
+                    foreach (ProductRequest request in requests)
                     {
-                        if (warehouse.awhPullMode == Warehouse.AwhPullMode.SHOPS_PLUS && current4.isShop || warehouse.awhPullMode == Warehouse.AwhPullMode.USERS_PLUS && !current4.isShop)
+                        if (warehouse.awhPullMode == Warehouse.AwhPullMode.SHOPS_PLUS && request.isShop || warehouse.awhPullMode == Warehouse.AwhPullMode.USERS_PLUS && !request.isShop)
                         {
-                            flag2 = true;                           
+                            favouredServed = true;                           
                         }
-                        else if (flag2)
+                        else if (favouredServed)
                         {
                             break;
                         }
-                        current4.client.AcquireProduct(warehouse, key, 1);
-                        _clientTimestamp[current4.client] = _distributionTimestamp;
+                        request.client.AcquireProduct(warehouse, definition, 1);
+                        _clientTimestamp[request.client] = _distributionTimestamp;
                         // For example, a stock of 3 serves the first three requests, and the loop
                         // stops when the count reaches 0.
-                        int num3 = _warehouseAmount[key] - 1;
-                        if (num3 <= 0)
+                        int stockLeft = _warehouseAmount[definition] - 1;
+                        if (stockLeft <= 0)
                         {
                             break;
                         }
-                        _warehouseAmount[key] = num3;
+                        _warehouseAmount[definition] = stockLeft;
                     }
-                    ListPool<ProductRequest>.Return(value);
+                    ListPool<ProductRequest>.Return(requests);
                 }
             }
         }
@@ -288,9 +288,9 @@ namespace ProjectAutomata
             // registration happens through the event.
             if (isLoadedFromSavegame || GameVersion.Get().demo || TutorialManager.instance.isTutorialActive)
             {
-                foreach (Building current in BuildingManager.instance.buildingsList)
+                foreach (Building building in BuildingManager.instance.buildingsList)
                 {
-                    OnBuildingRegistered(current);
+                    OnBuildingRegistered(building);
                 }
             }
         }
