@@ -62,17 +62,17 @@ namespace ProjectAutomata
 
 		private void GetSmallVisualizationRotation(int tile, out int rotation, out bool corner)
 		{
-            int tile2 = tile + Tile.dir4[0];
-            int tile3 = tile + Tile.dir4[1];
-            int tile4 = tile + Tile.dir4[2];
-            int tile5 = tile + Tile.dir4[3];
+            int neighbour0 = tile + Tile.dir4[0];
+            int neighbour1 = tile + Tile.dir4[1];
+            int neighbour2 = tile + Tile.dir4[2];
+            int neighbour3 = tile + Tile.dir4[3];
 			ConnectivityNetwork road = ConnectivityNetworks.Road;
             // Road on two consecutive sides marks a corner. The checks run north, east, south,
             // west, and the first match sets the rotation.
-            bool north = road.At(tile2) && road.At(tile3);
-            bool east = road.At(tile3) && road.At(tile4);
-            bool south = road.At(tile4) && road.At(tile5);
-            bool west = road.At(tile5) && road.At(tile2);
+            bool north = road.At(neighbour0) && road.At(neighbour1);
+            bool east = road.At(neighbour1) && road.At(neighbour2);
+            bool south = road.At(neighbour2) && road.At(neighbour3);
+            bool west = road.At(neighbour3) && road.At(neighbour0);
 			if (north)
 			{
 				rotation = 0;
@@ -96,8 +96,8 @@ namespace ProjectAutomata
 				rotation = byte.MaxValue;
 				for (int i = 0; i < 4; i++)
 				{
-					int tile6 = tile + Tile.dir4[i];
-					if (road.At(tile6))
+					int neighbour = tile + Tile.dir4[i];
+					if (road.At(neighbour))
 					{
 						rotation = (byte)Tile.directions[i];
 						break;
@@ -116,57 +116,57 @@ namespace ProjectAutomata
 			corner = false;
 			ConnectivityNetwork road = ConnectivityNetworks.Road;
         	Direction direction = (Direction)Tile.GetDirection(base.transform.rotation);
-            // Side lengths swap depending on facing, so num and num2 match the ring segments in
-            // path order.
-            int num = ((byte)direction == 0 || direction == Direction.North) ? building.topology.width : building.topology.height;
-            int num2 = ((byte)direction == 0 || direction == Direction.North) ? building.topology.height : building.topology.width;
+            // Side lengths swap depending on facing, so firstSideLength and secondSideLength match
+            // the ring segments in path order.
+            int firstSideLength = ((byte)direction == 0 || direction == Direction.North) ? building.topology.width : building.topology.height;
+            int secondSideLength = ((byte)direction == 0 || direction == Direction.North) ? building.topology.height : building.topology.width;
             int width = building.topology.width;
-            List<int> list = ListPool<int>.Get();
-            this.building.topology.GetPathAroundBuilding(tile, direction, list, PathHelper.MakePathOptions.DO_NOT_INCLUDE_CORNERS);
-            int num3 = 0;
-			// A random starting side spreads the choice among equally valid sides. num3 becomes
+            List<int> ringPath = ListPool<int>.Get();
+            this.building.topology.GetPathAroundBuilding(tile, direction, ringPath, PathHelper.MakePathOptions.DO_NOT_INCLUDE_CORNERS);
+            int sideStart = 0;
+			// A random starting side spreads the choice among equally valid sides. sideStart becomes
 			// that side's start offset in the ring path.
-			int num4 = UnityEngine.Random.Range(0, 4);
-			if (num4 >= 1)
+			int side = UnityEngine.Random.Range(0, 4);
+			if (side >= 1)
 			{
-				num3 += num;
+				sideStart += firstSideLength;
 			}
-			if (num4 >= 2)
+			if (side >= 2)
 			{
-				num3 += num2;
+				sideStart += secondSideLength;
 			}
-			if (num4 >= 3)
+			if (side >= 3)
 			{
-				num3 += num;
+				sideStart += firstSideLength;
 			}
 			for (int i = 0; i < 4; i++)
 			{
-				int num5 = (num4 == 0 || num4 == 2) ? num : num2;
+				int sideLength = (side == 0 || side == 2) ? firstSideLength : secondSideLength;
 				// Only sides whose length equals the topology width are considered.
-				if (width == num5)
+				if (width == sideLength)
 				{
-					int num6 = num5;
+					int roadTilesLeft = sideLength;
 					// The side qualifies only if every tile along it is road.
-					for (int j = 0; j < num5; j++)
+					for (int j = 0; j < sideLength; j++)
 					{
-						int tile2 = list[num3 + j];
-						if (!road.At(tile2))
+						int sideTile = ringPath[sideStart + j];
+						if (!road.At(sideTile))
 						{
 							break;
 						}
-						if (--num6 == 0)
+						if (--roadTilesLeft == 0)
 						{
-							rotation = num4;
-							ListPool<int>.Return(list);
+							rotation = side;
+							ListPool<int>.Return(ringPath);
 							return;
 						}
 					}
 				}
 				// The modulo wraps the offset back to the start of the ring path.
-				num3 = (num3 + num5) % list.Count;
-				num4 = (num4 + 1) % 4;
+				sideStart = (sideStart + sideLength) % ringPath.Count;
+				side = (side + 1) % 4;
 			}
-			ListPool<int>.Return(list);
+			ListPool<int>.Return(ringPath);
 			// Throws when no fully road-lined side exists.
 			throw new InvalidOperationException();
 		}
