@@ -70,11 +70,11 @@ public class ActorStatisticsAgent : ActorComponent, IStatisticsAgent, ILateWorld
 		// null until the first unlock event.
 		if (ManagerBehaviour<TechTreeManager>.instance?.isInitialized ?? false)
 		{
-			ReadOnlyList<UnityEngine.Object> assetsRO = GameData.instance.GetAssetsRO(typeof(TechTree));
-			foreach (TechTree key in assetsRO)
+			ReadOnlyList<UnityEngine.Object> techTrees = GameData.instance.GetAssetsRO(typeof(TechTree));
+			foreach (TechTree tree in techTrees)
 			{
-				int value = key.unlocks.Count((TechTreeUnlock u) => actor.techTree.IsUnlocked(u));
-				_techTreeUnlockCount[key] = value;
+				int unlockCount = tree.unlocks.Count((TechTreeUnlock u) => actor.techTree.IsUnlocked(u));
+				_techTreeUnlockCount[tree] = unlockCount;
 			}
 			// First() throws if no TechTree assets exist; on equal counts the order of the
 			// dictionary decides.
@@ -122,18 +122,18 @@ public class ActorStatisticsAgent : ActorComponent, IStatisticsAgent, ILateWorld
 	{
 		// Window runs from today minus the range to today, clamped so it never reaches before the
 		// earliest game date.
-		GameDate gameDate = today - productStatisticsRange;
-		gameDate = ((gameDate < GameDate.MIN_DATE) ? GameDate.MIN_DATE : gameDate);
+		GameDate fromDate = today - productStatisticsRange;
+		fromDate = ((fromDate < GameDate.MIN_DATE) ? GameDate.MIN_DATE : fromDate);
 		// Only products a building's recipes can yield are counted, so goods that are sold but not
 		// made here never show up.
 		_producedCache.Clear();
-		foreach (RecipeUser item in actor.buildings.recipeUsers)
+		foreach (RecipeUser recipeUser in actor.buildings.recipeUsers)
 		{
-			foreach (Recipe availableRecipe in item.availableRecipes)
+			foreach (Recipe availableRecipe in recipeUser.availableRecipes)
 			{
 				foreach (Product entry in availableRecipe.result.entries)
 				{
-					UpdateProductAmount(_producedCache, entry.definition, item.GetProducedInRange(entry.definition, gameDate, today));
+					UpdateProductAmount(_producedCache, entry.definition, recipeUser.GetProducedInRange(entry.definition, fromDate, today));
 				}
 			}
 		}
@@ -142,11 +142,11 @@ public class ActorStatisticsAgent : ActorComponent, IStatisticsAgent, ILateWorld
 		_soldCache.Clear();
 		// Sales are looked up only for products with production above zero in the window, summed
 		// over every settlement.
-		foreach (KeyValuePair<ProductDefinition, Product> item2 in _producedCache)
+		foreach (KeyValuePair<ProductDefinition, Product> produced in _producedCache)
 		{
 			foreach (SettlementBase settlement in ManagerBehaviour<SettlementManager>.instance.settlements)
 			{
-				UpdateProductAmount(_soldCache, item2.Key, settlement.productStatistics.GetSoldCount(item2.Key, gameDate, today, actor));
+				UpdateProductAmount(_soldCache, produced.Key, settlement.productStatistics.GetSoldCount(produced.Key, fromDate, today, actor));
 			}
 		}
 		topSales.Clear();
@@ -159,10 +159,10 @@ public class ActorStatisticsAgent : ActorComponent, IStatisticsAgent, ILateWorld
 		// entry.
 		if (amount > 0)
 		{
-			Product value;
-			if (dict.TryGetValue(definition, out value))
+			Product product;
+			if (dict.TryGetValue(definition, out product))
 			{
-				value.amount += amount;
+				product.amount += amount;
 			}
 			else
 			{
@@ -173,13 +173,13 @@ public class ActorStatisticsAgent : ActorComponent, IStatisticsAgent, ILateWorld
 
 	private void OnRegionPermitChanged(Region region)
 	{
-		bool num = ManagerBehaviour<PermitManager>.instance.OwnsPermitForRegion(actor, region);
-		bool flag = ownedPermits.Contains(region);
-		if (flag && !num)
+		bool ownsPermit = ManagerBehaviour<PermitManager>.instance.OwnsPermitForRegion(actor, region);
+		bool listed = ownedPermits.Contains(region);
+		if (listed && !ownsPermit)
 		{
 			ownedPermits.Remove(region);
 		}
-		else if (num && !flag)
+		else if (ownsPermit && !listed)
 		{
 			ownedPermits.Add(region);
 		}
@@ -204,29 +204,29 @@ public class ActorStatisticsAgent : ActorComponent, IStatisticsAgent, ILateWorld
 	{
 		// Window covers the last month up to yesterday; e.g. on the 1st of a month it ends on the
 		// last day of the previous month.
-		GameDate gameDate = today - GamePeriod.month;
-		gameDate = ((gameDate < GameDate.MIN_DATE) ? GameDate.MIN_DATE : gameDate);
-		GameDate gameDate2 = today.AddDays(-1);
-		double num = 0.0;
-		double num2 = 0.0;
+		GameDate fromDate = today - GamePeriod.month;
+		fromDate = ((fromDate < GameDate.MIN_DATE) ? GameDate.MIN_DATE : fromDate);
+		GameDate toDate = today.AddDays(-1);
+		double income = 0.0;
+		double expenses = 0.0;
 		foreach (MoneyBillCategory reoccurringCategory in reoccurringCategories)
 		{
-			num += (double)actor.money.GetIncome(gameDate, gameDate2, reoccurringCategory);
-			num2 += (double)actor.money.GetExpenses(gameDate, gameDate2, reoccurringCategory);
+			income += (double)actor.money.GetIncome(fromDate, toDate, reoccurringCategory);
+			expenses += (double)actor.money.GetExpenses(fromDate, toDate, reoccurringCategory);
 		}
-		double num3 = num - num2;
+		double netIncome = income - expenses;
 		double balance = ManagerBehaviour<MoneyManager>.instance.GetBalance(actor.money);
-		// With a negative net and a balance of exactly zero neither loss state applies, and the
+		// With a negative netIncome and a balance of exactly zero neither loss state applies, and the
 		// result falls through to GAINING.
-		if (num3 < 0.0 && balance < 0.0)
+		if (netIncome < 0.0 && balance < 0.0)
 		{
 			return ActorCashflow.BLEEDING;
 		}
-		if (num3 < 0.0 && balance > 0.0)
+		if (netIncome < 0.0 && balance > 0.0)
 		{
 			return ActorCashflow.LOSING;
 		}
-		if (num3 > (double)prosperingThreshold)
+		if (netIncome > (double)prosperingThreshold)
 		{
 			return ActorCashflow.PROSPERING;
 		}
