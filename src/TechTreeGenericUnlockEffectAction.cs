@@ -64,30 +64,30 @@ namespace ProjectAutomata
 		/// </summary>
 		public void Execute(global::UnityEngine.GameObject go, bool supressErrors = false)
 		{
-			List<Component> list = ListPool<Component>.Get();
-			global::ProjectAutomata.Utils.GetComponents(go, componentType, list);
-			if (list.Count <= componentIndex)
+			List<Component> components = ListPool<Component>.Get();
+			global::ProjectAutomata.Utils.GetComponents(go, componentType, components);
+			if (components.Count <= componentIndex)
 			{
 				if (!supressErrors && !ignoreIfComponentIsNotFound)
 				{
 					global::UnityEngine.Debug.LogError("Tech tree generic unlock effect action cannot find component on action " + this);
 				}
-				ListPool<Component>.Return(list);
+				ListPool<Component>.Return(components);
 				return;
 			}
 			if (takeAllComponents)
 			{
-				foreach (Component item in list)
+				foreach (Component component in components)
 				{
-					_Execute(item, supressErrors);
+					_Execute(component, supressErrors);
 				}
 			}
 			else
 			{
-				Component component = list[componentIndex];
+				Component component = components[componentIndex];
 				_Execute(component, supressErrors);
 			}
-			ListPool<Component>.Return(list);
+			ListPool<Component>.Return(components);
 		}
 
 		/// <summary>
@@ -126,40 +126,40 @@ namespace ProjectAutomata
 					return;
 				}
 				// When both a field and a property match, only the field is read and written.
-				bool flag = field != null;
-				double num = (flag ? global::ProjectAutomata.ReflectionHelper.ReadNumeric(field, component) : global::ProjectAutomata.ReflectionHelper.ReadNumeric(property, component));
+				bool isField = field != null;
+				double value = (isField ? global::ProjectAutomata.ReflectionHelper.ReadNumeric(field, component) : global::ProjectAutomata.ReflectionHelper.ReadNumeric(property, component));
 				switch (actionType)
 				{
 				case global::ProjectAutomata.UnlockEffectActionType.ADD:
-					num += operatorValue;
+					value += operatorValue;
 					break;
 				case global::ProjectAutomata.UnlockEffectActionType.SUBTRACT:
-					num -= operatorValue;
+					value -= operatorValue;
 					break;
 				case global::ProjectAutomata.UnlockEffectActionType.ADD_PERCENTAGE:
 					// operatorValue is a fraction: 0.25 turns 80 into 100, and SUBTRACT_PERCENTAGE
 					// with 0.25 turns 80 into 60.
-					num += num * operatorValue;
+					value += value * operatorValue;
 					break;
 				case global::ProjectAutomata.UnlockEffectActionType.SUBTRACT_PERCENTAGE:
-					num -= num * operatorValue;
+					value -= value * operatorValue;
 					break;
 				case global::ProjectAutomata.UnlockEffectActionType.FORMULA:
 				{
 					// The formula gets the configured operatorValue and the current value, and its
 					// result replaces the value.
-					global::ProjectAutomata.UnlockEffectActionFormulaArguments a = new global::ProjectAutomata.UnlockEffectActionFormulaArguments(operatorValue, num);
-					num = formula.Evaluate(a);
+					global::ProjectAutomata.UnlockEffectActionFormulaArguments formulaArguments = new global::ProjectAutomata.UnlockEffectActionFormulaArguments(operatorValue, value);
+					value = formula.Evaluate(formulaArguments);
 					break;
 				}
 				}
-				if (flag)
+				if (isField)
 				{
-					global::ProjectAutomata.ReflectionHelper.WriteNumeric(field, num, component);
+					global::ProjectAutomata.ReflectionHelper.WriteNumeric(field, value, component);
 				}
 				else
 				{
-					global::ProjectAutomata.ReflectionHelper.WriteNumeric(property, num, component);
+					global::ProjectAutomata.ReflectionHelper.WriteNumeric(property, value, component);
 				}
 			}
 		}
@@ -170,11 +170,11 @@ namespace ProjectAutomata
 		/// </summary>
 		public void RevertAllAffectedFieldsAndProperties(global::UnityEngine.GameObject prefab, global::UnityEngine.GameObject instance, bool supressErrors = false)
 		{
-			List<Component> list = ListPool<Component>.Get();
-			List<Component> list2 = ListPool<Component>.Get();
-			global::ProjectAutomata.Utils.GetComponents(instance, componentType, list);
-			global::ProjectAutomata.Utils.GetComponents(prefab, componentType, list2);
-			if (list.Count <= componentIndex || list2.Count <= componentIndex)
+			List<Component> instanceComponents = ListPool<Component>.Get();
+			List<Component> prefabComponents = ListPool<Component>.Get();
+			global::ProjectAutomata.Utils.GetComponents(instance, componentType, instanceComponents);
+			global::ProjectAutomata.Utils.GetComponents(prefab, componentType, prefabComponents);
+			if (instanceComponents.Count <= componentIndex || prefabComponents.Count <= componentIndex)
 			{
 				if (!supressErrors && !ignoreIfComponentIsNotFound)
 				{
@@ -187,22 +187,22 @@ namespace ProjectAutomata
 				{
 					// Iterates over the prefab's count, so the instance needs at least as many
 					// matching components.
-					for (int i = 0; i < list2.Count; i++)
+					for (int i = 0; i < prefabComponents.Count; i++)
 					{
-						Component prefabComponent = list2[i];
-						Component instanceComponent = list[i];
+						Component prefabComponent = prefabComponents[i];
+						Component instanceComponent = instanceComponents[i];
 						_RevertAllAffectedFieldsAndProperties(prefabComponent, instanceComponent, supressErrors);
 					}
 				}
 				else
 				{
-					Component prefabComponent2 = list2[componentIndex];
-					Component instanceComponent2 = list[componentIndex];
-					_RevertAllAffectedFieldsAndProperties(prefabComponent2, instanceComponent2, supressErrors);
+					Component prefabComponent = prefabComponents[componentIndex];
+					Component instanceComponent = instanceComponents[componentIndex];
+					_RevertAllAffectedFieldsAndProperties(prefabComponent, instanceComponent, supressErrors);
 				}
 			}
-			ListPool<Component>.Return(list);
-			ListPool<Component>.Return(list2);
+			ListPool<Component>.Return(instanceComponents);
+			ListPool<Component>.Return(prefabComponents);
 		}
 
 		private void _RevertAllAffectedFieldsAndProperties(global::UnityEngine.Component prefabComponent, global::UnityEngine.Component instanceComponent, bool supressErrors = false)
