@@ -55,10 +55,10 @@ namespace ProjectAutomata
 		{
 			// Pooled dictionary must be returned; an exception in formatting would leak it from
 			// the pool.
-			Dictionary<string, string> dictionary = DictionaryPool<string, string>.Get();
-			this.GetFormatParameters(settlement, dictionary);
-			string result = this.FormatDescription(this._definition.eventDescription, dictionary);
-			DictionaryPool<string, string>.Return(dictionary);
+			Dictionary<string, string> formatParameters = DictionaryPool<string, string>.Get();
+			this.GetFormatParameters(settlement, formatParameters);
+			string result = this.FormatDescription(this._definition.eventDescription, formatParameters);
+			DictionaryPool<string, string>.Return(formatParameters);
 			return result;
 		}
 
@@ -96,23 +96,23 @@ namespace ProjectAutomata
 				{
 					break;
 				}
-				int num = description.IndexOf("}", index + 1);
-				if (num < 0)
+				int closeIndex = description.IndexOf("}", index + 1);
+				if (closeIndex < 0)
 				{
 					break;
 				}
-				var text2 = description.Substring(index + 1, num - index - 1);
+				var key = description.Substring(index + 1, closeIndex - index - 1);
 
-				string text3;
-				if (!string.IsNullOrEmpty(text2) && formatParameters.TryGetValue(text2, out text3))
+				string value;
+				if (!string.IsNullOrEmpty(key) && formatParameters.TryGetValue(key, out value))
 				{
-					description = description.Remove(index, num - index + 1);
-					description = description.Insert(index, text3);
-					index += text3.Length;
+					description = description.Remove(index, closeIndex - index + 1);
+					description = description.Insert(index, value);
+					index += value.Length;
 				}
 				else
 				{
-					index = num + 1;
+					index = closeIndex + 1;
 				}
 			}
 			return description;
@@ -129,8 +129,8 @@ namespace ProjectAutomata
 				// Only the seed is stored; the concrete target object is resolved lazily from it,
 				// so a reload picks the same product from the same list order.
 				int seed = UnityEngine.Random.Range(0, int.MaxValue);
-				PrAndMarketingEventTarget item = new PrAndMarketingEventTarget(targetDefinition.id, targetDefinition.type, seed);
-				this._targets.Add(item);
+				PrAndMarketingEventTarget target = new PrAndMarketingEventTarget(targetDefinition.id, targetDefinition.type, seed);
+				this._targets.Add(target);
 			}
 
 			foreach (PrAndMarketingEventDefinition.PrAndMarketingEventEffectDefinition effectDefinition in this._definition.effects)
@@ -138,8 +138,8 @@ namespace ProjectAutomata
 				// Definition ranges are whole percentages; e.g. a roll of 20 gives a modifier of
 				// 0.2.
 				float modifier = 0.01f * effectDefinition.modifier.RandomInRange(false);
-				PrAndMarketingEventEffect item = new PrAndMarketingEventEffect(effectDefinition.id, effectDefinition.target, effectDefinition.type, modifier);
-				this._effects.Add(item);
+				PrAndMarketingEventEffect effect = new PrAndMarketingEventEffect(effectDefinition.id, effectDefinition.target, effectDefinition.type, modifier);
+				this._effects.Add(effect);
 			}
 		}
 
