@@ -32,21 +32,21 @@ namespace ProjectAutomata
 		/// </summary>
 		public bool UpdateElements()
 		{
-			float num = (Time.time - _currentUpdateStart) / _updateInterval;
-			int num2 = Mathf.Clamp(Mathf.FloorToInt(num * (float)_updatables.Count), 0, _updatables.Count);
-			for (int i = _startIndex; i < num2; i++)
+			float progress = (Time.time - _currentUpdateStart) / _updateInterval;
+			int endIndex = Mathf.Clamp(Mathf.FloorToInt(progress * (float)_updatables.Count), 0, _updatables.Count);
+			for (int i = _startIndex; i < endIndex; i++)
 			{
 				_updateAction(_updatables[i]);
 			}
 			// Returns false once a pass completes; the overshoot, capped at one interval, is
 			// carried into the next pass so its start time does not drift.
-			if (num > 1f)
+			if (progress > 1f)
 			{
-				_currentUpdateStart = Time.time - Mathf.Min(1f, num - 1f) * _updateInterval;
+				_currentUpdateStart = Time.time - Mathf.Min(1f, progress - 1f) * _updateInterval;
 				_startIndex = 0;
 				return false;
 			}
-			_startIndex = num2;
+			_startIndex = endIndex;
 			return true;
 		}
 	}
