@@ -180,16 +180,16 @@ namespace ProjectAutomata
 		{
 			if (this.goBackStack.Count > 0)
 			{
-				Tuple<RecipeBookUI.Product, bool> obj = this.goBackStack.Pop();
+				Tuple<RecipeBookUI.Product, bool> entry = this.goBackStack.Pop();
 				// The flag is true for entries pushed by the reverse ("used in") view, so the same
 				// view is restored.
-				if (obj.obj2)
+				if (entry.obj2)
 				{
-					this.SelectProductReverse(obj.obj1);
+					this.SelectProductReverse(entry.obj1);
 				}
 				else
 				{
-					this.SelectProduct(obj.obj1);
+					this.SelectProduct(entry.obj1);
 				}
 				this.goBackStack.Pop();
 			}
@@ -200,19 +200,19 @@ namespace ProjectAutomata
 		/// </summary>
 		public void SelectPrevRecipe()
 		{
-			int num = this.currentRecipeIndex - 1;
-			if (num >= 0)
+			int previousIndex = this.currentRecipeIndex - 1;
+			if (previousIndex >= 0)
 			{
-				this.SelectRecipe(num);
+				this.SelectRecipe(previousIndex);
 			}
 		}
 
 		public void SelectNextRecipe()
 		{
-			int num = this.currentRecipeIndex + 1;
-			if (num < this.currentRecipes.Count)
+			int nextIndex = this.currentRecipeIndex + 1;
+			if (nextIndex < this.currentRecipes.Count)
 			{
-				this.SelectRecipe(num);
+				this.SelectRecipe(nextIndex);
 			}
 		}
 
@@ -323,9 +323,9 @@ namespace ProjectAutomata
 			category.isSelected = true;
 			// Every ancestor is also marked selected, so the tree stays expanded down to this
 			// category.
-			for (RecipeBookUI.Category category2 = category.parent; category2 != null; category2 = category2.parent)
+			for (RecipeBookUI.Category ancestor = category.parent; ancestor != null; ancestor = ancestor.parent)
 			{
-				category2.isSelected = true;
+				ancestor.isSelected = true;
 			}
 		}
 
@@ -361,9 +361,9 @@ namespace ProjectAutomata
 			this.productMappings = new Dictionary<ProductDefinition, RecipeBookUI.Product>();
 			this.goBackStack = new Stack<Tuple<RecipeBookUI.Product, bool>>();
 			this.searchResults = new List<RecipeBookUI.SearchResult>();
-			foreach (UnityEngine.Object @object in GameData.instance.GetAssetsRO(typeof(ProductDefinition)))
+			foreach (UnityEngine.Object asset in GameData.instance.GetAssetsRO(typeof(ProductDefinition)))
 			{
-				ProductDefinition productDefinition = @object as ProductDefinition;
+				ProductDefinition productDefinition = asset as ProductDefinition;
 				RecipeBookUI.Product product = new RecipeBookUI.Product();
 				product.definition = productDefinition;
 				product.originBuildings.AddRange((from b in RecipeDatabase.instance.GetOriginsOfProduct(productDefinition)
@@ -385,11 +385,11 @@ namespace ProjectAutomata
 					category.icon = dataCategory.svgIcon;
 					// A building that matches several data categories gets a subcategory under
 					// each of them.
-					Building[] array = GameData.instance.GetAssets<Building>(null).Where((Building b) => b.category != null && b.category.IsInCategory(dataCategory)).ToArray<Building>();
-					foreach (Building building in array)
+					Building[] buildings = GameData.instance.GetAssets<Building>(null).Where((Building b) => b.category != null && b.category.IsInCategory(dataCategory)).ToArray<Building>();
+					foreach (Building building in buildings)
 					{
-						RecipeBookUI.Category item = this.CreateCategory(building, category);
-						category.subCategories.Add(item);
+						RecipeBookUI.Category subCategory = this.CreateCategory(building, category);
+						category.subCategories.Add(subCategory);
 					}
 					// An ordinal sort gives a stable, culture-independent order of buildings.
 					category.subCategories.Sort((RecipeBookUI.Category lhs, RecipeBookUI.Category rhs) => string.Compare(lhs.categoryName, rhs.categoryName, StringComparison.Ordinal));
