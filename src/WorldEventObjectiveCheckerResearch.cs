@@ -50,31 +50,31 @@ public class WorldEventObjectiveCheckerResearch : WorldEventObjectiveCheckerBase
 
   public int GetResearchCount(DynamicWorldEvent dynEvent)
   {
-    if (_reseachData.TryGetValue(new DyanmicWorldEventId(dynEvent), out var value))
+    if (_reseachData.TryGetValue(new DyanmicWorldEventId(dynEvent), out var data))
     {
-      return value.researchedUnlocks;
+      return data.researchedUnlocks;
     }
     return 0;
   }
 
   private void Unlocked(TechTreeUnlock unlock)
   {
-    foreach (var item in _reseachData)
+    foreach (var entry in _reseachData)
     {
       // Counts unlocks for every entry regardless of actor or region.
-      if (item.Value.objective.target.FilterUnlock(unlock))
+      if (entry.Value.objective.target.FilterUnlock(unlock))
       {
-        item.Value.researchedUnlocks++;
+        entry.Value.researchedUnlocks++;
       }
     }
-    foreach (DynamicWorldEvent item2 in _associatedEvents)
+    foreach (DynamicWorldEvent dynamicEvent in _associatedEvents)
     {
-      ResearchData data = _reseachData[new DyanmicWorldEventId(item2)];
+      ResearchData data = _reseachData[new DyanmicWorldEventId(dynamicEvent)];
       // Completion needs an exact match, so a counter that passes the target without hitting it on
       // a check never completes.
       if (data.researchedUnlocks == data.objective.target.amount)
       {
-        item2.SetCompleted();
+        dynamicEvent.SetCompleted();
       }
     }
   }
