@@ -95,20 +95,20 @@ public class WorldEventObjectiveCheckerBuildingEfficiency : WorldEventObjectiveC
     // A building can also re-enter the list when it drops below target, but completion is only
     // checked after a removal.
     bool anyRemoved = false;
-    foreach (var item in _efficiencyData)
+    foreach (var entry in _efficiencyData)
     {
-      if (item.Value.selectedPrefab == efficiency.building.prefab)
+      if (entry.Value.selectedPrefab == efficiency.building.prefab)
       {
-        bool targetFullfilled = item.Value.objective.TargetFullfilled(efficiency, oldEfficiency);
-        int index = item.Value.remainingBuildings.IndexOf(efficiency.building);
+        bool targetFullfilled = entry.Value.objective.TargetFullfilled(efficiency, oldEfficiency);
+        int index = entry.Value.remainingBuildings.IndexOf(efficiency.building);
         if (targetFullfilled && index >= 0)
         {
           anyRemoved = true;
-          item.Value.remainingBuildings.RemoveAt(index);
+          entry.Value.remainingBuildings.RemoveAt(index);
         }
-        else if (!targetFullfilled && index < 0 && item.Key.actor == efficiency.building.buildingOwner)
+        else if (!targetFullfilled && index < 0 && entry.Key.actor == efficiency.building.buildingOwner)
         {
-          item.Value.remainingBuildings.Add(efficiency.building);
+          entry.Value.remainingBuildings.Add(efficiency.building);
         }
       }
     }
@@ -116,13 +116,13 @@ public class WorldEventObjectiveCheckerBuildingEfficiency : WorldEventObjectiveC
     {
       return;
     }
-    foreach (DynamicWorldEvent item2 in _associatedEvents)
+    foreach (DynamicWorldEvent dynamicEvent in _associatedEvents)
     {
       // Throws if an associated event has no entry, so registration must create one first.
-      EfficiencyData data = _efficiencyData[new DyanmicWorldEventId(item2)];
+      EfficiencyData data = _efficiencyData[new DyanmicWorldEventId(dynamicEvent)];
       if (data.remainingBuildings.Count == 0)
       {
-        item2.SetCompleted();
+        dynamicEvent.SetCompleted();
       }
     }
   }
@@ -143,22 +143,22 @@ public class WorldEventObjectiveCheckerBuildingEfficiency : WorldEventObjectiveC
   {
     if (_trackedPrefabs.Contains(building.prefab))
     {
-      foreach (var item in _efficiencyData)
+      foreach (var entry in _efficiencyData)
       {
-        DyanmicWorldEventId key = item.Key;
-        EfficiencyData value = item.Value;
+        DyanmicWorldEventId key = entry.Key;
+        EfficiencyData data = entry.Value;
         // Unlike removal, additions are filtered by owner, so only the event actor's new buildings
         // become remaining.
-        if (key.actor == building.buildingOwner && value.selectedPrefab == building.prefab)
+        if (key.actor == building.buildingOwner && data.selectedPrefab == building.prefab)
         {
-          value.remainingBuildings.Add(building);
+          data.remainingBuildings.Add(building);
         }
       }
     }
-    BuildingEfficiency component = building.GetComponent<BuildingEfficiency>();
-    if ((bool)component)
+    BuildingEfficiency efficiency = building.GetComponent<BuildingEfficiency>();
+    if ((bool)efficiency)
     {
-      component.onEfficiencyChanged += OnEfficiencyChanged;
+      efficiency.onEfficiencyChanged += OnEfficiencyChanged;
     }
   }
 
@@ -166,19 +166,19 @@ public class WorldEventObjectiveCheckerBuildingEfficiency : WorldEventObjectiveC
   {
     if (_trackedPrefabs.Contains(building.prefab))
     {
-      foreach (var item in _efficiencyData)
+      foreach (var entry in _efficiencyData)
       {
-        EfficiencyData value = item.Value;
-        if (value.selectedPrefab == building.prefab)
+        EfficiencyData data = entry.Value;
+        if (data.selectedPrefab == building.prefab)
         {
-          value.remainingBuildings.Remove(building);
+          data.remainingBuildings.Remove(building);
         }
       }
     }
-    BuildingEfficiency component = building.GetComponent<BuildingEfficiency>();
-    if ((bool)component)
+    BuildingEfficiency efficiency = building.GetComponent<BuildingEfficiency>();
+    if ((bool)efficiency)
     {
-      component.onEfficiencyChanged -= OnEfficiencyChanged;
+      efficiency.onEfficiencyChanged -= OnEfficiencyChanged;
     }
   }
 
