@@ -17,60 +17,60 @@ namespace ProjectAutomata
 		public override bool ValidatePlacement(Building prefab, IActor owner, PlacementContext context, int tile, Direction rotation, List<int> affectedTiles)
 		{
 			SettlementTier tier = ((SettlementBase)owner).tier;
-			HashSet<Building> hashSet = HashSetPool<Building>.Get();
+			HashSet<Building> replacedBuildings = HashSetPool<Building>.Get();
 			foreach (int affectedTile in affectedTiles)
 			{
 				// Any of these terrain blocks on any tile rejects the upgrade.
 				if (World.Block.IsBlocked(affectedTile, BlockReason.Water | BlockReason.DiagonalSlope | BlockReason.ResourceNode | BlockReason.GroundLayer | BlockReason.GroundLayer2 | BlockReason.SlopeStoN | BlockReason.SlopeEtoW | BlockReason.SlopeNtoS | BlockReason.SlopeWtoE))
 				{
-					HashSetPool<Building>.Return(hashSet);
+					HashSetPool<Building>.Return(replacedBuildings);
 					return false;
 				}
 				if (!CanBuildOver(owner, affectedTile, out var building))
 				{
-					HashSetPool<Building>.Return(hashSet);
+					HashSetPool<Building>.Return(replacedBuildings);
 					return false;
 				}
 				if ((bool)building)
 				{
-					SettlementTier tier2 = building.house?.tier;
+					SettlementTier existingTier = building.house?.tier;
 					// A house of the same or a higher tier cannot be replaced.
-					if ((bool)tier2 && tier.tierId <= tier2.tierId)
+					if ((bool)existingTier && tier.tierId <= existingTier.tierId)
 					{
-						HashSetPool<Building>.Return(hashSet);
+						HashSetPool<Building>.Return(replacedBuildings);
 						return false;
 					}
-					hashSet.Add(building);
+					replacedBuildings.Add(building);
 				}
 			}
 			// Placing on empty ground only is not an upgrade, so it fails.
-			if (hashSet.Count == 0)
+			if (replacedBuildings.Count == 0)
 			{
-				HashSetPool<Building>.Return(hashSet);
+				HashSetPool<Building>.Return(replacedBuildings);
 				return false;
 			}
 			// Every tile of each replaced building must be covered by the new footprint; partly
 			// overlapping an old building fails.
 			if (replaceWholeBuildingsOnly)
 			{
-				List<int> list = ListPool<int>.Get();
-				foreach (Building item in hashSet)
+				List<int> buildingTiles = ListPool<int>.Get();
+				foreach (Building replacedBuilding in replacedBuildings)
 				{
-					list.Clear();
-					item.topology.GetAffectedTiles(list);
-					foreach (int item2 in list)
+					buildingTiles.Clear();
+					replacedBuilding.topology.GetAffectedTiles(buildingTiles);
+					foreach (int buildingTile in buildingTiles)
 					{
-						if (!affectedTiles.Contains(item2))
+						if (!affectedTiles.Contains(buildingTile))
 						{
-							ListPool<int>.Return(list);
-							HashSetPool<Building>.Return(hashSet);
+							ListPool<int>.Return(buildingTiles);
+							HashSetPool<Building>.Return(replacedBuildings);
 							return false;
 						}
 					}
 				}
-				ListPool<int>.Return(list);
+				ListPool<int>.Return(buildingTiles);
 			}
-			HashSetPool<Building>.Return(hashSet);
+			HashSetPool<Building>.Return(replacedBuildings);
 			return true;
 		}
 
