@@ -143,9 +143,9 @@ namespace ProjectAutomata
 		/// </summary>
 		private void OnMonthEnd(GameDate gd)
 		{
-			GameDate gameDate = ManagerBehaviour<TimeManager>.instance.today - GamePeriod.month;
-			GameDate gameDate2 = gameDate - GamePeriod.month;
-			_sales.Remove(gameDate2, gameDate);
+			GameDate oneMonthAgo = ManagerBehaviour<TimeManager>.instance.today - GamePeriod.month;
+			GameDate twoMonthsAgo = oneMonthAgo - GamePeriod.month;
+			_sales.Remove(twoMonthsAgo, oneMonthAgo);
 		}
 
 		private void OnProductSoldToState(ProductDefinition product, int amount, float price)
