@@ -29,20 +29,20 @@ namespace ProjectAutomata
 		/// </summary>
 		public void OnWillBeBuilt(IActor owner, Building prefab, int x, int y, Direction rotation)
 		{
-			List<IDemolishable> list = ListPool<IDemolishable>.Get();
-			List<int> list2 = ListPool<int>.Get();
-			this.building.topology.GetAffectedTiles(Tile.GetIndex(x, y), rotation, list2);
-			foreach (int tile in list2)
+			List<IDemolishable> toDemolish = ListPool<IDemolishable>.Get();
+			List<int> footprintTiles = ListPool<int>.Get();
+			this.building.topology.GetAffectedTiles(Tile.GetIndex(x, y), rotation, footprintTiles);
+			foreach (int tile in footprintTiles)
 			{
-				Building item;
-				if (ManagerBehaviour<BuildingManager>.instance.TryGetBuilding(tile, out item) && !list.Contains(item))
+				Building existingBuilding;
+				if (ManagerBehaviour<BuildingManager>.instance.TryGetBuilding(tile, out existingBuilding) && !toDemolish.Contains(existingBuilding))
 				{
-					list.Add(item);
+					toDemolish.Add(existingBuilding);
 				}
 			}
-			Demolish.All(list, owner);
-			ListPool<int>.Return(list2);
-			ListPool<IDemolishable>.Return(list);
+			Demolish.All(toDemolish, owner);
+			ListPool<int>.Return(footprintTiles);
+			ListPool<IDemolishable>.Return(toDemolish);
 		}
 
 		public void Kill()
