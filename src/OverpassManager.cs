@@ -35,41 +35,41 @@ namespace ProjectAutomata
             if (_water.IsWater(start) || _water.IsPartiallyWater(start) || _water.IsWater(end) ||
                 _water.IsPartiallyWater(end))
                 return false;
-            int a;
-            int b;
-            Tile.GetCoordinates(start, out a, out b);
-            int c;
-            int d;
-            Tile.GetCoordinates(end, out c, out d);
+            int startX;
+            int startY;
+            Tile.GetCoordinates(start, out startX, out startY);
+            int endX;
+            int endY;
+            Tile.GetCoordinates(end, out endX, out endY);
             // Diagonal spans are rejected; exactly one coordinate may differ.
-            if (a != c && b != d)
+            if (startX != endX && startY != endY)
                 return false;
             if (_block.IsBlocked(start, BlockReason.CantBuild) || _block.IsBlocked(end, BlockReason.CantBuild))
                 return false;
             // Lengths count both ends, e.g. from x=2 to x=4 gives 3. One axis is always 1, so only
             // the other decides.
-            int wormholeLength = Mathf.Abs(a - c) + 1;
-            int wormholeLength2 = Mathf.Abs(b - d) + 1;
-            if (wormholeLength < minOverpassLength && wormholeLength2 < minOverpassLength)
+            int lengthX = Mathf.Abs(startX - endX) + 1;
+            int lengthY = Mathf.Abs(startY - endY) + 1;
+            if (lengthX < minOverpassLength && lengthY < minOverpassLength)
                 return false;
-            if (_height.GetMaxHeight(a, b) != _height.GetMaxHeight(c, d))
+            if (_height.GetMaxHeight(startX, startY) != _height.GetMaxHeight(endX, endY))
                 return false;
             ConnectivityNetworkLayer road = ConnectivityNetworks.Road.realityLayer;
             byte dir = Tile.GetDirectionNonAdjacent(start, end);
-            int dir2 = 1 << dir;
-            int dir3 = 1 << Tile.InvertDirection(dir);
-            int num = Tile.Move(start, dir);
+            int spanConnectivity = 1 << dir;
+            int reverseConnectivity = 1 << Tile.InvertDirection(dir);
+            int spanTile = Tile.Move(start, dir);
             // Walks only the tiles strictly between the ends; a road that runs along the span axis
             // under it blocks the build, while crossing roads are allowed.
-            while (num != end)
+            while (spanTile != end)
             {
-                if (road.At(num))
+                if (road.At(spanTile))
                 {
-                    byte connectivity = road.GetConnectivity(num);
-                    if ((connectivity & dir2) != 0 || (connectivity & dir3) != 0) return false;
+                    byte connectivity = road.GetConnectivity(spanTile);
+                    if ((connectivity & spanConnectivity) != 0 || (connectivity & reverseConnectivity) != 0) return false;
                 }
 
-                num = Tile.Move(num, dir);
+                spanTile = Tile.Move(spanTile, dir);
             }
 
             if (!allowViaducts)
@@ -77,12 +77,12 @@ namespace ProjectAutomata
                 // Without viaducts, every non-water tile under the span must match the start's
                 // height; water tiles are skipped.
                 byte maxHeight = _height.GetMaxHeight(start);
-                num = Tile.Move(start, dir);
-                while (num != end)
+                spanTile = Tile.Move(start, dir);
+                while (spanTile != end)
                 {
-                    bool isWater = _water.IsWater(num) || _water.IsPartiallyWater(num);
-                    if (!isWater && _height.GetMaxHeight(num) != maxHeight) return false;
-                    num = Tile.Move(num, dir);
+                    bool isWater = _water.IsWater(spanTile) || _water.IsPartiallyWater(spanTile);
+                    if (!isWater && _height.GetMaxHeight(spanTile) != maxHeight) return false;
+                    spanTile = Tile.Move(spanTile, dir);
                 }
             }
 
