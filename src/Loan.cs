@@ -164,13 +164,13 @@ namespace ProjectAutomata
         /// </summary>
         public static float GetMonthlyPaymentAmount(IActor grantingActor, IActor payingActor, float amount, float apr, int duration) 
         {
-            float num = 1f;
+            float payerModifier = 1f;
             SettlementBase settlementBase = grantingActor as SettlementBase;
             if (settlementBase != null)
             {
-                num = payingActor.modifiers.GetLoanPaymentModifier(settlementBase);
+                payerModifier = payingActor.modifiers.GetLoanPaymentModifier(settlementBase);
             }
-            return num * amount * (1f + apr) / duration;
+            return payerModifier * amount * (1f + apr) / duration;
         }
         
         /// <summary>
