@@ -291,20 +291,19 @@ namespace ProjectAutomata
 			get
 			{
 				// An active tutorial with a forceTheme overrides the player's saved theme.
-				TutorialManager instance = ManagerBehaviour<TutorialManager>.instance;
-				bool flag;
-				if (instance)
+				TutorialManager tutorialManager = ManagerBehaviour<TutorialManager>.instance;
+				bool tutorialActive;
+				if (tutorialManager)
 				{
-					TutorialManager tutorialManager = instance;
-					flag = tutorialManager && tutorialManager.isTutorialActive;
+					tutorialActive = tutorialManager && tutorialManager.isTutorialActive;
 				}
 				else
 				{
-					flag = false;
+					tutorialActive = false;
 				}
-				if (flag && instance.forceTheme)
+				if (tutorialActive && tutorialManager.forceTheme)
 				{
-					return instance.forceTheme;
+					return tutorialManager.forceTheme;
 				}
 				// Returns null when no themes exist, so callers must handle a null theme.
 				if (GameOptions.loadedThemes.Count == 0)
@@ -312,8 +311,8 @@ namespace ProjectAutomata
 					Debug.LogError("No themes found in the GDB!");
 					return null;
 				}
-				string @string = PlayerPrefs.GetString("GameOptions_Theme", string.Empty);
-				Theme asset = GameData.instance.GetAsset<Theme>(@string);
+				string themeName = PlayerPrefs.GetString("GameOptions_Theme", string.Empty);
+				Theme asset = GameData.instance.GetAsset<Theme>(themeName);
 				// An unknown or empty saved name falls back to the first Theme asset, which need
 				// not be the lowest uiOrder.
 				if (asset == null)
@@ -432,12 +431,12 @@ namespace ProjectAutomata
 			{
 				// Default falls back to the current I18n language, then to "en-US" when that has
 				// no keycode.
-				string text = I18n.instance.currentLanguage != null ? I18n.instance.currentLanguage.keycode : null;
-				if (string.IsNullOrEmpty(text))
+				string defaultLanguageCode = I18n.instance.currentLanguage != null ? I18n.instance.currentLanguage.keycode : null;
+				if (string.IsNullOrEmpty(defaultLanguageCode))
 				{
-					text = "en-US";
+					defaultLanguageCode = "en-US";
 				}
-				string languageCode = PlayerPrefs.GetString("GameOptions_Language", text);
+				string languageCode = PlayerPrefs.GetString("GameOptions_Language", defaultLanguageCode);
 				// Returns null when the stored code matches no known language.
 				return Enumerable.FirstOrDefault<Language>(I18n.GetLanguages(), (Language x) => x.keycode == languageCode);
 			}
