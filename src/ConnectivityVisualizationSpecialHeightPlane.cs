@@ -15,11 +15,10 @@ namespace ProjectAutomata
 
     public Plane GetPlane(Vector3 origin, Quaternion quaternion)
     {
-      // Despite its name, this value is the point on the plane: the local origin offset by the
-      // given position.
-      Vector3 inNormal = this.planeOrigin + origin;
+      // planePoint is the local origin offset by the given position.
+      Vector3 planePoint = this.planeOrigin + origin;
       Vector3 normal = quaternion * this.planeDirection;
-      return new Plane(normal, inNormal);
+      return new Plane(normal, planePoint);
     }
 
     public void OnValidate() => this.planeDirection.Normalize();
@@ -30,7 +29,7 @@ namespace ProjectAutomata
     /// </summary>
     public void OnNetworkVisualizationInit(ConnectivityNetworkLayer layer)
     {
-      TunnelBridgeModule component = layer.GetComponent<TunnelBridgeModule>();
+      TunnelBridgeModule layerBridgeModule = layer.GetComponent<TunnelBridgeModule>();
       Int2 bridgeEndpoints;
       if (!this.TryGetBridgeEndpoints(layer, out bridgeEndpoints))
         return;
@@ -46,12 +45,12 @@ namespace ProjectAutomata
       ConnectivityNetworkLayer layer,
       out Int2 bridgeEndpoints)
     {
-      var component = (TunnelBridgeModule) layer.GetComponent<TunnelBridgeModule>();
+      var layerBridgeModule = (TunnelBridgeModule) layer.GetComponent<TunnelBridgeModule>();
       int index = Tile.GetIndex(this.transform.position);
       bridgeEndpoints = new Int2();
       // The layer's own bridge module is tried first, then each concatenated visualization layer
       // in order, and the first hit wins.
-      if (((object) component != null ? (component.TryGetBridgeBySegment(index, out bridgeEndpoints) ? 1 : 0) : 0) == 0)
+      if (((object) layerBridgeModule != null ? (layerBridgeModule.TryGetBridgeBySegment(index, out bridgeEndpoints) ? 1 : 0) : 0) == 0)
       {
         foreach (ConnectivityNetworkLayer connectivityLayer in layer.viz.visualizationConnectivityConcatLayers)
         {
@@ -66,23 +65,23 @@ namespace ProjectAutomata
 
     public void OnDrawGizmosSelected()
     {
-      Vector3 vector3;
+      Vector3 planePoint;
       Quaternion rotationUnderCursor;
       if (Application.isPlaying)
       {
-        vector3 = World.PlacePosition(Tile.GetIndex(this.transform.position), out rotationUnderCursor, this.rotateToSlope) + this.planeOrigin;
+        planePoint = World.PlacePosition(Tile.GetIndex(this.transform.position), out rotationUnderCursor, this.rotateToSlope) + this.planeOrigin;
       }
       else
       {
-        vector3 = this.transform.position + this.planeOrigin;
+        planePoint = this.transform.position + this.planeOrigin;
         rotationUnderCursor = this.transform.rotation;
       }
-      this.debugPoint = vector3;
+      this.debugPoint = planePoint;
       this.debugDir = rotationUnderCursor * this.planeDirection;
-      Gizmos.matrix = Matrix4x4.TRS(vector3, Quaternion.LookRotation(rotationUnderCursor * this.planeDirection), Vector3.one);
+      Gizmos.matrix = Matrix4x4.TRS(planePoint, Quaternion.LookRotation(rotationUnderCursor * this.planeDirection), Vector3.one);
       Gizmos.DrawCube(Vector3.zero, new Vector3(1f, 1f, 0.01f));
       Gizmos.matrix = Matrix4x4.identity;
-      GizmosEx.Arrow(vector3, rotationUnderCursor * this.planeDirection, 0.25f, 20f);
+      GizmosEx.Arrow(planePoint, rotationUnderCursor * this.planeDirection, 0.25f, 20f);
     }
   }
 }
