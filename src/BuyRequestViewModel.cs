@@ -62,23 +62,22 @@ namespace ProjectAutomata {
         {
             get
             {
-                int? num;
+                int? amount;
                 if (this.request == null)
                 {
-                    num = default(int?);
+                    amount = default(int?);
                 }
                 else
                 {
                     BuyRequest request = this.request;
-                    int? num2 = (request != null) ? new int?(request.amount) : null;
-                    num = num2;
+                    int? requestAmount = (request != null) ? new int?(request.amount) : null;
+                    amount = requestAmount;
                 }
-                int? num3 = num;
-                if (num3 == null)
+                if (amount == null)
                 {
                     return 0;
                 }
-                return num3.GetValueOrDefault();
+                return amount.GetValueOrDefault();
             }
             set
             {
@@ -95,19 +94,18 @@ namespace ProjectAutomata {
         {
             get
             {
-                bool? flag;
+                bool? infinite;
                 if (this.request == null)
                 {
-                    flag = default(bool?);
+                    infinite = default(bool?);
                 }
                 else
                 {
                     BuyRequest request = this.request;
-                    bool? flag2 = (request != null) ? new bool?(request.infinite) : null;
-                    flag = flag2;
+                    bool? requestInfinite = (request != null) ? new bool?(request.infinite) : null;
+                    infinite = requestInfinite;
                 }
-                bool? flag3 = flag;
-                return flag3 != null && flag3.Value;
+                return infinite != null && infinite.Value;
             }
         }
 
@@ -128,19 +126,18 @@ namespace ProjectAutomata {
         {
             get
             {
-                bool? flag;
+                bool? active;
                 if (this.request == null)
                 {
-                    flag = default(bool?);
+                    active = default(bool?);
                 }
                 else
                 {
                     BuyRequest request = this.request;
-                    bool? flag2 = (request != null) ? new bool?(request.active) : null;
-                    flag = flag2;
+                    bool? requestActive = (request != null) ? new bool?(request.active) : null;
+                    active = requestActive;
                 }
-                bool? flag3 = flag;
-                return flag3 != null && flag3.Value;
+                return active != null && active.Value;
             }
         }
 
@@ -197,12 +194,12 @@ namespace ProjectAutomata {
 
         public void SetRequestedAmountFromInputString(string inputString)
         {
-            int num;
-            if (int.TryParse(inputString, out num))
+            int parsedAmount;
+            if (int.TryParse(inputString, out parsedAmount))
             {
                 // Typed values are clamped to 0..capacity, so the unlimited value cannot be
                 // entered by typing; text that does not parse is ignored.
-                this.requestedAmount = Mathf.Clamp(num, 0, this.storageCapacity);
+                this.requestedAmount = Mathf.Clamp(parsedAmount, 0, this.storageCapacity);
             }
         }
 
