@@ -98,10 +98,10 @@ namespace ProjectAutomata
             /// </summary>
             public override int GetHashCode()
             {
-                int num = 13;
-                num = num * 7 + building.GetHashCode();
-                num = num * 7 + product.GetHashCode();
-                return num;
+                int hash = 13;
+                hash = hash * 7 + building.GetHashCode();
+                hash = hash * 7 + product.GetHashCode();
+                return hash;
             }
         }
 
@@ -190,8 +190,8 @@ namespace ProjectAutomata
                 {
                     while (enumerator.MoveNext())
                     {
-                        IWarehouseClient current = enumerator.Current;
-                        preAlloc.Add(current);
+                        IWarehouseClient client = enumerator.Current;
+                        preAlloc.Add(client);
                     }
                 }
             }
@@ -203,8 +203,8 @@ namespace ProjectAutomata
                 {
                     while (enumerator.MoveNext())
                     {
-                        IWarehouseClient current = enumerator.Current;
-                        preAlloc.Add(current);
+                        IWarehouseClient client = enumerator.Current;
+                        preAlloc.Add(client);
                     }
                 }
             }
@@ -219,8 +219,8 @@ namespace ProjectAutomata
             {
                 while (enumerator.MoveNext())
                 {
-                    IWarehouseClient current = enumerator.Current;
-                    preAlloc.Add(current);
+                    IWarehouseClient client = enumerator.Current;
+                    preAlloc.Add(client);
                 }
             }
 
@@ -276,20 +276,20 @@ namespace ProjectAutomata
                         {
                             while (enumerator.MoveNext())
                             {
-                                IWarehouseClient current = enumerator.Current;
-                                UpdateAllOperations(current, operation);
+                                IWarehouseClient client = enumerator.Current;
+                                UpdateAllOperations(client, operation);
                             }
                             break;
                         }
                     }
                 case Operation.PUSH:
                     {
-                        using (List<IWarehouseClient>.Enumerator enumerator2 = _pushClients.GetEnumerator())
+                        using (List<IWarehouseClient>.Enumerator enumerator = _pushClients.GetEnumerator())
                         {
-                            while (enumerator2.MoveNext())
+                            while (enumerator.MoveNext())
                             {
-                                IWarehouseClient current2 = enumerator2.Current;
-                                UpdateAllOperations(current2, operation);
+                                IWarehouseClient client = enumerator.Current;
+                                UpdateAllOperations(client, operation);
                             }
                             break;
                         }
@@ -309,8 +309,8 @@ namespace ProjectAutomata
             {
                 while (enumerator.MoveNext())
                 {
-                    Product current = enumerator.Current;
-                    UpdateOperation(client.building, current.definition, operation, EnableClientPullByDefault(client, operation));
+                    Product product = enumerator.Current;
+                    UpdateOperation(client.building, product.definition, operation, EnableClientPullByDefault(client, operation));
                 }
             }
         }
@@ -447,18 +447,18 @@ namespace ProjectAutomata
                 _pushClients.Remove(warehouseClient);
             }
             _clients.Remove(warehouseClient);
-            foreach (Product current in warehouseClient.GetNeededProducts())
+            foreach (Product product in warehouseClient.GetNeededProducts())
             {
-                _disabledPulls.Remove(new AutoWhOperationKey(warehouseClient.building, current.definition));
+                _disabledPulls.Remove(new AutoWhOperationKey(warehouseClient.building, product.definition));
             }
             RecipeUser component = warehouseClient.building.GetComponent<RecipeUser>();
             if (component)
             {
                 if (component.currentRecipe)
                 {
-                    foreach (Product current2 in component.currentRecipe.result.entries)
+                    foreach (Product product in component.currentRecipe.result.entries)
                     {
-                        _disabledPushes.Remove(new AutoWhOperationKey(warehouseClient.building, current2.definition));
+                        _disabledPushes.Remove(new AutoWhOperationKey(warehouseClient.building, product.definition));
                     }
                 }
                 component.onRecipeChanged.RemoveListener(_onRecipeChangedDelegate);
@@ -482,38 +482,38 @@ namespace ProjectAutomata
                 }
                 return;
             }
-            bool flag = true;
-            foreach (Product current in oldRecipe.result.entries)
+            bool allPushesDisabled = true;
+            foreach (Product product in oldRecipe.result.entries)
             {
-                AutoWhOperationKey obj = new AutoWhOperationKey(recipeUser.building, current.definition);
-                if (!_disabledPushes.Remove(obj))
+                AutoWhOperationKey key = new AutoWhOperationKey(recipeUser.building, product.definition);
+                if (!_disabledPushes.Remove(key))
                 {
-                    flag = false;
+                    allPushesDisabled = false;
                 }
             }
-            if (flag && recipe)
+            if (allPushesDisabled && recipe)
             {
-                foreach (Product current2 in recipe.result.entries)
+                foreach (Product product in recipe.result.entries)
                 {
-                    UpdateOperation(recipeUser.building, current2.definition, Operation.PUSH, false);
+                    UpdateOperation(recipeUser.building, product.definition, Operation.PUSH, false);
                 }
             }
-            bool flag2 = true;
+            bool allPullsDisabled = true;
             bool hadIngredients = false;
-            foreach (Product current3 in oldRecipe.ingredients.entries)
+            foreach (Product product in oldRecipe.ingredients.entries)
             {
                 hadIngredients = true;
-                AutoWhOperationKey obj2 = new AutoWhOperationKey(recipeUser.building, current3.definition);
-                if (!_disabledPulls.Remove(obj2))
+                AutoWhOperationKey key = new AutoWhOperationKey(recipeUser.building, product.definition);
+                if (!_disabledPulls.Remove(key))
                 {
-                    flag2 = false;
+                    allPullsDisabled = false;
                 }
             }
-            if (flag2 && hadIngredients && recipe)
+            if (allPullsDisabled && hadIngredients && recipe)
             {
-                foreach (Product current4 in recipe.ingredients.entries)
+                foreach (Product product in recipe.ingredients.entries)
                 {
-                    UpdateOperation(recipeUser.building, current4.definition, Operation.PULL, false);
+                    UpdateOperation(recipeUser.building, product.definition, Operation.PULL, false);
                 }
             }
         }
@@ -555,26 +555,26 @@ namespace ProjectAutomata
         {
             if (_awhPullMode == AwhPullMode.SHOPS_PLUS)
             {
-                bool flag = lhs.building.HasTag(shopTag);
-                bool flag2 = rhs.building.HasTag(shopTag);
-                if (flag && !flag2)
+                bool lhsIsShop = lhs.building.HasTag(shopTag);
+                bool rhsIsShop = rhs.building.HasTag(shopTag);
+                if (lhsIsShop && !rhsIsShop)
                 {
                     return -1;
                 }
-                if (flag2 && !flag)
+                if (rhsIsShop && !lhsIsShop)
                 {
                     return 1;
                 }
             }
             else if (_awhPullMode == AwhPullMode.USERS_PLUS)
             {
-                bool flag3 = lhs.building.HasTag(shopTag);
-                bool flag4 = rhs.building.HasTag(shopTag);
-                if (flag3 && !flag4)
+                bool lhsIsShop = lhs.building.HasTag(shopTag);
+                bool rhsIsShop = rhs.building.HasTag(shopTag);
+                if (lhsIsShop && !rhsIsShop)
                 {
                     return 1;
                 }
-                if (flag4 && !flag3)
+                if (rhsIsShop && !lhsIsShop)
                 {
                     return -1;
                 }
