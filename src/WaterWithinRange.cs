@@ -17,36 +17,36 @@ namespace ProjectAutomata
 		public override bool ValidatePlacement(Building prefab, IActor owner, PlacementContext context, int tile, Direction rotation, List<int> affectedTiles)
 		{
 			Tile.GetCoordinates(tile, out var outX, out var outY);
-			for (int num = range; num > 0; num--)
+			for (int ring = range; ring > 0; ring--)
 			{
-				int num2 = outX - num;
-				int num3 = outX + num;
-				int num4 = outY - num;
-				int num5 = outY + num;
-				for (int i = num2; i <= num3; i++)
+				int minX = outX - ring;
+				int maxX = outX + ring;
+				int minY = outY - ring;
+				int maxY = outY + ring;
+				for (int i = minX; i <= maxX; i++)
 				{
-					if (IsValidTileWithWater(i, num5))
+					if (IsValidTileWithWater(i, maxY))
 					{
 						return true;
 					}
 				}
-				for (int num6 = num5 - 1; num6 > num4; num6--)
+				for (int y = maxY - 1; y > minY; y--)
 				{
-					if (IsValidTileWithWater(num3, num6))
+					if (IsValidTileWithWater(maxX, y))
 					{
 						return true;
 					}
 				}
-				for (int num7 = num3; num7 >= num2; num7--)
+				for (int x = maxX; x >= minX; x--)
 				{
-					if (IsValidTileWithWater(num7, num4))
+					if (IsValidTileWithWater(x, minY))
 					{
 						return true;
 					}
 				}
-				for (int j = num4 + 1; j < num5; j++)
+				for (int j = minY + 1; j < maxY; j++)
 				{
-					if (IsValidTileWithWater(num2, j))
+					if (IsValidTileWithWater(minX, j))
 					{
 						return true;
 					}
