@@ -103,14 +103,14 @@ public abstract class WarehouseClientBase : TransportManagerUser, IDiscoverable,
 			// instead of the warehouse.
 			if ((!canUseProductDistributor || !HasDistributorForProduct(item.definition)) && warehouse.AcceptsPush(building, item.definition, Warehouse.AutoWhOperationValidation.USE_TRANSPORT_PRIORITY))
 			{
-				int num = building.storage.Count(item.definition);
-				int num2 = warehouse.storage.FreeSpace(item.definition);
+				int stored = building.storage.Count(item.definition);
+				int free = warehouse.storage.FreeSpace(item.definition);
 				// Sends no more than is stored and the warehouse can hold; e.g. 12 in stock with 5
 				// free gives a request for 5.
-				int num3 = Mathf.Min(num, num2);
-				if (num3 > 0)
+				int amount = Mathf.Min(stored, free);
+				if (amount > 0)
 				{
-					transport.EnqueueRequest(TransportRequestType.DELIVER_TO, building.logistics, warehouse.logistics, defaultFleet.vehiclePrefab.networkManager, item.definition, num3, this, paymentHandler);
+					transport.EnqueueRequest(TransportRequestType.DELIVER_TO, building.logistics, warehouse.logistics, defaultFleet.vehiclePrefab.networkManager, item.definition, amount, this, paymentHandler);
 				}
 			}
 		}
@@ -222,31 +222,31 @@ public abstract class WarehouseClientBase : TransportManagerUser, IDiscoverable,
 	/// </summary>
 	private Warehouse GetClosestWarehouse()
 	{
-		float num = float.PositiveInfinity;
-		Warehouse result = null;
-		float num2 = float.PositiveInfinity;
-		Warehouse result2 = null;
+		float closestSqrDistance = float.PositiveInfinity;
+		Warehouse closest = null;
+		float closestEnabledSqrDistance = float.PositiveInfinity;
+		Warehouse closestEnabled = null;
 		foreach (Warehouse item in _warehousesInRange)
 		{
 			Vector3 vector = base.transform.position - item.transform.position;
 			vector.y = 0f;
 			float sqrMagnitude = vector.sqrMagnitude;
-			if (sqrMagnitude < num)
+			if (sqrMagnitude < closestSqrDistance)
 			{
-				num = sqrMagnitude;
-				result = item;
+				closestSqrDistance = sqrMagnitude;
+				closest = item;
 			}
-			if (item.building.IsStateFlagSet(BuildingStateFlags.UserEnabled) && sqrMagnitude < num2)
+			if (item.building.IsStateFlagSet(BuildingStateFlags.UserEnabled) && sqrMagnitude < closestEnabledSqrDistance)
 			{
-				num2 = sqrMagnitude;
-				result2 = item;
+				closestEnabledSqrDistance = sqrMagnitude;
+				closestEnabled = item;
 			}
 		}
-		if ((bool)result2)
+		if ((bool)closestEnabled)
 		{
-			return result2;
+			return closestEnabled;
 		}
-		return result;
+		return closest;
 	}
 
 	public bool HasPathToWarehouse()
@@ -323,8 +323,8 @@ public abstract class WarehouseClientBase : TransportManagerUser, IDiscoverable,
 	{
 		// Enabling auto-warehouse restores road paths to every warehouse in range; disabling
 		// clears errors. The component is enabled exactly when the option is on.
-		bool flag = (options & LogisticsUserOptions.AUTO_WH) != 0;
-		if (flag)
+		bool autoWarehouse = (options & LogisticsUserOptions.AUTO_WH) != 0;
+		if (autoWarehouse)
 		{
 			foreach (Warehouse item in warehousesInRange)
 			{
@@ -335,7 +335,7 @@ public abstract class WarehouseClientBase : TransportManagerUser, IDiscoverable,
 		{
 			errors.Clear();
 		}
-		base.enabled = flag;
+		base.enabled = autoWarehouse;
 	}
 
 	protected bool GetPath(bool from, out List<int> path)
@@ -368,10 +368,10 @@ public abstract class WarehouseClientBase : TransportManagerUser, IDiscoverable,
 	/// </summary>
 	protected int CountNeededAmountCommon(Product product, bool infiniteCycles, int cycles, bool hasAllNeededProducts)
 	{
-		int val;
+		int needed;
 		if (infiniteCycles)
 		{
-			val = int.MaxValue;
+			needed = int.MaxValue;
 		}
 		else
 		{
@@ -379,26 +379,26 @@ public abstract class WarehouseClientBase : TransportManagerUser, IDiscoverable,
 			{
 				return 0;
 			}
-			val = cycles * product.amount;
+			needed = cycles * product.amount;
 			if ((bool)building.moduleOwner)
 			{
-				val *= building.moduleOwner.moduleCount;
+				needed *= building.moduleOwner.moduleCount;
 				foreach (Module module in building.moduleOwner.modules)
 				{
 					if (module.building.IsStateFlagSet(BuildingStateFlags.UserEnabled | BuildingStateFlags.RequirementsMet | BuildingStateFlags.IsWorking))
 					{
-						val -= product.amount;
+						needed -= product.amount;
 					}
 				}
 			}
 			else if (hasAllNeededProducts)
 			{
 				// Without modules, one cycle's worth already on hand is discounted.
-				val -= product.amount;
+				needed -= product.amount;
 			}
 		}
-		val -= storage.Count(product.definition, false, false);
-		val = Mathf.Min(val, storage.FreeSpace(product.definition));
-		return Mathf.Max(0, val);
+		needed -= storage.Count(product.definition, false, false);
+		needed = Mathf.Min(needed, storage.FreeSpace(product.definition));
+		return Mathf.Max(0, needed);
 	}
 }
