@@ -14,13 +14,13 @@ namespace ProjectAutomata
 		/// </summary>
 		public DeliveryContract GenerateNewContract(Settlement settlement, ProductDefinition productDefinition = null)
 		{
-			int num = 1;
+			int amountPerRun = 1;
 			if (productDefinition == null)
 			{
 				Product product = this.GenerateProduct();
 				if (product != null)
 				{
-					num = product.amount;
+					amountPerRun = product.amount;
 					productDefinition = product.definition;
 				}
 			}
@@ -31,21 +31,21 @@ namespace ProjectAutomata
 			}
 			// Uses the first recipe only; throws if the product has none.
 			Recipe recipe = RecipeDatabase.instance.GetRecipes(productDefinition).First<Recipe>();
-			int num2 = this.RandomValue(this.durationRange);
-			float num3 = this.RandomValue(this.priceChangeRange) * (1f + ManagerBehaviour<GameParametersManager>.instance.difficulty.prices);
+			int duration = this.RandomValue(this.durationRange);
+			float priceChange = this.RandomValue(this.priceChangeRange) * (1f + ManagerBehaviour<GameParametersManager>.instance.difficulty.prices);
 			// Units = recipe runs over the duration × output per run × difficulty, floored. E.g.
 			// 120 days / 10 days per run × 2 × 1 = 24.
-			int num4 = Mathf.FloorToInt((float)((float)num2 / recipe.gameDays) * (float)num * this.RandomValue(this.contractDifficulty));
+			int amount = Mathf.FloorToInt((float)((float)duration / recipe.gameDays) * (float)amountPerRun * this.RandomValue(this.contractDifficulty));
 			float finalPrice = ManagerBehaviour<GlobalMarket>.instance.GetFinalPrice(productDefinition, null);
 			// Reward = market price × price factor × units, truncated to ulong; the penalty is a
 			// fraction of it.
-			ulong money = (ulong)(finalPrice * num3 * (float)num4);
+			ulong rewardMoney = (ulong)(finalPrice * priceChange * (float)amount);
 			// Sign 1 marks a reward, and -1 below marks the penalty.
-			ContractResult result = new ContractResult(money, 1);
-			ulong money2 = (ulong)((float)money * this.penaltyPercentage);
-			ContractResult result2 = new ContractResult(money2, -1);
-			string contractName = string.Format(this.nameTemplate, num4, productDefinition.productName, settlement.settlementName);
-			return new DeliveryContract(settlement, num2, num3, num4, settlement.buildings.contractTarget, productDefinition, result, result2, contractName);
+			ContractResult reward = new ContractResult(rewardMoney, 1);
+			ulong penaltyMoney = (ulong)((float)rewardMoney * this.penaltyPercentage);
+			ContractResult penalty = new ContractResult(penaltyMoney, -1);
+			string contractName = string.Format(this.nameTemplate, amount, productDefinition.productName, settlement.settlementName);
+			return new DeliveryContract(settlement, duration, priceChange, amount, settlement.buildings.contractTarget, productDefinition, reward, penalty, contractName);
 		}
 
 		/// <summary>
@@ -65,17 +65,17 @@ namespace ProjectAutomata
 				ContractGenerator.UnlockedCategoryChance unlockedCategoryChance = this.categoryChances.FirstOrDefault((ContractGenerator.UnlockedCategoryChance ucc) => availableCategories.Contains(ucc.category));
 				if (unlockedCategoryChance != null)
 				{
-					float num = unlockedCategoryChance.catProbabilities.Sum((ContractGenerator.CategoryChance cp) => (!availableCategories.Contains(cp.category)) ? 0f : cp.probability);
+					float probabilitySum = unlockedCategoryChance.catProbabilities.Sum((ContractGenerator.CategoryChance cp) => (!availableCategories.Contains(cp.category)) ? 0f : cp.probability);
 					// Rolls within the summed weights of available categories only, so unavailable
 					// ones never take the roll.
-					float num2 = (float)World.instance.deterministicRandom.NextDouble() * num;
+					float roll = (float)World.instance.deterministicRandom.NextDouble() * probabilitySum;
 					for (int i = 0; i < unlockedCategoryChance.catProbabilities.Length; i++)
 					{
 						ContractGenerator.CategoryChance categoryChance = unlockedCategoryChance.catProbabilities[i];
 						if (availableCategories.Contains(categoryChance.category))
 						{
-							num2 -= categoryChance.probability;
-							if (num2 < 0f)
+							roll -= categoryChance.probability;
+							if (roll < 0f)
 							{
 								selectedProductCategory = categoryChance.category;
 								break;
@@ -129,9 +129,9 @@ namespace ProjectAutomata
 		/// </summary>
 		private bool IsRecipeUnlocked(Recipe recipe)
 		{
-			int num = 0;
-			num += ((!Player.localPlayer.techTree.IsRecipeUnlocked(recipe)) ? 0 : 1);
-			if (num >= this.requiredUnlocks)
+			int unlockCount = 0;
+			unlockCount += ((!Player.localPlayer.techTree.IsRecipeUnlocked(recipe)) ? 0 : 1);
+			if (unlockCount >= this.requiredUnlocks)
 			{
 				return true;
 			}
@@ -140,8 +140,8 @@ namespace ProjectAutomata
 				while (enumerator.MoveNext())
 				{
 					AiPlayer aiPlayer = enumerator.Current;
-					num += ((!aiPlayer.techTree.IsRecipeUnlocked(recipe)) ? 0 : 1);
-					if (num >= this.requiredUnlocks)
+					unlockCount += ((!aiPlayer.techTree.IsRecipeUnlocked(recipe)) ? 0 : 1);
+					if (unlockCount >= this.requiredUnlocks)
 					{
 						return true;
 					}
