@@ -58,12 +58,12 @@ namespace ProjectAutomata
 			{
 				return 0;
 			}
-			int num = 0;
+			int totalCapacity = 0;
 			foreach (Building building in housePrefabs)
 			{
-				num += tier.houseCapacityPerTile * building.topology.area;
+				totalCapacity += tier.houseCapacityPerTile * building.topology.area;
 			}
-			return Mathf.RoundToInt((float)num / (float)housePrefabs.Count);
+			return Mathf.RoundToInt((float)totalCapacity / (float)housePrefabs.Count);
 		}
 
 		/// <summary>
@@ -103,43 +103,43 @@ namespace ProjectAutomata
 		{
 			this._tierToPrefabs.Clear();
 			List<SettlementResidentialPrefabCollection> assets = GameData.instance.GetAssets<SettlementResidentialPrefabCollection>(null);
-			SettlementTier settlementTier = null;
+			SettlementTier highestTier = null;
 			foreach (SettlementResidentialPrefabCollection settlementResidentialPrefabCollection in assets)
 			{
 				if (!(settlementResidentialPrefabCollection.type != this))
 				{
-					foreach (SettlementTier settlementTier2 in settlementResidentialPrefabCollection.tiers)
+					foreach (SettlementTier tier in settlementResidentialPrefabCollection.tiers)
 					{
 						// GetSafe creates the list on first use, so several collections for one
 						// tier add up.
-						this._tierToPrefabs.GetSafe(settlementTier2, null).AddRange(settlementResidentialPrefabCollection.prefabs);
+						this._tierToPrefabs.GetSafe(tier, null).AddRange(settlementResidentialPrefabCollection.prefabs);
 						// Tracks the highest tier seen, whose prefabs fill in higher tiers below.
-						if (settlementTier == null || settlementTier2.tierId > settlementTier.tierId)
+						if (highestTier == null || tier.tierId > highestTier.tierId)
 						{
-							settlementTier = settlementTier2;
+							highestTier = tier;
 						}
 					}
 				}
 			}
 			ListPool<SettlementResidentialPrefabCollection>.Return(assets);
-			// Throws if no collection matches this type, since settlementTier stays null.
-			List<Building> list = this._tierToPrefabs[settlementTier];
-			foreach (SettlementTier settlementTier3 in GameData.instance.GetAssetsRO(typeof(SettlementTier)))
+			// Throws if no collection matches this type, since highestTier stays null.
+			List<Building> highestTierPrefabs = this._tierToPrefabs[highestTier];
+			foreach (SettlementTier tier in GameData.instance.GetAssetsRO(typeof(SettlementTier)))
 			{
-				if (!this._tierToPrefabs.ContainsKey(settlementTier3))
+				if (!this._tierToPrefabs.ContainsKey(tier))
 				{
 					// A gap at or below the highest covered tier is a data error and is only
 					// logged; the tier stays unmapped and GetHousePrefabs returns null for it.
-					if (settlementTier3.tierId <= settlementTier.tierId)
+					if (tier.tierId <= highestTier.tierId)
 					{
 						// The logged ID is tierId + 1, so it reads one-based.
-						Debug.LogError(string.Format("Collection for {0} tier ID {1} not found.", this.settlementTypeName, settlementTier3.tierId + 1));
+						Debug.LogError(string.Format("Collection for {0} tier ID {1} not found.", this.settlementTypeName, tier.tierId + 1));
 					}
 					else
 					{
 						// Each higher tier gets its own copy, so later edits to one tier's list
 						// leave the others untouched.
-						this._tierToPrefabs[settlementTier3] = new List<Building>(list);
+						this._tierToPrefabs[tier] = new List<Building>(highestTierPrefabs);
 					}
 				}
 			}
