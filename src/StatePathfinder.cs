@@ -126,17 +126,17 @@ namespace ProjectAutomata
 			HashSet<RegionConnection> hashSet = HashSetPool<RegionConnection>.Get();
 			foreach (RegionConnection connection in _connections)
 			{
-				bool flag = false;
+				bool hasRemovedTile = false;
 				foreach (int removedTile in obj.removedTiles)
 				{
 					if (connection.tiles.Contains(removedTile))
 					{
-						flag = true;
+						hasRemovedTile = true;
 						hashSet.Add(connection);
 						break;
 					}
 				}
-				if (flag)
+				if (hasRemovedTile)
 				{
 					continue;
 				}
@@ -198,9 +198,9 @@ namespace ProjectAutomata
 		private void Update()
 		{
 			// Iterates backwards so RemoveAt does not skip entries.
-			for (int num = _ongoingRebuilds.Count - 1; num >= 0; num--)
+			for (int i = _ongoingRebuilds.Count - 1; i >= 0; i--)
 			{
-				RegionConnection regionConnection = _ongoingRebuilds[num];
+				RegionConnection regionConnection = _ongoingRebuilds[i];
 				if (regionConnection.scheduled)
 				{
 					continue;
@@ -209,18 +209,18 @@ namespace ProjectAutomata
 				{
 					// Tiers are captured before placement and written back after it, so building
 					// the road keeps existing road tiers.
-					List<byte> list = ListPool<byte>.Get();
+					List<byte> tiers = ListPool<byte>.Get();
 					TierModule module = network.realityLayer.GetModule<TierModule>();
 					foreach (int tile in regionConnection.path.tiles)
 					{
-						list.Add(module.GetTier(tile));
+						tiers.Add(module.GetTier(tile));
 					}
 					string errorMessage = null;
 					if (regionConnection.path.wasFound && ConnectivityUtils.PlacePathAndValidate(network.realityLayer, regionConnection.path.tiles, out errorMessage, State.instance, null))
 					{
-						for (int j = 0; j < list.Count; j++)
+						for (int j = 0; j < tiers.Count; j++)
 						{
-							module.SetTier(regionConnection.path.tiles[j], list[j]);
+							module.SetTier(regionConnection.path.tiles[j], tiers[j]);
 						}
 						// The State's roads must work in both directions.
 						network.realityLayer.MakePathTwoWay(regionConnection.path.tiles, null);
@@ -233,8 +233,8 @@ namespace ProjectAutomata
 						// Retried after the day countdown in OnDayEnd.
 						_failedRebuilds.Add(regionConnection);
 					}
-					ListPool<byte>.Return(list);
-					_ongoingRebuilds.RemoveAt(num);
+					ListPool<byte>.Return(tiers);
+					_ongoingRebuilds.RemoveAt(i);
 				}
 				else if (regionConnection.existingPathTo != null && regionConnection.existingPathFrom != null && regionConnection.existingPathTo.isReady && regionConnection.existingPathFrom.isReady)
 				{
@@ -243,7 +243,7 @@ namespace ProjectAutomata
 						regionConnection.tiles.Clear();
 						Utils.AddRange(regionConnection.tiles, regionConnection.existingPathTo.tiles);
 						Utils.AddRange(regionConnection.tiles, regionConnection.existingPathFrom.tiles);
-						_ongoingRebuilds.RemoveAt(num);
+						_ongoingRebuilds.RemoveAt(i);
 					}
 					else
 					{
@@ -258,7 +258,7 @@ namespace ProjectAutomata
 				else if (regionConnection.path == null && regionConnection.existingPathFrom == null && regionConnection.existingPathTo == null)
 				{
 					Debug.LogError("Non scheduled region connection found in ongoing rebuilds. Removing");
-					_ongoingRebuilds.RemoveAt(num);
+					_ongoingRebuilds.RemoveAt(i);
 				}
 			}
 		}
