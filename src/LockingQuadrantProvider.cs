@@ -21,39 +21,39 @@ public class LockingQuadrantProvider
 	public byte GetQuadrantsFlat(Vector3 pos)
 	{
 		Int2 coordinates = Tile.GetCoordinates(pos);
-		float num = pos.x - (float)coordinates.x;
-		float num2 = pos.z - (float)coordinates.y;
-		if ((double)num < 0.0 && (double)num2 > 0.0)
+		float dx = pos.x - (float)coordinates.x;
+		float dz = pos.z - (float)coordinates.y;
+		if ((double)dx < 0.0 && (double)dz > 0.0)
 		{
 			return 4;
 		}
-		if ((double)num > 0.0 && (double)num2 > 0.0)
+		if ((double)dx > 0.0 && (double)dz > 0.0)
 		{
 			return 8;
 		}
-		if ((double)num < 0.0 && (double)num2 < 0.0)
+		if ((double)dx < 0.0 && (double)dz < 0.0)
 		{
 			return 1;
 		}
-		if ((double)num > 0.0 && (double)num2 < 0.0)
+		if ((double)dx > 0.0 && (double)dz < 0.0)
 		{
 			return 2;
 		}
 		// On a quadrant border both neighbours are returned, e.g. exactly on the x line below
 		// gives 1|2 = 3.
-		if ((double)num == 0.0 && (double)num2 < 0.0)
+		if ((double)dx == 0.0 && (double)dz < 0.0)
 		{
 			return 3;
 		}
-		if ((double)num == 0.0 && (double)num2 > 0.0)
+		if ((double)dx == 0.0 && (double)dz > 0.0)
 		{
 			return 12;
 		}
-		if ((double)num < 0.0 && (double)num2 == 0.0)
+		if ((double)dx < 0.0 && (double)dz == 0.0)
 		{
 			return 5;
 		}
-		if ((double)num > 0.0 && (double)num2 == 0.0)
+		if ((double)dx > 0.0 && (double)dz == 0.0)
 		{
 			return 10;
 		}
