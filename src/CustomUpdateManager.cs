@@ -50,23 +50,23 @@ namespace ProjectAutomata
 		{
 			// The keys are copied first because an update callback may register a new type, and
 			// that would change the dictionary while it is being iterated.
-			List<Type> list = ListPool<Type>.Get();
+			List<Type> types = ListPool<Type>.Get();
 			foreach (Type key in _updatables.Keys)
 			{
-				list.Add(key);
+				types.Add(key);
 			}
-			foreach (Type item in list)
+			foreach (Type type in types)
 			{
-				List<ICustomUpdateble> list2 = _updatables[item];
-				for (int i = 0; i < list2.Count; i++)
+				List<ICustomUpdateble> updatables = _updatables[type];
+				for (int i = 0; i < updatables.Count; i++)
 				{
-					ICustomUpdateble customUpdateble = list2[i];
+					ICustomUpdateble customUpdateble = updatables[i];
 					try
 					{
 						// The cast uses Unity's null check, so a destroyed component counts as
 						// null even though the C# reference is still set.
-						bool flag = (UnityEngine.Object)(object)customUpdateble == null;
-						if (!flag && customUpdateble.isActiveAndEnabled)
+						bool isNull = (UnityEngine.Object)(object)customUpdateble == null;
+						if (!isNull && customUpdateble.isActiveAndEnabled)
 						{
 							customUpdateble.CustomUpdate();
 							continue;
@@ -74,7 +74,7 @@ namespace ProjectAutomata
 						_updatableLookup.Remove(customUpdateble);
 						// This is a swap-remove, so order within a type is not kept; i-- makes the
 						// element moved into this slot get visited next.
-						list2.RemoveAtUnsorted(i--);
+						updatables.RemoveAtUnsorted(i--);
 					}
 					catch (Exception exception)
 					{
@@ -84,32 +84,32 @@ namespace ProjectAutomata
 					}
 				}
 			}
-			ListPool<Type>.Return(list);
+			ListPool<Type>.Return(types);
 		}
 
 		private void LateUpdate()
 		{
-			List<Type> list = ListPool<Type>.Get();
+			List<Type> types = ListPool<Type>.Get();
 			foreach (Type key in _lateUpdatables.Keys)
 			{
-				list.Add(key);
+				types.Add(key);
 			}
-			foreach (Type item in list)
+			foreach (Type type in types)
 			{
-				List<ICustomLateUpdatable> list2 = _lateUpdatables[item];
-				for (int i = 0; i < list2.Count; i++)
+				List<ICustomLateUpdatable> lateUpdatables = _lateUpdatables[type];
+				for (int i = 0; i < lateUpdatables.Count; i++)
 				{
-					ICustomLateUpdatable customLateUpdatable = list2[i];
+					ICustomLateUpdatable customLateUpdatable = lateUpdatables[i];
 					try
 					{
-						bool flag = (UnityEngine.Object)(object)customLateUpdatable == null;
-						if (!flag && customLateUpdatable.isActiveAndEnabled)
+						bool isNull = (UnityEngine.Object)(object)customLateUpdatable == null;
+						if (!isNull && customLateUpdatable.isActiveAndEnabled)
 						{
 							customLateUpdatable.CustomLateUpdate();
 							continue;
 						}
 						_lateUpdatableLookup.Remove(customLateUpdatable);
-						list2.RemoveAtUnsorted(i--);
+						lateUpdatables.RemoveAtUnsorted(i--);
 					}
 					catch (Exception exception)
 					{
@@ -117,7 +117,7 @@ namespace ProjectAutomata
 					}
 				}
 			}
-			ListPool<Type>.Return(list);
+			ListPool<Type>.Return(types);
 		}
 	}
 }
