@@ -58,9 +58,9 @@ namespace ProjectAutomata
 					WorldData.ExportedResource exportedResource = resources[i];
 					if (!dictionary.TryGetValue(exportedResource.prefab, out List<int> value))
 					{
-						List<int> obj = new List<int>();
-						obj.Add(exportedResource.tile);
-						value = obj;
+						List<int> tiles = new List<int>();
+						tiles.Add(exportedResource.tile);
+						value = tiles;
 						dictionary.Add(exportedResource.prefab, value);
 					}
 					else
@@ -83,8 +83,8 @@ namespace ProjectAutomata
 				{
 					ExportedResourceModel exportedResourceModel = array[i];
 					ResourceNode prefab = ContentCreationUtil.ResolveGameDataAsset<ResourceNode>(exportedResourceModel.prefab);
-					int[] array2 = WorldDataSerializer.UnPack<int[]>(exportedResourceModel.tiles);
-					foreach (int tile in array2)
+					int[] tiles = WorldDataSerializer.UnPack<int[]>(exportedResourceModel.tiles);
+					foreach (int tile in tiles)
 					{
 						list.Add(new WorldData.ExportedResource
 						{
@@ -381,7 +381,7 @@ namespace ProjectAutomata
 			WorldDataModel worldDataModel = WorldDataModel.FromRuntimeType(worldData);
 			JsonSerializer jsonSerializer = CreateSerializer();
 			using Stream stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
-			using LZ4.LZ4Stream stream2 = new LZ4.LZ4Stream(stream, CompressionMode.Compress);
+			using LZ4.LZ4Stream lz4Stream = new LZ4.LZ4Stream(stream, CompressionMode.Compress);
 			using StreamWriter textWriter = new StreamWriter(stream);
 			jsonSerializer.Serialize(textWriter, worldDataModel);
 		}
@@ -390,11 +390,11 @@ namespace ProjectAutomata
 		{
 			JsonSerializer jsonSerializer = CreateSerializer();
 			using Stream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
-			using LZ4.LZ4Stream stream2 = new LZ4.LZ4Stream(stream, CompressionMode.Decompress);
+			using LZ4.LZ4Stream lz4Stream = new LZ4.LZ4Stream(stream, CompressionMode.Decompress);
 			using StreamReader reader = new StreamReader(stream);
-			using JsonTextReader reader2 = new JsonTextReader(reader);
-			WorldDataModel obj = jsonSerializer.Deserialize<WorldDataModel>(reader2);
-			obj.Populate(data);
+			using JsonTextReader jsonReader = new JsonTextReader(reader);
+			WorldDataModel worldDataModel = jsonSerializer.Deserialize<WorldDataModel>(jsonReader);
+			worldDataModel.Populate(data);
 		}
 
 		private static JsonSerializer CreateSerializer()
@@ -434,8 +434,8 @@ namespace ProjectAutomata
 			BinaryFormatter binaryFormatter = new BinaryFormatter();
 			byte[] buffer = Convert.FromBase64String(raw);
 			using Stream stream = new MemoryStream(buffer);
-			using Stream stream2 = new LZ4.LZ4Stream(stream, CompressionMode.Decompress, LZ4.LZ4StreamFlags.HighCompression);
-			return (T)binaryFormatter.Deserialize(stream2);
+			using Stream lz4Stream = new LZ4.LZ4Stream(stream, CompressionMode.Decompress, LZ4.LZ4StreamFlags.HighCompression);
+			return (T)binaryFormatter.Deserialize(lz4Stream);
 		}
 	}
 }
