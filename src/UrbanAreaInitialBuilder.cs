@@ -33,10 +33,10 @@ namespace ProjectAutomata
 			List<Building> initialBuildings = base.settlement.type.initialBuildings;
 			// The deterministic random start rotates the build order; every building is still
 			// requested once.
-			int num = World.instance.deterministicRandom.Next(0, initialBuildings.Count);
+			int startOffset = World.instance.deterministicRandom.Next(0, initialBuildings.Count);
 			for (int i = 0; i < initialBuildings.Count; i++)
 			{
-				Building toBuild = initialBuildings[(i + num) % initialBuildings.Count];
+				Building toBuild = initialBuildings[(i + startOffset) % initialBuildings.Count];
 				buildingQueue.RequestBuilding(toBuild, base.settlement.placementContext, null);
 			}
 		}
@@ -50,25 +50,25 @@ namespace ProjectAutomata
 				// Each tier covers the population between its own threshold and the next tier's,
 				// or int.MaxValue for the last tier.
 				int tierThreshold = base.settlement.growth.GetTierThreshold(setTier);
-				int num = (!setTier.nextTier) ? int.MaxValue : base.settlement.growth.GetTierThreshold(setTier.nextTier);
-				int number = base.settlement.population;
-				number = Mathf.Min(number, num);
-				number -= tierThreshold;
+				int nextThreshold = (!setTier.nextTier) ? int.MaxValue : base.settlement.growth.GetTierThreshold(setTier.nextTier);
+				int tierPopulation = base.settlement.population;
+				tierPopulation = Mathf.Min(tierPopulation, nextThreshold);
+				tierPopulation -= tierThreshold;
 				int average = base.settlement.type.GetAverageHouseCapacity(setTier);
-				int number2 = average;
+				int capacityPerHouse = average;
 				// When a tier's capacity exceeds the previous tier's, only the difference in
 				// average house capacity counts per house. With averages 4000 and 2000 and a share
 				// of 5000, the count is ceil(5000 / 2000) = 3.
 				if (setTier.previousTier && setTier.houseCapacityPerTile > setTier.previousTier.houseCapacityPerTile)
 				{
-					int average2 = base.settlement.type.GetAverageHouseCapacity(setTier.previousTier);
-					number2 -= average2;
+					int previousAverage = base.settlement.type.GetAverageHouseCapacity(setTier.previousTier);
+					capacityPerHouse -= previousAverage;
 				}
-				int houseCount = Mathf.CeilToInt((float)number / (float)number2);
+				int houseCount = Mathf.CeilToInt((float)tierPopulation / (float)capacityPerHouse);
 				// ExpandUrbanArea throws unless houseCount is positive.
 				this.urbanPlanner.ExpandUrbanArea(houseCount, setTier);
 				// Stops at the first tier whose upper threshold the population doesn't exceed.
-				if (base.settlement.population <= num)
+				if (base.settlement.population <= nextThreshold)
 				{
 					break;
 				}
