@@ -50,13 +50,13 @@ public class ShopWarehouseClient : WarehouseClientBase, IWarehousePullPredictor
 			Product.Return(neededProduct);
 		}
 		_neededProducts.Clear();
-		foreach (ProductDefinition item in shop.sold)
+		foreach (ProductDefinition soldProduct in shop.sold)
 		{
 			// Demand depends on the warehouse owner, and that owner is null when no warehouse is
 			// linked.
-			int demand = shop.GetDemand(item, warehouseOwner);
-			Product item2 = Product.Create(item, demand);
-			_neededProducts.Add(item2);
+			int demand = shop.GetDemand(soldProduct, warehouseOwner);
+			Product neededProduct = Product.Create(soldProduct, demand);
+			_neededProducts.Add(neededProduct);
 		}
 	}
 
