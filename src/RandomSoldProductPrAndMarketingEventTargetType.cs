@@ -54,9 +54,9 @@ namespace ProjectAutomata
 				ListPool<ProductDefinition>.Return(list);
 				return null;
 			}
-			ProductDefinition productDefinition2 = list[seed % list.Count];
+			ProductDefinition pickedProduct = list[seed % list.Count];
 			ListPool<ProductDefinition>.Return(list);
-			return productDefinition2;
+			return pickedProduct;
 		}
 
 		private bool IsProductResearched(ProductDefinition product)
