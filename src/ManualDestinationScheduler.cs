@@ -46,8 +46,8 @@ public class ManualDestinationScheduler
 		{
 			// Starts one past the last dispatched slot and wraps around. With 4 slots and last
 			// index 2, it checks 3, 0, 1, 2.
-			int num = (_lastDispatchedSlotIndex + 1 + i) % slots.Count;
-			ManualDestinationSlot manualDestinationSlot = slots[num];
+			int slotIndex = (_lastDispatchedSlotIndex + 1 + i) % slots.Count;
+			ManualDestinationSlot manualDestinationSlot = slots[slotIndex];
 			// Skips slots that have nothing to send right now, so a slot with an empty source
 			// never blocks the rotation.
 			if (!manualDestinationSlot.hasValidDestinationAndProduct || manualDestinationSlot.paused || _destinationManager.storage.Count(manualDestinationSlot.product) == 0)
@@ -75,22 +75,22 @@ public class ManualDestinationScheduler
 	{
 		nextSlot = null;
 		// A product with no stored cursor starts at -1, so its first search begins at slot 0.
-		if (!_productToSlotIndex.TryGetValue(product, out var value))
+		if (!_productToSlotIndex.TryGetValue(product, out var slotIndex))
 		{
-			value = -1;
+			slotIndex = -1;
 		}
 		for (int i = 0; i < slots.Count; i++)
 		{
-			value = (value + 1) % slots.Count;
-			nextSlot = slots[value];
+			slotIndex = (slotIndex + 1) % slots.Count;
+			nextSlot = slots[slotIndex];
 			// Matches on product, destination and pause state only. Stock was already checked by
 			// the caller for this product.
 			if (!(nextSlot.product != product) && (bool)nextSlot.destination && !nextSlot.paused)
 			{
 				// Both cursors advance together, so the next call starts after this slot and waits
 				// on its requests.
-				_productToSlotIndex[nextSlot.product] = value;
-				_lastDispatchedSlotIndex = value;
+				_productToSlotIndex[nextSlot.product] = slotIndex;
+				_lastDispatchedSlotIndex = slotIndex;
 				return true;
 			}
 		}
