@@ -36,12 +36,12 @@ namespace ProjectAutomata
 		{
 			foreach (Region region in regions)
 			{
-				int num = 0;
+				int countInRegion = 0;
 				foreach (Building item in owner.buildings.Filter(prefab))
 				{
 					// Fails once the existing count in a region reaches maxAmount. With maxAmount
 					// 2, the second existing building blocks a third.
-					if (object.ReferenceEquals(item.region, region) && ++num >= maxAmount)
+					if (object.ReferenceEquals(item.region, region) && ++countInRegion >= maxAmount)
 					{
 						return false;
 					}
