@@ -64,8 +64,8 @@ namespace ProjectAutomata
 			// The formula result is rounded to the nearest integer before comparing. For example,
 			// 4.5 rounds to 4 under Mathf.RoundToInt's banker's rounding, which fails a distance
 			// of 5.
-			int num = Mathf.RoundToInt((float)distanceFormula.Evaluate(arguments));
-			return num >= distance;
+			int roundedDistance = Mathf.RoundToInt((float)distanceFormula.Evaluate(arguments));
+			return roundedDistance >= distance;
 		}
 	}
 }
