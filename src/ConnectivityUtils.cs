@@ -92,7 +92,7 @@ namespace ProjectAutomata
         for (int index = 0; index < tiles.Count; ++index)
         {
           int tile = tiles[index];
-          byte val1 = (byte) tier;
+          byte newTier = (byte) tier;
           if ((bool) (UnityEngine.Object) component && layer.At(tile, false))
           {
             // Another owner's path can never have its tier lowered by this placement, whatever the
@@ -100,9 +100,9 @@ namespace ProjectAutomata
             if ((object) owner != (object) layer.GetOwner(tile))
               replaceOnlyIfBetterTier = true;
             if (replaceOnlyIfBetterTier)
-              val1 = (byte) UnityEngine.Mathf.Max((int) val1, (int) component.GetTier(tile));
+              newTier = (byte) UnityEngine.Mathf.Max((int) newTier, (int) component.GetTier(tile));
           }
-          tiers[index] = val1;
+          tiers[index] = newTier;
         }
       }
       layer.PlacePath(tiles, owner, connectivities, tiers);
@@ -116,10 +116,10 @@ namespace ProjectAutomata
       int[] tiers = null)
     {
       // tiers must not be null here despite its default; each int is truncated to a byte.
-      byte[] tiers1 = new byte[tiers.Length];
+      byte[] byteTiers = new byte[tiers.Length];
       for (int index = 0; index < tiers.Length; ++index)
-        tiers1[index] = (byte) tiers[index];
-      layer.PlacePath(tiles, owner, connectivities, tiers1);
+        byteTiers[index] = (byte) tiers[index];
+      layer.PlacePath(tiles, owner, connectivities, byteTiers);
     }
 
     public static void PlacePath(
