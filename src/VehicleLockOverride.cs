@@ -125,12 +125,12 @@ public class VehicleLockOverride : VehicleBehaviour, IVehicleMainThreadUpdate
 		}
 		// Outside the driven range, inside a tunnel, or off the reality layer, the vehicle stops
 		// reserving.
-		bool flag = currentPathIndex >= _tilePathStart && currentPathIndex <= _tilePathEnd && !vehicle.mover.isInTunnel && !_reality.At(newTile, false);
-		bool flag2 = false;
-		bool flag3 = false;
-		if (!flag)
+		bool stopReserving = currentPathIndex >= _tilePathStart && currentPathIndex <= _tilePathEnd && !vehicle.mover.isInTunnel && !_reality.At(newTile, false);
+		bool wrongWay = false;
+		bool idleTooLong = false;
+		if (!stopReserving)
 		{
-			int num = 0;
+			int lookAhead = 0;
 			// The final path entry has no following step, so no look-ahead is done there.
 			if (currentPathIndex < lockInfo.Count - 1)
 			{
@@ -139,46 +139,46 @@ public class VehicleLockOverride : VehicleBehaviour, IVehicleMainThreadUpdate
 				// Direction 0 on a one-way tile makes the check use the next path entry.
 				if (_oneWayModule.IsOneWayTile(newTile, (int)layer) && _oneWayModule.GetOneWayDirection(newTile, (int)layer) == 0)
 				{
-					num = 1;
+					lookAhead = 1;
 				}
 			}
-			int num2 = currentPathIndex + num;
-			LockInfo lockInfo3 = lockInfo[num2];
-			int tile = lockInfo3.tile;
+			int checkIndex = currentPathIndex + lookAhead;
+			LockInfo checkLock = lockInfo[checkIndex];
+			int tile = checkLock.tile;
 			// At the path end the current entry serves as the comparison tile.
-			LockInfo lockInfo2 = ((num2 >= lockInfo.Count - 1) ? lockInfo[currentPathIndex] : lockInfo[num2 + 1]);
-			int tile2 = lockInfo2.tile;
-			if (tile != tile2 && _oneWayModule.IsOneWayTile(tile2, (int)lockInfo2.layer))
+			LockInfo nextLock = ((checkIndex >= lockInfo.Count - 1) ? lockInfo[currentPathIndex] : lockInfo[checkIndex + 1]);
+			int nextTile = nextLock.tile;
+			if (tile != nextTile && _oneWayModule.IsOneWayTile(nextTile, (int)nextLock.layer))
 			{
-				byte oneWayDirection = _oneWayModule.GetOneWayDirection(tile2, (int)lockInfo2.layer);
+				byte oneWayDirection = _oneWayModule.GetOneWayDirection(nextTile, (int)nextLock.layer);
 				// A set bit for the direction back toward the previous tile marks driving against
 				// the one-way flow.
-				flag2 = (oneWayDirection & (1 << (int)Tile.GetDirection(tile2, tile))) != 0;
+				wrongWay = (oneWayDirection & (1 << (int)Tile.GetDirection(nextTile, tile))) != 0;
 			}
-			if (!flag2)
+			if (!wrongWay)
 			{
 				// Vehicles stuck longer than the idle limit stop reserving so they cannot block
 				// others forever.
-				flag3 = _heatmap.GetIdleTime(lastTile) > _maxIdleSeconds;
-				if (!flag3)
+				idleTooLong = _heatmap.GetIdleTime(lastTile) > _maxIdleSeconds;
+				if (!idleTooLong)
 				{
 					// The scan is capped at the path length so it never indexes past the end.
-					int num3 = Mathf.Min(currentPathIndex + ManagerBehaviour<TrafficManager>.instance.lockAheadAmount, lockInfo.Count);
-					for (int i = currentPathIndex; i < num3; i++)
+					int scanEnd = Mathf.Min(currentPathIndex + ManagerBehaviour<TrafficManager>.instance.lockAheadAmount, lockInfo.Count);
+					for (int i = currentPathIndex; i < scanEnd; i++)
 					{
 						DriveLaneSide chosenLane = GetChosenLane(lockInfo, i);
 						DriveLaneSide requiredLane = GetRequiredLane(lockInfo, i, chosenLane);
 						// Intersections are skipped since lane side has no meaning there.
 						if (!_reality.IsIntersection(lockInfo[i].tile) && chosenLane != DriveLaneSide.NONE && requiredLane != chosenLane)
 						{
-							flag2 = true;
+							wrongWay = true;
 							break;
 						}
 					}
 				}
 			}
 		}
-		if (flag || flag2 || flag3)
+		if (stopReserving || wrongWay || idleTooLong)
 		{
 			SetDisableLocking(value: true);
 			// The idle timer is reset so the next vehicle on this tile starts counting from zero.
@@ -195,11 +195,11 @@ public class VehicleLockOverride : VehicleBehaviour, IVehicleMainThreadUpdate
 			return _defaultLane;
 		}
 		int tile = lockInfo[lockIndex - 1].tile;
-		LockInfo lockInfo2 = lockInfo[lockIndex];
-		byte direction = Tile.GetDirection(tile, lockInfo2.tile);
-		int num = direction << 4;
-		lockInfo2 = lockInfo[lockIndex];
-		byte key = (byte)(num | lockInfo2.quadrants);
+		LockInfo lockEntry = lockInfo[lockIndex];
+		byte direction = Tile.GetDirection(tile, lockEntry.tile);
+		int directionBits = direction << 4;
+		lockEntry = lockInfo[lockIndex];
+		byte key = (byte)(directionBits | lockEntry.quadrants);
 		if (!_laneMap.TryGetValue(key, out var value))
 		{
 			return DriveLaneSide.NONE;
