@@ -116,12 +116,12 @@ namespace ProjectAutomata
 		{
 			if (infiniteSlots)
 			{
-				for (int num = _slots.Count - 1; num >= 0; num--)
+				for (int i = _slots.Count - 1; i >= 0; i--)
 				{
-					ManualDestinationSlot manualDestinationSlot = _slots[num];
+					ManualDestinationSlot manualDestinationSlot = _slots[i];
 					if (!manualDestinationSlot.destination)
 					{
-						RemoveSlot(num);
+						RemoveSlot(i);
 					}
 				}
 				InsertNewSlot();
@@ -129,9 +129,9 @@ namespace ProjectAutomata
 			else
 			{
 				UpdateSlotsNewOnly();
-				for (int num2 = _slots.Count - 1; num2 >= _slotCount; num2--)
+				for (int i = _slots.Count - 1; i >= _slotCount; i--)
 				{
-					RemoveSlot(num2);
+					RemoveSlot(i);
 				}
 			}
 		}
@@ -161,9 +161,9 @@ namespace ProjectAutomata
 
 		public void ClearAllSlots()
 		{
-			for (int num = _slots.Count - 1; num >= 0; num--)
+			for (int i = _slots.Count - 1; i >= 0; i--)
 			{
-				ManualDestinationSlot slot = _slots[num];
+				ManualDestinationSlot slot = _slots[i];
 				ClearSlot(slot);
 			}
 		}
@@ -230,10 +230,10 @@ namespace ProjectAutomata
 
 		private void RemoveSlot(ManualDestinationSlot slot)
 		{
-			int num = _slots.IndexOf(slot);
-			if (num >= 0)
+			int index = _slots.IndexOf(slot);
+			if (index >= 0)
 			{
-				RemoveSlot(num);
+				RemoveSlot(index);
 			}
 		}
 
@@ -422,9 +422,9 @@ namespace ProjectAutomata
 
 		public void CancelSlotRequests(ManualDestinationSlot slot, BuildingTransportManager transportManager)
 		{
-			for (int num = slot.activeRequests.Count - 1; num >= 0; num--)
+			for (int i = slot.activeRequests.Count - 1; i >= 0; i--)
 			{
-				CancelRequest(slot.activeRequests[num], slot, transportManager);
+				CancelRequest(slot.activeRequests[i], slot, transportManager);
 			}
 		}
 
@@ -441,11 +441,11 @@ namespace ProjectAutomata
 			}
 			if ((bool)destination.building.manualDestinations)
 			{
-				foreach (ManualDestinationSource source2 in destination.building.manualDestinations.sources)
+				foreach (ManualDestinationSource destinationSource in destination.building.manualDestinations.sources)
 				{
-					if ((UnityEngine.Object)source2.building.prefab == (UnityEngine.Object)source.building.prefab)
+					if ((UnityEngine.Object)destinationSource.building.prefab == (UnityEngine.Object)source.building.prefab)
 					{
-						return source2.logistics;
+						return destinationSource.logistics;
 					}
 				}
 			}
@@ -500,37 +500,37 @@ namespace ProjectAutomata
 		{
 			BuildingTransportManager transportForSlot = GetTransportForSlot(slot);
 			int vehicleCapacityForNetwork = transportForSlot.GetVehicleCapacityForNetwork(GetNetworkForSlot(slot), slot.product);
-			int num = Mathf.Max(slot.origin.productStorage.Count(slot.product) - slot.minStoredAtSource, 0);
+			int available = Mathf.Max(slot.origin.productStorage.Count(slot.product) - slot.minStoredAtSource, 0);
 			IProductStorage storage = slot.destination.storage;
-			int num2 = storage.FreeSpace(slot.product, false, true, building.GetOwner());
+			int room = storage.FreeSpace(slot.product, false, true, building.GetOwner());
 			int maxAccepted = storage.GetMaxAccepted(slot.product);
 			if (maxAccepted > 0)
 			{
 				// With a per-product cap, room is the cap minus what is already held (slots minus
 				// free space), floored at 0. Example: cap 30, 40 slots, 25 free: 30 - 15 = 15, so
 				// room drops from 25 to 15.
-				int num3 = Mathf.Max(maxAccepted - (storage.GetSlots(slot.product) - num2), 0);
-				num2 = Math.Min(num2, num3);
+				int roomUnderCap = Mathf.Max(maxAccepted - (storage.GetSlots(slot.product) - room), 0);
+				room = Math.Min(room, roomUnderCap);
 			}
 			if (TryGetContractForSlot(slot, out Contract contractInProgress))
 			{
 				// Remaining contract need is amount minus delivered plus reserved, never below 0.
 				// Vehicle capacity is lowered too, so a full-wait slot can still ship the last
 				// partial load of a contract instead of waiting forever.
-				num2 = Mathf.Min(num2, Mathf.Max(0, contractInProgress.amount - (contractInProgress.delivered + contractInProgress.reserved)));
-				vehicleCapacityForNetwork = Mathf.Min(vehicleCapacityForNetwork, num2);
+				room = Mathf.Min(room, Mathf.Max(0, contractInProgress.amount - (contractInProgress.delivered + contractInProgress.reserved)));
+				vehicleCapacityForNetwork = Mathf.Min(vehicleCapacityForNetwork, room);
 			}
 			if (TryGetEventForSlot(slot, out DynamicWorldEvent worldEvent))
 			{
-				num2 = Mathf.Min(num2, worldEvent.NeededProductAmount(slot.product));
+				room = Mathf.Min(room, worldEvent.NeededProductAmount(slot.product));
 			}
-			int num4 = Mathf.Min(vehicleCapacityForNetwork, num);
-			num4 = Mathf.Min(num4, num2);
-			if (slot.waitTillVehicleFull && num4 < vehicleCapacityForNetwork)
+			int amount = Mathf.Min(vehicleCapacityForNetwork, available);
+			amount = Mathf.Min(amount, room);
+			if (slot.waitTillVehicleFull && amount < vehicleCapacityForNetwork)
 			{
 				return 0;
 			}
-			return num4;
+			return amount;
 		}
 
 		private bool TryGetEventForSlot(ManualDestinationSlot slot, out DynamicWorldEvent worldEvent)
@@ -538,17 +538,17 @@ namespace ProjectAutomata
 			IWorldEventAgent worldEvents = building.buildingOwner.worldEvents;
 			foreach (DynamicWorldEvent activeDynamicEvent in worldEvents.GetActiveDynamicEvents())
 			{
-				bool flag = false;
+				bool targetsProduct = false;
 				if (!activeDynamicEvent.completed)
 				{
 					ProductTargetDynamicEventObjective objective = activeDynamicEvent.GetObjective<ProductTargetDynamicEventObjective>();
 					if ((UnityEngine.Object)objective != (UnityEngine.Object)null)
 					{
 						ObjectiveProductTarget filter = null;
-						flag = objective.FilterProduct(slot.product, out filter);
+						targetsProduct = objective.FilterProduct(slot.product, out filter);
 					}
 				}
-				if (!flag)
+				if (!targetsProduct)
 				{
 					continue;
 				}
@@ -751,14 +751,14 @@ namespace ProjectAutomata
 		/// </summary>
 		private void OnBuildingDestroyed(Building building)
 		{
-			for (int num = _slots.Count - 1; num >= 0; num--)
+			for (int i = _slots.Count - 1; i >= 0; i--)
 			{
-				ManualDestinationSlot manualDestinationSlot = _slots[num];
+				ManualDestinationSlot manualDestinationSlot = _slots[i];
 				if ((UnityEngine.Object)manualDestinationSlot.destination == (UnityEngine.Object)building.logistics)
 				{
-					for (int num2 = manualDestinationSlot.activeRequests.Count - 1; num2 >= 0; num2--)
+					for (int j = manualDestinationSlot.activeRequests.Count - 1; j >= 0; j--)
 					{
-						CleanUpRequest(manualDestinationSlot.activeRequests[num2], manualDestinationSlot);
+						CleanUpRequest(manualDestinationSlot.activeRequests[j], manualDestinationSlot);
 					}
 					manualDestinationSlot.destination = null;
 				}
@@ -847,9 +847,9 @@ namespace ProjectAutomata
 			ManualDestinationManager manualDestinationManager = (ManualDestinationManager)other;
 			if (infiniteSlots)
 			{
-				for (int num = manualDestinationManager.slots.Count - 1; num >= 0; num--)
+				for (int i = manualDestinationManager.slots.Count - 1; i >= 0; i--)
 				{
-					manualDestinationManager.RemoveSlot(num);
+					manualDestinationManager.RemoveSlot(i);
 				}
 				for (int i = 0; i < slots.Count; i++)
 				{
@@ -866,17 +866,17 @@ namespace ProjectAutomata
 			{
 				manualDestinationManager._slotCount = _slotCount;
 				manualDestinationManager.UpdateSlots();
-				for (int num2 = slots.Count - 1; num2 >= 0; num2--)
+				for (int i = slots.Count - 1; i >= 0; i--)
 				{
-					ManualDestinationSlot manualDestinationSlot2 = slots[num2];
-					ManualDestinationSlot manualDestinationSlot3 = manualDestinationManager.slots[num2];
-					if ((UnityEngine.Object)manualDestinationSlot2.destination == (UnityEngine.Object)manualDestinationManager.logistics)
+					ManualDestinationSlot manualDestinationSlot = slots[i];
+					ManualDestinationSlot slot = manualDestinationManager.slots[i];
+					if ((UnityEngine.Object)manualDestinationSlot.destination == (UnityEngine.Object)manualDestinationManager.logistics)
 					{
-						manualDestinationSlot3.Clear(true);
+						slot.Clear(true);
 					}
 					else
 					{
-						manualDestinationSlot2.WriteMySettingsTo(manualDestinationSlot3);
+						manualDestinationSlot.WriteMySettingsTo(slot);
 					}
 				}
 			}
@@ -909,9 +909,9 @@ namespace ProjectAutomata
 		/// </summary>
 		public virtual void AfterSavegameLoad()
 		{
-			for (int num = _slots.Count - 1; num >= 0; num--)
+			for (int i = _slots.Count - 1; i >= 0; i--)
 			{
-				RemoveSlot(num);
+				RemoveSlot(i);
 			}
 			foreach (ManualDestinationSlot current in _savegameSlots)
 			{
@@ -924,9 +924,9 @@ namespace ProjectAutomata
 			_savegameSlots.Clear();
 			if (_savegameRequestToSlot != null)
 			{
-				foreach (KeyValuePair<TransportRequestHandle, int> current2 in _savegameRequestToSlot)
+				foreach (KeyValuePair<TransportRequestHandle, int> kv in _savegameRequestToSlot)
 				{
-					_requestToSlot[current2.Key] = _slots[current2.Value];
+					_requestToSlot[kv.Key] = _slots[kv.Value];
 				}
 				_savegameRequestToSlot = null;
 			}
@@ -934,12 +934,12 @@ namespace ProjectAutomata
 			// destination.
 			if (infiniteSlots)
 			{
-				for (int num2 = _slots.Count - 1; num2 >= 0; num2--)
+				for (int i = _slots.Count - 1; i >= 0; i--)
 				{
-					ManualDestinationSlot manualDestinationSlot = _slots[num2];
+					ManualDestinationSlot manualDestinationSlot = _slots[i];
 					if (!manualDestinationSlot.destination)
 					{
-						RemoveSlot(num2);
+						RemoveSlot(i);
 					}
 				}
 				InsertNewSlot();
@@ -948,15 +948,15 @@ namespace ProjectAutomata
 			// one of its sources, so stale handles from the save are not kept as pending.
 			foreach (ManualDestinationSlot slot in slots)
 			{
-				for (int num3 = slot.activeRequests.Count - 1; num3 >= 0; num3--)
+				for (int i = slot.activeRequests.Count - 1; i >= 0; i--)
 				{
-					TransportRequestHandle transportRequestHandle = slot.activeRequests[num3];
+					TransportRequestHandle transportRequestHandle = slot.activeRequests[i];
 					if (transportRequestHandle.IsValidHandle && IsRequestFromHere(transportRequestHandle))
 					{
 						continue;
 					}
-					UnityEngine.Debug.LogError($"Slot {num3} of '{buildingName}' had null or invalid active request!");
-					slot.activeRequests.RemoveAt(num3);
+					UnityEngine.Debug.LogError($"Slot {i} of '{buildingName}' had null or invalid active request!");
+					slot.activeRequests.RemoveAt(i);
 					if (!transportRequestHandle.IsValidHandle)
 					{
 						continue;
