@@ -281,7 +281,7 @@ namespace ProjectAutomata
 
 		/// <summary>
 		/// Splits a multi-output recipe's cost between its products by the inverse of each amount.
-		/// For outputs of 1 and 3: num = 1 + 1/3 = 4/3, so the first gets 0.75 and the second 0.25.
+		/// For outputs of 1 and 3: inverseAmountSum = 1 + 1/3 = 4/3, so the first gets 0.75 and the second 0.25.
 		/// </summary>
 		private void InitializeProductionCostWeights()
 		{
@@ -291,16 +291,16 @@ namespace ProjectAutomata
 				// Only the first recipe for each product is used, so every product must have at
 				// least one recipe.
 				Recipe recipe = recipes[0];
-				float num = 0f;
+				float inverseAmountSum = 0f;
 				foreach (Product entry in recipe.result.entries)
 				{
-					num += 1f / entry.amount;
+					inverseAmountSum += 1f / entry.amount;
 				}
-				foreach (Product entry2 in recipe.result.entries)
+				foreach (Product entry in recipe.result.entries)
 				{
-					if (entry2._definition == asset)
+					if (entry._definition == asset)
 					{
-						_productCostWeights[asset] = 1f / entry2.amount / num;
+						_productCostWeights[asset] = 1f / entry.amount / inverseAmountSum;
 						break;
 					}
 				}
@@ -340,16 +340,16 @@ namespace ProjectAutomata
 
 		private float ComputeIngredientsValue(ProductDefinition product)
 		{
-			float num = 0f;
+			float ingredientsValue = 0f;
 			Recipe productRecipe = GetProductRecipe(product);
 			foreach (Product ingredient in productRecipe.ingredients)
 			{
 				ProductPricingInfo pricingInfo = ManagerBehaviour<GlobalMarket>.instance.GetPricingInfo(ingredient.definition);
-				num += pricingInfo.value * ingredient.amount;
+				ingredientsValue += pricingInfo.value * ingredient.amount;
 			}
 			// Cost of ingredients for each unit of this product, e.g. ingredients worth 60 for a
 			// recipe that yields 3 units give 20.
-			return num / (float)productRecipe.result.Count(product);
+			return ingredientsValue / (float)productRecipe.result.Count(product);
 		}
 
 		private float ComputeProductValue(ProductDefinition product)
@@ -387,9 +387,9 @@ namespace ProjectAutomata
 			{
 				value.RemoveRange(inDate, gameDate);
 			}
-			foreach (AggregatedCostTimeTree value2 in _distributionCostRecord.Values)
+			foreach (AggregatedCostTimeTree value in _distributionCostRecord.Values)
 			{
-				value2.RemoveRange(inDate, gameDate);
+				value.RemoveRange(inDate, gameDate);
 			}
 		}
 
@@ -409,14 +409,14 @@ namespace ProjectAutomata
 			{
 				ProductDefinition key = item.Key;
 				List<RecipeUser> value = item.Value;
-				AggregatedCostTimeTree safe = _productCostRecord.GetSafe(key);
-				foreach (RecipeUser item2 in value)
+				AggregatedCostTimeTree productionRecord = _productCostRecord.GetSafe(key);
+				foreach (RecipeUser recipeUser in value)
 				{
-					Upkeep component = item2.GetComponent<Upkeep>();
-					if ((bool)component)
+					Upkeep upkeep = recipeUser.GetComponent<Upkeep>();
+					if ((bool)upkeep)
 					{
-						float value2 = component.totalActiveMonthlyUpkeep / 30f;
-						safe.Add(currentMonthFirstDay, value2);
+						float dailyUpkeep = upkeep.totalActiveMonthlyUpkeep / 30f;
+						productionRecord.Add(currentMonthFirstDay, dailyUpkeep);
 					}
 				}
 			}
@@ -475,12 +475,12 @@ namespace ProjectAutomata
 				{
 					continue;
 				}
-				int num = 0;
+				int producedAmount = 0;
 				foreach (RecipeUser recipeUser in recipeUsers)
 				{
-					num += recipeUser.GetProducedInRange(item.Key, dateFrom, dateTo);
+					producedAmount += recipeUser.GetProducedInRange(item.Key, dateFrom, dateTo);
 				}
-				_producedAmountCache[item.Key] = num;
+				_producedAmountCache[item.Key] = producedAmount;
 			}
 		}
 
@@ -491,66 +491,66 @@ namespace ProjectAutomata
 			{
 				InitializeProductionCostWeights();
 			}
-			List<float> list = ListPool<float>.Get();
-			List<float> list2 = ListPool<float>.Get();
+			List<float> productionCosts = ListPool<float>.Get();
+			List<float> distributionCosts = ListPool<float>.Get();
 			_productionCostCache.Clear();
 			_distributionCostCache.Clear();
 			_totalCostCache.Clear();
 			foreach (ProductDefinition availableProduct in _availableProducts)
 			{
-				AggregatedCostTimeTree safe = _productCostRecord.GetSafe(availableProduct);
-				list.Clear();
-				safe.GetInRange(dateFrom, dateTo, list);
-				float num = 0f;
-				foreach (float item in list)
+				AggregatedCostTimeTree productionRecord = _productCostRecord.GetSafe(availableProduct);
+				productionCosts.Clear();
+				productionRecord.GetInRange(dateFrom, dateTo, productionCosts);
+				float productionCost = 0f;
+				foreach (float cost in productionCosts)
 				{
-					num += item;
+					productionCost += cost;
 				}
 				// Upkeep of a building is shared across its recipe outputs by weight, so a
 				// co-product gets only its share.
-				num *= _productCostWeights[availableProduct];
-				AggregatedCostTimeTree safe2 = _distributionCostRecord.GetSafe(availableProduct);
-				list2.Clear();
-				safe2.GetInRange(dateFrom, dateTo, list2).Sum();
-				float num2 = 0f;
-				foreach (float item2 in list2)
+				productionCost *= _productCostWeights[availableProduct];
+				AggregatedCostTimeTree distributionRecord = _distributionCostRecord.GetSafe(availableProduct);
+				distributionCosts.Clear();
+				distributionRecord.GetInRange(dateFrom, dateTo, distributionCosts).Sum();
+				float distributionCost = 0f;
+				foreach (float cost in distributionCosts)
 				{
-					num2 += item2;
+					distributionCost += cost;
 				}
 				// Ingredient value is added only when some upkeep or dispatch cost was booked in
 				// the range, so a product with no tracked cost has a total of 0.
-				float num3 = num + num2;
-				if (num3 > 0f)
+				float totalCost = productionCost + distributionCost;
+				if (totalCost > 0f)
 				{
 					int producedAmount = GetProducedAmount(availableProduct);
 					if (producedAmount > 0)
 					{
-						num3 += (float)producedAmount * GetIngredientsValue(availableProduct);
+						totalCost += (float)producedAmount * GetIngredientsValue(availableProduct);
 					}
 				}
-				_productionCostCache[availableProduct] = num;
-				_distributionCostCache[availableProduct] = num2;
-				_totalCostCache[availableProduct] = num3;
+				_productionCostCache[availableProduct] = productionCost;
+				_distributionCostCache[availableProduct] = distributionCost;
+				_totalCostCache[availableProduct] = totalCost;
 			}
-			ListPool<float>.Return(list2);
-			ListPool<float>.Return(list);
+			ListPool<float>.Return(distributionCosts);
+			ListPool<float>.Return(productionCosts);
 		}
 
 		private void UpdateProfitAndMarkupCaches()
 		{
 			foreach (ProductDefinition availableProduct in _availableProducts)
 			{
-				float num = 0f;
+				float sales = 0f;
 				foreach (SettlementBase settlement in ManagerBehaviour<SettlementManager>.instance.settlements)
 				{
-					num += settlement.productStatistics.GetSalesFigures(availableProduct, dateFrom, dateTo, Player.localPlayer);
+					sales += settlement.productStatistics.GetSalesFigures(availableProduct, dateFrom, dateTo, Player.localPlayer);
 				}
-				num += State.instance.GetSalesFigures(availableProduct, dateFrom, dateTo);
+				sales += State.instance.GetSalesFigures(availableProduct, dateFrom, dateTo);
 				float totalCost = GetTotalCost(availableProduct);
-				_profitCache[availableProduct] = num - totalCost;
+				_profitCache[availableProduct] = sales - totalCost;
 				// Markup is a ratio of sales to cost (1.5 means sales are 150% of cost), and 0
 				// when there is no cost.
-				_markupCache[availableProduct] = ((totalCost > 0f) ? (num / totalCost) : 0f);
+				_markupCache[availableProduct] = ((totalCost > 0f) ? (sales / totalCost) : 0f);
 			}
 		}
 
@@ -573,45 +573,45 @@ namespace ProjectAutomata
 				return;
 			}
 			building.onDemolish += OnBuildingDemolished;
-			RecipeUser component = building.GetComponent<RecipeUser>();
-			if ((bool)component)
+			RecipeUser recipeUser = building.GetComponent<RecipeUser>();
+			if ((bool)recipeUser)
 			{
-				_recipeUsers.Add(component);
-				component.onRecipeChanged.AddListener(OnRecipeUserRecipeChanged);
-				if ((bool)component.currentRecipe)
+				_recipeUsers.Add(recipeUser);
+				recipeUser.onRecipeChanged.AddListener(OnRecipeUserRecipeChanged);
+				if ((bool)recipeUser.currentRecipe)
 				{
-					UpdateProductToRecipeUsersMap(component, null, component.currentRecipe);
+					UpdateProductToRecipeUsersMap(recipeUser, null, recipeUser.currentRecipe);
 					UpdateAvailableProducts();
 				}
 			}
-			BuildingTransportManager component2 = building.GetComponent<BuildingTransportManager>();
-			if ((bool)component2)
+			BuildingTransportManager transportManager = building.GetComponent<BuildingTransportManager>();
+			if ((bool)transportManager)
 			{
-				component2.paidForDispatch += OnPaidForDispatch;
+				transportManager.paidForDispatch += OnPaidForDispatch;
 			}
 		}
 
 		private void UnregisterBuilding(Building building)
 		{
-			BuildingTransportManager component = building.GetComponent<BuildingTransportManager>();
-			if ((bool)component)
+			BuildingTransportManager transportManager = building.GetComponent<BuildingTransportManager>();
+			if ((bool)transportManager)
 			{
-				component.paidForDispatch -= OnPaidForDispatch;
+				transportManager.paidForDispatch -= OnPaidForDispatch;
 			}
-			RecipeUser component2 = building.GetComponent<RecipeUser>();
-			if ((bool)component2)
+			RecipeUser recipeUser = building.GetComponent<RecipeUser>();
+			if ((bool)recipeUser)
 			{
-				if ((bool)component2.currentRecipe)
+				if ((bool)recipeUser.currentRecipe)
 				{
-					foreach (Product item in component2.currentRecipe.result)
+					foreach (Product item in recipeUser.currentRecipe.result)
 					{
 						// Removes the user from each output's list in the map; this also happens
 						// while the building is being demolished.
-						_productToRecipeUsers.GetSafe(item.definition).Remove(component2);
+						_productToRecipeUsers.GetSafe(item.definition).Remove(recipeUser);
 					}
 				}
-				component2.onRecipeChanged.RemoveListener(OnRecipeUserRecipeChanged);
-				_recipeUsers.Remove(component2);
+				recipeUser.onRecipeChanged.RemoveListener(OnRecipeUserRecipeChanged);
+				_recipeUsers.Remove(recipeUser);
 			}
 			building.onDemolish -= OnBuildingDemolished;
 		}
@@ -633,9 +633,9 @@ namespace ProjectAutomata
 			}
 			if (newRecipe != null)
 			{
-				foreach (Product item2 in newRecipe.result)
+				foreach (Product item in newRecipe.result)
 				{
-					_productToRecipeUsers.GetSafe(item2.definition).Add(recipeUser);
+					_productToRecipeUsers.GetSafe(item.definition).Add(recipeUser);
 				}
 			}
 			UpdateAvailableProducts();
@@ -681,13 +681,13 @@ namespace ProjectAutomata
 			{
 				SavegamePrefabIdentifier product = SavegamePrefabIdentifier.Create(item.Key);
 				AggregatedCostTimeTree value = item.Value;
-				foreach (KeyValuePair<GameDate, float> item2 in value)
+				foreach (KeyValuePair<GameDate, float> entry in value)
 				{
 					list.Add(new SerializedRecordEntry
 					{
 						product = product,
-						gameDate = item2.Key,
-						value = item2.Value
+						gameDate = entry.Key,
+						value = entry.Value
 					});
 				}
 			}
