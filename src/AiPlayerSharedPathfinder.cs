@@ -122,38 +122,38 @@ public class AiPlayerSharedPathfinder : MonoBehaviour, IAiPlayerPathfinder, IWor
 		{
 			return int.MaxValue;
 		}
-		int num = 0;
+		int cost = 0;
 		// Tiles with existing road or earlier planned paths cost nothing to enter and never take a
 		// turn penalty.
-		bool flag = _networkInstance.realityLayer.At(tileTo) || _previousPathsTiles.Contains(tileTo);
-		if (!flag && Turning(approachedFrom, tileTo))
+		bool onRoadOrPlannedPath = _networkInstance.realityLayer.At(tileTo) || _previousPathsTiles.Contains(tileTo);
+		if (!onRoadOrPlannedPath && Turning(approachedFrom, tileTo))
 		{
-			num += _costValues.buildTurnPenalty;
+			cost += _costValues.buildTurnPenalty;
 		}
-		int num2 = 0;
-		if (WormholeManager.instance.TryGetWormholeAtLocation(tileFrom, out var type2, out var destination2) && destination2 == tileTo)
+		int wormholeCost = 0;
+		if (WormholeManager.instance.TryGetWormholeAtLocation(tileFrom, out var wormholeType, out var wormholeExit) && wormholeExit == tileTo)
 		{
-			bool flag2 = (type2 == WormholeType.BRIDGE && !_tunnelBridgeModule.HasBridge(tileFrom) && !_tunnelBridgeModule.HasBridge(tileTo)) || (type2 == WormholeType.TUNNEL && !_tunnelBridgeModule.HasTunnel(tileFrom) && !_tunnelBridgeModule.HasTunnel(tileTo));
-			if (flag2)
+			bool newWormhole = (wormholeType == WormholeType.BRIDGE && !_tunnelBridgeModule.HasBridge(tileFrom) && !_tunnelBridgeModule.HasBridge(tileTo)) || (wormholeType == WormholeType.TUNNEL && !_tunnelBridgeModule.HasTunnel(tileFrom) && !_tunnelBridgeModule.HasTunnel(tileTo));
+			if (newWormhole)
 			{
 				// E.g. a new 5-tile bridge at 200 per tile adds 1000, and this replaces the road
 				// and ramp charges.
-				num2 = _costValues.buildWormholePenaltyPerTile * (int)Tile.DistanceStraight(tileFrom, tileTo);
+				wormholeCost = _costValues.buildWormholePenaltyPerTile * (int)Tile.DistanceStraight(tileFrom, tileTo);
 			}
 		}
-		if (num2 > 0)
+		if (wormholeCost > 0)
 		{
-			num += num2;
+			cost += wormholeCost;
 		}
-		else if (!flag)
+		else if (!onRoadOrPlannedPath)
 		{
-			num += _costValues.buildRoadPenalty;
+			cost += _costValues.buildRoadPenalty;
 			if (World.instance.block.IsBlocked(tileTo, BlockReason.NonFlat))
 			{
-				num += _costValues.buildRampPenalty;
+				cost += _costValues.buildRampPenalty;
 			}
 		}
-		return num;
+		return cost;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -167,10 +167,10 @@ public class AiPlayerSharedPathfinder : MonoBehaviour, IAiPlayerPathfinder, IWor
 	{
 		Tile.GetCoordinates(from, out var x, out var y);
 		Tile.GetCoordinates(to, out var x2, out var y2);
-		int num = Mathf.Abs(x - x2);
-		int num2 = Mathf.Abs(y - y2);
+		int dx = Mathf.Abs(x - x2);
+		int dy = Mathf.Abs(y - y2);
 		// True only for a diagonal step relative to approachedFrom.
-		return num != 0 && num2 != 0;
+		return dx != 0 && dy != 0;
 	}
 
 	public Path FindPathToStateRoad(int start, IActor actor, List<int> blockedTiles = null, List<Path> previousPaths = null)
@@ -186,10 +186,10 @@ public class AiPlayerSharedPathfinder : MonoBehaviour, IAiPlayerPathfinder, IWor
 			{
 				int index = Tile.GetIndex(toX, toY);
 				ConnectivityNetworkLayer realityLayer = _networkInstance.realityLayer;
-				bool flag = realityLayer.At(index) && realityLayer.GetOwner(index) == State.instance;
+				bool onStateRoad = realityLayer.At(index) && realityLayer.GetOwner(index) == State.instance;
 				// Gives 0 on a state-owned road tile, which then counts as the goal, and 10
 				// elsewhere.
-				return (!flag) ? 10 : 0;
+				return (!onStateRoad) ? 10 : 0;
 			};
 			return _pathfinder.FindPath(start, start, pathfinderArguments);
 		}
