@@ -134,19 +134,19 @@ namespace ProjectAutomata {
             /// </summary>
             public static int GetDistance(Building building, Building otherBuilding)
             {
-                int index = Tile.GetIndex(building.transform.position);
-                int index2 = Tile.GetIndex(otherBuilding.transform.position);
-                IBuildingDistanceEvaluator component = building.GetComponent<IBuildingDistanceEvaluator>();
-                if (component != null)
+                int tile = Tile.GetIndex(building.transform.position);
+                int otherTile = Tile.GetIndex(otherBuilding.transform.position);
+                IBuildingDistanceEvaluator evaluator = building.GetComponent<IBuildingDistanceEvaluator>();
+                if (evaluator != null)
                 {
-                    return component.GetDistanceTo(index2);
+                    return evaluator.GetDistanceTo(otherTile);
                 }
-                IBuildingDistanceEvaluator component2 = otherBuilding.GetComponent<IBuildingDistanceEvaluator>();
-                if (component2 != null)
+                IBuildingDistanceEvaluator otherEvaluator = otherBuilding.GetComponent<IBuildingDistanceEvaluator>();
+                if (otherEvaluator != null)
                 {
-                    return component2.GetDistanceTo(index);
+                    return otherEvaluator.GetDistanceTo(tile);
                 }
-                return Mathf.RoundToInt(Tile.Distance(index, index2));
+                return Mathf.RoundToInt(Tile.Distance(tile, otherTile));
             }
 
             /// <summary>
@@ -277,8 +277,8 @@ namespace ProjectAutomata {
             get
             {
                 // False both when no group is selected and when the selected group is empty.
-                int? num = this.buildings?.Count;
-                return num != null && num.GetValueOrDefault() > 0;
+                int? count = this.buildings?.Count;
+                return count != null && count.GetValueOrDefault() > 0;
             }
         }
 
@@ -328,8 +328,7 @@ namespace ProjectAutomata {
         {
             BuildingOverviewUI.BuildingSelectionCategoryGroupViewModel buildingSelectionCategoryGroupViewModel = new BuildingOverviewUI.BuildingSelectionCategoryGroupViewModel();
             buildingSelectionCategoryGroupViewModel.model = model;
-            BuildingOverviewUI.BuildingSelectionCategoryGroupViewModel item = buildingSelectionCategoryGroupViewModel;
-            this.groups.Add(item);
+            this.groups.Add(buildingSelectionCategoryGroupViewModel);
         }
 
         public void LookAtBuilding(Building building)
@@ -464,31 +463,31 @@ namespace ProjectAutomata {
             {
                 return false;
             }
-            bool flag = false;
+            bool matchesCategory = false;
             if (group.categories != null)
             {
                 foreach (DataCategory c in group.categories)
                 {
                     if (building.category.IsInCategory(c))
                     {
-                        flag = true;
+                        matchesCategory = true;
                         break;
                     }
                 }
             }
-            bool flag2 = group.tags == null || group.tags.Length == 0;
+            bool matchesTag = group.tags == null || group.tags.Length == 0;
             if (group.tags != null)
             {
                 foreach (BuildingTag tag in group.tags)
                 {
                     if (building.HasTag(tag))
                     {
-                        flag2 = true;
+                        matchesTag = true;
                         break;
                     }
                 }
             }
-            return flag && flag2;
+            return matchesCategory && matchesTag;
         }
     }
 }
