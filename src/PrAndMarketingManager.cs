@@ -131,12 +131,12 @@ namespace ProjectAutomata
 			// sees first.
 			rewardEvent.Randomize(randomSettlement);
 			PrAndMarketingAuctionReward reward = new PrAndMarketingAuctionReward(randomSettlement, rewardEvent);
-			float num;
-			if (!auctionDefinition.TryGetStartingBidOverride(randomSettlement, out num))
+			float startingBid;
+			if (!auctionDefinition.TryGetStartingBidOverride(randomSettlement, out startingBid))
 			{
-				num = auctionDefinition.startingBid;
+				startingBid = auctionDefinition.startingBid;
 			}
-			Auction auction = new Auction(auctionDefinition, auctionDefinition.duration, num, auctionDefinition.bidController, reward, randomSettlement);
+			Auction auction = new Auction(auctionDefinition, auctionDefinition.duration, startingBid, auctionDefinition.bidController, reward, randomSettlement);
 			auction.SetDescription(reward.rewardEvent.GetFormattedDescription(randomSettlement));
 			ManagerBehaviour<AuctionsManager>.instance.EnqueueAuction(auction);
 			return true;
@@ -183,8 +183,8 @@ namespace ProjectAutomata
 				else if (filter != PrAndMarketingEventFilter.NONE)
 				{
 					// Ownership is whether any player has taken the region's permit.
-					bool flag = ManagerBehaviour<PermitManager>.instance.IsPermitTaken(settlementBase.region, null);
-					if ((flag && filter == PrAndMarketingEventFilter.ONLY_NON_OWNED) || (!flag && filter == PrAndMarketingEventFilter.ONLY_OWNED))
+					bool permitTaken = ManagerBehaviour<PermitManager>.instance.IsPermitTaken(settlementBase.region, null);
+					if ((permitTaken && filter == PrAndMarketingEventFilter.ONLY_NON_OWNED) || (!permitTaken && filter == PrAndMarketingEventFilter.ONLY_OWNED))
 					{
 						list.RemoveAt(i);
 					}
