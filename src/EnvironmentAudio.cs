@@ -34,25 +34,24 @@ namespace ProjectAutomata
 			int index = Tile.GetIndex(Tile.GetCoordinates(GetTarget(activeMode)));
 			// If no edge is left, this stays at float.MaxValue, and that value goes into
 			// coastFunction.
-			float num = float.MaxValue;
+			float coastDistance = float.MaxValue;
 			foreach (Direction shore in shores)
 			{
-				num = Mathf.Min(Tile.DistanceToBorder(index, shore), num);
+				coastDistance = Mathf.Min(Tile.DistanceToBorder(index, shore), coastDistance);
 			}
-			EnvironmentSound[] array = environmentSounds;
-			foreach (EnvironmentSound environmentSound in array)
+			foreach (EnvironmentSound environmentSound in environmentSounds)
 			{
-				float num2 = environmentSound.maxVolume * environmentSound.zoomFunction.Evaluate(zoom) * environmentSound.coastFunction.Evaluate(num);
+				float volume = environmentSound.maxVolume * environmentSound.zoomFunction.Evaluate(zoom) * environmentSound.coastFunction.Evaluate(coastDistance);
 				if (!ready)
 				{
 					// Stays silent until the shore list has been pruned, so early frames don't use
 					// edges that are not coast.
-					num2 = 0f;
+					volume = 0f;
 				}
 				AudioSource[] sources = environmentSound.sources;
 				foreach (AudioSource source in sources)
 				{
-					source.volume = num2 * GameOptions.soundAmbianceVolume;
+					source.volume = volume * GameOptions.soundAmbianceVolume;
 				}
 			}
 		}
