@@ -125,16 +125,16 @@ public class WorldEventObjectiveCheckerProductGeneration : WorldEventObjectiveCh
     foreach (DynamicWorldEvent item in _associatedEvents)
     {
       GenerationData data = _generationData[new DyanmicWorldEventId(item)];
-      bool flag = true;
+      bool allTargetsReached = true;
       for (int i = 0; i < data.generatedProduct.Length; i++)
       {
         if (data.generatedProduct[i] < data.objective.productTargets[i].amount)
         {
-          flag = false;
+          allTargetsReached = false;
           break;
         }
       }
-      if (flag)
+      if (allTargetsReached)
       {
         item.SetCompleted();
       }
