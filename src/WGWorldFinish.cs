@@ -11,7 +11,7 @@ namespace ProjectAutomata
 
         private void FixTerrainHeights()
         {
-            var flag = true;
+            var changed = true;
             // Heights use a grid one wider than World.Size, so rows are borderSizeSmall values
             // long.
             var borderSizeSmall = World.Size + 1;
@@ -20,9 +20,9 @@ namespace ProjectAutomata
 
             // Repeats until a full sweep changes nothing, because lowering one tile can open a new
             // step beside it.
-            while (flag)
+            while (changed)
             {
-                flag = false;
+                changed = false;
                 for (int y = 2; y < borderSizeSmall - 2; y++)
                 {
                     for (int x = 2; x < borderSizeSmall - 2; x++)
@@ -45,7 +45,7 @@ namespace ProjectAutomata
                                 {
                                     height[loc + dir4[n]] = (byte)(height[loc] - g);
                                 }
-                                flag = true;
+                                changed = true;
                             }
                         }
                     }
