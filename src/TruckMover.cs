@@ -657,8 +657,8 @@ namespace ProjectAutomata
         {
             // restore _locks
             _lockInfo.Clear();
-            var num = _savegameLockData.Length / 3;
-            for (int i = 0; i < num; i++)
+            var lockCount = _savegameLockData.Length / 3;
+            for (int i = 0; i < lockCount; i++)
             {
                 int index = i * 3;
                 _lockInfo.Add(new LockInfo { tile = _savegameLockData[index], quadrants = (byte)_savegameLockData[index + 1], layer = (byte)_savegameLockData[index + 2] });
