@@ -39,9 +39,9 @@ namespace ProjectAutomata
 			for (int i = 0; i < SettlementTier._sortedTiers.Count - 1; i++)
 			{
 				SettlementTier settlementTier = SettlementTier._sortedTiers[i];
-				SettlementTier settlementTier2 = SettlementTier._sortedTiers[i + 1];
-				settlementTier.nextTier = settlementTier2;
-				settlementTier2.previousTier = settlementTier;
+				SettlementTier nextSettlementTier = SettlementTier._sortedTiers[i + 1];
+				settlementTier.nextTier = nextSettlementTier;
+				nextSettlementTier.previousTier = settlementTier;
 			}
 		}
 
