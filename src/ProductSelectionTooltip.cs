@@ -73,9 +73,9 @@ public class ProductSelectionTooltip : MonoBehaviour
 		selectedCategory = null;
 		foreach (CategoryViewModel category in categories)
 		{
-			bool num = category == categoryToSelect;
-			category.isSelected = num;
-			if (num)
+			bool selected = category == categoryToSelect;
+			category.isSelected = selected;
+			if (selected)
 			{
 				selectedCategory = category;
 			}
