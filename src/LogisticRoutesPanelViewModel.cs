@@ -49,9 +49,9 @@ namespace ProjectAutomata
             _selectedCategory = null;
             foreach (ProductCategoryViewModel current in categories)
             {
-                bool flag = current == categoryToSelect;
-                current.isSelected = flag;
-                if (flag)
+                bool selected = current == categoryToSelect;
+                current.isSelected = selected;
+                if (selected)
                 {
                     _selectedCategory = current;
                 }
