@@ -66,16 +66,16 @@ namespace ProjectAutomata
         {
             get
             {
-                float num = 0f;
+                float total = 0f;
                 foreach (Building building in ManagerBehaviour<BuildingManager>.instance.buildingsList)
                 {
                     if (building.GetOwner() != Player.localPlayer)
                     {
                         continue;
                     }
-                    num += (float)building.paidToBuildAmount;
+                    total += (float)building.paidToBuildAmount;
                 }
-                return num;
+                return total;
             }
         }
 
