@@ -30,18 +30,18 @@ namespace ProjectAutomata {
 				case CurrencyFormat.SHORT:
 					float number;
 					string formatStr;
-					float num = Mathf.Abs(amount);
+					float absAmount = Mathf.Abs(amount);
 					// Sign of zero is 1, and the sign is applied separately so the format's
 					// negative section adds "- $".
 					float sign = Mathf.Sign(amount);
-					float numM = num / 1000000f;
+					float numM = absAmount / 1000000f;
 					// Approximately keeps values that round to exactly one unit, e.g. 999999.99,
 					// in the larger unit: 2,500,000 gives "$2.5M".
 					if (numM > 1 || Mathf.Approximately(numM, 1)) {
 						formatStr = "{0:$0.##;- $0.##}M";
 						number = sign * numM;
 					} else {
-						float numK = num / 1000f;
+						float numK = absAmount / 1000f;
 						if (numK > 1 || Mathf.Approximately(numK, 1)) {
 							formatStr = "{0:$0.##;- $0.##}k";
 							number = sign * numK;
