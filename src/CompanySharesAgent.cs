@@ -43,15 +43,15 @@ namespace ProjectAutomata
 
 		public int CountBundlesOwnedByCompetition()
 		{
-			int num = 0;
+			int count = 0;
 			foreach (CompanyShareBundle bundle in _bundles)
 			{
 				if (!object.ReferenceEquals(bundle.owner, (object)this.actor))
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		public List<CompanyShareBundle> GetBundlesOwnedByCompetition(List<CompanyShareBundle> preAlloc = null)
