@@ -103,14 +103,14 @@ namespace ProjectAutomata
                 return;
             }
             // Uses unscaled time by default, so animations still run while the game is paused.
-            float num = Mathf.Clamp01(this.normalizedTime +
-                                      (!this.useScaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * this.speed);
-            this.Animate(EasingHelper.Ease(this.easeType, 0f, 1f, num));
+            float newTime = Mathf.Clamp01(this.normalizedTime +
+                                          (!this.useScaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * this.speed);
+            this.Animate(EasingHelper.Ease(this.easeType, 0f, 1f, newTime));
             // The stop action runs before normalizedTime is stored, so a DisableSelf or Destroy
             // still leaves the state at 1.
-            if (num >= 1f)
+            if (newTime >= 1f)
                 this.OnStopInternal();
-            this.normalizedTime = num;
+            this.normalizedTime = newTime;
         }
 
         /// <summary>
