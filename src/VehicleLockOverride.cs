@@ -123,8 +123,8 @@ public class VehicleLockOverride : VehicleBehaviour, IVehicleMainThreadUpdate
 		{
 			return;
 		}
-		// Outside the driven range, inside a tunnel, or off the reality layer, the vehicle stops
-		// reserving.
+		// Inside the driven range and out of a tunnel, where its tile is gone from the reality
+		// layer, the vehicle stops reserving.
 		bool stopReserving = currentPathIndex >= _tilePathStart && currentPathIndex <= _tilePathEnd && !vehicle.mover.isInTunnel && !_reality.At(newTile, false);
 		bool wrongWay = false;
 		bool idleTooLong = false;
