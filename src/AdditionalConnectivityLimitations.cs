@@ -77,7 +77,7 @@ namespace ProjectAutomata
         Direction travelDirection = (Direction) Tile.GetDirection(tile1, tile2);
         // Adding 2 modulo 4 gives the opposite straight direction, e.g. North(0) pairs with 2, so
         // only travel up or down the slope is allowed.
-        if (travelDirection != slopeDirection && (byte) travelDirection != (byte) (byte) ((uint) (byte) ((uint) slopeDirection + 2U) % 4U))
+        if (travelDirection != slopeDirection && (byte) travelDirection != (byte) ((uint) (byte) ((uint) slopeDirection + 2U) % 4U))
           return false;
       }
       return base.CanConnect(tile1, tile2);
