@@ -47,8 +47,8 @@ namespace Tests
 			Assert.True(File.Exists(Path.Combine(stored, "screenshot.jpg")));
 		}
 
-		[Fact]
-		public void FormSentInAGameUploadsTheGamesSavegame()
+		/// <summary>A new game's main menu (the second Escape; the first closes the bar's menu) opens the form, filled in.</summary>
+		static BugReporterUI FormFilledInAGame()
 		{
 			GameStart.NewGame();
 			GameStart.Press(KeyCode.Escape);
@@ -58,12 +58,25 @@ namespace Tests
 			form.titleField.text = "Trucks stop at the warehouse";
 			form.nameField.text = "A new player";
 			form.descriptionField.text = "The trucks wait at the warehouse and never unload.";
-			GameStart.Click("Send");
-			for (int i = 0; i < 500 && !form.responseOkRect.gameObject.activeSelf; i++)
+			return form;
+		}
+
+		/// <summary>Runs frames 10 ms apart, while the upload is on its way to the receiver, at most the given count.</summary>
+		static void RunFramesWhile(System.Func<bool> waiting, int frames)
+		{
+			for (int i = 0; i < frames && waiting(); i++)
 			{
 				Thread.Sleep(10);
 				EngineLoop.RunFrame();
 			}
+		}
+
+		[Fact]
+		public void FormSentInAGameUploadsTheGamesSavegame()
+		{
+			BugReporterUI form = FormFilledInAGame();
+			GameStart.Click("Send");
+			RunFramesWhile(() => !form.responseOkRect.gameObject.activeSelf, 500);
 			Assert.True(form.responseOkRect.gameObject.activeSelf);
 			string stored = new DirectoryInfo(Path.Combine(Application.rootPath, "crash-receiver")).GetDirectories().OrderBy(d => d.CreationTimeUtc).Last().FullName;
 			Assert.Equal("The trucks wait at the warehouse and never unload.", File.ReadAllText(Path.Combine(stored, "description.txt")));
@@ -73,30 +86,15 @@ namespace Tests
 		[Fact]
 		public void FormSentTwiceUploadsOneReport()
 		{
-			GameStart.NewGame();
-			GameStart.Press(KeyCode.Escape);
-			GameStart.Press(KeyCode.Escape);
-			GameStart.Click("ReportBug");
-			BugReporterUI form = Object.FindObjectOfType<BugReporterUI>();
-			form.titleField.text = "Trucks stop at the warehouse";
-			form.nameField.text = "A new player";
-			form.descriptionField.text = "The trucks wait at the warehouse and never unload.";
+			BugReporterUI form = FormFilledInAGame();
 			DirectoryInfo receiver = new DirectoryInfo(Path.Combine(Application.rootPath, "crash-receiver"));
 			int before = receiver.Exists ? receiver.GetDirectories().Length : 0;
 			// A second click while the first report is on its way sends nothing more.
 			GameStart.Click("Send");
 			GameStart.Click("Send");
-			for (int i = 0; i < 500 && !form.responseOkRect.gameObject.activeSelf; i++)
-			{
-				Thread.Sleep(10);
-				EngineLoop.RunFrame();
-			}
+			RunFramesWhile(() => !form.responseOkRect.gameObject.activeSelf, 500);
 			Assert.True(form.responseOkRect.gameObject.activeSelf);
-			for (int i = 0; i < 50; i++)
-			{
-				Thread.Sleep(10);
-				EngineLoop.RunFrame();
-			}
+			RunFramesWhile(() => true, 50);
 			Assert.Equal(before + 1, receiver.GetDirectories().Length);
 		}
 
