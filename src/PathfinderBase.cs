@@ -327,10 +327,12 @@ namespace ProjectAutomata
 
                 // Neighbour keys encode the tile being expanded from.
                 var approachedFrom = originNode.tileIndex;
+                // The tile before originNode's: the cost functions get it, so they can tell a turn.
+                var previousTile = originNode.owner.tileIndex;
 
                 //we do not need re-validation since we're inside read lock (no one can modify the graph now)
                 graph.GetCoordinates(originNode.tileIndex, out var prevTileX, out var prevTileY);
-                graph.GetCoordinates(originNode.owner.tileIndex, out var prevPrevTileX, out var prevPrevTileY);
+                graph.GetCoordinates(previousTile, out var prevPrevTileX, out var prevPrevTileY);
 
                 // A start node has no incoming direction, so 255 lets any first move through the
                 // turn check.
@@ -381,16 +383,15 @@ namespace ProjectAutomata
                         continue;
 
                     //calculate path costs based on movement cost
-                    // The cost functions get the tile before originNode's, so they can tell a turn.
                     var additionalCost = additionalCostFunc?.Invoke(graphNode.index, connectionTile, 
-                                          originNode.owner.tileIndex, originNode) ?? 0;
+                                          previousTile, originNode) ?? 0;
 
                     // int.MaxValue from either cost function means the move is forbidden.
                     if (additionalCost == int.MaxValue)
                         continue;
 
                     var argumentsAdditionalCost = arguments.additionalCostFnc?.Invoke(graphNode.index, 
-                                         connectionTile, originNode.owner.tileIndex, originNode) ?? 0;
+                                         connectionTile, previousTile, originNode) ?? 0;
 
                     if (argumentsAdditionalCost == int.MaxValue)
                         continue;
