@@ -58,9 +58,9 @@ namespace ProjectAutomata
             }
 
             int remaining = request.remainingAmount;
-            Dictionary<LogisticNetworkEndpoint, int> allocatedPerSender = new Dictionary<LogisticNetworkEndpoint, int>();
+            var allocatedPerSender = DictionaryPool<LogisticNetworkEndpoint, int>.Get();
             // The same sender can appear once per receiver, each entry offering its full stock, so
-            // nearest entries are served first.
+            // nearest entries are served first and what they take is counted against the sender.
             foreach (LogisticRequestAction actionDistance in _actionDistances.OrderBy(ad => ad.travelDistance))
             {
                 int vehicleCapacity = actionDistance.originUser.vehicleCapacity;
@@ -84,6 +84,7 @@ namespace ProjectAutomata
                 }
             }
 
+            DictionaryPool<LogisticNetworkEndpoint, int>.Return(allocatedPerSender);
             return actions;
         }
     }
