@@ -193,8 +193,8 @@ namespace ProjectAutomata
       if (tilePath.Count > 0)
       {
         waypoints.Add(World.Pos(tilePath.First()));
-        // Paths of one or two tiles give only the first position, and the end tile is left out.
-        if (tilePath.Count > 2)
+        // A path of one tile gives only its position; longer paths end on the end tile.
+        if (tilePath.Count > 1)
         {
           for (int i = 1; i < (tilePath.Count - 1); i++)
           {
