@@ -140,9 +140,8 @@ namespace ProjectAutomata
 			for (int i = 0; i < networkSpeedUnlocks.Length; i++)
 			{
 				global::ProjectAutomata.TechTreeLogistics.ConnectivityNetworkTierSpeedUnlock connectivityNetworkTierSpeedUnlock = networkSpeedUnlocks[i];
-				// A tier of -1 matches every tile tier. The first match wins even if its own
-				// unlock is not owned.
-				if (string.Equals(network.networkName, connectivityNetworkTierSpeedUnlock.network, global::System.StringComparison.OrdinalIgnoreCase) && (connectivityNetworkTierSpeedUnlock.tier == -1 || connectivityNetworkTierSpeedUnlock.tier == module2.GetTier(tile)))
+				// A tier of -1 matches every tile tier. Only entries whose unlock is owned count.
+				if (string.Equals(network.networkName, connectivityNetworkTierSpeedUnlock.network, global::System.StringComparison.OrdinalIgnoreCase) && (connectivityNetworkTierSpeedUnlock.tier == -1 || connectivityNetworkTierSpeedUnlock.tier == module2.GetTier(tile)) && techTree.IsUnlocked(connectivityNetworkTierSpeedUnlock.unlock))
 				{
 					return connectivityNetworkTierSpeedUnlock.speedMultiplicator;
 				}
