@@ -363,16 +363,16 @@ namespace ProjectAutomata
 				// Leaves out the way back and any turn sharper than 45 degrees from the direction
 				// of travel.
 				Direction[] filteredDirs = dirs.Where(d => d != comingFromDir && ConnectivityUtils.IsTurn45DegreeOrStraight(invertedComingFromDir, d)).ToArray();
-				// Nowhere to walk
-				if (filteredDirs.Length <= 0)
-				{
-					break;
-				}
-				// Runs after the dead-end check, so a junction is only reported when the walk
-				// could continue past it.
+				// Runs before the dead-end check, so a junction is reported even when the walk
+				// could not continue past it, as at a T-junction reached from its stem.
 				if (dirs.Length > 2)
 				{
 					foundIntersection = cur;
+					break;
+				}
+				// Nowhere to walk
+				if (filteredDirs.Length <= 0)
+				{
 					break;
 				}
 				// Otherwise: found a path through the network
