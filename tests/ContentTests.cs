@@ -24,5 +24,13 @@ namespace Tests
 			Assert.Empty(product.tags);
 			GameStart.Quit();
 		}
+
+		[Fact]
+		public void ABuildingHasTheTagsOfItsFile()
+		{
+			GameStart.Quit();
+			Assert.True(GameData.instance.GetAsset<Building>("grocer").HasTag(GameData.instance.GetAsset<BuildingTag>("shop")));
+			GameStart.Quit();
+		}
 	}
 }

@@ -65,6 +65,7 @@ namespace ProjectAutomata.ContentCreationModels
             // placement sound.
             this.obj.placementAudioEvent = CreatePlacementAudioEvent();
             this.obj.category = ContentCreationUtil.ResolveGameDataAsset<DataCategory>(category);
+            this.obj.tags = ContentCreationUtil.ResolveGameDataAssets<BuildingTag>(tags).ToArray();
             this.obj.onlyEnabledOnBuildingRunning = onlyEnabledOnBuildingRunning.Select(x => Utils.FindChildWithNameStartingWith(go, x)).Where(x => x).Select(x => x.gameObject).ToArray();
             // Every loaded building starts with no state flags set.
             this.obj.buildingStateFlags = BuildingStateFlags.None;
