@@ -3,9 +3,6 @@ using ProjectAutomata.ContentCreationModels;
 namespace ProjectAutomata.ContentCreationModels
 
 {
-    /// <summary>
-    /// These fields are never copied in LoadData, so only validationError reaches the restriction.
-    /// </summary>
     [ContentCreationModelAttribute(entityType = typeof(CanBuildAtExRestriction))]
     public class CCCanBuildAtExRestrictionModel : CCBuildingPlacementRestrictionModelBase<CanBuildAtExRestriction>
     {
@@ -13,5 +10,14 @@ namespace ProjectAutomata.ContentCreationModels
         public bool validateConnectionTiles = true;
         public bool validateAffectedTilesWithNoTag = true;
         public string waterTag = "Water";
+
+        public override void LoadData()
+        {
+            base.LoadData();
+            obj.minimumWaterDepth = minimumWaterDepth;
+            obj.validateConnectionTiles = validateConnectionTiles;
+            obj.validateAffectedTilesWithNoTag = validateAffectedTilesWithNoTag;
+            obj.waterTag = waterTag;
+        }
     }
 }
