@@ -49,6 +49,8 @@ namespace ProjectAutomata
             // composition in both arrays.
             compositionNames = compositions.Select(c => c.name.ToUpper()).ToArray();
             compositionId = 0;
+            // The difficulty presets' names, in the order the difficulty options sort them.
+            difficultyNames = GameData.instance.GetAssets<Preset>().OrderBy(p => p).Select(p => p.displayName).ToArray();
 
             // This runs on every Awake, so the starting loan goes back to defaultStartingBalance
             // (10). It is set before base.Awake so anything built there reads the default.
