@@ -345,11 +345,12 @@ namespace ProjectAutomata
                     }
                     else if(duplicate)
                     {
-                        StopMode();
                         // When duplicating inside a hub, the hub's own prefab is prepared again,
-                        // not the module that was just placed. No player or context is passed, so
-                        // the hub context ends with StopMode.
+                        // not the module that was just placed. It is read before StopMode, which
+                        // clears the hub. No player or context is passed, so the hub context ends
+                        // with StopMode.
                         var bin = context.hub?.GetComponent<Building>().prefab;
+                        StopMode();
                         PrepareAndStart(bin);
                     }
                     else

@@ -224,6 +224,28 @@ namespace Tests
 			Assert.True(hub.storage.Count(Ore) > 0);
 		}
 
+		/// <summary>The hub's last harvester placed with the keep button held (Left Shift here): the mode goes on with another hub.</summary>
+		[Fact]
+		public void KeepButtonInAFullHubGoesOnWithAnotherHub()
+		{
+			var (harvester, hub) = HarvesterAndHub(road: false);
+			typeof(BuildBuildingMode).GetField("keepBuildingButton", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(BuildBuildingMode.instance, InputManager.instance.GetInputButton("FlybyRun"));
+			GameStart.RunUntil(() => !float.IsNaN(Camera.main.transform.position.x), 200);
+			CameraManager.instance.LookAt(hub.tile);
+			hub.moduleOwner.StartBuildNode();
+			EngineLoop.RunFrames(2);
+			Tile.GetCoordinates(hub.tile, out int x, out int y);
+			Start.Program.PointAtTile(x - 1, y);
+			EngineLoop.RunFrames(3);
+			Input.SetKey(KeyCode.LeftShift, true);
+			GameStart.Press(KeyCode.Mouse0);
+			EngineLoop.RunFrames(60);
+			Input.SetKey(KeyCode.LeftShift, false);
+
+			Assert.Equal(2, hub.moduleOwner.moduleCount);
+			Assert.Equal(hub.prefab, BuildBuildingMode.instance.currentPrefab);
+		}
+
 		/// <summary>A truck stopped on the main thread (as a cancelled job stops it) while its update on a movement worker thread waits
 		/// for the mover's lock: the update finds it stopped and moves it no more.</summary>
 		[Fact]
