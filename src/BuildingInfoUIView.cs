@@ -33,29 +33,24 @@ namespace ProjectAutomata
                 bool wasCollected = FilterOwner(oldOwner);
                 bool collected = FilterOwner(newOwner);
 
-                // Watches only buildings outside the player's ownership: the handler is removed
-                // when one is gained and added again when one is lost.
+                // The handler stays on the building, so it is added each time it is gained and
+                // removed each time it is lost.
                 if (collected && !wasCollected)
                 {
-                    TryAddBuilding(building);
-                    building.onOwnerChanged -= OnOwnerChanged;
+                    base.TryAddBuilding(building);
                 }
                 else if (wasCollected && !collected)
                 {
                     TryRemoveBuilding(building);
-                    building.onOwnerChanged += OnOwnerChanged;
                 }
             }
         }
 
         protected override void TryAddBuilding(Building building)
         {
-            // Buildings owned by others are watched so they can be added if they become the local
-            // player's.
-            if (!FilterOwner(building))
-            {
-                building.onOwnerChanged += OnOwnerChanged;
-            }
+            // Every building is watched, so that it is added if it becomes the local player's and
+            // removed if it stops being so.
+            building.onOwnerChanged += OnOwnerChanged;
 
             base.TryAddBuilding(building);
         }
@@ -162,14 +157,10 @@ namespace ProjectAutomata
                 BuildingManager.instance.OnBuildingRegistered -= TryAddBuilding;
                 BuildingManager.instance.OnBuildingDestroyed -= TryRemoveBuilding;
 
-                // Unsubscribes the buildings subscribed to while owned by others; the current
-                // owner is checked, as it decides which ones are subscribed.
+                // Unsubscribes every building, as each one is watched.
                 foreach (var building in BuildingManager.instance.buildingsList)
                 {
-                    if (!FilterOwner(building))
-                    {
-                        building.onOwnerChanged -= OnOwnerChanged;
-                    }
+                    building.onOwnerChanged -= OnOwnerChanged;
                 }
             }
         }
