@@ -143,8 +143,7 @@ namespace ProjectAutomata {
         }
 
         private void OnEnable() {
-            // Each visit starts clean, so only changes made on this visit ask for a restart.
-            _restartRequired = false;
+            // Changes of an earlier visit still ask for a restart, as they apply only after one.
             _mainNavigation.gameObject.SetActive(false);
         }
 

@@ -38,5 +38,18 @@ namespace Tests
 			Assert.Empty(ModLoader.instance.disabledMods);
 			Assert.Equal(new[] { "Example", "Languages", "Example Code" }, ModLoader.instance.loadedMods.Select(m => m.description.name));
 		}
+
+		[Fact]
+		public void RestartIsAskedForAgainWhenLeftForLater()
+		{
+			GameStart.Menu();
+			ClickInModManager("Example Code");
+			GameStart.Click("Back");
+			GameStart.Click("Option2");
+			MainMenu.instance.NavigateTo(MainMenu.ViewId.MOD_MANAGER);
+			EngineLoop.RunFrames(15);
+			GameStart.Click("Back");
+			Assert.Equal("Mods changed", GameStart.Text("MainMenu/Dialog/Headline"));
+		}
 	}
 }
