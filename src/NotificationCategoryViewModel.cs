@@ -4,7 +4,7 @@ namespace ProjectAutomata
 {
     /// <summary>
     /// Mirrors one notification category for the UI, keeping a view model for every notification
-    /// added after construction.
+    /// of the category.
     /// </summary>
     public class NotificationCategoryViewModel
     {
@@ -22,7 +22,10 @@ namespace ProjectAutomata
             this.category = category;
             _notificationManagerViewModel = notificationManagerViewModel;
 
-            // Notifications already present when this view model is built are not mirrored.
+            // Notifications already present when this view model is built are mirrored first.
+            foreach (var notification in category.notifications)
+                OnNotificationAdded(category, notification);
+
             NotificationManager.instance.notificationAdded += OnNotificationAdded;
             NotificationManager.instance.notificationRemoved += OnNotificationRemoved;
         }
@@ -55,7 +58,8 @@ namespace ProjectAutomata
             if (this.category != category)
                 return;
 
-            // Throws if the notification was added before this view model subscribed.
+            // Every notification of the category is in the map, those present at construction
+            // too.
             _notifications.Remove(_viewModelMap[notification]);
             _viewModelMap.Remove(notification);
         }
