@@ -271,10 +271,10 @@ namespace ProjectAutomata {
         }
 
         /// <summary>
-        /// Compares against the asset defaults, not the current bindings.
+        /// Compares against the current bindings, not the asset defaults.
         /// </summary>
         public IEnumerable<InputButton> IsAssigned(Key key) {
-            return inputMap.Keys.Where(k => k.keys.Contains(key));
+            return inputMap.Where(kv => kv.Value.keys.Contains(key)).Select(kv => kv.Key);
         }
 
         public static bool GetButton(InputButton button) {

@@ -82,5 +82,17 @@ namespace Tests
 			PlayerPrefs.DeleteAll();
 			GameOptions.Apply();
 		}
+
+		[Fact]
+		public void KeyInUseIsReadFromTheCurrentBindings()
+		{
+			GameStart.Menu();
+			InputManager.instance.SetKeys(InputManager.instance.GetInputButton("UIScaleDown"), new[] { new Key { keyCode = KeyCode.End } });
+			GameStart.Click("OptionsButton");
+			GameStart.Click("KeysTab");
+			GameStart.Click("Key1");
+			GameStart.Press(KeyCode.End);
+			Assert.Contains("UI scale down", GameStart.Text("MainMenu/Dialog/Message"));
+		}
 	}
 }
