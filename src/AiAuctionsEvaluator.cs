@@ -71,9 +71,9 @@ namespace ProjectAutomata
             {
                 minimumBalance = Mathf.Max(minimumBalance, agent.currentAuctionMoneyThreshold);
             }
-            // Bids only if the computed amount is below the threshold, the larger of minBalance
-            // and the agent's auction money threshold.
-            return amount < minimumBalance;
+            // Bids only if the balance left after the computed amount stays at or above the
+            // threshold, the larger of minBalance and the agent's auction money threshold.
+            return ManagerBehaviour<MoneyManager>.instance.GetBalance(player.money) - amount >= minimumBalance;
         }
 
         private bool EvaluateContractBid(float nextBid, AiPlayer player)

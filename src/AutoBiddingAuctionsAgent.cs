@@ -26,7 +26,7 @@ namespace ProjectAutomata
 
             auction.onBidPlaced += OnBidPlaced;
 
-            // Cap of a random fraction of the local player's balance, drawn once per auction.
+            // The balance to keep after a bid: a random fraction of the local player's balance, drawn once per auction.
             _moneyThreshold = (float)ManagerBehaviour<MoneyManager>.instance.GetBalance(Player.localPlayer.money) * evaluator.localPlayerBalanceRange.RandomInRange();
 
             UpdateHesitation();
