@@ -317,13 +317,12 @@ namespace ProjectAutomata {
                 go.transform.position = World.Pos(tile);
                 // Make each network object aware of its layer, e.g. so a road can find all road modules
                 int childCount = go.transform.childCount;
-                // Children are reset to the parent's origin with unit scale; this overrides the
-                // prefab scale that SpawnVisualization copied.
+                // Children are reset to the parent's origin; they keep the prefab scale that
+                // SpawnVisualization copied.
                 for (int i = 0; i < childCount; i++) {
                     Transform t = go.transform.GetChild(i);
                     t.localPosition = Vector3.zero;
                     t.localRotation = Quaternion.identity;
-                    t.localScale = Vector3.one;
                     t.SendMessage("OnNetworkVisualizationInit", layer, SendMessageOptions.DontRequireReceiver);
                 }
             } catch (System.Exception e) {

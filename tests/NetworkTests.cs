@@ -85,6 +85,19 @@ namespace Tests
 			Assert.Equal(8 * 1000.0, before - Balance, 1);
 		}
 
+		// A road piece is drawn at the scale of its prefab (a piece taken from the pool keeps the scale it was first drawn at).
+		[Fact]
+		public void RoadPieceDrawnAtItsPrefabsScale()
+		{
+			NewGame("NETWORKS");
+			int start = FreeRow(3);
+			ConnectivityNetworkLayerVisualizations viz = ConnectivityNetworks.Road.realityLayer.viz;
+			foreach (ulong state in viz.GetMainVisualizationStates()) viz.GetVisualizationPrefab(state).transform.localScale = new Vector3(1f, 2f, 1f);
+			GameStart.Click("Road");
+			Drag(start, start + 2);
+			Assert.Contains(new Vector3(1f, 2f, 1f), Enumerable.Range(start, 3).Select(t => viz.GetVisualization(t).transform.GetChild(0).localScale));
+		}
+
 		[Fact]
 		public void PieceOntoWaterRefused()
 		{
