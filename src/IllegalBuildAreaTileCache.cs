@@ -106,9 +106,9 @@ namespace ProjectAutomata
 		{
 			building.onDemolish -= this._onBuildingRemovedDelegate;
 
-			// Only demolition by the local player releases the tiles; the handler is still
-			// unsubscribed first in every case.
-			if (actor != Player.localPlayer)
+			// Only a building that the local player owned releases the tiles, whoever demolished
+			// it; the handler is still unsubscribed first in every case.
+			if (owner != Player.localPlayer)
 				return;
 	
 			List<int> affectedTiles;
