@@ -103,12 +103,12 @@ namespace ProjectAutomata
 					{
 						RecipeBookUI._instance = (from i in UnityEngine.Object.FindObjectsOfTypeAll(typeof(RecipeBookUI)).Cast<RecipeBookUI>()
 						select i).FirstOrDefault<RecipeBookUI>();
+						RecipeBookUI.lastSearchCheckFrameCount = Time.frameCount;
 					}
 					if (RecipeBookUI._instance != null)
 					{
 						RecipeBookUI._instance.Start();
 					}
-					RecipeBookUI.lastSearchCheckFrameCount = Time.frameCount;
 				}
 				return RecipeBookUI._instance;
 			}

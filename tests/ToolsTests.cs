@@ -173,5 +173,17 @@ namespace Tests
 			EngineLoop.RunFrames(2);
 			Assert.Equal("Water", recipe.result1Name);
 		}
+
+		// The recipe book, asked for every frame from the main menu on, is found once the game holds it.
+		[Fact]
+		public void RecipeBookAskedForEveryFrameIsFoundOnceTheGameHoldsIt()
+		{
+			GameStart.Menu();
+			GameStart.Click("Career");
+			Assert.False(RecipeBookUI.instance);
+			GameStart.Click("Play");
+			GameStart.RunUntil(() => RecipeBookUI.instance && World.instance.isWorldReady, 600);
+			Assert.True(RecipeBookUI.instance);
+		}
 	}
 }
