@@ -16,13 +16,13 @@ namespace ProjectAutomata
 				// still-assigned object is returned rather than searched for.
 				if (object.ReferenceEquals(ManagerBehaviour<T>._instance, null))
 				{
-					// The FindObjectOfType search runs only when the last miss was more than one
+					// The FindObjectOfType search runs only when the last search was more than one
 					// frame ago, rate-limiting repeated misses.
 					if (ManagerBehaviour<T>._lastSearchCheckFrameCount < Time.frameCount - 1)
 					{
 						ManagerBehaviour<T>._instance = UnityEngine.Object.FindObjectOfType<T>();
+						ManagerBehaviour<T>._lastSearchCheckFrameCount = Time.frameCount;
 					}
-					ManagerBehaviour<T>._lastSearchCheckFrameCount = Time.frameCount;
 				}
 				return ManagerBehaviour<T>._instance;
 			}

@@ -19,9 +19,8 @@ namespace ProjectAutomata
                     if (lastSearchCheckFrameCount < Time.frameCount - 1)
                     {
                         _instance = FindObjectOfType<PauseMenuHelper>();
+                        lastSearchCheckFrameCount = Time.frameCount;
                     }
-
-                    lastSearchCheckFrameCount = Time.frameCount;
                 }
                 return _instance;
             }

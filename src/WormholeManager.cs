@@ -66,8 +66,8 @@ namespace ProjectAutomata {
 					// per access.
 					if (WormholeManager.lastSearchCheckFrameCount < Time.frameCount - 1) {
 						WormholeManager._instance = FindObjectOfType<WormholeManager>();
+						WormholeManager.lastSearchCheckFrameCount = Time.frameCount;
 					}
-					WormholeManager.lastSearchCheckFrameCount = Time.frameCount;
 				}
 				return WormholeManager._instance;
 			}
