@@ -85,6 +85,19 @@ namespace Tests
 			Assert.Equal(8 * 1000.0, before - Balance, 1);
 		}
 
+		// A road piece is drawn at the scale of its prefab (a piece taken from the pool keeps the scale it was first drawn at).
+		[Fact]
+		public void RoadPieceDrawnAtItsPrefabsScale()
+		{
+			NewGame("NETWORKS");
+			int start = FreeRow(3);
+			ConnectivityNetworkLayerVisualizations viz = ConnectivityNetworks.Road.realityLayer.viz;
+			foreach (ulong state in viz.GetMainVisualizationStates()) viz.GetVisualizationPrefab(state).transform.localScale = new Vector3(1f, 2f, 1f);
+			GameStart.Click("Road");
+			Drag(start, start + 2);
+			Assert.Contains(new Vector3(1f, 2f, 1f), Enumerable.Range(start, 3).Select(t => viz.GetVisualization(t).transform.GetChild(0).localScale));
+		}
+
 		[Fact]
 		public void PieceOntoWaterRefused()
 		{
@@ -223,6 +236,18 @@ namespace Tests
 			Assert.True(bridges.TryGetBridgeOrTunnelExit(mouth, out exit) && exit == end);
 			Assert.True(Balance < before);
 			Assert.True(Route(mouth, end));
+		}
+
+		// The wormhole manager, asked for every frame from the main menu on, is found once the world holds it.
+		[Fact]
+		public void WormholeManagerAskedForEveryFrameIsFoundOnceTheWorldHoldsIt()
+		{
+			GameStart.Menu();
+			GameStart.Click("Career");
+			Assert.False(WormholeManager.instance);
+			GameStart.Click("Play");
+			GameStart.RunUntil(() => WormholeManager.instance && World.instance.isWorldReady, 600);
+			Assert.True(WormholeManager.instance);
 		}
 
 		// The tunnel mode on a tunnel along the map's top row: its highlight takes the tiles' corners there and throws nothing.
