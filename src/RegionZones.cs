@@ -74,8 +74,8 @@ namespace ProjectAutomata
 
         public void CleanUp()
         {
-            _industrialZone.CleanUp();
-            _ruralZone.CleanUp();
+            _industrialZone?.CleanUp();
+            _ruralZone?.CleanUp();
         }
 
         private class SetupWorkerState
@@ -171,9 +171,12 @@ namespace ProjectAutomata
             var industrialTile = 0;
             var ruralTile = 0;
             // Tries up to 1000 random pairs; if none is far enough, the last pair drawn is kept.
-            // With an empty contour the zones stay null and the handle is never set.
+            // With an empty contour the zones stay null; the handle is set, so a save does not wait for them.
             if (irregularContour.Count == 0)
+            {
+                _waitHandle.Set();
                 return;
+            }
             while (bruteForcePanic-- > 0)
             {
                 industrialTile = irregularContour[random.Next(irregularContour.Count)];
@@ -218,8 +221,8 @@ namespace ProjectAutomata
 
         public void AfterSavegameLoad()
         {
-            _industrialZone.AfterSavegameLoad();
-            _ruralZone.AfterSavegameLoad();
+            _industrialZone?.AfterSavegameLoad();
+            _ruralZone?.AfterSavegameLoad();
         }
     }
 }

@@ -102,5 +102,34 @@ namespace Tests
 				GameStart.Quit();
 			}
 		}
+
+		/// <summary>
+		/// Seed 1's rival takes a region too narrow for its zones (no tile 10 tiles inside it): the zones' worker ends without them,
+		/// and the game saves and loads back.
+		/// </summary>
+		[Fact]
+		public void ZonesTooNarrowForTheRegionStillLetTheGameSaveAndLoad()
+		{
+			var log = new List<string>();
+			Application.LogCallback record = (text, stack, type) => { if (type == LogType.Error) log.Add(text); };
+			Application.logMessageReceived += record;
+			try
+			{
+				AiPlayer ai = BankruptcyTests.NewGameWithRival();
+				Assert.True(ai.zones.TryGetZones(ai.ownedRegions[0], out RegionZones zones));
+				GameStart.RunUntil(() => !zones.isWorking, 200);
+				Assert.False(zones.isWorking);
+				Assert.False(zones.ready);
+				System.IO.File.Delete(SavegameStorage.GetSavegamePath("NarrowZones"));
+				SystemsTests.SaveAndLoadFromTheMenu("NarrowZones");
+				Assert.True(World.instance.isLoadedFromSavegame);
+				Assert.DoesNotContain(log, l => l.StartsWith("After savegame load invocation exception"));
+			}
+			finally
+			{
+				Application.logMessageReceived -= record;
+				GameStart.Quit();
+			}
+		}
 	}
 }

@@ -102,7 +102,7 @@ namespace Tests
 		}
 
 		/// <summary>A career game with a rival, whose headquarters stand once the player's do.</summary>
-		static AiPlayer NewGameWithRival()
+		internal static AiPlayer NewGameWithRival()
 		{
 			AiTests.NewGameWithRivals();
 			PlaceHeadquarters();

@@ -167,7 +167,7 @@ namespace Tests
 		}
 
 		/// <summary>Saves the game under the name, then loads it back from the main menu's load view, as the player does.</summary>
-		static void SaveAndLoadFromTheMenu(string name)
+		internal static void SaveAndLoadFromTheMenu(string name)
 		{
 			SavegameStorage.SaveSavegame(name, SavegameManager.instance.CreateSavegame(), SavegameHeader.Create(name));
 			SavegameStorage.WaitSavingCompleted();
