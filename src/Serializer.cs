@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace ProjectAutomata {
@@ -27,8 +28,9 @@ namespace ProjectAutomata {
 			serializers = new Dictionary<Type, SerializeAction>();
 			deserializers = new Dictionary<Type, DeserializeAction>();
 
-			//generic formatter
+			//generic formatter, reading only the types that saves hold
 			formatter = new BinaryFormatter();
+			formatter.Binder = new SavegameTypesBinder();
 
 			Dictionary<Type, Tuple<SerializerMethodAttribute, MethodInfo>> _serializers = new Dictionary<Type, Tuple<SerializerMethodAttribute, MethodInfo>>();
 			Dictionary<Type, Tuple<DeserializerMethodAttribute, MethodInfo>> _deserializers = new Dictionary<Type, Tuple<DeserializerMethodAttribute, MethodInfo>>();
@@ -283,6 +285,37 @@ namespace ProjectAutomata {
 				return null;
 			}
 			
+		}
+
+		/// <summary>
+		/// Admits the game's own types (and its code mods'), primitives, strings and guids, and the generic collections
+		/// and default comparers of these; any other type in a save is refused.
+		/// </summary>
+		private class SavegameTypesBinder : SerializationBinder {
+			private static readonly HashSet<string> collections = new HashSet<string> {
+				"System.Collections.Generic.List`1", "System.Collections.Generic.Dictionary`2", "System.Collections.Generic.KeyValuePair`2",
+				"System.Collections.Generic.LinkedList`1", "System.Collections.Generic.HashSet`1", "System.Collections.Generic.Queue`1",
+				"System.Collections.Generic.Stack`1", "System.Collections.Generic.GenericEqualityComparer`1",
+				"System.Collections.Generic.ObjectEqualityComparer`1", "System.Collections.Generic.EnumEqualityComparer`1"
+			};
+
+			public override Type BindToType(string assemblyName, string typeName) {
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				if (type == null || !Admits(type))
+					throw new SerializationException("Type not read from a savegame: " + typeName + ", " + assemblyName);
+				return type;
+			}
+
+			private static bool Admits(Type type) {
+				if (type.IsArray)
+					return Admits(type.GetElementType());
+				if (type.IsGenericType && !type.GetGenericArguments().All(Admits))
+					return false;
+				Assembly game = typeof(Serializer).Assembly;
+				if (type.Assembly == game || type.Assembly.GetReferencedAssemblies().Any(a => a.Name == game.GetName().Name))
+					return true;
+				return type.IsPrimitive || type == typeof(string) || type == typeof(Guid) || (type.IsGenericType && collections.Contains(type.GetGenericTypeDefinition().FullName));
+			}
 		}
 
 		public static bool CanSerialize(Type type) {

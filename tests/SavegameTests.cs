@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using ProjectAutomata;
 using UnityEngine;
@@ -30,6 +31,20 @@ namespace Tests
 
 			Assert.Single(read);
 			Assert.Equal(written[income], read[income]);
+			Assert.Equal(stream.Length, stream.Position);
+		}
+
+		[Fact]
+		public void AValueOfATypeOutsideTheGameIsNotReadBack()
+		{
+			var stream = new MemoryStream();
+			var writer = new BinaryWriter(stream);
+			Serializer.Serialize(writer, new Dictionary<int, int> { { 1, 2 } });
+			Serializer.Serialize(writer, new System.Version(1, 2));
+			stream.Position = 0;
+			var reader = new BinaryReader(stream);
+			Assert.Equal(2, ((Dictionary<int, int>)Serializer.Deserialize(reader))[1]);
+			Assert.Null(Serializer.Deserialize(reader));
 			Assert.Equal(stream.Length, stream.Position);
 		}
 	}
