@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -372,6 +373,29 @@ namespace ProjectAutomata
 			public string tiles;
 		}
 
+		/// <summary>
+		/// Admits only the packed field's own type; a packed field that names any other type is refused.
+		/// </summary>
+		private class PackedTypeBinder : SerializationBinder
+		{
+			private readonly Type type;
+
+			public PackedTypeBinder(Type type)
+			{
+				this.type = type;
+			}
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type bound = Type.GetType(typeName + ", " + assemblyName);
+				if (bound != type)
+				{
+					throw new SerializationException("Type not read from a world file: " + typeName + ", " + assemblyName);
+				}
+				return bound;
+			}
+		}
+
 		public const bool CompressWorldDataFile = false;
 
 		public const bool CompressPacked = true;
@@ -432,6 +456,7 @@ namespace ProjectAutomata
 				return def;
 			}
 			BinaryFormatter binaryFormatter = new BinaryFormatter();
+			binaryFormatter.Binder = new PackedTypeBinder(typeof(T));
 			byte[] buffer = Convert.FromBase64String(raw);
 			using Stream stream = new MemoryStream(buffer);
 			using Stream lz4Stream = new LZ4.LZ4Stream(stream, CompressionMode.Decompress, LZ4.LZ4StreamFlags.HighCompression);
