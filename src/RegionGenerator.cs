@@ -64,7 +64,7 @@ namespace ProjectAutomata {
 			
 			// The best-scoring candidates come first, so greedy placement claims the flattest
 			// spots before the distance check rejects their neighbours.
-			evaluations.Sort((RegionEvaluation x, RegionEvaluation y) => (int) Mathf.Sign(y.score - x.score));
+			evaluations.Sort((RegionEvaluation x, RegionEvaluation y) => y.score.CompareTo(x.score));
 			foreach (RegionEvaluation evaluation in evaluations) {
 				foreach (RegionGroup group in regionGroups) {
 					if (!group.tiles.Contains(Tile.GetIndex(evaluation.center)))
