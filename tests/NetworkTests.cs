@@ -238,18 +238,6 @@ namespace Tests
 			Assert.True(Route(mouth, end));
 		}
 
-		// The wormhole manager, asked for every frame from the main menu on, is found once the world holds it.
-		[Fact]
-		public void WormholeManagerAskedForEveryFrameIsFoundOnceTheWorldHoldsIt()
-		{
-			GameStart.Menu();
-			GameStart.Click("Career");
-			Assert.False(WormholeManager.instance);
-			GameStart.Click("Play");
-			GameStart.RunUntil(() => WormholeManager.instance && World.instance.isWorldReady, 600);
-			Assert.True(WormholeManager.instance);
-		}
-
 		// The tunnel mode on a tunnel along the map's top row: its highlight takes the tiles' corners there and throws nothing.
 		[Fact]
 		public void TunnelHighlightAtTheMapsEdge()

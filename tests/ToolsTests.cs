@@ -174,16 +174,16 @@ namespace Tests
 			Assert.Equal("Water", recipe.result1Name);
 		}
 
-		// The recipe book, asked for every frame from the main menu on, is found once the game holds it.
+		// The recipe book and the wormhole manager, asked for every frame from the main menu on, are found once the game holds them.
 		[Fact]
-		public void RecipeBookAskedForEveryFrameIsFoundOnceTheGameHoldsIt()
+		public void InstancesAskedForEveryFrameAreFoundOnceTheGameHoldsThem()
 		{
 			GameStart.Menu();
 			GameStart.Click("Career");
-			Assert.False(RecipeBookUI.instance);
+			Assert.False(RecipeBookUI.instance || WormholeManager.instance);
 			GameStart.Click("Play");
-			GameStart.RunUntil(() => RecipeBookUI.instance && World.instance.isWorldReady, 600);
-			Assert.True(RecipeBookUI.instance);
+			GameStart.RunUntil(() => RecipeBookUI.instance && WormholeManager.instance && World.instance.isWorldReady, 600);
+			Assert.True(RecipeBookUI.instance && WormholeManager.instance);
 		}
 	}
 }
