@@ -94,7 +94,7 @@ namespace Start
 			});
 		}
 
-		static OptionsUI.OptionPrefab Prefab<T>(OptionsUI.OptionType type) where T : OptionUI
+		public static OptionsUI.OptionPrefab Prefab<T>(OptionsUI.OptionType type) where T : OptionUI
 		{
 			GameObject row = EngineLoop.NewPrefab(type + "Option");
 			T ui = row.AddComponent<T>();

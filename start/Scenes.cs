@@ -202,7 +202,7 @@ namespace Start
 			return model;
 		}
 
-		internal static TPanel OptionsPanel<TPanel, TDescription, TRow>(string name, GameObject parent) where TPanel : OptionsUI where TDescription : OptionDescription where TRow : EnumOptionUI
+		public static TPanel OptionsPanel<TPanel, TDescription, TRow>(string name, GameObject parent) where TPanel : OptionsUI where TDescription : OptionDescription where TRow : EnumOptionUI
 		{
 			GameObject go = Child(name, parent);
 			TPanel panel = go.AddComponent<TPanel>();

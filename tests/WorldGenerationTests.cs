@@ -15,22 +15,10 @@ namespace Tests
 			{
 				GameStart.Menu();
 				GameData.instance.RegisterObject(EngineLoop.NewPrefab("Standard").AddComponent<WGComposition>());
-				OptionsUI.OptionPrefab Row<T>(OptionsUI.OptionType type) where T : OptionUI
-				{
-					T row = EngineLoop.NewPrefab(type + "Option").AddComponent<T>();
-					row.label = EngineLoop.NewPrefab("Name", row.transform).AddComponent<TMPro.TextMeshProUGUI>();
-					if (row is EnumOptionUI e) (e.selectionControl = row.gameObject.AddComponent<EnumSelectionControl>()).label = EngineLoop.NewPrefab("Value", row.transform).AddComponent<TMPro.TextMeshProUGUI>();
-					if (row is StringOptionUI s) s.field = row.gameObject.AddComponent<TMPro.TMP_InputField>();
-					if (row is IntOptionUI i) i.inputField = row.gameObject.AddComponent<TMPro.TMP_InputField>();
-					return new OptionsUI.OptionPrefab { optionType = type, prefab = row };
-				}
 				GameObject tab = new GameObject("NewGameTab");
 				tab.SetActive(false);
-				MainMenuWorldGeneratorOptions ui = tab.AddComponent<MainMenuWorldGeneratorOptions>();
-				ui.prefabs = new[] { Row<EnumOptionUI>(OptionsUI.OptionType.Enum), Row<StringOptionUI>(OptionsUI.OptionType.String), Row<IntOptionUI>(OptionsUI.OptionType.Int) };
-				ui.optionParent = tab.transform;
-				ui.descriptionController = tab.AddComponent<WorldOptionDescription>();
-				ui.descriptionController.headline = ui.descriptionController.description = new GameObject("Text").AddComponent<TMPro.TextMeshProUGUI>();
+				MainMenuWorldGeneratorOptions ui = Start.Scenes.OptionsPanel<MainMenuWorldGeneratorOptions, WorldOptionDescription, EnumOptionUI>("Options", tab);
+				ui.prefabs = ui.prefabs.Concat(new[] { Start.ScenarioEditor.Prefab<StringOptionUI>(OptionsUI.OptionType.String), Start.ScenarioEditor.Prefab<IntOptionUI>(OptionsUI.OptionType.Int) }).ToArray();
 				tab.SetActive(true);
 
 				Assert.Contains(tab.GetComponentsInChildren<EnumSelectionControl>(), c => c.label.text == "Easy" && c.enumValues.SequenceEqual(new[] { "Easy", "Normal", "Hard", "Custom" }));
