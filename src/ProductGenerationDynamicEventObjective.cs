@@ -12,9 +12,12 @@ namespace ProjectAutomata
 
             foreach (var target in productTargets)
             {
-                // Sums target minus produced over all targets, ignoring the given product; without
-                // a generation checker produced counts as 0.
-                amount += target.amount - (dynamicWorldEvent.objectiveChecker as WorldEventObjectiveCheckerProductGeneration)?.GetGeneratedProduct(dynamicWorldEvent, target) ?? 0;
+                // Sums target minus produced over the targets whose filter accepts the given
+                // product; without a generation checker a target adds 0.
+                if (target.productFilter.FilterProduct(definition))
+                {
+                    amount += target.amount - (dynamicWorldEvent.objectiveChecker as WorldEventObjectiveCheckerProductGeneration)?.GetGeneratedProduct(dynamicWorldEvent, target) ?? 0;
+                }
             }
 
             return amount;

@@ -228,6 +228,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DynamicEventNeedsOnlyTheProductsOfItsTargets()
+		{
+			try
+			{
+				GameStart.NewGame();
+				DevConsole.Console.ExecuteCommand("trigger_dynamic_event Ore drive");
+				DynamicWorldEvent drive = Player.localPlayer.worldEvents.GetActiveDynamicEvents().Single();
+				// The ore drive asks for 50 ore and for no other product.
+				Assert.Equal(50, drive.NeededProductAmount(GameData.instance.GetAsset<ProductDefinition>("ore")));
+				Assert.Equal(0, drive.NeededProductAmount(GameData.instance.GetAsset<ProductDefinition>("grain")));
+			}
+			finally
+			{
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void DamagedSaveIsRefusedWithTheGamesMessage()
 		{
 			var log = new List<string>();
