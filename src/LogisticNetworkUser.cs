@@ -29,13 +29,18 @@ namespace ProjectAutomata
 
     public LogisticNetworkEndpoint moduleOwnerEndpoint { get; private set; }
 
-    public void OnBuilt(Building building) => this.Initialize();
+    public void OnBuilt(Building building)
+    {
+      // A building built before the world is ready is set up once, by OnLateWorldBecameReady.
+      if (World.instance.isWorldReady)
+        this.Initialize();
+    }
 
     public void OnLateWorldBecameReady(bool isLoadedFromSavegame) => this.Initialize();
 
     /// <summary>
-    /// Runs both after building and after a world load, so subscriptions and the road path are set
-    /// up whichever way the building comes into being.
+    /// Runs once, after building in a ready world or when the world (new or loaded) becomes ready,
+    /// so subscriptions and the road path are set up whichever way the building comes into being.
     /// </summary>
     private void Initialize()
     {
