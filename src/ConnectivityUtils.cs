@@ -174,12 +174,12 @@ namespace ProjectAutomata
           connectivity |= Tile.GetConnectivity(path[index], path[index - 1]);
         if (connectPathEdges)
         {
-          // This replaces the first tile's bits with an extra open side facing away from the
-          // second tile, extending the path past its start.
+          // This gives the first and last tiles an extra open side facing away from their
+          // neighbour in the path, extending the path past its start and its end.
           if (index == 0 && path.Count > 1)
             connectivity = Tile.ConnectivitySetDir(connectivity, Tile.InvertDirection(Tile.GetDirection(path[0], path[1])));
           if (index == path.Count - 1 && path.Count > 1)
-            connectivity |= Tile.GetConnectivity(path[index], path[index - 1]);
+            connectivity = Tile.ConnectivitySetDir(connectivity, Tile.GetDirection(path[index - 1], path[index]));
         }
         result[index] = connectivity;
       }
@@ -217,7 +217,7 @@ namespace ProjectAutomata
           if (index == 0 && path.Length > 1)
             connectivity = Tile.ConnectivitySetDir(connectivity, Tile.InvertDirection(Tile.GetDirection(path[0], path[1])));
           if (index == path.Length - 1 && path.Length > 1)
-            connectivity |= Tile.GetConnectivity(path[index], path[index - 1]);
+            connectivity = Tile.ConnectivitySetDir(connectivity, Tile.GetDirection(path[index - 1], path[index]));
         }
         result[index] = connectivity;
       }
