@@ -118,8 +118,8 @@ namespace ProjectAutomata
 		}
 
 		/// <summary>
-		/// Once the tunnel and bridge speed unlock is owned, it takes over: bridge or tunnel tiles
-		/// get its multiplier and every other tile gets 1, skipping tier speed entries.
+		/// Once the tunnel and bridge speed unlock is owned, bridge or tunnel tiles get its
+		/// multiplier; every other tile goes on to the tier speed entries.
 		/// </summary>
 		public float GetMovementCoefficientOnTile(int tile, global::ProjectAutomata.ConnectivityNetwork network)
 		{
@@ -130,7 +130,6 @@ namespace ProjectAutomata
 				{
 					return tunnelsBridgesSpeedUnlockMultiplier;
 				}
-				return 1f;
 			}
 			global::ProjectAutomata.TierModule module2 = network.realityLayer.GetModule<global::ProjectAutomata.TierModule>();
 			if (object.ReferenceEquals(module2, null))
