@@ -850,6 +850,9 @@ namespace ProjectAutomata
 		/// </summary>
 		public static void ChooseLanes(List<WaypointTileData> data, ConnectivityNetwork network, DriveLaneSide defaultSide, int parkingPathLength = 1)
 		{
+			// A lone tile has no direction to take a lane from, so it keeps its offset.
+			if(data.Count < 2)
+				return;
 			DriveLaneSide parkingLane = defaultSide;
 			DriveLaneSide lastLane = defaultSide;
 			if(CanChooseBothLanesOnParkingPath(data, parkingPathLength))
@@ -906,9 +909,9 @@ namespace ProjectAutomata
 
 		private static bool CanChooseBothLanesOnParkingPath(List<WaypointTileData> data, int parkingPathLength)
 		{
-			// Needs parkingPathLength + 1 one-way tiles at the end; if the path is shorter, the
-			// index goes negative and the access throws.
-			for(int dataIter = data.Count - 1; dataIter >= data.Count - 1 - parkingPathLength; dataIter--)
+			// Needs parkingPathLength + 1 one-way tiles at the end; a shorter path needs all its
+			// tiles one-way.
+			for(int dataIter = data.Count - 1; dataIter >= Mathf.Max(0, data.Count - 1 - parkingPathLength); dataIter--)
 			{
 				if(!data[dataIter].isOneWay)
 				{
