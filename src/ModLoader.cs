@@ -234,8 +234,9 @@ namespace ProjectAutomata {
 
 		private IEnumerator LoadMods() {
 			_disabledModNames.AddRange(PlayerPrefs.GetString(DISABLED_MODS_PPKEY).Split(','));
-			// Throws if the mods folder under persistentDataPath does not exist; backslashes
+			// The mods folder under persistentDataPath is made on the first run; backslashes
 			// become slashes so both sources use the same separator.
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, modLoadPath));
 			List<string> modFolders = 
 				(from subdirectory in 
 				 System.IO.Directory.GetDirectories(System.IO.Path.Combine(Application.persistentDataPath, modLoadPath)) 

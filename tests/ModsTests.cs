@@ -40,6 +40,30 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FirstRunWithNoModsFolderLoadsWithNoException()
+		{
+			// A first run: a player data folder with nothing in it yet.
+			string root = Application.rootPath;
+			Application.rootPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+			string exception = null;
+			Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
+			Application.logMessageReceived += log;
+			try
+			{
+				GameStart.Menu();
+				Assert.Null(exception);
+				Assert.Empty(ModLoader.instance.allMods);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+				GameStart.Quit();
+				System.IO.Directory.Delete(Application.rootPath, true);
+				Application.rootPath = root;
+			}
+		}
+
+		[Fact]
 		public void RestartIsAskedForAgainWhenLeftForLater()
 		{
 			GameStart.Menu();
