@@ -265,7 +265,8 @@ namespace ProjectAutomata {
 
 				Debug.LogError($"Failed to preload mod in {modPath}! result: {result}");
 				_loadingModsFailed = true;
-				OnModError(null, modPath, null);
+				// A description that failed to parse was reported with its exception already.
+				if(result != ModPreLoadingResult.DESCRIPTION_PARSING_ERROR) { OnModError(null, modPath, null); }
 				yield break;
 			}
 			
@@ -314,7 +315,7 @@ namespace ProjectAutomata {
 		/// it; preload failures pass a null mod and disable nothing.
 		/// </summary>
 		private void OnModError(ModInstance mod, string path, Exception e) {
-			Debug.LogException(e);
+			if (e != null) Debug.LogException(e);
 			if (!Debug.isDebugBuild && mod != null) {
 				DisableMod(mod);
 			}

@@ -64,6 +64,37 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ModFolderWithNoDescriptionRaisesTheModError()
+		{
+			string root = Application.rootPath;
+			Application.rootPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+			string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, "mods", "nodesc")).FullName;
+			string exception = null, errorPath = null;
+			Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
+			Application.logMessageReceived += log;
+			try
+			{
+				GameStart.Quit();
+				PlayerPrefs.DeleteAll();
+				SceneManager.LoadScene(0);
+				EngineLoop.RunFrames(10);
+				Input.PressKey(KeyCode.Escape);
+				EngineLoop.RunFrames(5);
+				Object.FindObjectOfType<ModLoader>().modError += (mod, path, e) => errorPath = path;
+				GameStart.RunUntil(() => errorPath != null, 100);
+				Assert.Null(exception);
+				Assert.Equal(folder, errorPath);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+				GameStart.Quit();
+				System.IO.Directory.Delete(Application.rootPath, true);
+				Application.rootPath = root;
+			}
+		}
+
+		[Fact]
 		public void RestartIsAskedForAgainWhenLeftForLater()
 		{
 			GameStart.Menu();
