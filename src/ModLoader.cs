@@ -234,8 +234,9 @@ namespace ProjectAutomata {
 
 		private IEnumerator LoadMods() {
 			_disabledModNames.AddRange(PlayerPrefs.GetString(DISABLED_MODS_PPKEY).Split(','));
-			// Throws if the mods folder under persistentDataPath does not exist; backslashes
+			// The mods folder under persistentDataPath is made on the first run; backslashes
 			// become slashes so both sources use the same separator.
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, modLoadPath));
 			List<string> modFolders = 
 				(from subdirectory in 
 				 System.IO.Directory.GetDirectories(System.IO.Path.Combine(Application.persistentDataPath, modLoadPath)) 
@@ -264,7 +265,8 @@ namespace ProjectAutomata {
 
 				Debug.LogError($"Failed to preload mod in {modPath}! result: {result}");
 				_loadingModsFailed = true;
-				OnModError(null, modPath, null);
+				// A description that failed to parse was reported with its exception already.
+				if(result != ModPreLoadingResult.DESCRIPTION_PARSING_ERROR) { OnModError(null, modPath, null); }
 				yield break;
 			}
 			
@@ -313,7 +315,7 @@ namespace ProjectAutomata {
 		/// it; preload failures pass a null mod and disable nothing.
 		/// </summary>
 		private void OnModError(ModInstance mod, string path, Exception e) {
-			Debug.LogException(e);
+			if (e != null) Debug.LogException(e);
 			if (!Debug.isDebugBuild && mod != null) {
 				DisableMod(mod);
 			}
