@@ -183,10 +183,10 @@ namespace ProjectAutomata
 					hasSettlement = data.hasSettlement,
 					settlementName = data.settlementName,
 					settlementPopulation = data.settlementPopulation,
-					settlementType = ((Object)data.settlementType).name,
+					settlementType = ((Object)data.settlementType)?.name,
 					grantPermitToPlayer = data.grantPermitToPlayer,
 					permit = data.permit,
-					config = ((Object)data.config).name,
+					config = ((Object)data.config)?.name,
 					sites = data.sites.Select(ExportedResourceSiteModel.FromRuntimeType).ToArray()
 				};
 			}

@@ -117,6 +117,41 @@ namespace Tests
 			}
 		}
 
+		// The scenario editor's world with fewer towns than regions (the settlements' generation frequency at its lowest preset):
+		// exported, its regions without a town go into the world file too, and the next start reads that world back.
+		[Fact]
+		public void EditorWorldWithRegionsWithoutTownsIsExportedAndReadBack()
+		{
+			string mod = System.IO.Path.Combine(Application.persistentDataPath, "mods", "ExportedScenarios");
+			try
+			{
+				GameStart.Menu();
+				GameStart.Click("ScenarioEditor");
+				Object.FindObjectOfType<ScenarioEditorGenerationOptions>().standardComposition.GetComponent<WGSettlements>().settlementGenerationFrequency = 0.2f;
+				GameObject.Find("NAME").GetComponent<TMPro.TMP_InputField>().text = "Few towns";
+				GameObject.Find("SEED").GetComponent<TMPro.TMP_InputField>().text = GameStart.Seed.ToString();
+				GameStart.Click("SelectObjectives");
+				GameStart.Click("Money");
+				GameStart.Click("Generate");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && GameObject.Find("ExportScenario"), 600);
+				int regions = RegionManager.instance.regions.Count(), towns = RegionManager.instance.regions.Count(r => r.hasSettlement);
+				Assert.True(towns < regions);
+				GameStart.Click("ExportScenario");
+				GameStart.Click("Option2");
+
+				GameStart.Menu();
+				ScenarioDefinition scenario = GameData.instance.GetAssets<ScenarioDefinition>().Single(s => s.scenarioParameters.scenarioName == "Few towns");
+				Assert.True(scenario.worldData);
+				Assert.Equal(regions, scenario.worldData.regions.Length);
+				Assert.Equal(towns, scenario.worldData.regions.Count(r => r.hasSettlement));
+			}
+			finally
+			{
+				GameStart.Quit();
+				if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
+			}
+		}
+
 		[Fact]
 		public void UnknownEventNameIsReportedAndChangesNothing()
 		{
