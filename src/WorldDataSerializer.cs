@@ -241,7 +241,7 @@ namespace ProjectAutomata
 					nodeTiles = nodeTiles.Split(new char[1]
 					{
 						','
-					}).Select(int.Parse).ToArray()
+					}, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray()
 				};
 			}
 		}

@@ -117,8 +117,9 @@ namespace Tests
 			}
 		}
 
-		// The scenario editor's world with fewer towns than regions (the settlements' generation frequency at its lowest preset):
-		// exported, its regions without a town go into the world file too, and the next start reads that world back.
+		// The scenario editor's world with fewer towns than regions (the settlements' generation frequency at its lowest preset) and a
+		// deposit gone: exported, its regions without a town and the deposit's site with no nodes go into the world file too, and
+		// the next start reads that world back.
 		[Fact]
 		public void EditorWorldWithRegionsWithoutTownsIsExportedAndReadBack()
 		{
@@ -136,6 +137,11 @@ namespace Tests
 				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && GameObject.Find("ExportScenario"), 600);
 				int regions = RegionManager.instance.regions.Count(), towns = RegionManager.instance.regions.Count(r => r.hasSettlement);
 				Assert.True(towns < regions);
+				// A deposit whose nodes are gone (as pollution or mining takes them) keeps its site, with no nodes left.
+				ResourceSite site = RegionManager.instance.regions.SelectMany(r => r.resourceSites).First();
+				foreach (ResourceNode node in site.nodes.ToArray())
+					ResourceNode.Remove(node);
+				Assert.Empty(site.nodes);
 				GameStart.Click("ExportScenario");
 				GameStart.Click("Option2");
 
@@ -144,6 +150,7 @@ namespace Tests
 				Assert.True(scenario.worldData);
 				Assert.Equal(regions, scenario.worldData.regions.Length);
 				Assert.Equal(towns, scenario.worldData.regions.Count(r => r.hasSettlement));
+				Assert.Contains(scenario.worldData.regions.SelectMany(r => r.sites), s => s.center == site.center && s.nodeTiles.Length == 0);
 			}
 			finally
 			{
