@@ -52,26 +52,27 @@ namespace ProjectAutomata
 
 			private static ExportedResourceModel[] BuildResourcesTable(WorldData data)
 			{
-				Dictionary<ResourceNode, List<int>> dictionary = new Dictionary<ResourceNode, List<int>>();
+				Dictionary<(ResourceNode, bool), List<int>> dictionary = new Dictionary<(ResourceNode, bool), List<int>>();
 				WorldData.ExportedResource[] resources = data.resources;
 				for (int i = 0; i < resources.Length; i++)
 				{
 					WorldData.ExportedResource exportedResource = resources[i];
-					if (!dictionary.TryGetValue(exportedResource.prefab, out List<int> value))
+					if (!dictionary.TryGetValue((exportedResource.prefab, exportedResource.isRootNode), out List<int> value))
 					{
 						List<int> tiles = new List<int>();
 						tiles.Add(exportedResource.tile);
 						value = tiles;
-						dictionary.Add(exportedResource.prefab, value);
+						dictionary.Add((exportedResource.prefab, exportedResource.isRootNode), value);
 					}
 					else
 					{
 						value.Add(exportedResource.tile);
 					}
 				}
-				return dictionary.Select((KeyValuePair<ResourceNode, List<int>> p) => new ExportedResourceModel
+				return dictionary.Select((KeyValuePair<(ResourceNode, bool), List<int>> p) => new ExportedResourceModel
 				{
-					prefab = ((Object)p.Key).name,
+					prefab = ((Object)p.Key.Item1).name,
+					isRootNode = p.Key.Item2,
 					tiles = WorldDataSerializer.Pack(p.Value.ToArray())
 				}).ToArray();
 			}
@@ -90,7 +91,8 @@ namespace ProjectAutomata
 						list.Add(new WorldData.ExportedResource
 						{
 							prefab = prefab,
-							tile = tile
+							tile = tile,
+							isRootNode = exportedResourceModel.isRootNode
 						});
 					}
 				}
@@ -371,6 +373,8 @@ namespace ProjectAutomata
 			public string prefab;
 
 			public string tiles;
+
+			public bool isRootNode;
 		}
 
 		/// <summary>
