@@ -130,7 +130,7 @@ namespace ProjectAutomata
 			// made after it is already empty.
 			if (_resourceAmount == 0 && previousAmount != 0)
 			{
-				foreach (ResourceNode node in _nodes)
+				foreach (ResourceNode node in _nodes.ToArray())
 				{
 					node.OnDepleted();
 				}

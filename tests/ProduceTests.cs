@@ -33,6 +33,10 @@ namespace Tests
 			output.WriteLine($"{before} -> {node.resourceAmount}, flags {harvester.buildingStateFlags} {hub.buildingStateFlags}");
 			Assert.True(harvester.GetComponent<IProductStorage>().Count(node.resourceProduct) > 0);
 			Assert.True(node.resourceAmount < before);
+			// Mined out, the site's ore nodes are removed (ore can't be harvested once depleted).
+			ResourceSite site = node.resourceSite;
+			site.MineResource(site.resourceAmount);
+			Assert.Empty(site.nodes);
 		}
 
 		[Fact]
