@@ -103,9 +103,9 @@ namespace ProjectAutomata {
 
 				if (regionGroupErrors.Values.All(r => r.HasFlag(FailReason.RegionsTooClose)))
 					return WGResult.Fail(_generalLocalizations.worldGen.regionsTooClose);
+
+				return WGResult.Fail(_generalLocalizations.worldGen.noRegionsFound);
 			}
-			// This is reached on success and also when no single fail reason is shared by every
-			// group.
 			return WGResult.Success();
 		}
 		
