@@ -141,8 +141,8 @@ namespace ProjectAutomata
                 var objDescription = scenarioObjective.objective.GetDescription(objectiveData);
                 // Constraint data is looked up with the same index as the objective, so the two
                 // arrays are read in step.
-                var constData = scenarioDefinition.scenarioData?.constraintsData?[i] ?? scenarioObjective.constraint.CreateData();
-                var constraintDescription = scenarioObjective.constraint.GetDescription(constData);
+                var constData = scenarioDefinition.scenarioData?.constraintsData?[i] ?? (scenarioObjective.constraint ? scenarioObjective.constraint.CreateData() : null);
+                var constraintDescription = scenarioObjective.constraint ? scenarioObjective.constraint.GetDescription(constData) : string.Empty;
                 cUIView.elements.Add(new ScenarioComponentEntryUIView
                 {
                     progress = 1.0f,

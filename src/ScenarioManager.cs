@@ -41,7 +41,7 @@ namespace ProjectAutomata
 		private ScenarioObjective[] objectiveInstances;
 		/// <summary>
 		/// Indexed like objectiveInstances: one constraint per objective pair, sized by the
-		/// objective count.
+		/// objective count; null for a pair without a constraint.
 		/// </summary>
 		private ScenarioConstraint[] constraintInstances;
 		
@@ -155,7 +155,7 @@ namespace ProjectAutomata
 			{
 				// A pair's constraint stops being checked once its objective is completed. The
 				// first failure ends the handler, so completion is not checked after a loss.
-				if (IsCompleted(idx)) continue;
+				if (IsCompleted(idx) || !constraintInstances[idx]) continue;
 				if (!constraintInstances[idx].CheckFailed(e.action)) continue;
 				OnScenarioFail();
 				return;
@@ -199,7 +199,7 @@ namespace ProjectAutomata
 			{
 				for (var idx = 0; idx < constraintInstances.Length; idx++)
 				{
-					if (IsCompleted(idx)) continue;
+					if (IsCompleted(idx) || !constraintInstances[idx]) continue;
 					if (!constraintInstances[idx].pollingEnabled) continue;
 					if (!constraintInstances[idx].PollFailed()) continue;
 					OnScenarioFail();
@@ -297,16 +297,16 @@ namespace ProjectAutomata
 			for (int i = 0; i < objsCount; i++)
 			{
 				var pair = scenarioParameters.objectives[i];
-				// Pairs missing either half are left without data or instances, so their array
-				// slots stay null.
-				if (!pair.objective || !pair.constraint) continue;
+				// Pairs without an objective are left without data or instances, so their array
+				// slots stay null; a pair without a constraint has only its constraint slots null.
+				if (!pair.objective) continue;
 				
 				if (scenarioData.objectivesData[i] == null)
 				{
 					scenarioData.objectivesData[i] = pair.objective.CreateData();
 				}
 
-				if (scenarioData.constraintsData[i] == null)
+				if (scenarioData.constraintsData[i] == null && pair.constraint)
 				{
 					scenarioData.constraintsData[i] = pair.constraint.CreateData();
 				}
@@ -331,13 +331,13 @@ namespace ProjectAutomata
 			for (int i = 0; i < objsCount; i++)
 			{
 				var pair = scenarioParameters.objectives[i];
-				if (!pair.objective || !pair.constraint) continue;
+				if (!pair.objective) continue;
 
 				objectiveInstances[i] = Instantiate(pair.objective);
-				constraintInstances[i] = Instantiate(pair.constraint);
+				constraintInstances[i] = pair.constraint ? Instantiate(pair.constraint) : null;
 
 				objectiveInstances[i].SetData(scenarioData.objectivesData[i]);
-				constraintInstances[i].SetData(scenarioData.constraintsData[i]);
+				constraintInstances[i]?.SetData(scenarioData.constraintsData[i]);
 			}
 
 			for (int i = 0; i < constraintsCount; i++)
@@ -406,7 +406,7 @@ namespace ProjectAutomata
 			{
 				objective = pair.objective,
 				constraint = pair.constraint,
-				score = objectiveInstances[index].CalculateScore() + constraintInstances[index].CalculateScore(),
+				score = objectiveInstances[index].CalculateScore() + (constraintInstances[index] ? constraintInstances[index].CalculateScore() : 0),
 				completedOn = TimeManager.instance.today
 			};
 		}
@@ -518,7 +518,7 @@ namespace ProjectAutomata
 
 		public float GetConstraintProgress(int index)
 		{
-			return constraintInstances[index].GetProgress();
+			return constraintInstances[index] ? constraintInstances[index].GetProgress() : 0;
 		}
 
 		public string GetObjectiveDescription(int index)
@@ -538,7 +538,7 @@ namespace ProjectAutomata
 
 		public string GetConstraintStatus(int index)
 		{
-			return constraintInstances[index].GetStatus();
+			return constraintInstances[index] ? constraintInstances[index].GetStatus() : string.Empty;
 		}
 
 		public SVGImporter.SVGAsset GetIcon(int index)

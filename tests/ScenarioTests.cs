@@ -114,6 +114,35 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ScenarioObjectiveWithoutAConstraintIsPlayedAndCompletes()
+		{
+			ScenarioDefinition scenario = GameData.instance.GetAssets<ScenarioDefinition>().Single(s => s.id == "firstmillion");
+			ScenarioConstraint constraint = scenario.scenarioParameters.objectives[0].constraint;
+			try
+			{
+				// As a scenario's content whose objective names no constraint reads: the objective has no time limit.
+				scenario.scenarioParameters.objectives[0].constraint = null;
+				GameStart.Menu();
+				GameStart.Click("Scenario");
+				GameStart.Click("First million");
+				Assert.Single(Object.FindObjectOfType<ScenarioLoadUIViewModel>().selectedObjectiveCategories.Single().elements);
+				GameStart.Click("PlayScenario");
+				GameStart.RunUntil(() => World.instance && World.instance.isWorldReady && ScenarioManager.instance.isScenarioActive, 600);
+				EngineLoop.RunFrames(5);
+				GameStart.Click("Speed1");
+				GameStart.RunUntil(() => ScenarioManager.instance.hasScenarioCompleted, 1500);
+				Assert.True(ScenarioManager.instance.hasScenarioCompleted);
+				GameStart.RunUntil(() => GameStart.Text("UI/ScenarioEnd/score") != "", 300);
+				Assert.Equal(ScenarioManager.instance.GetFinalScore().ToString(), GameStart.Text("UI/ScenarioEnd/score"));
+			}
+			finally
+			{
+				scenario.scenarioParameters.objectives[0].constraint = constraint;
+				GameStart.Quit();
+			}
+		}
+
+		[Fact]
 		public void EditorRefusesAnIdThatMatchesAScenariosOnceTrimmed()
 		{
 			try
