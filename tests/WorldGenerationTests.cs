@@ -65,35 +65,11 @@ namespace Tests
 		[Fact]
 		public void AHeightmapWhereNoLandGetsARegionIsRefused()
 		{
-			// A heightmap of the player's (128 greys a side, as the smallest map's tiles): sea (black) with two islands of flat land
-			// (grey 96), one flat but too small for a region (tiles 20..59), one too small to have a flat spot (tiles 92..99), so the
-			// two fail for different reasons.
+			// tests/islands.png, a heightmap of the player's (128 greys a side, as the smallest map's tiles): sea (black) with two
+			// islands of flat land (grey 96), one flat but too small for a region (tiles 20..59), one too small to have a flat spot
+			// (tiles 92..99), so the two fail for different reasons.
 			string file = System.IO.Path.Combine(Application.streamingAssetsPath, "Heightmaps", "islands.png");
-			byte[] rows = new byte[128 * 129];
-			for (int y = 0; y < 128; y++)
-				for (int x = 0; x < 128; x++)
-					rows[(127 - y) * 129 + 1 + x] = (byte)((x >= 20 && x < 60 && y >= 20 && y < 60) || (x >= 92 && x < 100 && y >= 92 && y < 100) ? 96 : 0);
-			var zipped = new System.IO.MemoryStream();
-			using (var z = new System.IO.Compression.ZLibStream(zipped, System.IO.Compression.CompressionMode.Compress, true)) z.Write(rows);
-			var png = new List<byte> { 137, 80, 78, 71, 13, 10, 26, 10 };
-			void Chunk(string type, byte[] data)
-			{
-				byte[] body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-				uint crc = 0xFFFFFFFF;
-				foreach (byte b in body)
-				{
-					crc ^= b;
-					for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1));
-				}
-				crc = ~crc;
-				png.AddRange(new[] { (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length });
-				png.AddRange(body);
-				png.AddRange(new[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc });
-			}
-			Chunk("IHDR", new byte[] { 0, 0, 0, 128, 0, 0, 0, 128, 8, 0, 0, 0, 0 });
-			Chunk("IDAT", zipped.ToArray());
-			Chunk("IEND", new byte[0]);
-			System.IO.File.WriteAllBytes(file, png.ToArray());
+			System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "islands.png"), file, true);
 			try
 			{
 				GameStart.Menu();
