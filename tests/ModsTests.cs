@@ -40,12 +40,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void FirstRunWithNoModsFolderLoadsWithNoException()
+		public void FirstRunWithNoModsFolderAndAModWithNoDescriptionLoadWithNoException()
 		{
 			// A first run: a player data folder with nothing in it yet.
 			string root = Application.rootPath;
 			Application.rootPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
-			string exception = null;
+			string exception = null, errorPath = null;
 			Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
 			Application.logMessageReceived += log;
 			try
@@ -53,27 +53,9 @@ namespace Tests
 				GameStart.Menu();
 				Assert.Null(exception);
 				Assert.Empty(ModLoader.instance.allMods);
-			}
-			finally
-			{
-				Application.logMessageReceived -= log;
-				GameStart.Quit();
-				System.IO.Directory.Delete(Application.rootPath, true);
-				Application.rootPath = root;
-			}
-		}
 
-		[Fact]
-		public void ModFolderWithNoDescriptionRaisesTheModError()
-		{
-			string root = Application.rootPath;
-			Application.rootPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
-			string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, "mods", "nodesc")).FullName;
-			string exception = null, errorPath = null;
-			Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) exception = text; };
-			Application.logMessageReceived += log;
-			try
-			{
+				// The next start finds a mod folder with no description in it: the mod error is raised for it.
+				string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, "mods", "nodesc")).FullName;
 				GameStart.Quit();
 				PlayerPrefs.DeleteAll();
 				SceneManager.LoadScene(0);
